@@ -1,0 +1,11 @@
+namespace EldaTor
+{
+    class DevicePrinter : Device
+    {
+
+        public int doPrintTestPage() 
+        { 
+            return 0;
+        }
+    }
+}

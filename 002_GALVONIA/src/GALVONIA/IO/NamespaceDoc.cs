@@ -1,0 +1,9 @@
+namespace GALVONIA.IO
+{
+    /// <summary>
+    /// The GALVONIA.IOnamespace contains classes for handling I/O-tasks.
+    /// </summary>
+    internal class NamespaceDoc
+    {
+    }
+}

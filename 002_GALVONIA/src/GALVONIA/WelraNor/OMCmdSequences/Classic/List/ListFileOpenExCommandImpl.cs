@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+
+namespace GALVONIA.WelraNor.OMCmdSequences.Classic.List
+{
+    internal class ListFileOpenExCommandImpl : ListFileOpenCommandImpl
+    {
+        public ListFileOpenExCommandImpl(bool bDynamic, string fileName)
+            : base(bDynamic, fileName)
+        {
+
+        }
+        /// <summary>
+        /// Hidden with new, not overridden, so callers holding a ListFileOpenCommandImpl reference
+        /// get the base codes.
+        /// </summary>
+        public new byte[] RawData
+        {
+            get
+            {
+                byte[] data = base.RawData;
+                // Only byte 1, the command code, differs from the standard open command; the rest
+                // of base.RawData is sent unchanged.
+                if (IsDynamic) data[1] = 0xBC; else data[1] = 0xBB;
+                return data;
+            }
+            set
+            {
+                base.RawData = value;
+            }
+        }
+    }
+}

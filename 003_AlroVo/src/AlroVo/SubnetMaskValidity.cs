@@ -1,0 +1,12 @@
+namespace AlroVo
+{
+    /// <summary>
+    /// Okay is 0, so it is the default value of this enum.
+    /// </summary>
+    internal enum SubnetMaskValidity
+    {
+        Okay,
+        InvalidIPAddress,
+        InvalidSubnetMask
+    }
+}
