@@ -40,6 +40,7 @@ namespace AllaVik
 
         public static void Close()
         {
+            lock (lockObject)
             if (Rs232._comPort != null)
             {
                 Rs232._comPort.DataReceived -= new System.IO.Ports.SerialDataReceivedEventHandler(comPort_DataReceived);
@@ -60,6 +61,14 @@ namespace AllaVik
         }
 
         static Object lockObject = new Object();
+
+        // Mono never raises DataReceived: a poll hands waiting bytes to the same handler.
+        static System.Threading.Timer _poll = new System.Threading.Timer(delegate
+        {
+            lock (lockObject)
+                if (_comPort != null && _comPort.BytesToRead > 0)
+                    comPort_DataReceived(_comPort, EventArgs.Empty);
+        }, null, 20, 20);
         /// <summary>
         /// whenever some data is received via the serial port, this method is called.
         /// it writes the data into a buffer

@@ -21,8 +21,9 @@ namespace AlroVo
             this.name = name;
             string logfolder = Support.SystemCenterInMyDocuments;    
 
-            // The Logs folder is not created here, so opening the file fails if it does not exist.
-            logfolder = Path.Combine(Path.Combine(logfolder, "Logs"), name);
+            logfolder = Path.Combine(logfolder, "Logs");
+            Directory.CreateDirectory(logfolder);
+            logfolder = Path.Combine(logfolder, name);
             string logfolderold = logfolder + ".old";
             // The old backup must be deleted first because File.Move fails when the target exists.
             if (File.Exists(logfolderold))

@@ -9,7 +9,7 @@ namespace AlroVo
     /// Static front end that writes lines into the single OwnLogging file. Nothing is written until
     /// SetLogFile succeeds.
     /// </summary>
-    internal class OmanLog
+    internal class ZalmetroLog
     {
         public enum LogType
         {
@@ -69,7 +69,7 @@ namespace AlroVo
         }
         /// <summary>
         /// The caller's method name is taken from the first stack frame that does not mention
-        /// OmanLog, so frames from log() and WriteLine() are skipped.
+        /// ZalmetroLog, so frames from log() and WriteLine() are skipped.
         /// </summary>
         public static void WriteLine(string text)
         {
@@ -82,7 +82,7 @@ namespace AlroVo
                 string message = "OManLog";
                 for (int i = 0; i < trc.Length; i++)
                 {
-                    if ((trc[i].IndexOf("OmanLog")) < 0)
+                    if ((trc[i].IndexOf("ZalmetroLog")) < 0)
                     {
                         message = trc[i];
                         // Turns a frame like "at Ns.Class.Method(args)" into "Ns.Class.Method" by
@@ -104,7 +104,7 @@ namespace AlroVo
                 DateTime.Now.Month.ToString().PadLeft(2, '0') + ":" +
                 DateTime.Now.Day + " " +
                 DateTime.Now.ToLongTimeString() + "." +
-                DateTime.Now.Millisecond.ToString().PadRight(3, '0') + "|";
+                DateTime.Now.Millisecond.ToString().PadLeft(3, '0') + "|";
 
                 OwnLogging.Instance.Debug(  restOfMessage 
                                             + " [" 
@@ -116,11 +116,11 @@ namespace AlroVo
             }
         }
 
-        public static void log(OmanLog.LogType type, byte[] theBytes)
+        public static void log(ZalmetroLog.LogType type, byte[] theBytes)
         {
             log(type, ByteArrayToString(theBytes));
         }
-        public static void log(OmanLog.LogType type, string message)
+        public static void log(ZalmetroLog.LogType type, string message)
         {
 
             // The enum is written by its name, for example "ReceivedTelegram".

@@ -1,0 +1,19 @@
+#!/usr/bin/env bash
+# Builds the solution and the stand-ins, then runs the xunit tests under Mono and Xvfb.
+# The last line printed is "N passed, N failed"; the exit code is non-zero when a test fails.
+set -uo pipefail
+cd "$(dirname "$0")/.."
+export MONO_IOMAP=all LANG=en_US.ISO-8859-1 LC_ALL=en_US.ISO-8859-1
+[ -f stubs/build.sh ] && { bash stubs/build.sh || exit 1; }
+dotnet build Galvonia.sln -c Release -nologo -v q -clp:ErrorsOnly || exit 1
+runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
+mkdir -p tests/out
+xvfb-run -a mono "$runner" tests/bin/Release/net48/Tests.dll -parallel none -noshadow "$@" 2>&1 | tee tests/out/run.log
+total=$(grep -oP 'Total: \K[0-9]+' tests/out/run.log | tail -1)
+failed=$(grep -oP 'Failed: \K[0-9]+' tests/out/run.log | tail -1)
+errors=$(grep -oP 'Errors: \K[0-9]+' tests/out/run.log | tail -1)
+skipped=$(grep -oP 'Skipped: \K[0-9]+' tests/out/run.log | tail -1)
+total=${total:-0}; failed=$(( ${failed:-0} + ${errors:-1} )); skipped=${skipped:-0}
+passed=$(( total - failed - skipped ))
+echo "$passed passed, $failed failed"
+[ "$failed" -eq 0 ] && [ "$total" -gt 0 ]
