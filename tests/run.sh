@@ -3,7 +3,7 @@
 # The last line printed is "N passed, N failed"; the exit code is non-zero when a test fails.
 set -uo pipefail
 cd "$(dirname "$0")/.."
-export MONO_IOMAP=all LANG=en_US.ISO-8859-1 LC_ALL=en_US.ISO-8859-1
+export LD_PRELOAD="$PWD/stubs/bin/libptyshim.so" MONO_IOMAP=all LANG=en_US.ISO-8859-1 LC_ALL=en_US.ISO-8859-1
 [ -f stubs/build.sh ] && { bash stubs/build.sh || exit 1; }
 dotnet build Galvonia.sln -c Release -nologo -v q -clp:ErrorsOnly || exit 1
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)

@@ -66,8 +66,16 @@ namespace AllaVik
         static System.Threading.Timer _poll = new System.Threading.Timer(delegate
         {
             lock (lockObject)
-                if (_comPort != null && _comPort.BytesToRead > 0)
-                    comPort_DataReceived(_comPort, EventArgs.Empty);
+                try
+                {
+                    if (_comPort != null && _comPort.BytesToRead > 0)
+                        comPort_DataReceived(_comPort, EventArgs.Empty);
+                }
+                catch (System.IO.IOException e)
+                {
+                    // the line is gone (device unplugged): nothing to read until the port is reopened
+                    _lastError = e.Message;
+                }
         }, null, 20, 20);
         /// <summary>
         /// whenever some data is received via the serial port, this method is called.

@@ -157,7 +157,10 @@ namespace AllaVik
                 // matched, and the packet waits for more data.
                 for (int i = start; i < _buffer.Length - 3; i++)
                 {
-                    if (_buffer[i] == (byte)Protocol.GALVONIAPROTOCOL.DLE && _buffer[i + 1] == (byte)Protocol.GALVONIAPROTOCOL.ETX)
+                    // a doubled DLE is a data byte 0x10, even when 0x03 follows it
+                    if (_buffer[i] == (byte)Protocol.GALVONIAPROTOCOL.DLE && _buffer[i + 1] == (byte)Protocol.GALVONIAPROTOCOL.DLE)
+                        i++;
+                    else if (_buffer[i] == (byte)Protocol.GALVONIAPROTOCOL.DLE && _buffer[i + 1] == (byte)Protocol.GALVONIAPROTOCOL.ETX)
                     {
                         // For a DLE found at i, the packet ends at i+3. Example: DLE at 10 gives
                         // end 13, so bytes 10..13 close the frame.

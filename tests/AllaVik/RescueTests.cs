@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using AllaVik;
+using AlroVo;
+using Xunit;
+
+namespace Tests.AllaVik
+{
+    /// <summary>
+    /// AllaVik's window against the rescue device stand-in on a pseudo-terminal.
+    /// </summary>
+    public class RescueTests : IDisposable
+    {
+        private readonly MainForm form;
+        private readonly Thread ui;
+        private static readonly string firmwareFolder = Path.Combine(Support.SystemCenterInMyDocuments, "Firmware");
+
+        public RescueTests()
+        {
+            ZalmetroProtocol.DeleteInstance();
+            PreventShutdownChanged.getInstance().PreventShutdown = false;
+            Directory.CreateDirectory(firmwareFolder);
+            MainForm created = null;
+            ui = new Thread(() => { created = new MainForm(); Application.Run(created); });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            Assert.True(StandIn.WaitFor(() => created != null && created.IsHandleCreated, 20));
+            form = created;
+        }
+
+        public void Dispose()
+        {
+            PreventShutdownChanged.getInstance().PreventShutdown = false;
+            form.Invoke(new MethodInvoker(form.Close));
+            ui.Join(10000);
+            ZalmetroProtocol.DeleteInstance();
+        }
+
+        private string State
+        {
+            get { return (string)form.Invoke(new Func<string>(() => form.stateLabel.Text)); }
+        }
+
+        private StandIn Device(int serial, string bootParameter, string more = "")
+        {
+            StandIn device = new StandIn("rescue_device/rescue_device.py", "--link link --serial " + serial + " --boot-param " + bootParameter + " " + more);
+            form.Invoke(new MethodInvoker(() => form.OpenPort(device.File("link"))));
+            return device;
+        }
+
+        /// <summary>An OMB2 image: header with start sector 1, 3 sectors, target sector 200; data holding DLEs.</summary>
+        private static byte[] WriteOmb2Firmware()
+        {
+            byte[] file = new byte[4 * 128];
+            for (int i = 16; i < file.Length; i++)
+                file[i] = (byte)(i * 7 % 251);
+            file[8] = 1;
+            file[10] = 3;
+            file[12] = 200;
+            file[300] = 0x10;
+            file[301] = 0x03;
+            File.WriteAllBytes(Path.Combine(firmwareFolder, "omb2.bin"), file);
+            return file;
+        }
+
+        private static void AssertFlashed(StandIn device, byte[] file)
+        {
+            Assert.Equal(new[] { "boot ack", "erase 8055aa", "sector 200", "sector 201", "sector 202", "reboot 00" }, File.ReadAllLines(device.File("record.txt")));
+            byte[] flash = File.ReadAllBytes(device.File("flash.bin"));
+            Assert.Equal(file.Skip(128).ToArray(), flash.Skip(200 * 128).ToArray());
+        }
+
+        [Fact]
+        public void FlashesAnOmb2TelegramByTelegramWithProgress()
+        {
+            byte[] file = WriteOmb2Firmware();
+            using (StandIn device = Device(52790, "02"))
+            {
+                Assert.True(StandIn.WaitFor(() => State.StartsWith("finished"), 30), State);
+                AssertFlashed(device, file);
+                Assert.Equal(100, (int)form.Invoke(new Func<int>(() => form.progressBar.Value)));
+                Assert.False(PreventShutdownChanged.getInstance().PreventShutdown);
+            }
+        }
+
+        [Fact]
+        public void ShowsAnUnknownDeviceAndAnOldOmb()
+        {
+            using (Device(1234, "02"))
+                Assert.True(StandIn.WaitFor(() => State == "unknown device 1234", 10), State);
+            // a boot parameter holding 10 03 must not cut the frame
+            using (Device(50001, "1003"))
+                Assert.True(StandIn.WaitFor(() => State == "old OMB: it cannot be rescued", 10), State);
+        }
+
+        [Fact]
+        public void ASilentDeviceAbortsAndClosingIsRefusedUntilThenThenStartOver()
+        {
+            byte[] file = WriteOmb2Firmware();
+            using (Device(52790, "02", "--silent-after 1"))
+            {
+                Assert.True(StandIn.WaitFor(() => State == "flashing", 10), State);
+                form.Invoke(new MethodInvoker(form.Close));
+                Assert.True(form.Visible);
+                Assert.Equal("a flash is running: closing is refused", State);
+                Assert.True(StandIn.WaitFor(() => State.StartsWith("aborted"), 45), State);
+                Assert.False(PreventShutdownChanged.getInstance().PreventShutdown);
+            }
+            form.Invoke(new MethodInvoker(form.StartOver));
+            using (StandIn device = Device(52790, "02"))
+            {
+                Assert.True(StandIn.WaitFor(() => State.StartsWith("finished"), 30), State);
+                AssertFlashed(device, file);
+            }
+        }
+
+        [Fact]
+        public void EachKindGetsTheFirmwareOfItsBuilder()
+        {
+            var kinds = new[]
+            {
+                new { Serial = 52000, Boot = (byte)2, File = "omb2.bin", First = "80-55-AA" },
+                new { Serial = 52000, Boot = (byte)3, File = "omb3.bin", First = "80-54-AA" },
+                new { Serial = 60010, Boot = (byte)2, File = "router2.bin", First = "80-AA-56" },
+                new { Serial = 60010, Boot = (byte)1, File = "router.bin", First = "80-C0-00" },
+                new { Serial = 5100, Boot = (byte)1, File = "omt_master.bin", First = "80-40-00" },
+            };
+            foreach (var kind in kinds)
+            {
+                byte[] file = new byte[1400];
+                file[8] = 1;
+                file[10] = 1;
+                file[1192] = 1;
+                File.WriteAllBytes(Path.Combine(firmwareFolder, kind.File), file);
+                Telegram boot = Telegram.buildTelegramFromPayload((byte)(kind.Serial & 0xFF), (byte)(kind.Serial >> 8), 0, 0x63, new[] { kind.Boot });
+                IUpdateable device = IUpdateable.getDeviceByBootparameter(boot);
+                Assert.Equal(kind.Serial, device.SerialNumber);
+                ZalmetroProtocol.getInstance().Iupdateable = device;
+                LinkedList<byte[]> payloads = global::AllaVik.FirmwareData.FirmwareData.getFirmwareBytes(kind.Serial);
+                Assert.Equal(kind.First, BitConverter.ToString(payloads.First.Value.Take(3).ToArray()));
+                Assert.Equal(new byte[] { 0 }, payloads.Last.Value);
+                File.Delete(Path.Combine(firmwareFolder, kind.File));
+                Assert.Null(global::AllaVik.FirmwareData.FirmwareData.getFirmwareBytes(kind.Serial));
+            }
+        }
+    }
+}
