@@ -29,7 +29,7 @@ namespace GALVONIA.WelraNor
 		private GALVONIA_BaudRate _baudRate = GALVONIA_BaudRate.Bd_57600;
 
         private IDeviceRepository _devices;
-        private OMStateMachine.StateMachine _stateMachine;
+        private FunctionLayer.OMStateMachine.StateMachine _stateMachine;
         private HermesManager _devManager;
 
 		/// <summary>
@@ -79,7 +79,7 @@ namespace GALVONIA.WelraNor
             // The repository, state machine and Hermes manager must exist before Start, or devices
             // announced early have no listeners.
             _devices = new DeviceRepository(new DeviceFactory(), _omanFunc);
-            _stateMachine = new OMStateMachine.StateMachine(_devices);
+            _stateMachine = new FunctionLayer.OMStateMachine.StateMachine(_devices);
             _devManager = new HermesManager(_devices);
             _devManager.ErrorProvider += new EventHandler<ErrorProviderEventArgs>(OnInternalErrorProvider);
 
@@ -127,7 +127,7 @@ namespace GALVONIA.WelraNor
         }
 
 
-        public OMStateMachine.StateMachine ClassicStateMachine
+        public FunctionLayer.OMStateMachine.StateMachine ClassicStateMachine
         {
             get { return _stateMachine; }
         }

@@ -1,8 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Xml;
-using GALVONIA.Cryptography;
-using GALVONIA.Cryptography.Utils;
 using GALVONIA.Net.Sockets;
 
 namespace GALVONIA.Net.Sockets

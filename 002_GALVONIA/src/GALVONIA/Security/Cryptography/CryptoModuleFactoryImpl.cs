@@ -1,5 +1,6 @@
 using System;
 using System.Security.Cryptography;
+using GALVONIA.Net.Sockets;
 
 namespace GALVONIA.Security.Cryptography
 {

@@ -1,6 +1,5 @@
 using System.Net;
 using GALVONIA.Net.Sockets;
-using GALVONIA.WelraNor.Unity;
 using GALVONIA.Security.Cryptography;
 
 namespace GALVONIA.WelraNor.DataLayer

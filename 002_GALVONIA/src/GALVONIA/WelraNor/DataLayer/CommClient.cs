@@ -82,7 +82,7 @@ namespace GALVONIA.WelraNor.DataLayer
 				    
             	// Handlers are attached after the channel is created; data arriving before these
             	// lines are reached is not seen by this class.
-            	CommChannel = CryptographyFactory.CreateCryptoCommChannel(false, _tcpClient, ClientConfig.CryptoSettings);
+            	CommChannel = CryptographyFactory.CreateCryptoCommChannel(false, _tcpClient, new ICryptoSettings[]{ClientConfig.CryptoSettings});
             	CommChannel.ReceivedData += new ReceivedDataEventHandler(CommChannel_ReceivedData);
             	CommChannel.ShutDown += new ShutDownEventHandler(CommChannel_ShutDown);
             	CommChannel.ShuttingDown += new ShuttingDownEventHandler(CommChannel_ShuttingDown);

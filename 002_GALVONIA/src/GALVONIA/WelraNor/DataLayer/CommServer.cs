@@ -6,7 +6,6 @@ namespace GALVONIA.WelraNor.DataLayer
 	using System.Net.Sockets;
 	using System.Text;
 	using GALVONIA.Net.Sockets;
-	using GALVONIA.Data;
 	using GALVONIA.Collections;
 	using GALVONIA.Security.Cryptography;
 	using NLog;

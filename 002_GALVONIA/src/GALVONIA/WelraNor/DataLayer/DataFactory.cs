@@ -5,7 +5,6 @@ namespace GALVONIA.WelraNor.DataLayer
 	using System.Net;
 	using GALVONIA.Net.Sockets;
 	using GALVONIA.Security.Cryptography;
-	using GALVONIA.Data;
 	using GALVONIA.WelraNor.Utils;
 	using GALVONIA.WelraNor.FunctionLayer;
 

@@ -2,9 +2,6 @@ namespace GALVONIA.WelraNor.DataLayer
 {	
 	using System;
 	using GALVONIA.WelraNor.Utils;
-	using GALVONIA.WelraNor.Telenauca;
-	using GALVONIA.WelraNor.OmanProtocol.Telegrams;
-	using GALVONIA.Data;
 	using System.Collections;
 	using GALVONIA.Net.Sockets;
 	using GALVONIA.WelraNor.FunctionLayer;

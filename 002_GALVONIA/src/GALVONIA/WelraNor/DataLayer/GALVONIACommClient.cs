@@ -5,7 +5,6 @@ using System.Text;
 using GALVONIA.Net.Sockets;
 using GALVONIA.WelraNor.Utils;
 using GALVONIA.WelraNor.ProtocolLayer;
-using GALVONIA.WelraNor.MessageHandling;
 
 using NLog;
 

@@ -2,15 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using NLog;
-using GALVONIA.WelraNor.DataManipulation;
 using System.Diagnostics;
-using GALVONIA.WelraNor.DataManipulation.NET;
 using GALVONIA.WelraNor.Devices;
 using GALVONIA.WelraNor.Hermes.Forms;
 using GALVONIA.WelraNor.Hermes.Commands;
 using GALVONIA.WelraNor.Hermes.Resources;
 using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.Utils.Messaging;
 using GALVONIA.WelraNor.ProtocolLayer;
 
 namespace GALVONIA.WelraNor.Hermes
@@ -279,7 +276,7 @@ namespace GALVONIA.WelraNor.Hermes
             // before it.
             TransferCmdsToOutBuffer();
             List<byte> cmdData = new List<byte>();
-            cmdData.Add((byte)HermesFrontendCommand.SET_STRING_TABLE_RESSOURCE);
+            cmdData.Add((byte)HermesFrontendCommand.SET_STRING_TABLE_RESOURCE_PATH);
             CommandBlock.AddPath(cmdData, path);
             AddCommand(cmdData);
         }

@@ -19,7 +19,7 @@ namespace GALVONIA.WelraNor.Hermes
         public void SetMacroResourcePath(string path)
         {
             List<byte> data = new List<byte>();
-            data.Add((byte)HermesMacroCommand.SET_MACRO_RESSOURCE_FILE);
+            data.Add((byte)Forms.HermesMacroCommand.SET_MACRO_RESOURCE_PATH);
             CommandBlock.AddPath(data, path);
             AddCommand(data);
         }
@@ -27,7 +27,7 @@ namespace GALVONIA.WelraNor.Hermes
         public void SetPrinterMacroResourcePath(string path)
         {
             List<byte> data = new List<byte>();
-            data.Add((byte)HermesMacroCommand.SET_PRINTER_MACRO_RESSOURCE_FILE);
+            data.Add((byte)Forms.HermesMacroCommand.SET_PRINTERMACRO_RESOURCE_PATH);
             CommandBlock.AddPath(data, path);
             AddCommand(data);
         }
@@ -45,7 +45,7 @@ namespace GALVONIA.WelraNor.Hermes
             // command at once, so the macro runs after earlier commands.
             Device.Transmit();
             byte[] data = new byte[3];
-            data[0] = (byte)HermesMacroCommand.RUN_MACRO;
+            data[0] = (byte)Forms.HermesMacroCommand.RUN_MACRO;
             CommandBlock.SetShort((ushort)macroID, data, 1);
             AddCommand(data);
             Device.Transmit();
@@ -59,7 +59,7 @@ namespace GALVONIA.WelraNor.Hermes
             }
             // Unlike RunMacro, nothing is sent here; the command waits for the next transmit.
             byte[] data = new byte[3];
-            data[0] = (byte)HermesMacroCommand.RUN_PRINTER_MACRO;
+            data[0] = (byte)Forms.HermesMacroCommand.RUN_PRINTERMACRO;
             CommandBlock.SetShort((ushort)macroID, data, 1);
             AddCommand(data);
         }
@@ -67,7 +67,7 @@ namespace GALVONIA.WelraNor.Hermes
         public void SetFormResourcePath(string path)
         {
             List<byte> data = new List<byte>();
-            data.Add((byte)HermesMacroCommand.SET_FORM_RESOURCE_FILE);
+            data.Add((byte)Forms.HermesMacroCommand.SET_FORM_RESOURCE_PATH);
             CommandBlock.AddPath(data, path);
             AddCommand(data);
         }
@@ -82,7 +82,7 @@ namespace GALVONIA.WelraNor.Hermes
             // commands.
             Device.Transmit();
             byte[] data = new byte[3];
-            data[0] = (byte)HermesMacroCommand.LOAD_FORM;
+            data[0] = (byte)Forms.HermesMacroCommand.LOAD_FORM;
             CommandBlock.SetShort((ushort)formID, data, 1);
             AddCommand(data);
             Device.Transmit();

@@ -6,7 +6,6 @@ using GALVONIA.WelraNor.Serialization;
 using System.Diagnostics;
 using System.Xml;
 using NLog;
-using GALVONIA.Diagnostics;
 
 
 namespace GALVONIA.WelraNor.ProtocolLayer

@@ -9,7 +9,6 @@ using System.Diagnostics;
 
 // NLog Logging System.
 // http://nlog.svn.sourceforge.net/viewvc/nlog/trunk/nlog/NLog/Logger.cs?revision=54&view=markup
-using GALVONIA.WelraNor.Protocol;
 
 namespace GALVONIA.WelraNor.ProtocolLayer
 {

@@ -2,7 +2,6 @@ using System;
 using System.IO.Ports;
 using System.Collections.Generic;
 using OpenNETCF.IO.Serial;
-using GALVONIA.WelraNor.Statistics;
 using GALVONIA.WelraNor.Utils;
 using GALVONIA.WelraNor.Utils.Hermes;
 

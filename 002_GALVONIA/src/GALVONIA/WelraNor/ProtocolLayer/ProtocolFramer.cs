@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Text;
 using OpenNETCF.IO.Serial;
-using GALVONIA.Cryptor;
 using GALVONIA.WelraNor.Utils;
 using GALVONIA.WelraNor.ProtocolLayer;
 using GALVONIA.Collections;

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Threading;
 using System.Runtime.CompilerServices;
-using GALVONIA.Cryptor;
 using GALVONIA.WelraNor.Utils;
 using GALVONIA.WelraNor.ProtocolLayer;
 using GALVONIA.Collections;

@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 using NLog;
 
 using GALVONIA.IO;
-using GALVONIA.Data;
 using GALVONIA.WelraNor.ProtocolLayer.Device;
 using GALVONIA.WelraNor.Utils;
 
@@ -30,7 +29,7 @@ namespace GALVONIA.WelraNor.ProtocolLayer {
 
         private ArrayList _deviceList = new ArrayList();
 
-        private IZalmetroTeleLogfileWriter _logFileWriter = new ZalmetroLogFileWriter();
+        private IOmanTeleLogfileWriter _logFileWriter = new OmanLogFileWriter();
 
         private ICommunication _protocolFramer;
 
@@ -565,10 +564,10 @@ namespace GALVONIA.WelraNor.ProtocolLayer {
 
         #region LogfileWriter
 
-        public IZalmetroTeleLogfileWriter LogWriter {
+        public IOmanTeleLogfileWriter LogWriter {
             get { return _logFileWriter; }
             set {
-                _logger.Info("LogWriter.set: Set new IZalmetroTeleLogfileWriter");
+                _logger.Info("LogWriter.set: Set new IOmanTeleLogfileWriter");
                 // Assigning a writer disposes the current one, closing its stream only if this
                 // handler created it. Any writer assigned this way is not marked as created here.
                 DisableSerialLog(this.createdLogFileWriter);
@@ -579,12 +578,12 @@ namespace GALVONIA.WelraNor.ProtocolLayer {
         }
 
         /// <summary>
-        /// This method activats logging in the provided stream. An foreign connected IZalmetroTeleLogfileWriter
+        /// This method activats logging in the provided stream. An foreign connected IOmanTeleLogfileWriter
         /// will be disconnected and oled logstreams will be closed.
         /// </summary>
         /// <param name="logStream"></param>
         public void EnableSerialLog(Stream logStream) {
-            ZalmetroLogFileWriter writer = new ZalmetroLogFileWriter();
+            OmanLogFileWriter writer = new OmanLogFileWriter();
             // The writer is opened before the old one is disposed, so a failure to open leaves the
             // current logging unchanged.
             writer.Open(logStream);
@@ -595,13 +594,13 @@ namespace GALVONIA.WelraNor.ProtocolLayer {
         }
 
         /// <summary>
-        /// This method activats logging in a logfile. An foreign connected IZalmetroTeleLogfileWriter
+        /// This method activats logging in a logfile. An foreign connected IOmanTeleLogfileWriter
         /// will be disconnected and the oled logfiles will be closed.
         /// </summary>
         /// <param name="path">Logfile path.</param>
         /// <param name="maxFileSize">Maximal size of the logfiles</param>
         public void EnableSerialLog(string path, int maxFileSize) {
-            ZalmetroLogFileWriter writer = new ZalmetroLogFileWriter();
+            OmanLogFileWriter writer = new OmanLogFileWriter();
             // RingStreamWriter keeps the log file below maxFileSize. Because this handler opened
             // it, it is also the one that closes it.
             writer.Open(new RingStreamWriter(path, FileMode.OpenOrCreate, maxFileSize));
@@ -616,9 +615,9 @@ namespace GALVONIA.WelraNor.ProtocolLayer {
         /// </summary>
         public void DisableSerialLog(bool closeStream) {
             if (_logFileWriter != null) {
-                ZalmetroLogFileWriter ownLogFileWriter = (_logFileWriter as ZalmetroLogFileWriter);
+                OmanLogFileWriter ownLogFileWriter = (_logFileWriter as OmanLogFileWriter);
                 // Only the class's own writer type can keep the stream open. Any other
-                // IZalmetroTeleLogfileWriter is always fully disposed.
+                // IOmanTeleLogfileWriter is always fully disposed.
                 if(ownLogFileWriter!= null) ownLogFileWriter.Dispose(closeStream);
                 else _logFileWriter.Dispose();
             }

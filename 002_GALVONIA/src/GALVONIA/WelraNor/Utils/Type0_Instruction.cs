@@ -26,11 +26,25 @@ namespace GALVONIA.WelraNor.Utils
 
     ACK_INSTR = 0x40,
     NAK_INSTR = 0x41,
+    /// <summary>
+    /// The router's acknowledgement of a host telegram (the ACK code, its result in data[0], see
+    /// ACKInstruction) and its confirmation (the NAK code).
+    /// </summary>
+    TELE_ACK_INSTR = 0x40,
+    TELE_ACK_CONF_INSTR = 0x41,
     HOST_LOGIN_INSTR = 0x60,
+    /// <summary>
+    /// The router's login request is the HOST_LOGIN telegram.
+    /// </summary>
+    ROUTER_REQU_HOST_LOGIN_INSTR = 0x60,
     BOOT_REQUEST = 0x63,
     RESET_GALVONIA_INSTR = 0x65,
     ROUTER_CMD_INSTR = 0x70,
     XMT_ROUTER_INSTR = 0x71,
+    /// <summary>
+    /// Configuration telegram of a device (data[0] a ProgrammingInstruction).
+    /// </summary>
+    CONFIG_GONFIGURATION_INSTR = 0x72,
     DATA_INSTR = 0x8F,
     FAX_DATA_INSTR = 0x90,
     OM_STATUS_INSTR = 0x91,

@@ -40,7 +40,7 @@ namespace GALVONIA.WelraNor.Devices.Hermes
             get { return _bluetooth; }
         }
 
-        public Messaging.IMessaging Messaging
+        public IMessaging Messaging
         {
             get
             {
@@ -114,14 +114,14 @@ namespace GALVONIA.WelraNor.Devices.Hermes
                 }
                 else
                 {
-                    ((Bluetooth.BluetoothService)_bluetooth).Reset();
+                    ((BluetoothService)_bluetooth).Reset();
                 }               
             }
             else
             {
                 if (_bluetooth != null)
                 {
-                    ((Bluetooth.BluetoothService)_bluetooth).Dispose();
+                    ((BluetoothService)_bluetooth).Dispose();
                     _bluetooth = null;
                 }
             }
@@ -174,7 +174,7 @@ namespace GALVONIA.WelraNor.Devices.Hermes
         {
             if (_bluetooth != null)
             {
-                ((Bluetooth.BluetoothService)_bluetooth).Dispose();
+                ((BluetoothService)_bluetooth).Dispose();
             }
 
             if (_messaging != null)
@@ -196,7 +196,7 @@ namespace GALVONIA.WelraNor.Devices.Hermes
             bool decoded = base.ProcessCommandsBlock(block);
 
             if (_bluetooth != null)
-                decoded |= ((Bluetooth.BluetoothService)_bluetooth).DecodeReceivedComandBlock(block);
+                decoded |= ((BluetoothService)_bluetooth).DecodeReceivedComandBlock(block);
 
             return decoded;
         }

@@ -3,12 +3,10 @@ using NLog;
 namespace GALVONIA.WelraNor.FunctionLayer.OMStateMachine
 {
     using System;
-    using GALVONIA.WelraNor.Commands;
     using GALVONIA.WelraNor.Devices;
     using GALVONIA.WelraNor.Devices.Classic;
     using GALVONIA.WelraNor.FunctionLayer.OMStateMachine;
-    using GALVONIA.WelraNor.Interfaces;
-    using GALVONIA.WelraNor.StateMachine;
+    using GALVONIA.State.GenericStateMachine;
     using GALVONIA.WelraNor.Utils;
     using GALVONIA.State.GenericStateMachine;
 

@@ -2,7 +2,6 @@ using NLog;
 
 namespace GALVONIA.WelraNor.FunctionLayer.OMStateMachine
 {
-    using GALVONIA.WelraNor.Commands;
     using GALVONIA.WelraNor.Devices;
     using GALVONIA.WelraNor.Devices.Classic;
     using GALVONIA.WelraNor.FunctionLayer.OMStateMachine;

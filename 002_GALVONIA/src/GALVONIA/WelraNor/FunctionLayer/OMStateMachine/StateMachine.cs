@@ -6,7 +6,7 @@ namespace GALVONIA.WelraNor.FunctionLayer.OMStateMachine
     using GALVONIA.WelraNor.Devices;
     using GALVONIA.WelraNor.Devices.Classic;
     using GALVONIA.WelraNor.ProtocolLayer;
-    using GALVONIA.WelraNor.StateMachine;
+    using GALVONIA.State.GenericStateMachine;
 
     /// <summary>
     /// <see cref="StateMachine"/> is the factory for building all state machines:

@@ -31,7 +31,7 @@ namespace GALVONIA.WelraNor.Hermes.Bluetooth
                 // [PRINTERCMD, length, payload]. For example, 3 payload bytes become [PRINTERCMD,
                 // 3, b0, b1, b2].
                 _currentCommand.Insert(0, (byte)_currentCommand.Count);
-                _currentCommand.Insert(0, (byte)OsvaCommand.PRINTERCMD);
+                _currentCommand.Insert(0, (byte)BluetoothBeltPrinterCommand.Send);
                 _commandList.Add(ProtocolFactory.CreateCommand(_currentCommand));
                 _currentCommand = new List<byte>();
             }
@@ -150,13 +150,13 @@ namespace GALVONIA.WelraNor.Hermes.Bluetooth
                 // get command type (1st byte)
                 byte[] data = commandBlock.Commands.RawData;
                 // The first byte selects the command. An empty payload would throw here.
-                OsvaCommand cmd = (OsvaCommand)data[0];
+                BlueToothBeltPrinterEvent cmd = (BlueToothBeltPrinterEvent)data[0];
 
                 // branch on command type
                 switch (cmd)
                 {
                         // Result ?
-                    case OsvaCommand.PRINTERENDMACRORESULT:
+                    case BlueToothBeltPrinterEvent.PrintOutJobResponse:
                         // yep
                         int index = 2;
                         // With no subscriber the result is dropped without being decoded.

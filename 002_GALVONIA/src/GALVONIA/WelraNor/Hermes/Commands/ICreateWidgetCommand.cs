@@ -5,7 +5,7 @@ namespace GALVONIA.WelraNor.Hermes.Commands
     /// <summary>
     /// Represents the command to create a widget on the device.
     /// </summary>
-    internal interface ICreateWidgetCommand
+    internal interface ICreateWidgetCommand : Utils.ICommand
     {
         /// <summary>
         /// Ges or sets the name of the element to create.

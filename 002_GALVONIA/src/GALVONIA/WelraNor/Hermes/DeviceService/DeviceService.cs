@@ -50,12 +50,12 @@ namespace GALVONIA.WelraNor.Hermes.DeviceService
                     this.ReceivedPowerOn(pwOnData);
                     break;
                 #region SMDiag
-                case (byte)SMDiagDeviceCMD.FLIP_STATE_CHANGED:
+                case (byte)DeviceEvent.FLIP_STATE_CHANGED:
                     // A handler removed on another thread between the null check and the call can
                     // still be invoked, or cause a null call.
                     if (_flipStateChanged != null) _flipStateChanged(this, new FlipStateChangedEventArgs((FlipState)cmdBlock.CommandData[1]));
                     break;
-                case (byte)SMDiagDeviceCMD.POWER_STATE_CHANGED:
+                case (byte)DeviceEvent.POWER_STATE_CHANGED:
                     if (_powerStateChanged != null) _powerStateChanged(this, new PowerStateChangedEventArgs((PowerState)cmdBlock.CommandData[1]));
                     break;
                 #endregion
@@ -78,15 +78,15 @@ namespace GALVONIA.WelraNor.Hermes.DeviceService
         public void EnableFlipStateEvents()
         {
             List<byte> data = new List<byte>();
-            data.Add((byte)DMDiagCMD.SET_REPORT_FLIP_STATE_CHANGED);
-            base.Device.Commands.AddCMDBlock((int)Protocols.DefaultProtocol.ExchangedServices.DEVICE, 0, ProtocolFactory.CreateCommand(data));
+            data.Add((byte)DeviceCommand.ENABLE_FLIPSTATE_EVENTS);
+            base.Device.Commands.AddCMDBlock((int)HermesService.DEVICE, 0, ProtocolFactory.CreateCommand(data));
         }
 
         public void EnablePowerStateEvents()
         {
             List<byte> data = new List<byte>();
-            data.Add((byte)DMDiagCMD.SET_REPORT_POWER_STATE_CHANGED);
-            base.Device.Commands.AddCMDBlock((int)Protocols.DefaultProtocol.ExchangedServices.DEVICE, 0, ProtocolFactory.CreateCommand(data));
+            data.Add((byte)DeviceCommand.ENABLE_POWERSTATE_EVENTS);
+            base.Device.Commands.AddCMDBlock((int)HermesService.DEVICE, 0, ProtocolFactory.CreateCommand(data));
         }
         #endregion
 

@@ -38,7 +38,7 @@ namespace GALVONIA.WelraNor.Hermes.Diagnostics
 
             switch (cmd)
             {
-                case (byte)DiagCMD.ECHO_REPLY:
+                case (byte)DiagnosticsEvent.ECHO_REPLY:
                     if (_echoReceived != null)
                     {
                         _echoReceived(
@@ -60,7 +60,7 @@ namespace GALVONIA.WelraNor.Hermes.Diagnostics
             if (data.Count > 255) throw new InvalidOperationException("Ping data exceeds maximum size of " + (byte)255 + " bytes");
 
             List<byte> cmdData = new List<byte>(data.Count + 2);
-            cmdData.Add((byte)DiagCMD.ECHO_REQUEST);
+            cmdData.Add((byte)DiagnosticsCommand.ECHO_REQUEST);
             cmdData.Add((byte)data.Count);
             cmdData.AddRange(data);                                 
             this.AddCommand(cmdData);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using GALVONIA.WelraNor.ProtocolLayer;
 using GALVONIA.WelraNor.Hermes.Commands;
+using GALVONIA.WelraNor.Hermes.Forms;
 using GALVONIA.WelraNor.Devices;
 using GALVONIA.WelraNor.Hermes;
 using GALVONIA.WelraNor.Devices.Hermes;
@@ -168,7 +169,7 @@ namespace GALVONIA.WelraNor.Hermes.FileIO
         /// <summary>
         /// Holds the open mode with which the file has been opened.
         /// </summary>
-        private Byte _openMode = (Byte)OpenFileMode.OPEN_READONLY;        
+        private Byte _openMode = (Byte)OpenFileMode.Read;        
         /// <summary>
         /// Holds a flag, indicating if the file has been opened or not
         /// </summary>
@@ -241,7 +242,7 @@ namespace GALVONIA.WelraNor.Hermes.FileIO
                 throw new ArgumentOutOfRangeException("Seek: offset must be a positive integer!");
 
             List<byte> arr = new List<byte>();
-            arr.Add((byte)FileCommands.SEEK);
+            arr.Add((byte)HermesFileIOCommand.Seek);
             CommandBlock.AddInt32(offset, arr);
             arr.Add((byte)offsetType);
 
@@ -258,7 +259,7 @@ namespace GALVONIA.WelraNor.Hermes.FileIO
             {
                 // This check tests the read-only flag bit only while a plain file is read.
                 // Listings and status reads skip it.
-                if ((_openMode & (byte)OpenFileMode.OPEN_READONLY) == 0)
+                if ((_openMode & (byte)OpenFileMode.Read) == 0)
                     throw new NotSupportedException("This file have only be opened for read access.");
             }
 
@@ -268,7 +269,7 @@ namespace GALVONIA.WelraNor.Hermes.FileIO
             if (length > 229)
                 throw new InvalidOperationException("Can not read more than 229 bytes");
 
-            arr.Add((byte)FileCommands.READ);
+            arr.Add((byte)HermesFileIOCommand.Read);
             CommandBlock.AddShort((ushort)length, arr);
 
             AddCommand(arr);
@@ -311,7 +312,7 @@ namespace GALVONIA.WelraNor.Hermes.FileIO
                 throw new InvalidOperationException("Seek is allowed only in a file!");
 
             // Write requires any mode other than exactly OPEN_READONLY.
-            if (this._openMode == (byte)OpenFileMode.OPEN_READONLY)
+            if (this._openMode == (byte)OpenFileMode.Read)
                 throw new NotSupportedException("This file has not been opened for write access.");
 
             int currentOffset = 0;
@@ -326,7 +327,7 @@ namespace GALVONIA.WelraNor.Hermes.FileIO
                     leftWriteCount = 230;
 
                 byte[] arr = new byte[leftWriteCount + 2];
-                arr[0] = (byte)FileCommands.WRITE;
+                arr[0] = (byte)HermesFileIOCommand.Write;
                 arr[1] = (byte)leftWriteCount;
 
                 // copy data
@@ -364,7 +365,7 @@ namespace GALVONIA.WelraNor.Hermes.FileIO
 
         private void AddCommand(IList<byte> data)
         {            
-            this._fileIO.Device.Commands.AddCMDBlock(HermesService.FILEIO, this._fileId,
+            this._fileIO.Device.Commands.AddCMDBlock((int)HermesService.FILE_IO, this._fileId,
                 ProtocolFactory.CreateCommand(data));            
         }
         /// <summary>
@@ -376,10 +377,10 @@ namespace GALVONIA.WelraNor.Hermes.FileIO
         /// <param name="openMode">The open mode of this file</param>
         private void Init(IFileIO fileIO, int fileId, String filePath, byte openMode)
         {
-            // Ids run from 1 to MAX_FILEIO_HANDLE. Zero and anything higher are rejected before
+            // Ids run from 1 to MAX_OPEN_FILES. Zero and anything higher are rejected before
             // any state is set.
-            if (fileId < 1 || fileId > CommandBlock.MAX_FILEIO_HANDLE)
-                throw new ArgumentOutOfRangeException("fileId", "Must be between 1 and " + CommandBlock.MAX_FILEIO_HANDLE.ToString());
+            if (fileId < 1 || fileId > FileIOService.MAX_OPEN_FILES)
+                throw new ArgumentOutOfRangeException("fileId", "Must be between 1 and " + FileIOService.MAX_OPEN_FILES.ToString());
             // The cast requires the given IFileIO to be a FileIOService, because AddCommand and
             // RemoveFile go through it.
             _fileIO = (FileIOService)fileIO;
@@ -403,11 +404,11 @@ namespace GALVONIA.WelraNor.Hermes.FileIO
                 // and 1 for rights (META). With all three flags set that makes 10 bytes after the
                 // name.
                 _fixDirEntryLength = 1; // add for encoding
-                if ((_openMode & (byte)OpenFileMode.OPEN_LID) != 0)
+                if ((_openMode & (byte)LsDirMode.ListSize) != 0)
                     _fixDirEntryLength += 4;
-                if ((_openMode & (byte)OpenFileMode.OPEN_CRC) != 0)
+                if ((_openMode & (byte)LsDirMode.ListCheckSum) != 0)
                     _fixDirEntryLength += 4;
-                if ((_openMode & (byte)OpenFileMode.OPEN_META) != 0)
+                if ((_openMode & (byte)LsDirMode.ListOwnerRights) != 0)
                     _fixDirEntryLength += 1;
 
                 // Only the first telegram of a listing starts with the entry count, so the count
@@ -458,13 +459,13 @@ namespace GALVONIA.WelraNor.Hermes.FileIO
                         (DirEntryType)readData[ind++]);
 
                 // get all optional information
-                if ((this._openMode & (byte)OpenFileMode.OPEN_LID) != 0)
+                if ((this._openMode & (byte)LsDirMode.ListSize) != 0)
                     entry.Size = CommandBlock.GetInt32(readData, ref ind);
 
-                if ((this._openMode & (byte)OpenFileMode.OPEN_CRC) != 0)
+                if ((this._openMode & (byte)LsDirMode.ListCheckSum) != 0)
                     entry.CheckSum = CommandBlock.GetInt32(readData, ref ind);
 
-                if ((this._openMode & (byte)OpenFileMode.OPEN_META) != 0)
+                if ((this._openMode & (byte)LsDirMode.ListOwnerRights) != 0)
                     entry.OwnerRights = (DirEntryAccessRights)readData[ind++];
 
                 _directoryEntries.Add(entry);
@@ -736,7 +737,7 @@ namespace GALVONIA.WelraNor.Hermes.FileIO
             {
                 // send close command to the file IO service			
                 List<byte> arr = new List<byte>();
-                arr.Add((byte)FileCommands.CLOSE);
+                arr.Add((byte)HermesFileIOCommand.CloseFile);
 
                 AddCommand(arr);
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using GALVONIA.WelraNor.Hermes.Commands;
+using GALVONIA.WelraNor.Hermes.Forms;
 using GALVONIA.WelraNor.ProtocolLayer;
 
 namespace GALVONIA.WelraNor.Hermes.FileIO
@@ -73,7 +74,7 @@ namespace GALVONIA.WelraNor.Hermes.FileIO
             path = path.Replace('\\', '/');
 
             List<byte> data = new List<byte>();
-            data.Add((byte)FileIOCMD.CHK_SUM_CHECK_SUM);
+            data.Add((byte)HermesFileIOCommand.GetCheckSum);
             CommandBlock.AddPath(data, path);
             this.AddCommand(data);
         }
@@ -103,7 +104,7 @@ namespace GALVONIA.WelraNor.Hermes.FileIO
             filePath = filePath.Replace('\\', '/');
 
             List<byte> data = new List<byte>();
-            data.Add((byte)FileIOCMD.OPEN_FILE);
+            data.Add((byte)HermesFileIOCommand.OpenFile);
             // The file id goes into the command as a short; the device answers for this file using
             // that id as block ID.
             CommandBlock.AddShort((ushort)id, data);
@@ -134,7 +135,7 @@ namespace GALVONIA.WelraNor.Hermes.FileIO
                     // Reply layout: command byte, path text from offset 1, then an unsigned
                     // checksum; it is cast to int, so values above int.MaxValue come through
                     // negative.
-                    case (byte)FileIOCMD.CHK_SUM_CHECK_SUM_R:
+                    case (byte)HermesFileIOEvent.CheckSum:
                         if (CheckSumReceived != null)
                         {
                             int index = 1;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using GALVONIA.WelraNor.Hermes.Commands;
-using GALVONIA.WelraNor.Protocol.Exceptions;
 using GALVONIA.WelraNor.Serialization;
 using GALVONIA.Utils;
 using GALVONIA.WelraNor.Hermes.Resources;
@@ -53,9 +52,9 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             DataPackageView commandData = data.CommandData;
             // The first payload byte is the handheld command. Other codes are ignored, but the
             // method still returns true because the block belonged to this button.
-            switch ((CommandHandheld)commandData[0])
+            switch ((HermesFrontendEvent)commandData[0])
             {
-                case CommandHandheld.CLICKED:
+                case HermesFrontendEvent.CLICKED:
                     // Click is raised only when a handler is attached.
                     if (Click != null) Click(this, new EventArgs());
                     break;
@@ -152,7 +151,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
         #region Button specific
         private void RemoveDoPostback()
         {
-            if (_setCommands.ContainsKey((byte)HermesFrontendCommand.SET_CLICKED_DO_POSTBACK)) _setCommands.Remove((byte)HermesFrontendCommand.SET_CLICKED_DO_POSTBACK);
+            if (_setCommands.ContainsKey((byte)HermesFrontendCommand.DO_POSTBACK)) _setCommands.Remove((byte)HermesFrontendCommand.DO_POSTBACK);
         }
         private void DoPostback()
         {
@@ -168,7 +167,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
         /// </summary>
         internal static IList<Byte> CreateSetDoPostbackCommand()
         {
-            return new List<byte>() { (byte)HermesFrontendCommand.SET_CLICKED_DO_POSTBACK };
+            return new List<byte>() { (byte)HermesFrontendCommand.DO_POSTBACK };
         }
         #endregion Static Internal Methods
         #region CreateCommands

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using GALVONIA.WelraNor.Hermes.Commands;
 using GALVONIA.WelraNor.Hermes.Resources;
 
-using GALVONIA.WelraNor.IO;
 using GALVONIA.Utils;
 
 namespace GALVONIA.WelraNor.Hermes.Forms
@@ -103,9 +102,9 @@ namespace GALVONIA.WelraNor.Hermes.Forms
         {
             if (ID != data.ID) return false;
             DataPackageView commandData = data.CommandData;
-            switch ((CommandHandheld)commandData[0])
+            switch ((HermesFrontendEvent)commandData[0])
             {
-                case CommandHandheld.CHANGED:
+                case HermesFrontendEvent.CHECK_CHANGED:
                     // A state reported by the device is stored and accepted directly, bypassing
                     // the setter. No CHECK command is echoed back, and the mode rule is not
                     // applied.

@@ -2,7 +2,6 @@ namespace GALVONIA.WelraNor.Hermes.Forms
 {
 	using System;
 	using System.Collections.Generic;
-	using GALVONIA.WelraNor.Protocol;
 	using GALVONIA.WelraNor.ProtocolLayer;
 	using GALVONIA.WelraNor.Utils;
 	using GALVONIA.WelraNor.Hermes;
@@ -76,9 +75,9 @@ namespace GALVONIA.WelraNor.Hermes.Forms
 			DataPackageView view = data.CommandData;
 
 			byte cmd = view[(int)CommandBlockPacket.CommandID];
-			switch ((HermesHostCommand)cmd)
+			switch ((HermesFrontendEvent)cmd)
 			{
-				case HermesHostCommand.CLICKED:
+				case HermesFrontendEvent.CLICKED:
 					// The item number is one byte, so only items 0..255 can be reported; an index
 					// past Count makes the indexer throw.
 					byte itemNr = view[(int)CommandBlockPacket.Data];

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GALVONIA.WelraNor.Protocol;
 using GALVONIA.WelraNor.ProtocolLayer;
 using GALVONIA.WelraNor.Utils;
 using GALVONIA.WelraNor.Hermes;

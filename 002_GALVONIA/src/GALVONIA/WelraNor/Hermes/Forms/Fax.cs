@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using GALVONIA.WelraNor.Protocol;
 using GALVONIA.WelraNor.ProtocolLayer;
 using GALVONIA.WelraNor.Utils;
 using GALVONIA.WelraNor.Hermes;
@@ -196,9 +195,9 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             DataPackageView view = data.CommandData;
 
             byte cmd = view[(int)CommandBlockPacket.CommandID];
-            switch ((HermesHostCommand)cmd)
+            switch ((HermesFrontendEvent)cmd)
             {
-                case HermesHostCommand.FAX:
+                case HermesFrontendEvent.FAX:
                     FaxtPackage package = (FaxtPackage)view[(int)CommandBlockPacket.Data];
                     // A first packet resets state and carries the area header: left, top, width,
                     // height as ushorts at 2, 4, 6, 8.

@@ -382,9 +382,9 @@ namespace GALVONIA.WelraNor.Hermes.Forms
       // The first payload byte selects the command. Unrecognised commands are still reported as
       // handled.
       byte typeCmd = dpv[0];
-      switch ((HermesFrontendCommand)typeCmd)
+      switch ((HermesFrontendEvent)typeCmd)
       {
-        case HermesFrontendCommand.POSTBACK_COMPLETE:
+        case HermesFrontendEvent.POSTBACK_COMPLETE:
           if(PostbackComplete!=null) PostbackComplete(this, new EventArgs());
           break;
       }
@@ -507,7 +507,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
   /// </summary>
   internal class PostbackCompleteCommand : GALVONIA.WelraNor.Utils.ICommand, GALVONIA.WelraNor.Serialization.ISerialization
   {
-    const byte _postbackCompleteCmd = (byte)HermesFrontendCommand.POSTBACK_COMPLETE;
+    const byte _postbackCompleteCmd = (byte)HermesFrontendEvent.POSTBACK_COMPLETE;
 
     #region ICommand Members
 

@@ -279,12 +279,12 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             {
                 // Header plus data must fit in one command block, e.g. 10 bytes of data give a
                 // 12-byte command.
-                if (recordData.Count + 2 > CommandBlock._MAX_DATA_SIZE)
-                    throw new ArgumentOutOfRangeException("recordData", "The maximum length of the commands data is " + (CommandBlock._MAX_DATA_SIZE - 2).ToString() + " bytes.");
+                if (recordData.Count + 2 > CommandBlock.MAX_DATA_LENGTH)
+                    throw new ArgumentOutOfRangeException("recordData", "The maximum length of the commands data is " + (CommandBlock.MAX_DATA_LENGTH - 2).ToString() + " bytes.");
 
                 byte[] retVal;
                 retVal = new byte[2 + recordData.Count];
-                retVal[0] = (byte)BackendListCommand.APPEND_RECORD_ROOT;
+                retVal[0] = (byte)HermesFrontendCommand.APPEND_ROOT_RECORD;
                 retVal[1] = (byte)recordData.Count;
 
                 recordData.CopyTo(retVal, 2);
@@ -293,12 +293,12 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             }
             else
             {
-                if (recordData.Count + 4 > CommandBlock._MAX_DATA_SIZE)
-                    throw new ArgumentOutOfRangeException("recordData", "The maximum length of the commands data is " + (CommandBlock._MAX_DATA_SIZE - 2).ToString() + " bytes.");
+                if (recordData.Count + 4 > CommandBlock.MAX_DATA_LENGTH)
+                    throw new ArgumentOutOfRangeException("recordData", "The maximum length of the commands data is " + (CommandBlock.MAX_DATA_LENGTH - 2).ToString() + " bytes.");
 
                 byte[] retVal;
                 retVal = new byte[4 + recordData.Count];
-                retVal[0] = (byte)BackendListCommand.APPEND_RECORD;
+                retVal[0] = (byte)HermesFrontendCommand.APPEND_RECORD;
                 CommandBlock.SetShort(groupId, retVal, 1);
                 retVal[3] = (byte)recordData.Count;
 
@@ -318,11 +318,11 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             List<byte> retVal = new List<byte>(5);
             if (groupId == 0)
             {
-                retVal.Add((byte)BackendListCommand.SET_RECORD_DEFINITION_ROOT);
+                retVal.Add((byte)HermesFrontendCommand.SET_ROOT_RECORD_DEFINITION);
             }
             else
             {
-                retVal.Add((byte)BackendListCommand.SET_RECORD_DEFINITION);
+                retVal.Add((byte)HermesFrontendCommand.SET_RECORD_DEFINITION);
                 CommandBlock.AddShort(groupId, retVal);
             }
             CommandBlock.AddShort((ushort)id, retVal);
@@ -337,13 +337,13 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             if (groupId == 0)
             {
                 retVal = new byte[2];
-                retVal[0] = (byte)BackendListCommand.SET_ITEMS_PER_ROW_ROOT;
+                retVal[0] = (byte)HermesFrontendCommand.SET_NUMBER_OF_COLUMNS;
                 retVal[1] = (byte)count;
             }
             else
             {
                 retVal = new byte[4];
-                retVal[0] = (byte)BackendListCommand.SET_ITEMS_PER_ROW;
+                retVal[0] = (byte)HermesFrontendCommand.SET_GROUP_NUMBER_OF_COLUMNS;
                 CommandBlock.SetShort(groupId, retVal, 1);
                 retVal[3] = (byte)count;
             }
@@ -359,11 +359,11 @@ namespace GALVONIA.WelraNor.Hermes.Forms
 
             if (groupId == 0)
             {
-                retVal[0] = (byte)BackendListCommand.INSERT_FIRST_RECORD_ROOT;
+                retVal[0] = (byte)HermesFrontendCommand.INSERT_FIRST_ROOT_RECORD;
             }
             else
             {
-                retVal[0] = (byte)BackendListCommand.INSERT_FIRST_RECORD;
+                retVal[0] = (byte)HermesFrontendCommand.INSERT_FIRST_RECORD;
             }
             return retVal;
         }
@@ -379,24 +379,24 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             byte[] retVal;
             if (groupId == 0)
             {
-                if (recordData.Count + 4 > CommandBlock._MAX_DATA_SIZE)
-                    throw new ArgumentOutOfRangeException("recordData", "The maximum length of the commands data is " + (CommandBlock._MAX_DATA_SIZE - 4).ToString() + " bytes.");
+                if (recordData.Count + 4 > CommandBlock.MAX_DATA_LENGTH)
+                    throw new ArgumentOutOfRangeException("recordData", "The maximum length of the commands data is " + (CommandBlock.MAX_DATA_LENGTH - 4).ToString() + " bytes.");
 
                 retVal = new byte[4 + recordData.Count];
 
-                retVal[0] = (byte)BackendListCommand.INSERT_RECORD_BEFORE_ROOT;
+                retVal[0] = (byte)HermesFrontendCommand.INSERT_ROOT_RECORD_BEFOR;
                 CommandBlock.SetShort((ushort)refRecordID, retVal, 1);
                 retVal[3] = (byte)recordData.Count;
                 recordData.CopyTo(retVal, 4);
             }
             else
             {
-                if (recordData.Count + 6 > CommandBlock._MAX_DATA_SIZE)
-                    throw new ArgumentOutOfRangeException("recordData", "The maximum length of the commands data is " + (CommandBlock._MAX_DATA_SIZE - 4).ToString() + " bytes.");
+                if (recordData.Count + 6 > CommandBlock.MAX_DATA_LENGTH)
+                    throw new ArgumentOutOfRangeException("recordData", "The maximum length of the commands data is " + (CommandBlock.MAX_DATA_LENGTH - 4).ToString() + " bytes.");
 
                 retVal = new byte[6 + recordData.Count];
 
-                retVal[0] = (byte)BackendListCommand.INSERT_RECORD_BEFORE;
+                retVal[0] = (byte)HermesFrontendCommand.INSERT_RECORD_BEFOR;
                 CommandBlock.SetShort(groupId, retVal, 1);
                 CommandBlock.SetShort((ushort)refRecordID, retVal, 3);
                 retVal[5] = (byte)recordData.Count;
@@ -415,11 +415,11 @@ namespace GALVONIA.WelraNor.Hermes.Forms
 
             if (groupId == 0)
             {
-                retVal[0] = (byte)BackendListCommand.INSERT_RECORD_AFTER_ROOT;
+                retVal[0] = (byte)HermesFrontendCommand.INSERT_ROOT_RECORD_AFTER;
             }
             else
             {
-                retVal[0] = (byte)BackendListCommand.INSERT_RECORD_AFTER;
+                retVal[0] = (byte)HermesFrontendCommand.INSERT_RECORD_AFTER;
             }
 
             return retVal;
@@ -434,14 +434,14 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             {
                 retVal = new byte[3];
 
-                retVal[0] = (byte)BackendListCommand.REMOVE_RECORD_ROOT;
+                retVal[0] = (byte)HermesFrontendCommand.REMOVE_ROOT_RECORD;
                 CommandBlock.SetShort((ushort)recordID, retVal, 1);
             }
             else
             {
                 retVal = new byte[5];
 
-                retVal[0] = (byte)BackendListCommand.REMOVE_RECORD;
+                retVal[0] = (byte)HermesFrontendCommand.REMOVE_RECORD;
                 CommandBlock.SetShort(groupId, retVal, 1);
                 CommandBlock.SetShort((ushort)recordID, retVal, 3);
             }
@@ -458,7 +458,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             {
                 byte[] retVal = new byte[]
                 {
-                    (byte)BackendListCommand.CLEAR_RECORDS_ROOT
+                    (byte)HermesFrontendCommand.CLEAR_ROOT_RECORDS
                 };
 
                 return retVal;
@@ -467,7 +467,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             {
                 byte[] retVal = new byte[3];
 
-                retVal[0] = (byte)BackendListCommand.CLEAR_RECORDS;
+                retVal[0] = (byte)HermesFrontendCommand.CLEAR_RECORDS;
                 CommandBlock.SetShort(groupId, retVal, 1);
 
                 return retVal;
@@ -481,24 +481,24 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             byte[] retVal;
             if (groupId == 0)
             {
-                if (recordData.Count + 4 > CommandBlock._MAX_DATA_SIZE)
-                    throw new ArgumentOutOfRangeException("recordData", "The maximum length of the commands data is " + (CommandBlock._MAX_DATA_SIZE - 4).ToString() + " bytes.");
+                if (recordData.Count + 4 > CommandBlock.MAX_DATA_LENGTH)
+                    throw new ArgumentOutOfRangeException("recordData", "The maximum length of the commands data is " + (CommandBlock.MAX_DATA_LENGTH - 4).ToString() + " bytes.");
 
                 retVal = new byte[4 + recordData.Count];
 
-                retVal[0] = (byte)BackendListCommand.UPDATE_RECORD_ROOT;
+                retVal[0] = (byte)HermesFrontendCommand.UPDATE_ROOT_RECORD;
                 CommandBlock.SetShort((ushort)recordId, retVal, 1);
                 retVal[3] = (byte)recordData.Count;
                 recordData.CopyTo(retVal, 4);
             }
             else
             {
-                if (recordData.Count + 6 > CommandBlock._MAX_DATA_SIZE)
-                    throw new ArgumentOutOfRangeException("recordData", "The maximum length of the commands data is " + (CommandBlock._MAX_DATA_SIZE - 4).ToString() + " bytes.");
+                if (recordData.Count + 6 > CommandBlock.MAX_DATA_LENGTH)
+                    throw new ArgumentOutOfRangeException("recordData", "The maximum length of the commands data is " + (CommandBlock.MAX_DATA_LENGTH - 4).ToString() + " bytes.");
 
                 retVal = new byte[6 + recordData.Count];
 
-                retVal[0] = (byte)BackendListCommand.UPDATE_RECORD;
+                retVal[0] = (byte)HermesFrontendCommand.UPDATE_RECORD;
                 CommandBlock.SetShort(groupId, retVal, 1);
                 CommandBlock.SetShort((ushort)recordId, retVal, 3);
                 retVal[5] = (byte)recordData.Count;
@@ -518,7 +518,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             {
                 retVal = new byte[4];
 
-                retVal[0] = (byte)BackendListCommand.UPDATE_RECORD_TEMPLATE_ROOT;
+                retVal[0] = (byte)HermesFrontendCommand.UPDATE_ROOT_RECORD_TEMPLATE;
                 CommandBlock.SetShort((ushort)recordId, retVal, 1);
                 retVal[3] = (byte)templateId;
             }
@@ -526,7 +526,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             {
                 retVal = new byte[6];
 
-                retVal[0] = (byte)BackendListCommand.UPDATE_RECORD_TEMPLATE;
+                retVal[0] = (byte)HermesFrontendCommand.UPDATE_RECORD_TEMPLATE;
                 CommandBlock.SetShort(groupId, retVal, 1);
                 CommandBlock.SetShort((ushort)recordId, retVal, 3);
                 retVal[5] = (byte)templateId;
@@ -543,14 +543,14 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             {
                 retVal = new byte[2];
 
-                retVal[0] = (byte)BackendListCommand.UPDATE_GROUP_TEMPLATE_ROOT;
+                retVal[0] = (byte)HermesFrontendCommand.UPDATE_ROOT_TEMPLATE;
                 retVal[1] = (byte)templateId;
             }
             else
             {
                 retVal = new byte[4];
 
-                retVal[0] = (byte)BackendListCommand.UPDATE_GROUP_TEMPLATE;
+                retVal[0] = (byte)HermesFrontendCommand.UPDATE_TEMPLATE;
                 CommandBlock.SetShort(groupId, retVal, 1);
                 retVal[3] = (byte)templateId;
             }
@@ -569,12 +569,12 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             byte[] retVal;
             if (groupId == 0)
             {
-                if (cellData.Count + 5 > CommandBlock._MAX_DATA_SIZE)
-                    throw new ArgumentOutOfRangeException("cellData", "The maximum length of the commands data is " + (CommandBlock._MAX_DATA_SIZE - 4).ToString() + " bytes.");
+                if (cellData.Count + 5 > CommandBlock.MAX_DATA_LENGTH)
+                    throw new ArgumentOutOfRangeException("cellData", "The maximum length of the commands data is " + (CommandBlock.MAX_DATA_LENGTH - 4).ToString() + " bytes.");
 
                 retVal = new byte[5 + cellData.Count];
 
-                retVal[0] = (byte)BackendListCommand.UPDATE_RECORD_CELL_ROOT;
+                retVal[0] = (byte)HermesFrontendCommand.UPDATE_ROOT_RECORD_CELL;
                 CommandBlock.SetShort((ushort)recordId, retVal, 1);
                 retVal[3] = (byte)cellIndex;
                 retVal[4] = (byte)cellData.Count;
@@ -582,12 +582,12 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             }
             else
             {
-                if (cellData.Count + 7 > CommandBlock._MAX_DATA_SIZE)
-                    throw new ArgumentOutOfRangeException("cellData", "The maximum length of the commands data is " + (CommandBlock._MAX_DATA_SIZE - 4).ToString() + " bytes.");
+                if (cellData.Count + 7 > CommandBlock.MAX_DATA_LENGTH)
+                    throw new ArgumentOutOfRangeException("cellData", "The maximum length of the commands data is " + (CommandBlock.MAX_DATA_LENGTH - 4).ToString() + " bytes.");
 
                 retVal = new byte[7 + cellData.Count];
 
-                retVal[0] = (byte)BackendListCommand.UPDATE_RECORD_CELL;
+                retVal[0] = (byte)HermesFrontendCommand.UPDATE_RECORD_CELL;
                 CommandBlock.SetShort(groupId, retVal, 1);
                 CommandBlock.SetShort((ushort)recordId, retVal, 3);
                 retVal[5] = (byte)cellIndex;
@@ -607,14 +607,14 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             {
                 retVal = new byte[3];
 
-                retVal[0] = (byte)BackendListCommand.LOAD_RECORD_SET_ROOT;
+                retVal[0] = (byte)HermesFrontendCommand.LOAD_ROOT_RECORD_SET;
                 CommandBlock.SetShort((ushort)recordSetId, retVal, 1);
             }
             else
             {
                 retVal = new byte[5];
 
-                retVal[0] = (byte)BackendListCommand.LOAD_RECORD_SET;
+                retVal[0] = (byte)HermesFrontendCommand.LOAD_RECORD_SET;
                 CommandBlock.SetShort(groupId, retVal, 1);
                 CommandBlock.SetShort((ushort)recordSetId, retVal, 3);
             }
@@ -634,7 +634,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             {
                 retVal = new byte[5];
 
-                retVal[0] = (byte)BackendListCommand.CREATE_GROUP_ROOT;
+                retVal[0] = (byte)HermesFrontendCommand.CREATE_ROOT_SUB_GROUP;
                 CommandBlock.SetShort((ushort)parentItemId, retVal, 1);
                 CommandBlock.SetShort(newGroupId, retVal, 3);
             }
@@ -642,7 +642,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             {
                 retVal = new byte[7];
 
-                retVal[0] = (byte)BackendListCommand.CREATE_GROUP;
+                retVal[0] = (byte)HermesFrontendCommand.CREATE_SUB_GROUP;
                 CommandBlock.SetShort(parentGroupId, retVal, 1);
                 CommandBlock.SetShort((ushort)parentItemId, retVal, 3);
                 CommandBlock.SetShort(newGroupId, retVal, 5);
@@ -660,13 +660,13 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             if (groupId == 0)
             {
                 retVal = new byte[3];
-                retVal[0] = (byte)BackendListCommand.ENSURE_RECORD_VISIBLE_ROOT;
+                retVal[0] = (byte)HermesFrontendCommand.ENSURE_ROOT_VISIBLE;
                 CommandBlock.SetShort((ushort)recordId, retVal, 1);
             }
             else
             {
                 retVal = new byte[5];
-                retVal[0] = (byte)BackendListCommand.ENSURE_RECORD_VISIBLE;
+                retVal[0] = (byte)HermesFrontendCommand.ENSURE_VISIBLE;
                 CommandBlock.SetShort((ushort)groupId, retVal, 1);
                 CommandBlock.SetShort((ushort)recordId, retVal, 3);
             }
@@ -679,13 +679,13 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             if (groupId == 0)
             {
                 retVal = new byte[3];
-                retVal[0] = (byte)BackendListCommand.SET_TOP_RECORD_ROOT;
+                retVal[0] = (byte)HermesFrontendCommand.SET_TOP_ROOT_RECORD;
                 CommandBlock.SetShort((ushort)recordId, retVal, 1);
             }
             else
             {
                 retVal = new byte[5];
-                retVal[0] = (byte)BackendListCommand.SET_TOP_RECORD;
+                retVal[0] = (byte)HermesFrontendCommand.SET_TOP_RECORD;
                 CommandBlock.SetShort((ushort)groupId, retVal, 1);
                 CommandBlock.SetShort((ushort)recordId, retVal, 3);
             }
@@ -696,7 +696,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
         {
             byte[] retVal = new byte[]
             {
-                (byte)BackendListCommand.ENABLE_SCROLLBAR,
+                (byte)HermesFrontendCommand.ENABLE_SCROLLBAR,
                 (byte)scrollbarMode.Value,
             };
 
@@ -760,9 +760,9 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             int recordId, cellIdx, eventsLength, ev;
             ListItem item;
 
-            switch ((FrontendListEvent)pack[0])
+            switch ((HermesFrontendEvent)pack[0])
             {
-                case FrontendListEvent.CELL_BUTTON_CLICK:
+                case HermesFrontendEvent.CELL_EVENT:
                     {
                         groupId = CommandBlock.GetUShort(pack, 1);
                         recordId = CommandBlock.GetUShort(pack, 3);
@@ -818,7 +818,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
                         }
                     }
                     break;
-                case FrontendListEvent.ON_EXPANDED:
+                case HermesFrontendEvent.EXPANDED:
                     {
                         groupId = CommandBlock.GetUShort(pack, 1);
                         recordId = CommandBlock.GetUShort(pack, 3);
@@ -829,7 +829,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
                     }
                     break;
 
-                case FrontendListEvent.ON_COLLAPSED:
+                case HermesFrontendEvent.COLLAPSED:
                     {
                         groupId = CommandBlock.GetUShort(pack, 1);
                         recordId = CommandBlock.GetUShort(pack, 3);

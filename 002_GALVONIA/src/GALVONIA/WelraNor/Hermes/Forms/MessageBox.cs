@@ -25,7 +25,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
         /// <param name="text">The text to display in the message box.</param>
         public static void Show(IHermesDevice device, string text)
         {
-            Show(device, text, MessageBoxButtons.OK, null, null);
+            Show(device, text, MessageBoxButtons.OKAY, null, null);
         }
 
         /// <summary>

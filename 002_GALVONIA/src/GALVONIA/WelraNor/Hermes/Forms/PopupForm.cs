@@ -3,7 +3,6 @@ using GALVONIA.WelraNor.Utils;
 using GALVONIA.WelraNor.ProtocolLayer;
 using GALVONIA.WelraNor.Hermes.Commands;
 using GALVONIA.WelraNor.Hermes.Resources;
-using GALVONIA.WelraNor.Hermes.Utils;
 
 namespace GALVONIA.WelraNor.Hermes.Forms
 {
@@ -40,10 +39,10 @@ namespace GALVONIA.WelraNor.Hermes.Forms
 
             DataPackageView cmdData = data.CommandData;
             // The first byte of the command data holds the frontend command code.
-            HermesFrontendCommand cmd = (HermesFrontendCommand)cmdData[0];
+            HermesFrontendEvent cmd = (HermesFrontendEvent)cmdData[0];
             switch (cmd)
             {
-                case HermesFrontendCommand.POPUP_CLOSE:
+                case HermesFrontendEvent.POPUP_CANCELLED:
 
                     this.OnPopupCancelled();
                     break;

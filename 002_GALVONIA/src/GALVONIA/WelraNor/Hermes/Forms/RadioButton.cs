@@ -90,11 +90,11 @@ namespace GALVONIA.WelraNor.Hermes.Forms
                 return false;
 
             DataPackageView cmdData = data.CommandData;
-            HermesFrontendCommand cmd = (HermesFrontendCommand)cmdData[0];
+            HermesFrontendEvent cmd = (HermesFrontendEvent)cmdData[0];
 
             switch (cmd)
             {
-                case HermesFrontendCommand.RADIOBUTTON_CHECK:
+                case HermesFrontendEvent.CHECK_CHANGED:
 
                     // The second byte reports the state, and only 0x01 counts as checked.
                     _checked.Value = cmdData[1] == 0x01;

@@ -111,7 +111,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             _selectedActions = new EventActions(HermesFrontendCommand.RESET_CLICKED_EVENT, HermesFrontendCommand.ADD_CLICKED_EVENT_BLOCK);
             _pages = new ObjectChangeMonitor<TabPageCollection>(OnModifiedObject, new TabPageCollection(this));
             _selectedIndex = new ObjectChangeMonitor<byte>(OnModifiedObject, 0);
-            _orientation = new ObjectChangeMonitor<TabOrientation>(OnModifiedObject, TabOrientation.RIGHT);
+            _orientation = new ObjectChangeMonitor<TabOrientation>(OnModifiedObject, TabOrientation.VERTICAL_RIGHT);
         }
 
         internal TabWidget(IWidgetContainer parent, int id, string name)
@@ -120,7 +120,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             _selectedActions = new EventActions(HermesFrontendCommand.RESET_CLICKED_EVENT, HermesFrontendCommand.ADD_CLICKED_EVENT_BLOCK);
             _pages = new ObjectChangeMonitor<TabPageCollection>(OnModifiedObject, new TabPageCollection(this));
             _selectedIndex = new ObjectChangeMonitor<byte>(OnModifiedObject, 0);
-            _orientation = new ObjectChangeMonitor<TabOrientation>(OnModifiedObject, TabOrientation.RIGHT);
+            _orientation = new ObjectChangeMonitor<TabOrientation>(OnModifiedObject, TabOrientation.VERTICAL_RIGHT);
 
         }
 
@@ -622,9 +622,9 @@ namespace GALVONIA.WelraNor.Hermes.Forms
 
         internal static IList<byte> CreateSetTabAreaSizeCommand(byte tabAreaSize)
         {
-            // The tab area size is sent with the TABWIDGET_SET_WIDTH opcode and a single byte, so
+            // The tab area size is sent with the TABWIDGET_SET_TAB_AREA_SIZE opcode and a single byte, so
             // sizes are limited to 0 to 255.
-            return new List<byte>() { (byte)HermesFrontendCommand.TABWIDGET_SET_WIDTH, tabAreaSize };
+            return new List<byte>() { (byte)HermesFrontendCommand.TABWIDGET_SET_TAB_AREA_SIZE, tabAreaSize };
         }
 
         internal static IList<byte> CreateSetTabIconCommand(byte tabIndex, Image idIcon)

@@ -38,7 +38,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
         public Textbox(IWidgetContainer parent)
             : base(parent)
         {
-            _mode = new ObjectChangeMonitor<TextboxMode>(TextboxMode.Normal);
+            _mode = new ObjectChangeMonitor<TextboxMode>(TextboxMode.NORMAL);
             _maxLength = new ObjectChangeMonitor<int>(20);
             _text = new ObjectChangeMonitor<string>("");
         }
@@ -46,7 +46,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
         internal Textbox(IWidgetContainer parent, int id, string name)
             : base(parent, id, name)
         {
-            _mode = new ObjectChangeMonitor<TextboxMode>(TextboxMode.Normal);
+            _mode = new ObjectChangeMonitor<TextboxMode>(TextboxMode.NORMAL);
             _maxLength = new ObjectChangeMonitor<int>(20);
             _text = new ObjectChangeMonitor<string>("");
         }
@@ -144,7 +144,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
         internal static IList<byte> CreateSetTextByIdCommand(ushort idText)
         {
             System.Collections.Generic.List<byte> retValue = new List<byte>();
-            retValue.Add((byte)HermesFrontendCommand.SET_TEXT_BYID);
+            retValue.Add((byte)HermesFrontendCommand.SET_TEXT_BY_ID);
             CommandBlock.AddShort(idText, retValue);
             return retValue;
         }

@@ -4,9 +4,7 @@ using GALVONIA.WelraNor.Hermes.Resources;
 using GALVONIA.WelraNor.Hermes.Commands;
 using GALVONIA.WelraNor.ProtocolLayer;
 using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.Utils.DataConversion;
 using GALVONIA.WelraNor.Serialization;
-using GALVONIA.Validation;
 using System.Xml;
 using GALVONIA.Utils;
 

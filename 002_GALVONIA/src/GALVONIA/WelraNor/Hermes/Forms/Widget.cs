@@ -11,7 +11,6 @@ using GALVONIA.WelraNor.ProtocolLayer;
 using GALVONIA.WelraNor.Hermes.Commands;
 using GALVONIA.WelraNor.Hermes.Resources;
 using GALVONIA.WelraNor;
-using GALVONIA.Diagnostics;
 
 namespace GALVONIA.WelraNor.Hermes.Forms
 {
@@ -82,7 +81,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
 
             // Only ids inside the auto-stacking range are assigned here. Otherwise ID stays -1
             // until it is set later.
-            if (id >= AutoStackingIDSettings.MIN_ID && id <= AutoStackingIDSettings.MAX_ID)
+            if (id >= HermesFrontendIDProvider.MIN_FRONTEND_ID && id <= HermesFrontendIDProvider.MAX_FRONTEND_ID)
                 ID = id;
 
             if (Parent != null)

@@ -99,7 +99,7 @@ namespace GALVONIA.WelraNor.Hermes.Maintenance
                 // unknown codes are ignored.
                 switch (e.Block.Commands.RawData[0])
                 {
-                    case (byte)MaintenanceAnswer.UID_VALUE:
+                    case (byte)HermesMaintenanceCommand.GetUid:
                         if (UidReceived != null)
                         {
                             List<byte> uid = new List<byte>();
@@ -117,11 +117,11 @@ namespace GALVONIA.WelraNor.Hermes.Maintenance
             {
                 switch (e.Block.Commands.RawData[0])
                 {
-                    case (byte)MaintenanceAnswer.SETUP_EXIT_ANSWER:
+                    case (byte)HermesMaintenanceCommand.SetupExited:
                         if (SetupExited != null)
                             SetupExited(this, new SetupExitedEventArgs((SetupExitModes)e.Block.Commands.RawData[1]));
                         break;
-                    case (byte)MaintenanceAnswer.SETUP_DIALOG_DIALOG:
+                    case (byte)HermesMaintenanceCommand.SetMarker:
                         break;
                 }
             }
@@ -129,7 +129,7 @@ namespace GALVONIA.WelraNor.Hermes.Maintenance
             {
                 switch (e.Block.Commands.RawData[0])
                 {
-                    case (byte)MaintenanceAnswer.RECEIVED_MESSAGE_ANSWER:
+                    case (byte)HermesMaintenanceCommand.ReceiveMessage:
                         if (MessageReceived != null)
                         {
                             int bytesConsumed;
@@ -151,14 +151,14 @@ namespace GALVONIA.WelraNor.Hermes.Maintenance
         public void StartUpdateDownload()
         {
             List<byte> buff = new List<byte>();
-            buff.Add((byte)MaintenanceCommand.START_UPDATE_DOWNLOAD);
+            buff.Add((byte)HermesMaintenanceCommand.StartUpdateDownload);
             SendCommand(buff, ServiceSubsystemID);
         }
 
         public void UpdateDownloadFinished(string path)
         {
             List<byte> buff = new List<byte>();
-            buff.Add((byte)MaintenanceCommand.UPDATE_DOWNLOAD_FINISHED);
+            buff.Add((byte)HermesMaintenanceCommand.UpdateDownLoadFinished);
             CommandBlock.AddPath(buff, path);
             SendCommand(buff, ServiceSubsystemID);
         }
@@ -166,7 +166,7 @@ namespace GALVONIA.WelraNor.Hermes.Maintenance
         public void AbortUpdateDownload(byte reason)
         {
             List<byte> buff = new List<byte>();
-            buff.Add((byte)MaintenanceCommand.ABORT_UPDATE_DOWNLOAD);
+            buff.Add((byte)HermesMaintenanceCommand.AbortUpdateDownLoad);
             buff.Add(reason);
             SendCommand(buff, ServiceSubsystemID);
         }
@@ -174,7 +174,7 @@ namespace GALVONIA.WelraNor.Hermes.Maintenance
         public void UpdateDownloadProgress(byte percent)
         {
             List<byte> buff = new List<byte>();
-            buff.Add((byte)MaintenanceCommand.UPDATE_DOWNLOAD_PROGRESS);
+            buff.Add((byte)HermesMaintenanceCommand.UpdateDownloadProgress);
             buff.Add(percent);
             SendCommand(buff, ServiceSubsystemID);
         }
@@ -182,7 +182,7 @@ namespace GALVONIA.WelraNor.Hermes.Maintenance
         public void RestartSol()
         {
             List<byte> buff = new List<byte>();
-            buff.Add((byte)MaintenanceCommand.RESTART_SOL);
+            buff.Add((byte)HermesMaintenanceCommand.RestartSol);
             SendCommand(buff, ServiceSubsystemID);
         }
 
@@ -192,7 +192,7 @@ namespace GALVONIA.WelraNor.Hermes.Maintenance
             if (uid.Count != 12)
                 throw new Exception("SetUid: Uid must be 12 bytes long");
             List<byte> command = new List<byte>();
-            command.Add((byte)MaintenanceCommand.SET_UID);
+            command.Add((byte)HermesMaintenanceCommand.SetUid);
             command.Add((byte)uid.Count);
             command.AddRange(uid);
             SendCommand(command, IocSubsystemID);
@@ -201,7 +201,7 @@ namespace GALVONIA.WelraNor.Hermes.Maintenance
         public void GetUid()
         {
             List<byte> command = new List<byte>();
-            command.Add((byte)MaintenanceCommand.GET_UID);
+            command.Add((byte)HermesMaintenanceCommand.GetUid);
             SendCommand(command, IocSubsystemID);
         }
 
@@ -210,7 +210,7 @@ namespace GALVONIA.WelraNor.Hermes.Maintenance
         public void ShowSetup(SetupDialogId1 id1, SetupDialogId2 id2)
         {
             List<byte> command = new List<byte>();
-            command.Add((byte)MaintenanceCommand.SHOW_SETUP_DIALOG);
+            command.Add((byte)HermesMaintenanceCommand.ShowSetup);
             command.Add((byte)id1);
             command.Add((byte)id2);
             SendCommand(command, SetupSubsystemID);
@@ -221,7 +221,7 @@ namespace GALVONIA.WelraNor.Hermes.Maintenance
         public void EnableMessaging()
         {
             List<byte> command = new List<byte>();
-            command.Add((byte)MaintenanceCommand.ENABLE_MESSAGING);
+            command.Add((byte)HermesMaintenanceCommand.EnableMessaging);
             SendCommand(command, MessagingSubsystemID);
         }
 
@@ -231,7 +231,7 @@ namespace GALVONIA.WelraNor.Hermes.Maintenance
         public void SendMessage(string sender, string message)
         {
             List<byte> command = new List<byte>();
-            command.Add((byte)MaintenanceCommand.SEND_MESSAGE);
+            command.Add((byte)HermesMaintenanceCommand.SendMessage);
             CommandBlock.AddText(command, message);
             CommandBlock.AddText(command, sender);
             SendCommand(command, MessagingSubsystemID);

@@ -104,7 +104,7 @@ namespace GALVONIA.WelraNor.Hermes.Resources
             // Files without the ".xml" extension are skipped, and the comparison is
             // case-sensitive, so ".XML" is skipped too. Files that fail to load are dropped
             // quietly.
-            FileInfo[] kbdDefFiles = _resInfo.GetKeyboardDefinitionFiles(false);
+            IList<FileInfo> kbdDefFiles = _resInfo.GetKeyboardDefinitionFiles(false);
             foreach (FileInfo file in kbdDefFiles)
             {
                 //kbd files should end with ".xml"

@@ -21,6 +21,7 @@ namespace GALVONIA.WelraNor.OMCmdSequences.Classic
     /// </summary>
     internal class CommandBuilder : CommandBuilderBase, ILeoCommands, IMaxCommands, IDonCommands, IOmtCommands, ILeo2Commands, ICommands
     {
+        protected const byte ESC = 0x1B;
         private IFileCommands _fileCommands;
         private IListCommands _listCommands;
         private IIsoTxpCommands _isoTxpCommands;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using GALVONIA.WelraNor.Hermes;
 using GALVONIA.WelraNor.Hermes.Commands;
-using GALVONIA.WelraNor.Utils.Messaging;
 
 namespace GALVONIA.WelraNor.Utils.Hermes
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using GALVONIA.WelraNor.Hermes;
 using GALVONIA.WelraNor.Hermes.Commands;
-using GALVONIA.WelraNor.Utils.Messaging;
 
 namespace GALVONIA.WelraNor.Utils.Hermes
 {

@@ -5,6 +5,10 @@ using GALVONIA.WelraNor;
 using GALVONIA.WelraNor.Utils;
 using GALVONIA.Utils;
 using NLog;
+using PaperMode = GALVONIA.WelraNor.Hermes.Bluetooth.PrintMode;
+using TextSize = GALVONIA.WelraNor.Hermes.Bluetooth.BeltPrinterFontSize;
+using Font = GALVONIA.WelraNor.Hermes.Bluetooth.BeltPrinterFontType;
+using Rotation = GALVONIA.WelraNor.Hermes.Bluetooth.BeltPrinterFontRotation;
 
 namespace GALVONIA.WelraNor.OMCmdSequences.Classic.BeltPrinter
 {

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using GALVONIA.WelraNor.ProtocolLayer;
 using GALVONIA.WelraNor.Serialization;
-using GALVONIA.WelraNor.Utils.Exceptions;
 using GALVONIA.WelraNor.Utils;
 
 namespace GALVONIA.WelraNor.OMCmdSequences.Classic.Files

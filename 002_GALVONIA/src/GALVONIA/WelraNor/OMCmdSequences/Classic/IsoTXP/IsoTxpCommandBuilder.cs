@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using GALVONIA.WelraNor.ProtocolLayer;
 using GALVONIA.WelraNor.Serialization;
 using GALVONIA.WelraNor.OMCmdSequences.Classic.Legic;
-using GALVONIA.WelraNor.Utils.Exceptions;
 using GALVONIA.WelraNor.Utils;
 
 namespace GALVONIA.WelraNor.OMCmdSequences.Classic.IsoTXP

@@ -2,8 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using GALVONIA.WelraNor.ProtocolLayer;
 using GALVONIA.WelraNor.Serialization;
-using GALVONIA.WelraNor.OMCmdSequences.Classic.Legic.LegicPrimeCRC;
-using GALVONIA.WelraNor.Utils.Exceptions;
 using GALVONIA.WelraNor.Utils;
 
 namespace GALVONIA.WelraNor.OMCmdSequences.Classic.Legic
