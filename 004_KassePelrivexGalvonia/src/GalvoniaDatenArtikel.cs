@@ -3,7 +3,7 @@ namespace KassePelrivexGalvonia
    /// <summary>
    /// One product group entry for lists: short name, description and whether subgroups exist.
    /// </summary>
-   public class GalvoniaDatenArtikel
+   internal class GalvoniaDatenArtikel
    {
       #region private fields
       private string WGkurz;

@@ -11,7 +11,7 @@ namespace KassePelrivexGalvonia
     /// pipe-separated form as "pos|sign|qty|artnr|name|price|bondruck|...|tiart|qty2", where qty
     /// stays on the first bill and qty2 moves to the second.
     /// </summary>
-    public class GalvoniaTischSplittPosition
+    internal class GalvoniaTischSplittPosition
     {
         //interne trennung
         private string tipos;

@@ -7,7 +7,7 @@ namespace KassePelrivexGalvonia
     /// <summary>
     /// Table number prompt state; the entered number goes to the till as a fixed-width field.
     /// </summary>
-    public class clsDboxTinr : IGalvoniaState
+    internal class clsDboxTinr : IGalvoniaState
     {
         private GalvoniaDevice _OD;
 

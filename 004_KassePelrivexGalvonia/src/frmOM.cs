@@ -1,0 +1,262 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows.Forms;
+using AxEldaTor;
+
+namespace KassePelrivexGalvonia
+{
+    /// <summary>
+    /// Main form of the bridge: holds the terminal control axOman, one GalvoniaDevice per terminal
+    /// of the INI, hands the control's events and the tills' requests to the devices and shows
+    /// the log.
+    /// </summary>
+    internal class frmOM : Form
+    {
+        internal AxOman axOman;
+        private ListBox lstLog;
+        private Timer timerKasse;
+
+        /// <summary>Terminal serial -> device.</summary>
+        internal Dictionary<int, GalvoniaDevice> Devices = new Dictionary<int, GalvoniaDevice>();
+
+        public frmOM() : this(AppDomain.CurrentDomain.BaseDirectory + "Galvonia.ini")
+        {
+        }
+
+        public frmOM(string iniFile)
+        {
+            Text = "Kasse Galvonia";
+            Width = 640;
+            Height = 480;
+            axOman = new AxOman { Dock = DockStyle.Top, Height = 1 };
+            lstLog = new ListBox { Dock = DockStyle.Fill, HorizontalScrollbar = true };
+            Controls.Add(lstLog);
+            Controls.Add(axOman);
+
+            ReadSettings(iniFile);
+            clsVariablen.frmOM = this;
+            WriteLog.LogLine += ShowLog;
+            clsHelpFunc.SperreFile();
+
+            clsReadIni ini = new clsReadIni(iniFile);
+            foreach (int serial in ini.HashOMWS.Keys)
+            {
+                GalvoniaDevice OD = new GalvoniaDevice(serial, this);
+                OD.OMDaten = new GalvoniaDaten();
+                OD.OMDaten.ListBonierung = new List<GalvoniaBonierung>();
+                OD.OMDaten.UseOrdercardReader = clsVariablen.useOrdercardReader;
+                Devices[serial] = OD;
+                Directory.CreateDirectory(clsVariablen.GetPathOfWS(OD.WS));
+            }
+
+            axOman.PowerOnEvent += axOman_PowerOn;
+            axOman.PowerOffEvent += axOman_PowerOff;
+            axOman.KeyEvent += axOman_Key;
+            axOman.InputEvent += axOman_Input;
+            axOman.ListEvent += axOman_List;
+            axOman.MenuCardEvent += axOman_MenuCard;
+            axOman.CardEvent += axOman_Card;
+            axOman.InfoEvent += axOman_Info;
+
+            timerKasse = new Timer { Interval = 200 };
+            timerKasse.Tick += delegate { ReadKasseRequests(); };
+            timerKasse.Start();
+            WriteLog.WriteLogFile("Start: " + Devices.Count + " OM, INI " + iniFile);
+        }
+
+        /// <summary>Sets clsVariablen from the [Galvonia] and printer sections of the INI.</summary>
+        private static void ReadSettings(string iniFile)
+        {
+            clsReadIni ini = new clsReadIni(iniFile);
+            clsVariablen._GalvoniaIniFileName = iniFile;
+            clsVariablen.Path = FullPath(ini.GetValue("Galvonia", "Path", string.Empty));
+            clsVariablen.PathOM = FullPath(ini.GetValue("Galvonia", "PathOM", "OM"));
+            clsVariablen.DoNotCheckKasseStart = ini.GetBool("Galvonia", "DoNotCheckKasseStart");
+            clsVariablen.schweiz = ini.GetBool("Galvonia", "schweiz");
+            clsVariablen.ShowDboxRedispAlt = ini.GetBool("Galvonia", "ShowDboxRedispAlt");
+            clsVariablen.readLegicDataSegment = ini.GetBool("Galvonia", "readLegicDataSegment");
+            clsVariablen.oldVersion = ini.GetBool("Galvonia", "oldVersion");
+            clsVariablen.useOrdercardReader = ini.GetBool("Galvonia", "useOrdercardReader");
+            clsVariablen.hashPrinterSNR = ini.GetSection("PrinterSNR");
+            clsVariablen.hashPrinterHandles = new System.Collections.Hashtable();
+            foreach (System.Collections.DictionaryEntry e in ini.GetSection("PrinterHandles"))
+                clsVariablen.hashPrinterHandles[e.Key] = int.Parse((string)e.Value);
+            Directory.CreateDirectory(clsVariablen.PathOM);
+        }
+
+        /// <summary>An absolute path with backslashes, as clsVariablen cuts its paths at them.</summary>
+        private static string FullPath(string path)
+        {
+            if (path.Length == 0) path = Environment.CurrentDirectory;
+            return System.IO.Path.GetFullPath(path.Replace('\\', '/')).TrimEnd('/').Replace('/', '\\');
+        }
+
+        private void ShowLog(object sender, string line)
+        {
+            if (InvokeRequired) { BeginInvoke((MethodInvoker)delegate { ShowLog(sender, line); }); return; }
+            lstLog.Items.Add(line);
+            if (lstLog.Items.Count > 1000) lstLog.Items.RemoveAt(0);
+            lstLog.TopIndex = lstLog.Items.Count - 1;
+        }
+
+        /// <summary>Runs a call on a device; a state that does not handle it throws, which is logged.</summary>
+        private void Forward(GalvoniaDevice OD, Action<GalvoniaDevice> call, string name)
+        {
+            try
+            {
+                call(OD);
+            }
+            catch (Exception e)
+            {
+                if (e is System.Reflection.TargetInvocationException && e.InnerException != null) e = e.InnerException;
+                WriteLog.OnLogFileEvent(OD, new LogFileArgs(e, name, e.Message, "frmOM"));
+            }
+            // After a login the table entry follows (clsAnmeldung, clsAnmeldungChef).
+            if (clsVariablen.showTischplan)
+            {
+                clsVariablen.showTischplan = false;
+                OD.SetState(OD.GetTischplan);
+                Forward(OD, d => d.CreateMask(), "CreateMask");
+            }
+        }
+
+        private GalvoniaDevice Device(OmanEventArgs e)
+        {
+            GalvoniaDevice OD;
+            if (!Devices.TryGetValue(e.Serial, out OD))
+                WriteLog.WriteLogFile("OM " + e.Serial + " ist nicht in der INI");
+            return OD;
+        }
+
+        private void axOman_PowerOn(object sender, OmanEventArgs e)
+        {
+            GalvoniaDevice OD = Device(e);
+            if (OD == null) return;
+            OD.OMDaten.Daten = e.Macro ? "MACRO" : string.Empty;
+            OD.OMDaten.Daten2 = "START";
+            OD.OMDaten.Checksumme1 = e.Checksumme1;
+            OD.OMDaten.Checksumme2 = e.Checksumme2;
+            OD.OMDaten.Checksumme3 = e.Checksumme3;
+            OD.Status = GalvoniaDevice.GalvoniaStatus.Online;
+            OD.SetState(OD.GetPowerOnState);
+            Forward(OD, d => d.PowerOn(), "PowerOn");
+            OD.SetState(OD.GetAnmeldung);
+            Forward(OD, d => d.CreateMask(), "CreateMask");
+        }
+
+        private void axOman_PowerOff(object sender, OmanEventArgs e)
+        {
+            GalvoniaDevice OD = Device(e);
+            if (OD == null) return;
+            Forward(OD, d => d.PowerOff(), "PowerOff");
+            OD.Status = GalvoniaDevice.GalvoniaStatus.Offline;
+            OD.SetState(OD.GetPowerOffState);
+        }
+
+        private void axOman_Key(object sender, OmanEventArgs e)
+        {
+            GalvoniaDevice OD = Device(e);
+            if (OD == null) return;
+            OD.OMDaten.KeyCode = e.KeyCode;
+            OD.OMDaten.TouchTypes = e.TouchType;
+            Forward(OD, d => d.TouchButtonPressed(), "TouchButtonPressed");
+        }
+
+        private void axOman_Input(object sender, OmanEventArgs e)
+        {
+            GalvoniaDevice OD = Device(e);
+            if (OD == null) return;
+            OD.OMDaten.Daten = e.Text;
+            Forward(OD, d => d.NumpadClosed(), "NumpadClosed");
+        }
+
+        private void axOman_List(object sender, OmanEventArgs e)
+        {
+            GalvoniaDevice OD = Device(e);
+            if (OD == null) return;
+            OD.OMDaten.ListIndex = e.Index;
+            OD.OMDaten.Daten2 = e.ListName;
+            OD.OMDaten.KeyCode = e.KeyCode;
+            // The last product group's card, read back after article text and fax (clsBonierfenster).
+            if (OD.OMDaten.HashArtikel != null && OD.OMDaten.HashArtikel.Contains(e.ListName)) clsVariablen.OMLetzteKarte = e.ListName;
+            Forward(OD, d => d.HandleDaten(), "HandleDaten");
+        }
+
+        private void axOman_MenuCard(object sender, OmanEventArgs e)
+        {
+            GalvoniaDevice OD = Device(e);
+            if (OD == null) return;
+            OD.OMDaten.Daten = e.Text;
+            OD.OMDaten.Daten2 = e.Text2;
+            Forward(OD, d => d.HandleDaten(), "HandleDaten");
+        }
+
+        private void axOman_Card(object sender, OmanEventArgs e)
+        {
+            GalvoniaDevice OD = Device(e);
+            if (OD == null) return;
+            OD.OMDaten.Daten = e.Text;
+            OD.OMDaten.Daten2 = e.Text2;
+            OD.OMDaten.KeyCode = 1;
+            // The chip dialog and the bill take a card through TouchMenuCard, the others through HandleDaten.
+            if (OD.GetState() == OD.GetDboxReadChip || OD.GetState() == OD.GetRechnungsDruck)
+                Forward(OD, d => d.TouchMenuCard(), "TouchMenuCard");
+            else
+                Forward(OD, d => d.HandleDaten(), "HandleDaten");
+        }
+
+        private void axOman_Info(object sender, OmanEventArgs e)
+        {
+            clsHelpFunc.WriteChecksumtoFile(e.Checksumme1, e.Checksumme2, e.Checksumme3, e.Serial);
+        }
+
+        /// <summary>
+        /// Takes each till's next request (see GalvoniaFilePCOM): sets the state and the data it
+        /// names and calls the device method it names.
+        /// </summary>
+        internal void ReadKasseRequests()
+        {
+            foreach (GalvoniaDevice OD in Devices.Values)
+            {
+                if (OD.Status != GalvoniaDevice.GalvoniaStatus.Online || OD.GetState() == OD.GetPowerOffState) continue;
+                List<string> request;
+                try
+                {
+                    request = GalvoniaFilePCOM.ReadGalvoniaRequest(OD.WS);
+                }
+                catch (IOException)
+                {
+                    continue;
+                }
+                if (request == null || request.Count == 0) continue;
+                string[] f = (request[0] + "|||||").Split('|');
+                OD.OMDaten.OMList = request.GetRange(1, request.Count - 1);
+                if (f[1].Length > 0)
+                {
+                    System.Reflection.PropertyInfo state = typeof(GalvoniaDevice).GetProperty("Get" + f[1]);
+                    if (state != null) OD.SetState((IGalvoniaState)state.GetValue(OD, null));
+                }
+                OD.OMDaten.Daten = f[2];
+                OD.OMDaten.Daten2 = f[3];
+                OD.OMDaten.MSGBoxDaten = f[4];
+                int mode;
+                if (int.TryParse(f[5], out mode)) OD.OMDaten.MsgBoxMode = mode;
+                System.Reflection.MethodInfo method = typeof(GalvoniaDevice).GetMethod(f[0], Type.EmptyTypes);
+                if (method != null) Forward(OD, d => method.Invoke(d, null), f[0]);
+                GalvoniaFilePCOM.DeleteGalvoniaSaveFile(OD.WS);
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                timerKasse.Dispose();
+                WriteLog.LogLine -= ShowLog;
+                clsHelpFunc.CloseSperreFile();
+            }
+            base.Dispose(disposing);
+        }
+    }
+}
