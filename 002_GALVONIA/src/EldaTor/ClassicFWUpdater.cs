@@ -4,7 +4,7 @@ namespace EldaTor
     using System.Collections.Generic;
     using System.IO;
     using LANSAVAN.Customers.Galvonia.Helpers;
-    using EldaTor.LegacyFileFormats;
+    using global::EldaTor.LegacyFileFormats;
 
     internal class ClassicFWUpdater
     {

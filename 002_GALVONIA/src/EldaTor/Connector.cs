@@ -1,7 +1,6 @@
 using System;
 using GALVONIA.WelraNor.Utils;
 using GALVONIA.WelraNor.Devices;
-using GALVONIA.DataStructures;
 
 namespace EldaTor
 {

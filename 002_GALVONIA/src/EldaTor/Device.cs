@@ -8,12 +8,10 @@ using GALVONIA.WelraNor.Hermes;
 using GALVONIA.WelraNor.Hermes.DeviceService;
 using GALVONIA.WelraNor;
 using GALVONIA.WelraNor.Devices.Hermes;
-using GALVONIA.WelraNor.Specials;
 using GALVONIA.WelraNor.Hermes.Diagnostics;
 using GALVONIA.WelraNor.Utils;
 using GALVONIA.WelraNor.ProtocolLayer;
-using GALVONIA.WelraNor.HermesManager;
-using GALVONIA.WelraNor.Hermes.FirmwareUpgrade;
+using static GALVONIA.WelraNor.HermesManager;
 
 namespace EldaTor
 {
@@ -798,7 +796,7 @@ namespace EldaTor
                 if (Status == Device.Stati.normal)
                 {
                     List<byte> command = new List<byte>();
-                    command.Add((byte)Hermes.DebugCommands.SET_LOG_FILTER_COMMAND);
+                    command.Add((byte)DebugCommands.SET_LOG_FILTER_COMMAND);
                     command.Add(channel);
                     command.Add(minLogLevel);
 

@@ -1,5 +1,4 @@
 using System;
-using OmanDeviceCommonClassLibrary;
 using GALVONIA;
 using GALVONIA.WelraNor.Devices;
 using GALVONIA.WelraNor.Devices.Hermes;

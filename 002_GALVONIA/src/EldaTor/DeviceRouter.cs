@@ -3,7 +3,6 @@ using GALVONIA;
 using GALVONIA.WelraNor.Devices;
 using GALVONIA.WelraNor.Devices.Classic;
 using GALVONIA.WelraNor.Utils;
-using OmanDeviceCommonClassLibrary;
 
 
 namespace EldaTor

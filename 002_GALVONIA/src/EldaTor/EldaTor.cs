@@ -854,7 +854,7 @@ namespace EldaTor
                         }
 
                 filenameAndPath = System.IO.Path.Combine(System.IO.Path.Combine(_firmwarePath, "" + dev.Devicetype), filename);
-                if (!File.Exists(filenameAndPath))
+                if (!System.IO.File.Exists(filenameAndPath))
                 {
                     Console.WriteLine("could not open file: " + filenameAndPath);
                     continue;

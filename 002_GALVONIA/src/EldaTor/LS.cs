@@ -52,7 +52,7 @@ namespace EldaTor
             try
             {
                 Logger.log(Logger.Type.FileIO, "starting ls for directory:" + _arg);
-                fileDescriptor = GALVONIA.WelraNor.Hermes.FileIO.File.LsDir(_device.IDevice, "/" + _arg + "/", GALVONIA.WelraNor.Hermes.FileIO.LsDirMode.ListSize | GALVONIA.WelraNor.Hermes.FileIO.LsDirMode.ListCheckSum | GALVONIA.WelraNor.Hermes.FileIO.LsDirMode.ListOwnerRights); 
+                fileDescriptor = GALVONIA.WelraNor.Hermes.FileIO.File.LsDir((GALVONIA.WelraNor.Hermes.IHermesDevice)_device.IDevice, "/" + _arg + "/", GALVONIA.WelraNor.Hermes.FileIO.LsDirMode.ListSize | GALVONIA.WelraNor.Hermes.FileIO.LsDirMode.ListCheckSum | GALVONIA.WelraNor.Hermes.FileIO.LsDirMode.ListOwnerRights); 
                 fileDescriptor.ReadSucceeded += new EventHandler<GALVONIA.WelraNor.Hermes.FileIO.File.FileIOSucceededEventArgs>(this.fileDescriptor_ReadSucceeded);
                 fileDescriptor.Read(NUMBYTESREQUESTED);
          

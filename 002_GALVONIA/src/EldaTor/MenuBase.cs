@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using GALVONIA.WelraNor.OMCmdSequences;
-using GALVONIA.WelraNor.OMCmdParameters;
 
 namespace EldaTor
 {

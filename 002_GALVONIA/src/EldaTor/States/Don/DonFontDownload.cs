@@ -3,8 +3,6 @@ using GALVONIA.WelraNor.OMCmdSequences;
 using GALVONIA.WelraNor.OMCmdSequences.Classic;
 using GALVONIA.WelraNor.FunctionLayer.OMStateMachine;
 using GALVONIA.WelraNor.Utils;
-using GALVONIA.DataStructures;
-using GALVONIA.DataStructures.ReceiverData;
 
 namespace EldaTor.States.Don
 {
@@ -29,7 +27,7 @@ namespace EldaTor.States.Don
         {
             // The status is set before anything is sent and is reset to normal on both exits (end
             // of file and abort).
-            _eldaTorDevice.Status = Device.Stati.fonts_updating;
+            _eldaTorDevice.Status = global::EldaTor.Device.Stati.fonts_updating;
             menu();
             // The uploader must exist before sendChunk, which reads from it without a null check.
             openFontFile();
@@ -97,7 +95,7 @@ namespace EldaTor.States.Don
                 Device.Transmit();
             } else
             {
-                _eldaTorDevice.Status = Device.Stati.normal;
+                _eldaTorDevice.Status = global::EldaTor.Device.Stati.normal;
                 _eldaTorDevice.Progress = 0;
                 IOMState state = new DonHome(_eldaTorDevice);
                 state.Execute(this);
@@ -113,7 +111,7 @@ namespace EldaTor.States.Don
                 if (_abort)
                 {
                     _fup.abort();
-                    _eldaTorDevice.Status = Device.Stati.normal;
+                    _eldaTorDevice.Status = global::EldaTor.Device.Stati.normal;
                     _eldaTorDevice.Progress = 0;
                     IOMState state = new DonFileFonts(_eldaTorDevice);
                     state.Execute(this);

@@ -3,8 +3,6 @@ using GALVONIA.WelraNor.OMCmdSequences;
 using GALVONIA.WelraNor.OMCmdSequences.Classic;
 using GALVONIA.WelraNor.FunctionLayer.OMStateMachine;
 using GALVONIA.WelraNor.Utils;
-using GALVONIA.DataStructures;
-using GALVONIA.DataStructures.ReceiverData;
 
 namespace EldaTor.States.Don
 {

@@ -4,8 +4,6 @@ using GALVONIA.WelraNor.OMCmdSequences;
 using GALVONIA.WelraNor.OMCmdSequences.Classic;
 using GALVONIA.WelraNor.FunctionLayer.OMStateMachine;
 using GALVONIA.WelraNor.Utils;
-using GALVONIA.DataStructures;
-using GALVONIA.DataStructures.ReceiverData;
 
 namespace EldaTor.States.Don
 {
@@ -93,7 +91,7 @@ namespace EldaTor.States.Don
                 _eldaTorDevice.clearFirmwareVersion();
 
                 FirmwareVersion donOnline = new FirmwareVersion();
-                donOnline._deviceType = Device.DeviceType.DON;
+                donOnline._deviceType = global::EldaTor.Device.DeviceType.DON;
                 donOnline._firmwareVersionType = FirmwareVersion.firmwareVersionTypes.Online;
                 // Each version is taken from a byte pair passed in the order (8,7), (4,3) and
                 // (6,5); the font pair is passed in the order (9,10).
@@ -101,19 +99,19 @@ namespace EldaTor.States.Don
                 _eldaTorDevice.addFirmwareVersion(donOnline);
 
                 FirmwareVersion donSetup = new FirmwareVersion();
-                donSetup._deviceType = Device.DeviceType.DON;
+                donSetup._deviceType = global::EldaTor.Device.DeviceType.DON;
                 donSetup._firmwareVersionType = FirmwareVersion.firmwareVersionTypes.Setup;
                 donSetup.setFirmwareVersionNumber(telegramData[4], telegramData[3]);
                 _eldaTorDevice.addFirmwareVersion(donSetup);
 
                 FirmwareVersion donDesktop = new FirmwareVersion();
-                donDesktop._deviceType = Device.DeviceType.DON;
+                donDesktop._deviceType = global::EldaTor.Device.DeviceType.DON;
                 donDesktop._firmwareVersionType = FirmwareVersion.firmwareVersionTypes.Desktop;
                 donDesktop.setFirmwareVersionNumber(telegramData[6],telegramData[5]);
                 _eldaTorDevice.addFirmwareVersion(donDesktop);
 
                 FirmwareVersion donFont = new FirmwareVersion();
-                donFont._deviceType = Device.DeviceType.DON;
+                donFont._deviceType = global::EldaTor.Device.DeviceType.DON;
                 donFont._firmwareVersionType = FirmwareVersion.firmwareVersionTypes.Font;
                 donFont.setFirmwareVersionNumber(telegramData[9], telegramData[10]);
                 donFont.Codepage = FirmwareVersion.codepageBytesToString(telegramData, 11);

@@ -4,8 +4,6 @@ using GALVONIA.WelraNor.OMCmdSequences;
 using GALVONIA.WelraNor.OMCmdSequences.Classic;
 using GALVONIA.WelraNor.FunctionLayer.OMStateMachine;
 using GALVONIA.WelraNor.Utils;
-using GALVONIA.DataStructures;
-using GALVONIA.DataStructures.ReceiverData;
 
 
 namespace EldaTor.States.Don
@@ -59,7 +57,7 @@ namespace EldaTor.States.Don
         {
             try
             {
-                _eldaTorDevice.Status = Device.Stati.rangechecking;
+                _eldaTorDevice.Status = global::EldaTor.Device.Stati.rangechecking;
             }
             catch (Exception ex)
             {
@@ -93,7 +91,7 @@ namespace EldaTor.States.Don
                 Console.WriteLine("KEYB_STRING_INSTR");
                 if (_abort)
                 {
-                    _eldaTorDevice.Status = Device.Stati.normal;
+                    _eldaTorDevice.Status = global::EldaTor.Device.Stati.normal;
                     _eldaTorDevice.Progress = 0;
                     IOMState state = new DonHome(_eldaTorDevice);
                     state.Execute(this);

@@ -1,6 +1,5 @@
 using System;
-using GALVONIA.WelraNor.HermesManager;
-using GALVONIA.WelraNor.HermesManager.Interfaces;
+using static GALVONIA.WelraNor.HermesManager;
 using GALVONIA.WelraNor.Hermes.Forms;
 using EldaTor;
 using GALVONIA.WelraNor.FunctionLayer.OMStateMachine;

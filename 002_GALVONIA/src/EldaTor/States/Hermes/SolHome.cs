@@ -1,8 +1,7 @@
 using System;
 using GALVONIA.WelraNor.Hermes;
 using GALVONIA.WelraNor.Hermes.Forms;
-using GALVONIA.WelraNor.HermesManager;
-using GALVONIA.WelraNor.HermesManager.Interfaces;
+using static GALVONIA.WelraNor.HermesManager;
 using GALVONIA.WelraNor.Utils;
 
 
