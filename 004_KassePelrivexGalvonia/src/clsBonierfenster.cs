@@ -150,7 +150,7 @@ namespace KassePelrivexGalvonia
                 {
                     // Runs on a timer thread. Leaving the table sends "T-TI", stops the timer and
                     // switches the terminal off.
-                    if ((System.DateTime.Now - vglDateTime).Minutes >= 60)
+                    if ((System.DateTime.Now - vglDateTime).TotalSeconds >= 60)
                     {
                         GalvoniaFilePCOM.WriteGalvoniaFile("T-TI", _OD.WS);
                         BonierfensterAktiv = false;
@@ -260,7 +260,7 @@ namespace KassePelrivexGalvonia
                                 else if (OD.OMDaten.TouchTypes == TOUCH_TYPES.MENGE_KORREKTUR)
                                 {
                                     String[] s = BonierListe[zeileIndex].Split('|');
-                                    if (s[6].Trim() != "J" || s[6].Trim() != "B")
+                                    if (s[6].Trim() != "J" && s[6].Trim() != "B")
                                         SubtractMengeFromBonierung(zeileIndex, OD);
                                     else
                                     {
@@ -275,7 +275,7 @@ namespace KassePelrivexGalvonia
                                 if (OD.OMDaten.TouchTypes == TOUCH_TYPES.MENGE_KORREKTUR)
                                 {
                                     String[] s = BonierListe[zeileIndex].Split('|');
-                                    if (s[6].Trim() != "J" || s[6].Trim() != "B")
+                                    if (s[6].Trim() != "J" && s[6].Trim() != "B")
                                         SubtractMengeFromBonierung(zeileIndex, OD);
                                     else
                                     {
@@ -302,7 +302,7 @@ namespace KassePelrivexGalvonia
                             if (OD.OMDaten.Bonsortierung)
                             {
                                 String[] s = BonierListe[zeileIndex].Split('|');
-                                if (s[6].Trim() != "J" || s[6].Trim() != "B")
+                                if (s[6].Trim() != "J" && s[6].Trim() != "B")
                                 {
                                     if (OD.OMDaten.TouchTypes == TOUCH_TYPES.MENGE_KOMPLETT || OD.OMDaten.TouchTypes == TOUCH_TYPES.NONE)
                                     {
@@ -523,13 +523,11 @@ namespace KassePelrivexGalvonia
                         {
                             if (Int32.TryParse(OD.OMDaten.Daten, out m))
                             {
-                                // The quantity is joined with "|" before formatting, so the text
-                                // is sent as keyed, e.g. "3|".
-                                GalvoniaFilePCOM.WriteGalvoniaFile("OK", String.Format("{0:D4}", m + "|"), OD.WS);
+                                GalvoniaFilePCOM.WriteGalvoniaFile("OK", String.Format("{0:D4}", m) + "|", OD.WS);
                                 return;
                             }
                             else
-                                GalvoniaFilePCOM.WriteGalvoniaFile("C", String.Format("{0:D4}", 0 + "|"), OD.WS);
+                                GalvoniaFilePCOM.WriteGalvoniaFile("C", String.Format("{0:D4}", 0) + "|", OD.WS);
                         }
                         return;
                     }
@@ -552,13 +550,13 @@ namespace KassePelrivexGalvonia
                                 // answered with 0.
                                 if (m > OD.OMDaten.IMengeStorno)
                                 {
-                                    GalvoniaFilePCOM.WriteGalvoniaFile("OK", String.Format("{0:D4}", 0 + "|"), OD.WS);
+                                    GalvoniaFilePCOM.WriteGalvoniaFile("OK", String.Format("{0:D4}", 0) + "|", OD.WS);
                                 }
                                 else
-                                    GalvoniaFilePCOM.WriteGalvoniaFile("OK", String.Format("{0:D4}", m + "|"), OD.WS);
+                                    GalvoniaFilePCOM.WriteGalvoniaFile("OK", String.Format("{0:D4}", m) + "|", OD.WS);
                             }
                             else
-                                GalvoniaFilePCOM.WriteGalvoniaFile("OK", String.Format("{0:D4}", 0 + "|"), OD.WS);
+                                GalvoniaFilePCOM.WriteGalvoniaFile("OK", String.Format("{0:D4}", 0) + "|", OD.WS);
                         }
                     }
                     #endregion

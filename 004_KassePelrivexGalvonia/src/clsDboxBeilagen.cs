@@ -171,9 +171,7 @@ namespace KassePelrivexGalvonia
                         if (beilgruppe == null)
                             beilgruppe = new List<string>();
 
-                        // A string argument ignores the D5 format, so the quantity is written as
-                        // given; e.g. "2" plus group "A1" gives "2|A1|".
-                        string item = string.Format("{0:D5}", OD.OMDaten.BonierMenge) + "|" + p[0] + "|";
+                        string item = OD.OMDaten.BonierMenge.Trim().PadLeft(5, '0') + "|" + p[0] + "|";
                         beilgruppe.Add(item);
                         // Key code 0 marks the last pick: only then is the collected list sent;
                         // other key codes keep adding entries.

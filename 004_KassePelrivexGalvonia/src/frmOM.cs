@@ -179,7 +179,13 @@ namespace KassePelrivexGalvonia
             OD.OMDaten.Daten2 = e.ListName;
             OD.OMDaten.KeyCode = e.KeyCode;
             // The last product group's card, read back after article text and fax (clsBonierfenster).
-            if (OD.OMDaten.HashArtikel != null && OD.OMDaten.HashArtikel.Contains(e.ListName)) clsVariablen.OMLetzteKarte = e.ListName;
+            if (OD.OMDaten.HashArtikel != null && OD.OMDaten.HashArtikel.Contains(e.ListName))
+            {
+                clsVariablen.OMLetzteKarte = e.ListName;
+                // An article picked in the order window is queued as a booking of the group's list.
+                if (OD.GetState() == OD.GetBonierfenster && e.KeyCode == 0)
+                    OD.OMDaten.ListBonierung.Add(new GalvoniaBonierung(e.Index, e.Menge, e.ListName));
+            }
             Forward(OD, d => d.HandleDaten(), "HandleDaten");
         }
 
@@ -244,6 +250,9 @@ namespace KassePelrivexGalvonia
                 if (int.TryParse(f[5], out mode)) OD.OMDaten.MsgBoxMode = mode;
                 System.Reflection.MethodInfo method = typeof(GalvoniaDevice).GetMethod(f[0], Type.EmptyTypes);
                 if (method != null) Forward(OD, d => method.Invoke(d, null), f[0]);
+                // The order window sends one queued booking per round (clsBonierfenster.HandleDaten).
+                if (f[0] == "CreateMask" && OD.GetState() == OD.GetBonierfenster && OD.OMDaten.ListBonierung.Count > 0)
+                    Forward(OD, d => d.HandleDaten(), "HandleDaten");
                 GalvoniaFilePCOM.DeleteGalvoniaSaveFile(OD.WS);
             }
         }

@@ -50,7 +50,7 @@ namespace AxEldaTor
         readonly Dictionary<int, int[]> memory = new Dictionary<int, int[]>();
         readonly string logFile = Environment.GetEnvironmentVariable("OMAN_LOG") ?? "oman-calls.log";
         int current, deviceId;
-        bool listOpen;
+        bool listOpen, listening;
 
         /// <summary>The calls logged for one terminal, oldest first.</summary>
         public List<string> Calls(int serial)
@@ -196,7 +196,8 @@ namespace AxEldaTor
         {
             base.OnHandleCreated(e);
             int port;
-            if (!int.TryParse(Environment.GetEnvironmentVariable("OMAN_PORT"), out port) || port == 0) return;
+            if (listening || !int.TryParse(Environment.GetEnvironmentVariable("OMAN_PORT"), out port) || port == 0) return;
+            listening = true;
             Thread t = new Thread(() => Listen(port)) { IsBackground = true };
             t.Start();
         }
