@@ -292,8 +292,8 @@ namespace EldaTor
         {
             get { return _progress; }
             // The change event fires before the new value is stored, so handlers that read
-            // Progress during the event still see the old value. For CAESAR devices the value is
-            // also sent to the device on every set, even when it is unchanged.
+            // Progress during the event still see the old value. For SOL (HERMES) devices the value
+            // is also sent to the device on every set, even when it is unchanged.
             set
             {
                 if (_progress != value)
@@ -301,7 +301,7 @@ namespace EldaTor
                     _eldaTor.fireProgressChangedEvent(this);
                 }
                 _progress = value;
-                if (_devicetype == DeviceType.CAESAR)
+                if (_devicetype == DeviceType.HERMES)
                 {
                     _eldaTor.sendProgress2SolDevice(_idevice.SerialNumber, _progress);
                 }
@@ -338,7 +338,7 @@ namespace EldaTor
                 Rangelog.notifyStatusChange(this, _status, value);
                 _status = value;
                 _eldaTor.fireStateChangedEvent(this);
-                if (_devicetype == DeviceType.CAESAR)
+                if (_devicetype == DeviceType.HERMES)
                 {
                     _eldaTor.sendMessage2SolDevice(_idevice.SerialNumber, "State: " + _status.ToString());
                 }

@@ -355,6 +355,12 @@ namespace EldaTor
 
             GALVONIA.WelraNor.Utils.OMConfig config = new GALVONIA.WelraNor.Utils.OMConfig();
             config.MaintenanceMode = true;
+            // The address and UDP port the Ethernet/WLAN listener binds (OMConfig's defaults: any, 25000).
+            string listen;
+            if (_appSettings != null && _appSettings.TryGetValue("HermesListenAddress", out listen))
+                config.LocalIpAddress = System.Net.IPAddress.Parse(listen);
+            if (_appSettings != null && _appSettings.TryGetValue("HermesListenPort", out listen))
+                config.ServerPort = int.Parse(listen);
 
             if (_comPort == NULLCOMPORT)
             {

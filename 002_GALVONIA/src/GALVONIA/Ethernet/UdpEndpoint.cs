@@ -315,7 +315,8 @@ namespace GALVONIA.Ethernet
 		{
 			// The socket is closed before clients are copied, so no new client can be added while
 			// they are closed.
-			_socket.Shutdown(SocketShutdown.Both);
+			// Mono on Linux refuses Shutdown on an unconnected UDP socket (ENOTCONN); Close still has to run.
+			try { _socket.Shutdown(SocketShutdown.Both); } catch (SocketException) { }
 			_socket.Close();
 
 			List<Client> clients;

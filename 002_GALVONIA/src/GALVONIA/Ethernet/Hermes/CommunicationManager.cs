@@ -7,7 +7,7 @@ using GALVONIA.WelraNor.Utils.Hermes;
 using System.Runtime.CompilerServices;
 
 namespace GALVONIA.Ethernet.Hermes {
-    class CommunicationManager : IHermesCommChannel {
+    class CommunicationManager : IHermesCommChannel, IStartable {
         private static NLog.Logger _logger = NLog.LogManager.GetLogger( "GALVONIA.Ethernet.Hermes.CommunicationManager" );
         private UdpEndpoint _udpEndpoint;
 
