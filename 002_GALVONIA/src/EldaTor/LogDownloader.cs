@@ -309,8 +309,8 @@ namespace EldaTor
 
             string fullpath = System.IO.Path.Combine(dirname, filename);
 
-            // Device paths use '/', turned into Windows separators before the containment check.
-            fullpath = Regex.Replace(fullpath, "/", "\\");
+            // Device paths use '/', turned into the local separators before the containment check.
+            fullpath = fullpath.Replace('/', Path.DirectorySeparatorChar);
             _info.processedSize += e.Args.Count;
 
             var pro = _info.processedSize;
