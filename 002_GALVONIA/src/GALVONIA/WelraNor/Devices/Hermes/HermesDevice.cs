@@ -259,12 +259,19 @@ namespace GALVONIA.WelraNor.Devices.Hermes
             }
             if (Commands != null)
             {
-                IList<RawCommandBlock> blocks = GetCommandBlocks(Commands);
+                IList<RawCommandBlock> blocks;
+                // Callers such as the EldaTor uploaders queue commands from their own thread: the
+                // list is taken and cleared under the builder's lock, so no command queued meanwhile
+                // is cleared unsent.
+                lock (Commands)
+                {
+                    blocks = GetCommandBlocks(Commands);
+                    // The list is cleared after each send, so a later Transmit with no new commands
+                    // sends nothing again.
+                    Commands.CommandList = null;
+                }
                 if (blocks.Count > 0)
                     _comm.Send(SerialNumber, blocks);
-                // The list is cleared after each send, so a later Transmit with no new commands
-                // sends nothing again.
-                Commands.CommandList = null;
             }
 
             return true;

@@ -77,6 +77,15 @@ namespace GALVONIA.WelraNor.Hermes.Commands
 			}
 		}
 
+		/// <summary>
+		/// Adds under the lock HermesDevice.Transmit takes the list with.
+		/// </summary>
+		protected internal override void CommandCreated(ICommand cmd)
+		{
+			lock (this)
+				base.CommandCreated(cmd);
+		}
+
 		public ICommand AddCMDBlock(int serviceID, int targetID, ICommand data)
 		{
 			ICommand cmd = null;
