@@ -15,17 +15,21 @@ namespace EldaTor.States
     internal static class HandheldPowerOn
     {
         /// <summary>
-        /// Handles a power-on telegram (first byte 0x80 is a power-off event and is ignored):
-        /// power off allowed, version from the first two bytes, title screen.
+        /// Handles a power-on telegram (first byte 0x80 is a power-off event: the device
+        /// disappears): power off allowed, version from the first two bytes, title screen, the
+        /// device appears.
         /// </summary>
         public static bool powerOn(Device eldaTorDevice, IDonCommands commands, byte[] data, Menu menu, string title)
         {
+            if (data.Length >= 1 && data[0] == 0x80)
+                eldaTorDevice.fireDeviceDisappearedEvent();
             if (data.Length < 1 || data[0] == 0x80)
                 return false;
             commands.EnablePowerOff();
             if (data.Length >= 2)
                 eldaTorDevice.Version = Convert.ToString(data[0]) + "." + Convert.ToString(data[1]);
             menu.header(commands, title);
+            eldaTorDevice.fireDeviceAppearedEvent();
             return true;
         }
 

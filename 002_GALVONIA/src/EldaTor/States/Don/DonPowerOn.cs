@@ -61,7 +61,10 @@ namespace EldaTor.States.Don
                             IOMState state = don;
                             state.Execute(this);
                         }
+                        _eldaTorDevice.fireDeviceAppearedEvent();
                     }
+                    else
+                        _eldaTorDevice.fireDeviceDisappearedEvent();
                 }
             }
             else if (e.Telegram.Instruction == Type0_Instruction.OM_STATUS_INSTR)

@@ -29,7 +29,7 @@ namespace EldaTor.States.Max
                 if (HandheldPowerOn.powerOn(_eldaTorDevice, Commands, e.Telegram.Data.RawData, _menu, "MAX Menu"))
                 {
                     Device.Transmit();
-                    if (EldaTor.printerImageA != null && EldaTor.printerImageB != null)
+                    if (!string.IsNullOrEmpty(EldaTor.printerImageA) && !string.IsNullOrEmpty(EldaTor.printerImageB))
                         Logger.log(Logger.Type.FirmewareUpdateInfo, "MAX belt printer images: " + GalvoniaHelper.defineImages(Commands, EldaTor.printerImageA, EldaTor.printerImageB));
                 }
             }

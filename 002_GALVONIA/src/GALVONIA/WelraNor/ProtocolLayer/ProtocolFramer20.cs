@@ -31,6 +31,8 @@ namespace GALVONIA.WelraNor.ProtocolLayer
         private byte[] _ackData = new byte[] { 0, 0, 0, 0, 0x40 };
         private IOmanTeleLogfileWriter _logFile = null;
         private bool _ConnectedToOMNetwork = false;
+        // Mono never raises DataReceived: a poll hands waiting bytes to the same handler.
+        private Timer _poll;
         # endregion
 
         # region events
@@ -56,6 +58,20 @@ namespace GALVONIA.WelraNor.ProtocolLayer
                 _port = new SerialPort(portName, baudRate, Parity.None, 8, StopBits.One);
                 _port.DataReceived += new SerialDataReceivedEventHandler(_port_DataReceived);
                 _port.ErrorReceived += new SerialErrorReceivedEventHandler(_port_ErrorReceived);
+                if (Type.GetType("Mono.Runtime") != null) _poll = new Timer(delegate
+                {
+                    try
+                    {
+                        // one reader at a time, so frames are cut in the order they came
+                        lock (_receivedBuffer)
+                            if (_port != null && _port.IsOpen && _port.BytesToRead > 0)
+                                _port_DataReceived(_port, null);
+                    }
+                    catch (Exception ex)
+                    {
+                        _logger.Error("poll ex=" + ex.ToString());
+                    }
+                }, null, 20, 20);
 
             }
             catch (Exception ex)
@@ -412,6 +428,8 @@ namespace GALVONIA.WelraNor.ProtocolLayer
         public void Dispose()
         {
             _logger.Debug("ProtocolFramer20.Dispose");
+            if (_poll != null)
+                _poll.Dispose();
 
             if (_port != null)
             {

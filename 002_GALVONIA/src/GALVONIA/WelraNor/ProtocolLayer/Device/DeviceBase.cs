@@ -7,7 +7,7 @@ namespace GALVONIA.WelraNor.ProtocolLayer.Device
 {
     /// <summary>
     /// Link layer of one device (serial number) on the radio network. Telegrams to the device
-    /// are queued and sent one at a time, each with the next telegram number; the head of the
+    /// are numbered as they are queued and sent one at a time; the head of the
     /// queue is repeated on every repeat timeout until the router's TELE_ACK with OKFromBase (or
     /// BootLoaderFinishedOK) for its number arrives, then the next one goes out. Received
     /// telegrams other than ACK/NAK are passed up once (a repeated telegram number is dropped).
@@ -51,6 +51,7 @@ namespace GALVONIA.WelraNor.ProtocolLayer.Device
             bool sendNow;
             lock (_sendBuffer.SyncRoot)
             {
+                ((ITelegramType0)tele).TelegramNumber = ++_telegramNumber;
                 _sendBuffer.Add(tele);
                 sendNow = _sendBuffer.Count == 1;
             }
@@ -150,7 +151,6 @@ namespace GALVONIA.WelraNor.ProtocolLayer.Device
             ITelegramType0 tele = GetLastTelegram();
             if (tele == null)
                 return;
-            tele.TelegramNumber = ++_telegramNumber;
             _timeBaseCount = 0;
             _protocolFramer.SendTelegram(tele, 0);
         }

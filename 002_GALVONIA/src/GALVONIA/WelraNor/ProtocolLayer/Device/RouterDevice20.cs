@@ -161,6 +161,7 @@ namespace GALVONIA.WelraNor.ProtocolLayer.Device
                                         if (lockWasTaken) System.Threading.Monitor.Exit(temp);
                                     }
                                     #endregion
+                                    ResetStatistics();
                                     break;
                             }
                         }
