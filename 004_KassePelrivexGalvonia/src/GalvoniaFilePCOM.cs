@@ -13,7 +13,8 @@ namespace KassePelrivexGalvonia
     /// OM->PC: every answer is a file OMPC&lt;number&gt;.txt (numbers ascending) holding one line,
     /// "value" or "key|value", or the key on the first line and one line per list entry.
     /// PC->OM: the till writes one request at a time as PCOM.txt; first line
-    /// "method|state|Daten|Daten2|MSGBoxDaten|MsgBoxMode", then the lines of OMList. While the
+    /// "method|state|Daten|Daten2|MSGBoxDaten|MsgBoxMode" (Daten2 may hold '|': it runs up to the
+    /// last two fields), then the lines of OMList. While the
     /// bridge works on it, it is kept as PCOM.sav.
     /// ARTIKEL.txt: the till's article list, one article a line
     /// "WG|WGKurz|WGLang|Nr|Text|Typ|U|Beilagekarte|Gruppe".

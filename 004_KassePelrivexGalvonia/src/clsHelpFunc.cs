@@ -1158,6 +1158,7 @@ namespace KassePelrivexGalvonia
             {
                 if (_OD.OMDaten.GaList.Count < 250)
                 {
+                    _OD.OMDaten.HashGaListen = null;
 
                     _OD.FrmOM.axOman.opendevice(_OD.Serial, 16);
 

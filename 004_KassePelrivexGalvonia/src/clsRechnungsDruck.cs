@@ -107,15 +107,14 @@ namespace KassePelrivexGalvonia
                 int yOffset = 5;
                 int i;
                 // If the stored list differs from the current one in length or content, the list
-                // file must be rebuilt. vglList holds OMZaList entries but is compared to OMList
-                // here.
+                // file must be rebuilt.
                 if (vglList != null)
                 {
-                    if (vglList.Count == OD.OMDaten.OMList.Count)
+                    if (vglList.Count == OD.OMDaten.OMZaList.Count)
                     {
-                        for (i = 0; i < OD.OMDaten.OMList.Count; i++)
+                        for (i = 0; i < OD.OMDaten.OMZaList.Count; i++)
                         {
-                            if (vglList[i].ToString() != OD.OMDaten.OMList[i].ToString())
+                            if (vglList[i].ToString() != OD.OMDaten.OMZaList[i].ToString())
                             {
                                 isZmListisCreated = false;
                                 break;
@@ -719,6 +718,7 @@ namespace KassePelrivexGalvonia
             }
             else if (OD.OMDaten.Daten == "ANZAHLGAESTE")
             {
+                OD.OMDaten.IsAnzahlGaeste = true;
                 ShowNumPadTischnummer(OD, "Anzahl Gäste eingeben");
                 OD.OMDaten.Daten = string.Empty;
                 OD.OMDaten.Daten2 = string.Empty;

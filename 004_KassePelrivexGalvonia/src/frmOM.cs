@@ -58,6 +58,7 @@ namespace KassePelrivexGalvonia
             axOman.MenuCardEvent += axOman_MenuCard;
             axOman.CardEvent += axOman_Card;
             axOman.InfoEvent += axOman_Info;
+            axOman.FaxEvent += axOman_Fax;
 
             timerKasse = new Timer { Interval = 200 };
             timerKasse.Tick += delegate { ReadKasseRequests(); };
@@ -218,6 +219,82 @@ namespace KassePelrivexGalvonia
         }
 
         /// <summary>
+        /// The signature captured on the bill (clsRechnungsDruck SIGN): the image is kept as
+        /// FilenameSign and, cropped to black and white (CropBitmap), becomes SignStream, the raster
+        /// that PrintBillToOMGuertel sends in place of the bill's "Sign.bmp" line.
+        /// </summary>
+        private void axOman_Fax(object sender, OmanEventArgs e)
+        {
+            GalvoniaDevice OD = Device(e);
+            if (OD == null || OD.GetState() != OD.GetRechnungsDruck || string.IsNullOrEmpty(OD.OMDaten.FilenameSign)) return;
+            Forward(OD, d =>
+            {
+                string file = d.OMDaten.FilenameSign.Replace('\\', System.IO.Path.DirectorySeparatorChar);
+                Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
+                using (System.Drawing.Bitmap image = new System.Drawing.Bitmap(e.Text))
+                using (System.Drawing.Bitmap sign = clsHelpFunc.CropBitmap(image, 5, 2, 1))
+                {
+                    image.Save(file, System.Drawing.Imaging.ImageFormat.Bmp);
+                    d.OMDaten.SignStream = SignRaster(sign);
+                }
+            }, "Fax");
+        }
+
+        /// <summary>A black and white bitmap as a raster image command (GS v 0: 8 dots a byte, black = 1).</summary>
+        private static string SignRaster(System.Drawing.Bitmap sign)
+        {
+            int widthBytes = (sign.Width + 7) / 8;
+            List<byte> bytes = new List<byte> { 0x1D, 0x76, 0x30, 0, (byte)widthBytes, (byte)(widthBytes >> 8), (byte)sign.Height, (byte)(sign.Height >> 8) };
+            for (int y = 0; y < sign.Height; y++)
+                for (int x = 0; x < widthBytes * 8; x += 8)
+                {
+                    int b = 0;
+                    for (int bit = 0; bit < 8; bit++)
+                        if (x + bit < sign.Width && sign.GetPixel(x + bit, y).R < 128) b |= 0x80 >> bit;
+                    bytes.Add((byte)b);
+                }
+            return System.Text.Encoding.Default.GetString(bytes.ToArray());
+        }
+
+        /// <summary>
+        /// The lists a till's request carries beside OMList (the bill's payment types, the guest
+        /// and operator lists) and the requests that clsHelpFunc carries out for a terminal:
+        /// LoadWarengruppen (with the article list), LoadGAToOM, LoadBDToOM, SendingTestData,
+        /// ShowDboxDiv (text in Daten2), AbortGalvonia, PrintToRFPrinterStation (part in Daten).
+        /// </summary>
+        private void KasseRequestHelpFunc(GalvoniaDevice OD, string name)
+        {
+            if (name == "CreateMask" && OD.GetState() == OD.GetRechnungsDruck && OD.OMDaten.Daten != "FW")
+                OD.OMDaten.OMZaList = OD.OMDaten.OMList;
+            switch (name)
+            {
+                case "LoadWarengruppen":
+                    Forward(OD, d => { clsHelpFunc ch = new clsHelpFunc(d); ch.LadeArtikelToOM(); ch.LoadWarengruppen(); }, name);
+                    break;
+                case "LoadGAToOM":
+                    OD.OMDaten.GaList = OD.OMDaten.OMList;
+                    Forward(OD, d => new clsHelpFunc(d).LoadGAToOM(), name);
+                    break;
+                case "LoadBDToOM":
+                    OD.OMDaten.BdList = OD.OMDaten.OMList;
+                    Forward(OD, d => new clsHelpFunc(d).LoadBDToOM(), name);
+                    break;
+                case "SendingTestData":
+                    Forward(OD, d => new clsHelpFunc(d).SendingTestData(), name);
+                    break;
+                case "ShowDboxDiv":
+                    Forward(OD, clsHelpFunc.ShowDboxDiv, name);
+                    break;
+                case "AbortGalvonia":
+                    Forward(OD, clsHelpFunc.AbortGalvonia, name);
+                    break;
+                case "PrintToRFPrinterStation":
+                    Forward(OD, d => clsHelpFunc.PrintToRFPrinterStation(d.OMDaten.Daten, d.WS), name);
+                    break;
+            }
+        }
+
+        /// <summary>
         /// Takes each till's next request (see GalvoniaFilePCOM): sets the state and the data it
         /// names and calls the device method it names.
         /// </summary>
@@ -237,6 +314,9 @@ namespace KassePelrivexGalvonia
                 }
                 if (request == null || request.Count == 0) continue;
                 string[] f = (request[0] + "|||||").Split('|');
+                // Daten2 may hold '|' itself (SIGN, FW, GS): it takes every field between Daten and the last two.
+                string[] r = request[0].Split('|');
+                if (r.Length > 6) f = new[] { r[0], r[1], r[2], string.Join("|", r, 3, r.Length - 5), r[r.Length - 2], r[r.Length - 1] };
                 OD.OMDaten.OMList = request.GetRange(1, request.Count - 1);
                 if (f[1].Length > 0)
                 {
@@ -249,6 +329,7 @@ namespace KassePelrivexGalvonia
                 int mode;
                 if (int.TryParse(f[5], out mode)) OD.OMDaten.MsgBoxMode = mode;
                 System.Reflection.MethodInfo method = typeof(GalvoniaDevice).GetMethod(f[0], Type.EmptyTypes);
+                KasseRequestHelpFunc(OD, f[0]);
                 if (method != null) Forward(OD, d => method.Invoke(d, null), f[0]);
                 // The order window sends one queued booking per round (clsBonierfenster.HandleDaten).
                 if (f[0] == "CreateMask" && OD.GetState() == OD.GetBonierfenster && OD.OMDaten.ListBonierung.Count > 0)

@@ -6,6 +6,9 @@ KassePelrivexGalvonia exchanges files with, in the format GalvoniaFilePCOM defin
   <dir>/WS<ws>/OMPC<n>.txt   answers of the bridge, taken in order and deleted
   <dir>/WS<ws>/PCOM.txt      its requests, one at a time: "method|state|Daten|Daten2|MSGBoxDaten|mode"
                              then the lines of OMList
+  <dir>/WS<ws>/journal.txt   every answer it took, with the screen it was on
+  <dir>/OM/OM<ws>.rec        the bill of a paid table, for the terminal's belt printer
+  <dir>/OM/KUECHE-<ws>.rec   the order slip for the kitchen's RF printer station
 It keeps staff, open tables and their positions of its own and changes them by the answers.
 Usage: kassa.py <dir> <ws>   (dir: the parent folder of the INI's PathOM)
 """
@@ -21,6 +24,7 @@ STAFF = {'1': 'Anna', '2': 'Bernd', '42': 'Chef'}
 class Kassa:
     def __init__(self, folder, ws):
         self.dir = os.path.join(folder, 'WS' + ws)
+        self.ws = ws
         os.makedirs(self.dir, exist_ok=True)
         self.lock = open(os.path.join(self.dir, 'prstart.bew'), 'a')
         here = os.path.dirname(os.path.abspath(__file__))
@@ -57,6 +61,8 @@ class Kassa:
     def answer(self, lines):
         first = lines[0] if lines else ''
         print('answer (%s): %s' % (self.screen, ' / '.join(lines)), file=sys.stderr, flush=True)
+        if self.answer_bill(first, lines):
+            return
         if self.screen == 'login':
             if first.strip() in STAFF:
                 self.staff = STAFF[first.strip()]
@@ -86,6 +92,107 @@ class Kassa:
             elif key in ('T-TI', 'C', 'ENDE'):
                 self.screen = 'table'
                 self.request('CreateMask', 'Tischplan')
+
+    # Payment types of the bill: code|type|form|text[|1 = VAT choice]; the type says what follows a
+    # payment: GA the guest list, IK the internal accounts, ZI the room list, FW a foreign-currency amount.
+    PAYMENTS = ['BAR|BA|1|Bar|1', 'EC|EC|1|EC-Karte', 'FW|FW|1|Dollar', 'GAST|GA|2|Gast',
+                'ZIM|ZI|2|Zimmer', 'ZM2|IK|1|Intern', 'ZM3|KK|1|Visa']
+    GUESTS = ['4711|Adler Anna|01', '4712|Berg Bruno|02', '4713|Meier Max|03']
+    ACCOUNTS = ['K1|Kueche', 'K2|Service']
+    ROOMS = ['101|Adler|1|A|A1', '102|Berg|2|B|B2']
+    BILLS = ['000123|1500|T12 Bar |1500', '000124|800|T13 EC |800']
+
+    def answer_bill(self, first, lines):
+        """Bill, payment and the screens the order window leaves to (issue 14). Every answer is
+        kept in journal.txt. True when the answer was taken here."""
+        with open(os.path.join(self.dir, 'journal.txt'), 'a', encoding=ENC) as f:
+            f.write('%s: %s\n' % (self.screen, ' / '.join(lines)))
+        total = sum(p[2] * p[3] for p in self.tables.get(self.table, []))
+        if self.screen == 'order' and first in ('BAR', 'SA-RG'):
+            self.screen = 'guests'
+            self.request('HandleDaten', 'RechnungsDruck', 'ANZAHLGAESTE')
+        elif self.screen == 'guests':
+            self.screen = 'bill'
+            self.request('CreateMask', 'RechnungsDruck', lines=self.PAYMENTS)
+        elif self.screen == 'bill' and first.count('|') == 3:
+            kind = first.split('|')[1]
+            self.screen = {'GA': 'guest', 'IK': 'account', 'ZI': 'room', 'FW': 'fw'}.get(kind, 'paid')
+            if kind == 'GA':
+                self.request('LoadGAToOM', lines=self.GUESTS)
+                self.request('CreateMask', 'DboxGaList')
+            elif kind == 'IK':
+                self.request('CreateMask', 'InterneKonten', lines=self.ACCOUNTS)
+            elif kind == 'ZI':
+                self.request('CreateMask', 'ZimmerList', lines=self.ROOMS)
+            elif kind == 'FW':
+                self.request('CreateMask', 'RechnungsDruck', 'FW', '+|%d' % total)
+            else:
+                self.close_bill(first)
+        elif self.screen == 'room' and first in [r.split('|')[0] for r in self.ROOMS]:
+            name = next(r.split('|')[1] for r in self.ROOMS if r.startswith(first + '|'))
+            self.screen = 'sign'
+            self.request('HandleDaten', 'RechnungsDruck', 'SIGN', '%s|%d|%s|%s|EUR|%d|0' % (self.ws, self.table // 100, name, first, total))
+        elif self.screen in ('guest', 'account', 'room', 'fw', 'paid', 'sign'):
+            self.close_bill(first, self.screen == 'sign')
+        elif self.screen == 'table' and first == 'REKO':
+            self.screen = 'reko'
+            self.request('CreateMask', 'Rekorr', lines=self.BILLS)
+        elif self.screen == 'reko':
+            self.screen = 'table'
+            self.request('CreateMask', 'Tischplan')
+        elif self.screen == 'order' and first == 'SPLITT':
+            self.screen = 'split'
+            self.request('CreateMask', 'DboxSplitten', lines=self.positions())
+        elif self.screen == 'split' and first in ('SPLITTUM', 'SPLITTRE', 'UEBERNEHMEN'):
+            self.moving = [l.split('|') for l in lines[1:]]
+            self.request('HandleDaten', 'DboxSplitten', 'SHOW-TISCH')
+        elif self.screen == 'split' and first.isdigit() and len(first) == 16:
+            self.split_to(int(first))
+        elif self.screen == 'order' and first == 'R-RETR':
+            self.screen = 'retr'
+            self.request('CreateMask', 'RetrZi')
+        elif self.screen == 'order' and first == 'MB':
+            self.screen = 'message'
+            self.request('CreateMask', 'MessageEmpfangen', lines=['Tisch %d: Gast wartet' % (self.table // 100)])
+        elif self.screen == 'order' and first == 'PRINFO':
+            self.screen = 'info'
+            self.request('CreateMask', 'ProduktInfo', lines=['1001|Cola|0000000300|0,33 l|koffeinhaltig||||'])
+        elif self.screen == 'order' and first == 'BON':
+            self.write(os.path.join(os.path.dirname(self.dir), 'OM', 'KUECHE-%s.rec' % self.ws), ['Tisch %d' % (self.table // 100)] +
+                       ['%d x %s' % (p[2], p[1]) for p in self.tables.get(self.table, [])])
+            self.request('PrintToRFPrinterStation', '', 'KUECHE')
+            self.request('ShowDboxDiv', '', '', 'Bon an Kueche')
+            self.request('CreateMask', 'Bonierfenster', lines=self.positions())
+        elif self.screen in ('retr', 'message', 'info'):
+            self.screen = 'order'
+            self.request('CreateMask', 'Bonierfenster', lines=self.positions())
+        else:
+            return False
+        return True
+
+    def close_bill(self, payment, signed=False):
+        """The bill of the open table, kept as OM<ws>.rec for the terminal's belt printer; a signed
+        bill carries the line Sign.bmp where the guest's signature is printed."""
+        rows = ['Tisch %d' % (self.table // 100)] + ['%3d %-18s %8.2f' % (p[2], p[1], p[2] * p[3] / 100.0)
+                                                    for p in self.tables.get(self.table, [])]
+        rows += ['Summe %24.2f' % (sum(p[2] * p[3] for p in self.tables.get(self.table, [])) / 100.0), 'Bezahlt: ' + payment] + (['Sign.bmp'] if signed else [])
+        self.write(os.path.join(os.path.dirname(self.dir), 'OM', 'OM%s.rec' % self.ws), rows)
+        self.tables.pop(self.table, None)
+        self.screen = 'table'
+        self.request('HandleDaten', 'RechnungsDruck', 'OMG')
+        self.request('CreateMask', 'Tischplan')
+
+    def split_to(self, table):
+        """Moves the split quantities ("position|quantity" lines) to the target table."""
+        target = self.tables.setdefault(table, [])
+        rows = list(self.tables.get(self.table, []))
+        for f in self.moving:
+            p = rows[int(f[0]) - 1]
+            p[2] -= int(f[1])
+            target.append([p[0], p[1], int(f[1]), p[3]])
+        self.tables[self.table] = [p for p in self.tables[self.table] if p[2] != 0]
+        self.screen = 'order'
+        self.request('CreateMask', 'Bonierfenster', lines=self.positions())
 
     def run(self):
         print('ready', flush=True)

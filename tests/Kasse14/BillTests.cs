@@ -1,0 +1,114 @@
+using System;
+using System.IO;
+using System.Linq;
+using KassePelrivexGalvonia;
+using Tests.Kasse;
+using Xunit;
+
+namespace Tests.Kasse14
+{
+    /// <summary>
+    /// Bill, split, guests and the other screens the till opens from the order window, with the
+    /// till stand-in answering; its answers are read in its journal.
+    /// </summary>
+    public class BillTests
+    {
+        /// <summary>Staff 1 logs in, opens table 12 and books two Cola.</summary>
+        internal static GalvoniaDevice OpenTable(frmOM form)
+        {
+            GalvoniaDevice OD = form.Devices[1001];
+            StartTests.Feed(form, "ON 1001");
+            StartTests.Feed(form, "INPUT 1001 1");
+            StartTests.Feed(form, "INPUT 1001 12");
+            Assert.True(Until(form, () => OD.GetState() == OD.GetBonierfenster));
+            StartTests.Feed(form, "LIST 1001 GETR 0 0 2");
+            Assert.True(Until(form, () => OD.OMDaten.OMList.Count == 1));
+            return OD;
+        }
+
+        internal static bool Until(frmOM form, Func<bool> condition)
+        {
+            return StandIn.WaitFor(() => { form.ReadKasseRequests(); return condition(); }, 5);
+        }
+
+        internal static bool Journal(StandIn kassa, frmOM form, string line)
+        {
+            return Until(form, () => File.Exists(kassa.File("WS1/journal.txt")) && File.ReadAllText(kassa.File("WS1/journal.txt"), System.Text.Encoding.GetEncoding(1252)).Contains(line));
+        }
+
+        [Fact]
+        public void ABillAsksTheGuestCountTakesThePaymentAndPrintsOnTheBeltPrinter()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa))
+            {
+                GalvoniaDevice OD = OpenTable(form);
+                StartTests.Feed(form, "MENU 1001 ZIFFER BAR");
+                Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("GetNumber(16, \"Anzahl G\\xE4ste eingeben\")")));
+
+                StartTests.Feed(form, "INPUT 1001 3");
+                Assert.True(Journal(kassa, form, "guests: OK|+|00003|"));
+                Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("TouchButton(3, 2, 64, 0, \"\", \"***Bar***\")")));
+
+                StartTests.Feed(form, "KEY 1001 2");
+                Assert.True(Journal(kassa, form, "bill: BAR   |BA|1|0"));
+                Assert.True(Until(form, () => form.axOman.Calls(1001).Any(c => c.StartsWith("SendSequence(") && c.Contains("Cola"))));
+            }
+        }
+
+        [Fact]
+        public void ARoomChargeIsSignedAndTheSignatureIsPrintedWithTheBill()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa))
+            {
+                GalvoniaDevice OD = OpenTable(form);
+                StartTests.Feed(form, "MENU 1001 ZIFFER BAR");
+                Assert.True(Until(form, () => OD.GetState() == OD.GetRechnungsDruck));
+                StartTests.Feed(form, "INPUT 1001 2");
+                Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("TouchButton(3, 6, 64, 0, \"\", \"Zimmer\")")));
+                StartTests.Feed(form, "KEY 1001 6");
+                Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("ListfileShow(\"ZIMM\", 1, 0, 0)")));
+                StartTests.Feed(form, "LIST 1001 ZIMM 0 0");
+                Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("printoem(\"Adler\")")));
+
+                string image = kassa.File("fax.bmp");
+                using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(80, 40))
+                using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bmp))
+                {
+                    g.Clear(System.Drawing.Color.White);
+                    g.DrawLine(System.Drawing.Pens.Black, 10, 30, 70, 10);
+                    bmp.Save(image, System.Drawing.Imaging.ImageFormat.Bmp);
+                }
+                StartTests.Feed(form, "KEY 1001 24");
+                StartTests.Feed(form, "FAX 1001 " + image);
+                StartTests.Feed(form, "KEY 1001 25");
+
+                Assert.True(Journal(kassa, form, "sign: OK"));
+                Assert.True(File.Exists(kassa.File("SIGN/OM112.bmp")));
+                Assert.True(Until(form, () => form.axOman.Calls(1001).Any(c => c.StartsWith("SendSequence(\"\\x1Dv0"))));
+            }
+        }
+
+        [Fact]
+        public void TheGuestListIsLoadedAndThePickedGuestAnswered()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa))
+            {
+                GalvoniaDevice OD = OpenTable(form);
+                StartTests.Feed(form, "MENU 1001 ZIFFER BAR");
+                Assert.True(Until(form, () => OD.GetState() == OD.GetRechnungsDruck));
+                StartTests.Feed(form, "INPUT 1001 2");
+                Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("TouchButton(3, 5, 64, 0, \"\", \"Gast\")")));
+
+                StartTests.Feed(form, "KEY 1001 5");
+                Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("ListfileShow(\"GAXY\", 1, 0, 0)")));
+                Assert.Contains("printoem(\"Berg Bruno\\x0D\")", form.axOman.Calls(1001));
+
+                StartTests.Feed(form, "LIST 1001 GAXY 1 0");
+                Assert.True(Journal(kassa, form, "guest: 4712|02"));
+            }
+        }
+    }
+}
