@@ -249,30 +249,29 @@ namespace GALVONIA.WelraNor.Devices.Hermes
         {
             _logger.Debug("HermesDevice.Transmit");
 
-            // Commands are only built and sent on the event thread, which also runs the
-            // received-block handlers, so the two never overlap.
+            // Commands are sent on the event thread, which also runs the received-block handlers.
             VerifyThread();
 
-            if (PreTransmit != null)
+            // Callers such as the EldaTor uploaders queue commands from their own thread: the
+            // frontend's transfer and the taking and clearing of the list run under the builder's
+            // lock, so no command queued meanwhile is lost or cleared unsent.
+            IList<RawCommandBlock> blocks = null;
+            lock ((object)Commands ?? this)
             {
-                PreTransmit(this, EventArgs.Empty);
-            }
-            if (Commands != null)
-            {
-                IList<RawCommandBlock> blocks;
-                // Callers such as the EldaTor uploaders queue commands from their own thread: the
-                // list is taken and cleared under the builder's lock, so no command queued meanwhile
-                // is cleared unsent.
-                lock (Commands)
+                if (PreTransmit != null)
+                {
+                    PreTransmit(this, EventArgs.Empty);
+                }
+                if (Commands != null)
                 {
                     blocks = GetCommandBlocks(Commands);
                     // The list is cleared after each send, so a later Transmit with no new commands
                     // sends nothing again.
                     Commands.CommandList = null;
                 }
-                if (blocks.Count > 0)
-                    _comm.Send(SerialNumber, blocks);
             }
+            if (blocks != null && blocks.Count > 0)
+                _comm.Send(SerialNumber, blocks);
 
             return true;
         }
