@@ -46,6 +46,9 @@ namespace KassePelrivexGalvonia
                 OD.OMDaten = new GalvoniaDaten();
                 OD.OMDaten.ListBonierung = new List<GalvoniaBonierung>();
                 OD.OMDaten.UseOrdercardReader = clsVariablen.useOrdercardReader;
+                // the terminal's own options (GalvoniaDaten's switches, e.g. IsGangFunktion=1) from its section [OM<serial>]
+                foreach (System.Collections.DictionaryEntry o in ini.GetSection("OM" + serial))
+                    typeof(GalvoniaDaten).GetProperty((string)o.Key).SetValue(OD.OMDaten, ini.GetBool("OM" + serial, (string)o.Key), null);
                 Devices[serial] = OD;
                 Directory.CreateDirectory(clsVariablen.GetPathOfWS(OD.WS));
             }
@@ -179,6 +182,7 @@ namespace KassePelrivexGalvonia
             OD.OMDaten.ListIndex = e.Index;
             OD.OMDaten.Daten2 = e.ListName;
             OD.OMDaten.KeyCode = e.KeyCode;
+            if (OD.GetState() == OD.GetDboxBeilagen) OD.OMDaten.BonierMenge = e.Menge.ToString();
             // The last product group's card, read back after article text and fax (clsBonierfenster).
             if (OD.OMDaten.HashArtikel != null && OD.OMDaten.HashArtikel.Contains(e.ListName))
             {
@@ -196,6 +200,21 @@ namespace KassePelrivexGalvonia
             if (OD == null) return;
             OD.OMDaten.Daten = e.Text;
             OD.OMDaten.Daten2 = e.Text2;
+            // An article touch is booked through the menu card's article list; the card's back,
+            // skip and storno keys (73, 74, 14) go to TouchMenuCard.
+            int code;
+            if (e.Text2.Length == 0 && int.TryParse(e.Text, out code))
+            {
+                OD.OMDaten.Daten = string.Empty;
+                if (OD.OMDaten.HashMenuArtikel != null && OD.OMDaten.HashMenuArtikel.Contains(e.Text))
+                    OD.OMDaten.ListBonierung.Add(new GalvoniaBonierung(1, string.Format("{0:D5}", int.Parse((string)OD.OMDaten.HashMenuArtikel[e.Text]))));
+                else
+                {
+                    OD.OMDaten.KeyCode = code;
+                    Forward(OD, d => d.TouchMenuCard(), "TouchMenuCard");
+                    return;
+                }
+            }
             Forward(OD, d => d.HandleDaten(), "HandleDaten");
         }
 
@@ -226,6 +245,9 @@ namespace KassePelrivexGalvonia
         private void axOman_Fax(object sender, OmanEventArgs e)
         {
             GalvoniaDevice OD = Device(e);
+            // a side-dish sketch asked in the order window (SHOW-FAX) is kept where the till named it
+            if (OD != null && OD.OMDaten.IsFAxBeilage && !string.IsNullOrEmpty(OD.OMDaten.FileFaxBeilage))
+                File.Copy(e.Text, OD.OMDaten.FileFaxBeilage.Replace('\\', System.IO.Path.DirectorySeparatorChar), true);
             if (OD == null || OD.GetState() != OD.GetRechnungsDruck || string.IsNullOrEmpty(OD.OMDaten.FilenameSign)) return;
             Forward(OD, d =>
             {
@@ -326,6 +348,7 @@ namespace KassePelrivexGalvonia
                 OD.OMDaten.Daten = f[2];
                 OD.OMDaten.Daten2 = f[3];
                 OD.OMDaten.MSGBoxDaten = f[4];
+                if (f[2] == "SHOW-MENGESTORNO") OD.OMDaten.IMengeStorno = int.Parse(f[3]);
                 int mode;
                 if (int.TryParse(f[5], out mode)) OD.OMDaten.MsgBoxMode = mode;
                 System.Reflection.MethodInfo method = typeof(GalvoniaDevice).GetMethod(f[0], Type.EmptyTypes);

@@ -3,6 +3,7 @@
 KassePelrivexGalvonia exchanges files with, in the format GalvoniaFilePCOM defines:
   <dir>/WS<ws>/prstart.bew   kept open while the till runs
   <dir>/WS<ws>/ARTIKEL.txt   its article list, written at the start (from artikel.txt beside this file)
+  <dir>/WS<ws>/MENUKARTE.txt its menu card, "touch code|article number", written at the start
   <dir>/WS<ws>/OMPC<n>.txt   answers of the bridge, taken in order and deleted
   <dir>/WS<ws>/PCOM.txt      its requests, one at a time: "method|state|Daten|Daten2|MSGBoxDaten|mode"
                              then the lines of OMList
@@ -31,6 +32,7 @@ class Kassa:
         with open(os.path.join(here, 'artikel.txt'), encoding='utf-8') as f:
             self.articles = [l.rstrip('\n') for l in f if l.strip() and not l.startswith('#')]
         self.write(os.path.join(self.dir, 'ARTIKEL.txt'), self.articles)
+        self.write(os.path.join(self.dir, 'MENUKARTE.txt'), self.MENUCARD)
         self.queue = []
         self.screen = 'login'
         self.staff = None
@@ -61,10 +63,13 @@ class Kassa:
     def answer(self, lines):
         first = lines[0] if lines else ''
         print('answer (%s): %s' % (self.screen, ' / '.join(lines)), file=sys.stderr, flush=True)
-        if self.answer_bill(first, lines):
+        if self.answer_bill(first, lines) or self.answer_screens(first, lines):
             return
         if self.screen == 'login':
-            if first.strip() in STAFF:
+            if first.strip() == '42':
+                self.screen = 'chef'
+                self.request('CreateMask', 'DboxChef', STAFF['42'])
+            elif first.strip() in STAFF:
                 self.staff = STAFF[first.strip()]
                 self.write(os.path.join(self.dir, 'ARTIKEL.txt'), self.articles)
                 self.screen = 'table'
@@ -84,11 +89,11 @@ class Kassa:
             key, _, data = first.partition('|')
             if key == 'BONIERUNG':
                 f = data.split('|')
-                arnr = f[3].strip()
-                text = next((a.split('|')[4] for a in self.articles if a.split('|')[3].strip() == arnr), arnr)
+                arnr = str(int(f[3]))
+                article = next((a.split('|') for a in self.articles if a.split('|')[3].strip() == arnr), [''] * 8)
                 qty = int(f[2]) if f[2].strip().isdigit() else 1
-                self.tables[self.table].append([arnr, text, qty * (1 if f[1] != '-' else -1), self.price(arnr)])
-                self.request('CreateMask', 'Bonierfenster', lines=self.positions())
+                self.tables[self.table].append([arnr, article[4] or arnr, qty * (1 if f[1] != '-' else -1), self.price(arnr)])
+                self.ask_article(arnr, article)
             elif key in ('T-TI', 'C', 'ENDE'):
                 self.screen = 'table'
                 self.request('CreateMask', 'Tischplan')
@@ -169,6 +174,121 @@ class Kassa:
         else:
             return False
         return True
+
+    # Menu card touches, operators, the function menu and the dialog each function opens, and the
+    # articles whose booking the till completes with a question to the terminal (issue 13).
+    MENUCARD = ['11|1001', '12|2001']
+    OPERATORS = ['1|Anna', '2|Bernd']
+    FUNCTIONS = ['BONST|Bon storno', 'ZEIT|Zeit buchen', 'PDRUCK|Drucker', 'AR|Abrechnung', 'BUSBON|Bus-Bon', 'ENDE|Ende']
+    DIALOGS = {'T-BONST': ('DboxTischnummer', []), 'T-ZEIT': ('Dbox2Buttons', ['Kommen', 'Gehen']), 'T-PDRUCK': ('DboxHks', []),
+               'T-AR': ('Dbox4Buttons', ['Bar', 'Karte', 'CHIP', 'Abbruch']), 'T-BUSBON': ('DboxReadChip', [])}
+    ASK = {'2002': 'SHOW-PREIS', '2003': 'SHOW-ARTEXT', '3002': 'SHOW-MENGEBEILAGE', '2004': 'SHOW-FAX'}
+
+    def ask_article(self, arnr, article):
+        """After a booking: asks what the article needs (price, text, quantity, sketch), offers the
+        side dishes of an article with a side-dish card, or shows the table again."""
+        rows = self.tables[self.table]
+        if arnr in self.ASK:
+            self.screen, self.asking = 'ask', (self.ASK[arnr], rows[-1])
+            fax = os.path.join(self.dir, 'FAX%d.bmp' % len(rows)) if arnr == '2004' else ''
+            self.request('HandleDaten', 'Bonierfenster', self.ASK[arnr], fax)
+            return
+        self.request('CreateMask', 'Bonierfenster', lines=self.positions())
+        if article[7].strip():
+            self.screen = 'sides'
+            self.request('CreateMask', 'DboxBeilagen', lines=['%s|%s||%04d' % (a.split('|')[3], a.split('|')[4], len(rows))
+                                                              for a in self.articles if a.split('|')[5] == 'BEIL'])
+
+    def answer_screens(self, first, lines):
+        """Chef login, open tables, functions and dialogs, and the order window's other answers.
+        True when the answer was taken here."""
+        key, _, data = first.partition('|')
+        value = data.rstrip('|')
+        rows = self.tables.get(self.table, [])
+        if self.screen == 'chef' and key == 'OK':
+            ok = value == '0042'
+            self.screen = 'table' if ok else 'chef'
+            if not ok:
+                self.request('KasseSetMBOX', '', '', 'Code falsch', 'Anmeldung', 3)
+            self.request('CreateMask', 'Tischplan' if ok else 'DboxChef', '' if ok else STAFF['42'])
+        elif self.screen == 'chef' and first == 'K-KEDISP':
+            self.screen = 'operators'
+            self.request('LoadBDToOM', lines=self.OPERATORS)
+            self.request('CreateMask', 'DboxChef', 'SHOWBD')
+        elif self.screen == 'operators':
+            self.screen = 'chef'
+            self.request('CreateMask', 'DboxChef', STAFF['42'])
+        elif self.screen == 'chef' and first == 'C':
+            self.screen = 'login'
+            self.request('CreateMask', 'Anmeldung')
+        elif self.screen == 'table' and first == 'O-TI':
+            # an open table: table|table number in hundredths (the field the bridge sends back)|staff|total
+            self.screen = 'open'
+            self.request('CreateMask', 'BelegteTische', lines=['%d|%d|%s|%d' % (t // 100, t, self.staff, sum(p[2] * p[3] for p in r))
+                                                               for t, r in sorted(self.tables.items()) if r])
+        elif self.screen == 'open':
+            self.screen = 'table'
+            if first != 'C':
+                return False  # the picked table is opened as one keyed in
+            self.request('CreateMask', 'Tischplan')
+        elif self.screen == 'table' and first == 'FUNKT':
+            self.screen = 'functions'
+            self.request('CreateMask', 'DboxFunktionen', lines=self.FUNCTIONS)
+        elif self.screen == 'functions' and first in self.DIALOGS:
+            self.screen = 'dialog'
+            self.request('CreateMask', self.DIALOGS[first][0], lines=self.DIALOGS[first][1])
+        elif self.screen == 'functions' and first == 'ENDE':
+            self.screen = 'login'
+            self.request('CreateMask', 'Anmeldung')
+        elif self.screen in ('functions', 'dialog'):
+            self.screen = 'table'
+            self.request('CreateMask', 'Tischplan')
+        elif self.screen == 'ask':
+            cmd, row = self.asking
+            if key == 'OK' and cmd == 'SHOW-PREIS':
+                row[3] = int(value)
+            elif key == 'OK' and cmd == 'SHOW-ARTEXT':
+                row[1] = value
+            elif key == 'OK' and cmd == 'SHOW-MENGEBEILAGE':
+                row[2] = int(value)
+            elif key == 'OK' and cmd == 'SHOW-MENGESTORNO':
+                row[2] -= int(value)
+            elif key == 'OK' and cmd == 'SHOW-FAX' and os.path.exists(self.asking_fax()):
+                row[1] += ' (Skizze)'
+            self.tables[self.table] = [p for p in rows if p[2] != 0]
+            self.screen = 'order'
+            self.request('CreateMask', 'Bonierfenster', lines=self.positions())
+        elif self.screen == 'sides':
+            self.screen = 'order'
+            self.request('CreateMask', 'Bonierfenster', lines=self.positions())
+        elif self.screen == 'order' and key == 'UPDATETI':
+            f = value.split('|')
+            rows[int(f[3]) - 1][2] = int(f[1]) * (-1 if f[0] == '-' else 1)
+            self.request('CreateMask', 'Bonierfenster', lines=self.positions())
+        elif self.screen == 'order' and key == 'STORNO':
+            row = rows[int(value.split('|')[0]) - 1]
+            self.screen, self.asking = 'ask', ('SHOW-MENGESTORNO', row)
+            self.request('HandleDaten', 'Bonierfenster', 'SHOW-MENGESTORNO', str(row[2]))
+        elif self.screen == 'order' and key in ('PGUP', 'PGDN'):
+            self.request('CreateMask', 'Bonierfenster', lines=self.positions())
+        elif self.screen == 'order' and first == 'ZOOM':
+            self.request('KasseSetMBOX', 'Bonierfenster', '', ', '.join('%d %s' % (p[2], p[1]) for p in rows), 'Tisch %d' % (self.table // 100), 3)
+            self.request('CreateMask', 'Bonierfenster', lines=self.positions())
+        elif self.screen == 'order' and first == 'W-BON':
+            self.request('KasseAnforderungDBOX', 'Bonierfenster')
+            self.request('CreateMask', 'Bonierfenster', lines=self.positions())
+        elif self.screen == 'order' and first == 'SA-NR':
+            self.request('KasseAnforderungMBOX', 'Bonierfenster', '', '', 'Beleg 000125')
+            self.request('CreateMask', 'Bonierfenster', lines=self.positions())
+        elif self.screen == 'order' and first == 'ENDRE':
+            self.screen = 'table'
+            self.request('CreateMask', 'Tischplan')
+        else:
+            return False
+        return True
+
+    def asking_fax(self):
+        return os.path.join(self.dir, 'FAX%d.bmp' % (self.tables[self.table].index(self.asking[1]) + 1))
 
     def close_bill(self, payment, signed=False):
         """The bill of the open table, kept as OM<ws>.rec for the terminal's belt printer; a signed

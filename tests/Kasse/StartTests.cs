@@ -12,12 +12,12 @@ namespace Tests.Kasse
     /// </summary>
     public class StartTests
     {
-        internal static frmOM Start(StandIn kassa)
+        internal static frmOM Start(StandIn kassa, string options = "")
         {
             // the bridge runs as on a German Windows: quantities and amounts carry a decimal comma
             System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
             string ini = kassa.File("Galvonia.ini");
-            File.WriteAllText(ini, "[Galvonia]\nPath=" + kassa.Folder + "\nPathOM=" + kassa.Folder + "/OM\nDoNotCheckKasseStart=1\n[OM]\n1001=1\n1002=2\n");
+            File.WriteAllText(ini, "[Galvonia]\nPath=" + kassa.Folder + "\nPathOM=" + kassa.Folder + "/OM\nDoNotCheckKasseStart=1\n[OM]\n1001=1\n1002=2\n" + options);
             frmOM form = new frmOM(ini);
             IntPtr handle = form.axOman.Handle;
             return form;
