@@ -42,6 +42,8 @@ namespace Tests.Radio
             lib.ConnectedToGalvoniaNetworkEvent -= Connected;
             if (network != null)
                 network.Dispose();
+            // the killed stand-in leaves its link to a pty that may be reused
+            File.Delete(Link);
         }
 
         private void Appeared(object sender, DeviceEventArgs e)
