@@ -8,6 +8,8 @@ export LD_PRELOAD="$PWD/stubs/bin/libptyshim.so" MONO_IOMAP=all LANG=en_US.ISO-8
 dotnet build Galvonia.sln -c Release -nologo -v q -clp:ErrorsOnly || exit 1
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 mkdir -p tests/out
+# stand-ins left behind by an earlier run that was killed (their parent is gone) would hold their ports
+pkill -P 1 -f "$PWD/stubs/" || true
 xvfb-run -a mono "$runner" tests/bin/Release/net48/Tests.dll -parallel none -noshadow "$@" 2>&1 | tee tests/out/run.log
 total=$(grep -oP 'Total: \K[0-9]+' tests/out/run.log | tail -1)
 failed=$(grep -oP 'Failed: \K[0-9]+' tests/out/run.log | tail -1)
