@@ -190,7 +190,7 @@ class Kassa:
         rows = self.tables[self.table]
         if arnr in self.ASK:
             self.screen, self.asking = 'ask', (self.ASK[arnr], rows[-1])
-            fax = os.path.join(self.dir, 'FAX%d.bmp' % len(rows)) if arnr == '2004' else ''
+            fax = os.path.abspath(os.path.join(self.dir, 'FAX%d.bmp' % len(rows))) if arnr == '2004' else ''
             self.request('HandleDaten', 'Bonierfenster', self.ASK[arnr], fax)
             return
         self.request('CreateMask', 'Bonierfenster', lines=self.positions())

@@ -1,0 +1,206 @@
+using System;
+using System.IO;
+using KassePelrivexGalvonia;
+using Tests.Kasse;
+using Tests.Kasse14;
+using Xunit;
+
+namespace Tests.Kasse13
+{
+    /// <summary>Order entry's functions on table 12 (two Cola), with the till stand-in answering.</summary>
+    public class OrderTests
+    {
+        static void Menu(frmOM form, params string[] keys)
+        {
+            foreach (string key in keys) StartTests.Feed(form, "MENU 1001 " + key);
+        }
+
+        [Fact]
+        public void TheMenuCardBooksAnArticleAndAKeyedQuantityAndNumber()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa))
+            {
+                GalvoniaDevice OD = BillTests.OpenTable(form);
+                Menu(form, "11");
+                Assert.True(BillTests.Journal(kassa, form, "order: BONIERUNG|0001|+|0001|01001|00000|    |0"));
+
+                Menu(form, "ZIFFER 3", "ZIFFER *", "ZIFFER 1", "ZIFFER 0", "ZIFFER 0", "ZIFFER 2", "ZIFFER OK");
+
+                Assert.True(BillTests.Journal(kassa, form, "|+|0003|01002|"));
+                Assert.True(BillTests.Until(form, () => OD.OMDaten.OMList.Count == 3));
+            }
+        }
+
+        [Fact]
+        public void ARowIsCountedUpAndDownCancelledAndPaged()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa))
+            {
+                GalvoniaDevice OD = BillTests.OpenTable(form);
+                StartTests.Feed(form, "KEY 1001 101");
+                Assert.True(BillTests.Until(form, () => OD.OMDaten.OMList[0].StartsWith("0001|+|0003|")));
+                Menu(form, "ZIFFER -");
+                Assert.True(BillTests.Journal(kassa, form, "order: UPDATETI|+|0002|1001|0001|0001"));
+
+                StartTests.Feed(form, "KEY 1001 111 STORNO");
+                Assert.True(BillTests.Journal(kassa, form, "order: STORNO|0001|0001"));
+                Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("runmacro(86)")));
+                StartTests.Feed(form, "INPUT 1001 1");
+                Assert.True(BillTests.Journal(kassa, form, "ask: OK|0001|"));
+                Assert.True(BillTests.Until(form, () => OD.OMDaten.OMList[0].StartsWith("0001|+|0001|")));
+
+                StartTests.Feed(form, "KEY 1001 26");
+                Assert.True(BillTests.Journal(kassa, form, "order: PGUP|0001"));
+            }
+        }
+
+        /// <summary>Articles the till completes: a price, a text, a side-dish quantity, a sketch.</summary>
+        [Fact]
+        public void TheTillAsksPriceTextQuantityAndSketchOfAnArticle()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa))
+            {
+                GalvoniaDevice OD = BillTests.OpenTable(form);
+                StartTests.Feed(form, "LIST 1001 SPEI 1 0 1");
+                Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("runmacro(87)")));
+                StartTests.Feed(form, "INPUT 1001 12,50");
+                Assert.True(BillTests.Journal(kassa, form, "ask: OK|0001250|"));
+
+                StartTests.Feed(form, "LIST 1001 SPEI 2 0 1");
+                Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("runmacro(71)")));
+                StartTests.Feed(form, "KEY 1001 72");
+                StartTests.Feed(form, "KEY 1001 65");
+                StartTests.Feed(form, "KEY 1001 17");
+                Assert.True(BillTests.Journal(kassa, form, "ask: OK|HA|"));
+
+                form.axOman.Calls(1001).Clear();
+                StartTests.Feed(form, "LIST 1001 BEIL 1 0 1");
+                Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("runmacro(87)")));
+                StartTests.Feed(form, "INPUT 1001 2");
+                Assert.True(BillTests.Journal(kassa, form, "ask: OK|0002|"));
+
+                StartTests.Feed(form, "LIST 1001 SPEI 3 0 1");
+                Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("runmacro(103)")));
+                string image = kassa.File("fax.bmp");
+                using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(8, 8)) bmp.Save(image);
+                StartTests.Feed(form, "FAX 1001 " + image);
+                StartTests.Feed(form, "KEY 1001 17");
+
+                Assert.True(BillTests.Until(form, () => OD.OMDaten.OMList.Count == 5));
+                Assert.Equal(new[] { "HA", "Reis", "Nach Skizze (Skizze)" }, OD.OMDaten.OMList.GetRange(2, 3).ConvertAll(l => l.Split('|')[4]));
+                Assert.StartsWith("0002|+|0001|2002|Salat|0001250|", OD.OMDaten.OMList[1]);
+                Assert.StartsWith("0004|+|0002|3002|", OD.OMDaten.OMList[3]);
+            }
+        }
+
+        [Fact]
+        public void ASideDishPickedForTheMainCourseIsBookedWithIt()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa))
+            {
+                GalvoniaDevice OD = BillTests.OpenTable(form);
+                StartTests.Feed(form, "LIST 1001 SPEI 0 0 1");
+                Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("ListfileShow(\"DBBE\", 1, 0, 0)")));
+
+                StartTests.Feed(form, "LIST 1001 DBBE 0 0 2");
+
+                Assert.True(BillTests.Journal(kassa, form, "sides: OK"));
+                Assert.True(BillTests.Journal(kassa, form, "|0002|3001|0002|"));
+                Assert.True(BillTests.Until(form, () => OD.OMDaten.OMList.Count == 3 && OD.OMDaten.OMList[2].Contains("|Pommes|")));
+            }
+        }
+
+        [Fact]
+        public void ACourseIsPickedAndBooked()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa, "[OM1001]\nIsGangFunktion=1\n"))
+            {
+                GalvoniaDevice OD = BillTests.OpenTable(form);
+                Menu(form, "ZIFFER GANG");
+                Assert.Same(OD.GetGang, OD.GetState());
+                Assert.Contains("printoem(\"Hauptgang\")", form.axOman.Calls(1001));
+
+                StartTests.Feed(form, "KEY 1001 102");
+                StartTests.Feed(form, "KEY 1001 25");
+
+                Assert.True(BillTests.Journal(kassa, form, "|09902|"));
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetBonierfenster && OD.OMDaten.OMList.Count == 2));
+            }
+        }
+
+        /// <summary>Zoom shows the POS's message box, the box requests are answered, power off ends the terminal's screen.</summary>
+        [Fact]
+        public void MessageBoxesAndBoxRequestsAreAnsweredAndPowerOffEndsTheScreen()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa))
+            {
+                GalvoniaDevice OD = BillTests.OpenTable(form);
+                StartTests.Feed(form, "KEY 1001 31");
+                Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("MsgBox(3, \"Tisch 12\", \"2 Cola\")")));
+                Menu(form, "ZIFFER W-BON");
+                Assert.True(BillTests.Journal(kassa, form, "order: OK"));
+                Menu(form, "ZIFFER SA-NR");
+                Assert.True(BillTests.Journal(kassa, form, "order: Beleg 000125"));
+
+                string log = null;
+                WriteLog.LogLine += (s, line) => log += line;
+                StartTests.Feed(form, "OFF 1001");
+
+                Assert.Same(OD.GetPowerOffState, OD.GetState());
+                Assert.Contains("POWER OFF", log);
+            }
+        }
+
+        [Fact]
+        public void CancelledInputsSendTheCancelAnswerOfTheirScreen()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa))
+            {
+                GalvoniaDevice OD = BillTests.OpenTable(form);
+                StartTests.Feed(form, "KEY 1001 111 STORNO");
+                Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("runmacro(86)")));
+                StartTests.Feed(form, "INPUT 1001");
+                Assert.True(BillTests.Journal(kassa, form, "ask: C"));
+
+                StartTests.Feed(form, "KEY 1001 28");
+                ScreenTests.Function(form, 2, () => OD.GetState() == OD.GetDboxTischnummer);
+                StartTests.Feed(form, "INPUT 1001");
+                Assert.True(BillTests.Journal(kassa, form, "dialog: C"));
+
+                ScreenTests.Function(form, 6, () => OD.GetState() == OD.GetDboxReadChip);
+                StartTests.Feed(form, "CARD 1001 LEGIC");
+                Assert.True(BillTests.Journal(kassa, form, "dialog: CCHIP"));
+
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetTischplan));
+                StartTests.Feed(form, "KEY 1001 22");
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetBelegteTische));
+                StartTests.Feed(form, "KEY 1001 1");
+                Assert.True(BillTests.Journal(kassa, form, "open: C"));
+            }
+        }
+
+        [Fact]
+        public void AnIdleTableIsLeftAfterTheSetTime()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa, "[OM1001]\nTischNachEinerMinuteVerlassen=1\n"))
+            {
+                GalvoniaDevice OD = BillTests.OpenTable(form);
+                Assert.DoesNotContain("Poff(1)", form.axOman.Calls(1001));
+                // a minute has passed since the last redraw
+                typeof(clsBonierfenster).GetField("vglDateTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .SetValue(OD.GetBonierfenster, DateTime.Now.AddSeconds(-61));
+
+                Assert.True(BillTests.Journal(kassa, form, "order: T-TI"));
+                Assert.Contains("Poff(1)", form.axOman.Calls(1001));
+            }
+        }
+    }
+}
