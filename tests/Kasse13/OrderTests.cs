@@ -16,7 +16,7 @@ namespace Tests.Kasse13
         }
 
         [Fact]
-        public void TheMenuCardBooksAnArticleAndAKeyedQuantityAndNumber()
+        public void TheMenuCardBooksAnArticleAKeyedNumberOpensACardAndGoesBack()
         {
             using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
             using (frmOM form = StartTests.Start(kassa))
@@ -29,6 +29,12 @@ namespace Tests.Kasse13
 
                 Assert.True(BillTests.Journal(kassa, form, "|+|0003|01002|"));
                 Assert.True(BillTests.Until(form, () => OD.OMDaten.OMList.Count == 3));
+
+                Menu(form, "KARTE BEIL");
+                Assert.Contains("ListfileShow(\"BEIL\", 1, 0, 0)", form.axOman.Calls(1001));
+                Menu(form, "73");
+                Assert.True(BillTests.Journal(kassa, form, "order: ENDRE"));
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetTischplan));
             }
         }
 
