@@ -14,7 +14,13 @@ file system root ("/logs/", "system/hermes_setup.ini"; "/config/status" is read 
 write, seek, close, directory listing (a directory opened with the LsDirMode columns), status, checksum (CRC-32,
 of a folder: over its files in name order); maintenance (MaintenanceService.cs): update download start, progress,
 finish (reads om_version from the named tgz in its folder), abort, restart (drops the link, comes back with a new
-session and, after a finished update, the new version), UID. Every received command block is written to --record
+session and, after a finished update, the new version), UID, setup dialog shown, messaging (enable, messages
+from the host logged); with --beltprinter a Bluetooth belt printer (hardware option 1, service list with one
+printer, subsystem 1; BluetoothService.cs, BeltPrinter*.cs): its commands fill the paper, a print-out appends it
+to --printout and answers the job result (OKAY, COMMAND_ERROR after an unknown command byte); macros (Macros.cs):
+resource paths, a run macro or printer macro executes the command blocks of the file "<path>/NNNN" (decimal id,
+5 header bytes, as Macro.Write stores them; the screen macros' default path res/macros is a guess), a form load
+is logged. Every received command block is written to --record
 as one line "<service> <address> <hex data>" (service and address in decimal). If --folder is empty, plain sample
 files are made first. It prints "ready tcp=<port> control=<port>" once it listens.
 
@@ -25,6 +31,8 @@ Control channel: TCP on 127.0.0.1:--control, plain text lines, each answered by 
   event NAME|CODE WIDGET [HEX]   frontend event to widget id WIDGET, HEX = further data bytes; NAME: clicked, changed,
                                  message-button, popup-cancelled, cell, collapsed, expanded, tab-selected, text,
                                  postback-complete, fax (HermesFrontendEvent.cs)
+  setup-exit MODE                the setup dialog the host showed exits (0 cancelled, 1 accepted)
+  message TEXT                   the user sends TEXT (only once the host enabled messaging)
   state                          "ok on|off connected|waiting version=... session=... muted=0|1"
 """
 import argparse
@@ -39,7 +47,11 @@ import threading
 import time
 import zlib
 
-DEVICE, FILE_IO, FRONTEND, MAINTENANCE, DIAGNOSTICS = 0x00, 0x01, 0x02, 0x0F, 0x80
+DEVICE, FILE_IO, FRONTEND, MAINTENANCE, BLUETOOTH, DIAGNOSTICS, MACROS = 0x00, 0x01, 0x02, 0x0F, 0x10, 0x80, 0x81
+PRINTER = 1  # the belt printer's Bluetooth subsystem id (its device info in the service list)
+# belt printer command byte -> its argument length, None: a length-prefixed text (BeltPrinterCommands.cs)
+PRINTER_ARGS = {1: 0, 2: 0, 3: None, 5: 9, 9: 2, 22: 1, 25: 6, 27: 2, 131: -1}
+OKAY, COMMAND_ERROR = 0xAAFF, 0xFC80
 HERMES_DATA, MAX_PAYLOAD = 1, 4096
 READ_DATA, CHECKSUM = 0x21, 0x81
 EVENTS = {'clicked': 0x01, 'changed': 0x02, 'message-button': 0x10, 'popup-cancelled': 0x11, 'cell': 0x20,
@@ -92,7 +104,9 @@ class Sol:
         self.powered = threading.Event()
         self.powered.set()
         self.conn, self.session, self.muted, self.restarting = None, 0, False, False
-        self.events, self.files, self.pending = set(), {}, None
+        self.events, self.files, self.pending, self.setup = set(), {}, None, None
+        self.paper, self.printer_error = [], False
+        self.macro_paths = {0x01: 'res/macros', 0x03: 'res/forms', 0x05: 'data/printer'}
         self.uid = struct.pack('<I', args.serial) + bytes(8)
         self.server = socket.create_server(('127.0.0.1', args.tcp_port))
         self.server.settimeout(5)
@@ -158,7 +172,8 @@ class Sol:
     def power_on_data(self):
         res, data = (checksum(p) if os.path.exists(p) else 0 for p in (self.resolve('res')[1], self.resolve('data')[1]))
         conn = 0 if self.args.connection == 'radio' else 1
-        return bytes([0x01, 0x00] + self.version + [conn]) + struct.pack('<IIII', self.session, res, data, 0)
+        return bytes([0x01, 0x00] + self.version + [conn]) + struct.pack('<IIII', self.session, res, data,
+                                                                          1 if self.args.beltprinter else 0)
 
     def run(self):
         while True:
@@ -207,7 +222,9 @@ class Sol:
     def handle(self, sid, addr, data, replies):
         """Splits a block into its commands; an unknown command ends the block (it stays in the record)."""
         service = {DEVICE: self.device, FILE_IO: self.file_io, DIAGNOSTICS: self.diagnostics,
-                   MAINTENANCE: self.maintenance}.get(sid)
+                   MAINTENANCE: self.maintenance, MACROS: self.macros}.get(sid)
+        if sid == BLUETOOTH and self.args.beltprinter:
+            service = self.bluetooth
         i = 0
         try:
             while service and i < len(data):
@@ -326,9 +343,65 @@ class Sol:
             return i + 2 + data[i + 1]
         elif addr == 1 and cmd == 0xEE:
             replies.append((MAINTENANCE, 1, bytes([0xEE, len(self.uid)]) + self.uid))
+        elif addr == 2 and cmd == 0x01:
+            self.setup = data[i + 1:i + 3]
+            return i + 3
+        elif addr == 3 and cmd == 0xD1:
+            self.events.add('messaging')
+        elif addr == 3 and cmd == 0xD0:
+            message, end = get_text(data, i + 1)
+            self.log('message from %s: %s' % (get_text(data, end)[0], message))
+            return get_text(data, end)[1]
         else:
             return len(data)
         return i + 1
+
+    def bluetooth(self, addr, data, i, replies):
+        if addr == 0 and data[i] == 0x01:
+            replies.append((BLUETOOTH, 0, bytes([0x02, 1]) + struct.pack('<HH', PRINTER, 0)))
+            return i + 1
+        if addr != PRINTER or data[i] != 0x01:
+            return len(data)
+        end, j = i + 2 + data[i + 1], i + 2
+        while j < end:
+            cmd, n = data[j], PRINTER_ARGS.get(data[j], 0)
+            n = data[j + 1] + 1 if n is None or n < 0 else n
+            if cmd not in PRINTER_ARGS:
+                self.printer_error = True
+            elif cmd == 1:
+                self.paper = []
+            elif cmd == 3:
+                self.paper.append(data[j + 2:j + 1 + n].decode('utf-8', 'replace'))
+            elif cmd in (22, 27):
+                self.paper.append('')
+            elif cmd == 2:
+                code = COMMAND_ERROR if self.printer_error else OKAY
+                with open(self.args.printout, 'a') as f:
+                    f.write(''.join(line if line else '\n' for line in self.paper) + '\f\n')
+                self.paper, self.printer_error = [], False
+                replies.append((BLUETOOTH, PRINTER, bytes([0x02, 0x02]) + struct.pack('>H', code)))
+            j += 1 + n
+        return end
+
+    def macros(self, addr, data, i, replies):
+        cmd = data[i]
+        if cmd in (0x01, 0x03, 0x05):
+            path, end = get_text(data, i + 1)
+            self.macro_paths[cmd] = path
+            return end
+        number = data[i + 1] | data[i + 2] << 8
+        if cmd in (0x02, 0x06):
+            real = self.resolve('%s/%04d' % (self.macro_paths[cmd - 1], number))[1]
+            with open(real, 'rb') as f:
+                macro = f.read()[5:]
+            self.log('running macro %s' % real)
+            j = 0
+            while j + 4 <= len(macro):
+                self.handle(macro[j], macro[j + 2] | macro[j + 3] << 8, macro[j + 4:j + 2 + macro[j + 1]], replies)
+                j += 2 + macro[j + 1]
+        elif cmd == 0x04:
+            self.log('load form %d from %s' % (number, self.macro_paths[0x03]))
+        return i + 3
 
     def update_finished(self, path):
         rel = self.resolve(path)[0]
@@ -376,6 +449,17 @@ class Sol:
                     return 'error the host has not enabled %s events' % name
                 self.send([(DEVICE, 0, bytes([event, int(rest[0])]))])
                 return 'ok'
+            if name == 'setup-exit':
+                if self.setup is None:
+                    return 'error no setup dialog shown'
+                self.send([(MAINTENANCE, 2, bytes([0x01, int(rest[0])]))])
+                self.setup = None
+                return 'ok'
+            if name == 'message':
+                if 'messaging' not in self.events:
+                    return 'error the host has not enabled messaging'
+                self.send([(MAINTENANCE, 3, bytes([0xD0]) + text(' '.join(rest)))])
+                return 'ok'
             if name == 'event':
                 code = EVENTS[rest[0]] if rest[0] in EVENTS else int(rest[0], 0)
                 self.send([(FRONTEND, int(rest[1]), bytes([code]) + bytes.fromhex(''.join(rest[2:])))])
@@ -408,6 +492,8 @@ def main():
     parser.add_argument('--control', type=int, default=25001, help='control channel port on 127.0.0.1')
     parser.add_argument('--folder', default='files', help='the SOL file system')
     parser.add_argument('--record', default='record.txt')
+    parser.add_argument('--beltprinter', action='store_true', help='a Bluetooth belt printer is attached')
+    parser.add_argument('--printout', default='printout.txt', help="where the belt printer's paper goes")
     args = parser.parse_args()
     if len(args.version.split('.')) != 4 or not all(p.isdigit() and int(p) < 256 for p in args.version.split('.')):
         parser.error('--version must be a.b.c.d with parts 0..255')

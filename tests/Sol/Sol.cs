@@ -23,10 +23,12 @@ namespace Tests.Sol
         protected readonly string firmware;
         private readonly int control;
 
-        protected Sol(int serial, int control, string arguments = "")
+        protected Sol(int serial, int control, string arguments = "", int hostPort = 0)
         {
             this.control = control;
             EldaTor.EldaTor._appSettings = ConfigurationManager.AppSettings.AllKeys.ToDictionary(k => k, k => ConfigurationManager.AppSettings[k]);
+            if (hostPort != 0)
+                EldaTor.EldaTor._appSettings["HermesListenPort"] = hostPort.ToString();
             firmware = Path.Combine(Path.GetTempPath(), "dordadex-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(firmware, "SOL"));
             Firmware();
