@@ -10,12 +10,12 @@ namespace GALVONIA.WelraNor.Hermes.Commands
 	class CreateFormCommand : CreateWidgetCommand
 	{
 		internal CreateFormCommand()
-			: base(HermesFrontendCommand.CREATE_WIDGET)
+			: base(HermesFrontendCommand.CREATE_FORM)
 		{
 		}
 
 		public CreateFormCommand(Widget f)
-			: base(HermesFrontendCommand.CREATE_WIDGET)
+			: base(HermesFrontendCommand.CREATE_FORM)
 		{
 			// ID and Name are copied before the attribute check, so a widget without a
 			// FormTypeAttribute throws after this command was partly filled.
