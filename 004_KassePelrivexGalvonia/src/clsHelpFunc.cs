@@ -384,6 +384,10 @@ namespace KassePelrivexGalvonia
                         _OD.FrmOM.axOman.graphiclocate(0, newLineOffset + (b * (buttonHeight + offset)));
                     }
                 }
+                // the voucher screen runs 109 to 112 ('m' to 'p'): the keys below and the close button are part 'p'
+                _OD.FrmOM.axOman.closedevice(_OD.Serial);
+                _OD.FrmOM.axOman.opendevice(_OD.Serial, 44);
+                _OD.FrmOM.axOman.omprint("p");
 
                 //'Linie
                 newLineOffset = newLineOffset + (b * (buttonHeight + offset));
@@ -1299,8 +1303,7 @@ namespace KassePelrivexGalvonia
                     // The last open bucket is only stored here, after the loop.
                     _OD.OMDaten.HashGaListen.Add(tempStrKurz, tempStrList2);
 
-                    // The four sub-lists are written in the fixed order A, G, M, S. Each key has
-                    // to be present in HashGaListen at this point.
+                    // The four sub-lists are written in the fixed order A, G, M, S.
                     for (int i = 0; i < 4; i++)
                     {
                         switch (i)
@@ -1330,7 +1333,8 @@ namespace KassePelrivexGalvonia
                         _OD.FrmOM.axOman.SetListType(1, 0, 0, 0);
                         _OD.FrmOM.axOman.printoem("Gästeliste" + Convert.ToChar(13).ToString());
 
-                        tempStrList2 = _OD.OMDaten.HashGaListen[tempStrKurz] as List<string>;
+                        // a letter no guest's name starts with leaves its list empty
+                        tempStrList2 = _OD.OMDaten.HashGaListen[tempStrKurz] as List<string> ?? new List<string>();
 
                         foreach (string tempStrGaeste2 in tempStrList2)
                         {

@@ -432,12 +432,12 @@ namespace KassePelrivexGalvonia
                     }                    
                     else 
                     {
-                            // Key 10 selects the first row and forces the payment type to "BA".
-                            // Any other key selects row code-1, and a code without a row in hashZa
-                            // throws a NullReferenceException.
+                            // Key 10 selects the first row (hashZa starts at 1) and forces the
+                            // payment type to "BA". Any other key selects row code-1, and a code
+                            // without a row in hashZa throws a NullReferenceException.
                             if (OD.OMDaten.KeyCode == 10)
                             {
-                                zeileIndex = 0;
+                                zeileIndex = 1;
                             }
                             else
                             {

@@ -8,6 +8,11 @@ KassePelrivexGalvonia exchanges files with, in the format GalvoniaFilePCOM defin
   <dir>/WS<ws>/PCOM.txt      its requests, one at a time: "method|state|Daten|Daten2|MSGBoxDaten|mode"
                              then the lines of OMList
   <dir>/WS<ws>/journal.txt   every answer it took, with the screen it was on
+  <dir>/WS<ws>/GAESTE.txt    the hotel's guest list "id|name|f2", read at each bill paid by a guest
+                             (without it: GUESTS below)
+  <dir>/WS<ws>/KASSE.txt     what the till's operator does, one line each, taken and deleted:
+                             LoadWarengruppen (sends its article list again), SendingTestData,
+                             AbortGalvonia
   <dir>/OM/OM<ws>.rec        the bill of a paid table, for the terminal's belt printer
   <dir>/OM/KUECHE-<ws>.rec   the order slip for the kitchen's RF printer station
 It keeps staff, open tables and their positions of its own and changes them by the answers.
@@ -49,6 +54,16 @@ class Kassa:
 
     def price(self, arnr):
         return 100 * (int(arnr) % 7 + 2)
+
+    def split_positions(self):
+        """The open table as the split window reads it (SplittPosition): the order window's fields
+        up to tiposHaupt, then the article type (0 normal, 1 main article, 2 side dish)."""
+        rows = []
+        for row, (arnr, *_rest) in zip(self.positions(), self.tables.get(self.table, [])):
+            article = next((a.split('|') for a in self.articles if a.split('|')[3].strip() == arnr), [''] * 8)
+            kind = '2' if article[5] == 'BEIL' else '1' if article[7].strip() else '0'
+            rows.append('|'.join(row.split('|')[:10] + [kind]))
+        return rows
 
     def positions(self):
         """The open table as the order window reads it:
@@ -100,8 +115,9 @@ class Kassa:
 
     # Payment types of the bill: code|type|form|text[|1 = VAT choice]; the type says what follows a
     # payment: GA the guest list, IK the internal accounts, ZI the room list, FW a foreign-currency amount.
+    # GS a voucher code, CP a chip card (the record carries the card's number).
     PAYMENTS = ['BAR|BA|1|Bar|1', 'EC|EC|1|EC-Karte', 'FW|FW|1|Dollar', 'GAST|GA|2|Gast',
-                'ZIM|ZI|2|Zimmer', 'ZM2|IK|1|Intern', 'ZM3|KK|1|Visa']
+                'ZIM|ZI|2|Zimmer', 'ZM2|IK|1|Intern', 'ZM3|KK|1|Visa', 'GS|GS|1|Gutschein', 'CHIP|CP|1|Chip']
     GUESTS = ['4711|Adler Anna|01', '4712|Berg Bruno|02', '4713|Meier Max|03']
     ACCOUNTS = ['K1|Kueche', 'K2|Service']
     ROOMS = ['101|Adler|1|A|A1', '102|Berg|2|B|B2']
@@ -119,11 +135,12 @@ class Kassa:
         elif self.screen == 'guests':
             self.screen = 'bill'
             self.request('CreateMask', 'RechnungsDruck', lines=self.PAYMENTS)
-        elif self.screen == 'bill' and first.count('|') == 3:
+        elif self.screen == 'bill' and first.count('|') in (3, 4):
             kind = first.split('|')[1]
-            self.screen = {'GA': 'guest', 'IK': 'account', 'ZI': 'room', 'FW': 'fw'}.get(kind, 'paid')
+            self.screen = {'GA': 'guest', 'IK': 'account', 'ZI': 'room', 'FW': 'fw', 'GS': 'voucher'}.get(kind, 'paid')
             if kind == 'GA':
-                self.request('LoadGAToOM', lines=self.GUESTS)
+                guests = os.path.join(self.dir, 'GAESTE.txt')
+                self.request('LoadGAToOM', lines=open(guests, encoding=ENC).read().splitlines() if os.path.exists(guests) else self.GUESTS)
                 self.request('CreateMask', 'DboxGaList')
             elif kind == 'IK':
                 self.request('CreateMask', 'InterneKonten', lines=self.ACCOUNTS)
@@ -131,13 +148,15 @@ class Kassa:
                 self.request('CreateMask', 'ZimmerList', lines=self.ROOMS)
             elif kind == 'FW':
                 self.request('CreateMask', 'RechnungsDruck', 'FW', '+|%d' % total)
+            elif kind == 'GS':
+                self.request('HandleDaten', 'RechnungsDruck', 'SHOW-GUTSCHEIN')
             else:
                 self.close_bill(first)
         elif self.screen == 'room' and first in [r.split('|')[0] for r in self.ROOMS]:
             name = next(r.split('|')[1] for r in self.ROOMS if r.startswith(first + '|'))
             self.screen = 'sign'
             self.request('HandleDaten', 'RechnungsDruck', 'SIGN', '%s|%d|%s|%s|EUR|%d|0' % (self.ws, self.table // 100, name, first, total))
-        elif self.screen in ('guest', 'account', 'room', 'fw', 'paid', 'sign'):
+        elif self.screen in ('guest', 'account', 'room', 'fw', 'voucher', 'paid', 'sign'):
             self.close_bill(first, self.screen == 'sign')
         elif self.screen == 'table' and first == 'REKO':
             self.screen = 'reko'
@@ -147,7 +166,7 @@ class Kassa:
             self.request('CreateMask', 'Tischplan')
         elif self.screen == 'order' and first == 'SPLITT':
             self.screen = 'split'
-            self.request('CreateMask', 'DboxSplitten', lines=self.positions())
+            self.request('CreateMask', 'DboxSplitten', lines=self.split_positions())
         elif self.screen == 'split' and first in ('SPLITTUM', 'SPLITTRE', 'UEBERNEHMEN'):
             self.moving = [l.split('|') for l in lines[1:]]
             self.request('HandleDaten', 'DboxSplitten', 'SHOW-TISCH')
@@ -194,7 +213,12 @@ class Kassa:
             self.request('HandleDaten', 'Bonierfenster', self.ASK[arnr], fax)
             return
         self.request('CreateMask', 'Bonierfenster', lines=self.positions())
-        if article[7].strip():
+        sides = [a.split('|') for a in self.articles if a.split('|')[5] == 'BEIL']
+        if article[7].strip() and article[8:9] == ['1']:
+            # a menu's side dishes are picked as a group: number|text||||widths of text and price
+            self.screen = 'sides'
+            self.request('CreateMask', 'DboxBeilagen', 'BEILAGENGRUPPE', lines=['%s|%s||||12|6' % (a[3], a[4]) for a in sides])
+        elif article[7].strip():
             self.screen = 'sides'
             self.request('CreateMask', 'DboxBeilagen', lines=['%s|%s||%04d' % (a.split('|')[3], a.split('|')[4], len(rows))
                                                               for a in self.articles if a.split('|')[5] == 'BEIL'])
@@ -259,6 +283,10 @@ class Kassa:
             self.screen = 'order'
             self.request('CreateMask', 'Bonierfenster', lines=self.positions())
         elif self.screen == 'sides':
+            for pick in lines[1:]:  # a group's picks: quantity|article number|
+                q, nr = pick.split('|')[:2]
+                article = next(a.split('|') for a in self.articles if a.split('|')[3].strip() == nr)
+                rows.append([nr, article[4], int(q), self.price(nr)])
             self.screen = 'order'
             self.request('CreateMask', 'Bonierfenster', lines=self.positions())
         elif self.screen == 'order' and key == 'UPDATETI':
@@ -322,6 +350,12 @@ class Kassa:
                     lines = [l.rstrip('\r\n') for l in f]
                 self.answer(lines)
                 os.remove(name)
+            operator = os.path.join(self.dir, 'KASSE.txt')
+            if os.path.exists(operator):
+                with open(operator, encoding=ENC) as f:
+                    for command in f.read().split():
+                        self.request(command, lines=self.articles if command == 'LoadWarengruppen' else ())
+                os.remove(operator)
             pcom = os.path.join(self.dir, 'PCOM.txt')
             if self.queue and not os.path.exists(pcom):
                 self.write(pcom, self.queue.pop(0))

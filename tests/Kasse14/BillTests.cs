@@ -110,5 +110,122 @@ namespace Tests.Kasse14
                 Assert.True(Journal(kassa, form, "guest: 4712|02"));
             }
         }
+
+        /// <summary>Table <paramref name="table"/> with two Cola, its bill for two guests: the payment buttons are shown.</summary>
+        internal static GalvoniaDevice OpenBill(frmOM form, int table)
+        {
+            GalvoniaDevice OD = form.Devices[1001];
+            Assert.True(Until(form, () => OD.GetState() == OD.GetTischplan));
+            StartTests.Feed(form, "INPUT 1001 " + table);
+            Assert.True(Until(form, () => OD.GetState() == OD.GetBonierfenster));
+            StartTests.Feed(form, "LIST 1001 GETR 0 0 2");
+            Assert.True(Until(form, () => OD.OMDaten.OMList.Count == 1));
+            form.axOman.Calls(1001).Clear();
+            StartTests.Feed(form, "MENU 1001 ZIFFER BAR");
+            Assert.True(Until(form, () => OD.GetState() == OD.GetRechnungsDruck));
+            StartTests.Feed(form, "INPUT 1001 2");
+            Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("TouchButton(3, 9, 64, 0, \"\", \"Chip\")")));
+            return OD;
+        }
+
+        /// <summary>The bill's quick key 10 pays cash; a foreign-currency amount is keyed in.</summary>
+        [Fact]
+        public void TheQuickKeyPaysCashAndAForeignCurrencyAmountIsKeyedIn()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa))
+            {
+                StartTests.Feed(form, "ON 1001");
+                StartTests.Feed(form, "INPUT 1001 1");
+                OpenBill(form, 12);
+                StartTests.Feed(form, "KEY 1001 10");
+                Assert.True(Journal(kassa, form, "bill: BAR   |BA|1|0"));
+
+                OpenBill(form, 13);
+                StartTests.Feed(form, "KEY 1001 4");
+                Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("editstring(255, 255, 15, \"4\")")));
+                Assert.Contains("runmacro(73)", form.axOman.Calls(1001));
+                foreach (char c in "4,5") StartTests.Feed(form, "KEY 1001 " + (int)c);
+                StartTests.Feed(form, "KEY 1001 17");
+                Assert.True(Journal(kassa, form, "fw: +|0000450"));
+            }
+        }
+
+        /// <summary>A payment from the list of other payments asks the internal account; a voucher's code is keyed in.</summary>
+        [Fact]
+        public void AnInternalAccountIsPickedAndAVoucherCodeKeyedIn()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa))
+            {
+                StartTests.Feed(form, "ON 1001");
+                Assert.Contains("omprint(\"p\")", form.axOman.Calls(1001));
+                StartTests.Feed(form, "INPUT 1001 1");
+                OpenBill(form, 12);
+                StartTests.Feed(form, "LIST 1001 ZMZM 0 0");
+                Assert.True(Journal(kassa, form, "bill: ZM2   |IK|1|0"));
+                Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("ListfileShow(\"INTR\", 1, 0, 0)")));
+                StartTests.Feed(form, "LIST 1001 INTR 1 0");
+                Assert.True(Journal(kassa, form, "account: K2  "));
+
+                OpenBill(form, 13);
+                StartTests.Feed(form, "KEY 1001 8");
+                Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("runmacro(112)")));
+                foreach (char c in "AB1") StartTests.Feed(form, "KEY 1001 " + (int)c);
+                StartTests.Feed(form, "KEY 1001 17");
+                Assert.True(Journal(kassa, form, "voucher: OK|AB1|"));
+            }
+        }
+
+        /// <summary>A chip payment waits for the card: a Legic number is padded, an ISO number passed on.</summary>
+        [Fact]
+        public void AChipPaymentTakesTheCardReadByTheTerminal()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa, "[OM1001]\nLegicCardReader=1\nIsoCardReader=1\n"))
+            {
+                StartTests.Feed(form, "ON 1001");
+                StartTests.Feed(form, "INPUT 1001 1");
+                OpenBill(form, 12);
+                StartTests.Feed(form, "KEY 1001 9");
+                Assert.Contains("printoem(\"Chip wird gelesen\")", form.axOman.Calls(1001));
+                Assert.Contains("TouchButton(3, 9, 64, 0, \"\", \"Abbruch\")", form.axOman.Calls(1001));
+                StartTests.Feed(form, "CARD 1001 LEGIC 0815");
+                Assert.True(Journal(kassa, form, "bill: CHIP  |CP|1|0|815       "));
+
+                OpenBill(form, 13);
+                StartTests.Feed(form, "KEY 1001 9");
+                StartTests.Feed(form, "CARD 1001 ISO 4711");
+                Assert.True(Journal(kassa, form, "bill: CHIP  |CP|1|0|4711"));
+            }
+        }
+
+        /// <summary>A long guest list comes in four lists by initial (one initial missing), a short one after it as one list.</summary>
+        [Fact]
+        public void ALongAndThenAShortGuestListArePickedFrom()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa))
+            {
+                var guests = Enumerable.Range(0, 260).Select(i => (5000 + i) + "|" + "ABHMNSTZ"[i % 8] + "gast" + i + "|" + (i % 9 + 1)).ToList();
+                File.WriteAllLines(kassa.File("WS1/GAESTE.txt"), guests);
+                StartTests.Feed(form, "ON 1001");
+                StartTests.Feed(form, "INPUT 1001 1");
+                OpenBill(form, 12);
+                StartTests.Feed(form, "KEY 1001 5");
+                Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("ListfileShow(\"GAXY\", 1, 0, 0)")));
+                Assert.Contains("ListfileOpen(\"GAXS\")", form.axOman.Calls(1001));
+                string first = guests.OrderBy(g => g.Split('|')[1], System.StringComparer.Ordinal).First(g => g.Split('|')[1][0] >= 'S').Split('|')[0];
+                StartTests.Feed(form, "LIST 1001 GAXS 0 0");
+                Assert.True(Journal(kassa, form, "guest: " + first + "|"));
+
+                File.Delete(kassa.File("WS1/GAESTE.txt"));
+                OpenBill(form, 13);
+                StartTests.Feed(form, "KEY 1001 5");
+                Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("ListfileShow(\"GAXY\", 1, 0, 0)")));
+                StartTests.Feed(form, "LIST 1001 GAXY 1 0");
+                Assert.True(Journal(kassa, form, "guest: 4712|02"));
+            }
+        }
     }
 }

@@ -80,5 +80,72 @@ namespace Tests.Kasse14
                 Assert.Equal("printprinter(0, \"\\x1DVB\\x00\")", form.axOman.Calls(0).Last());
             }
         }
+
+        [Fact]
+        public void OnePositionOfTheSplitTableIsMovedToAnotherTable()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa))
+            {
+                GalvoniaDevice OD = BillTests.OpenTable(form);
+                StartTests.Feed(form, "KEY 1001 29");
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetDboxSplitten));
+
+                StartTests.Feed(form, "KEY 1001 121");
+                StartTests.Feed(form, "KEY 1001 30");
+                Assert.True(BillTests.Journal(kassa, form, "split: SPLITTUM / 0001|0001"));
+                Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("runmacro(89)")));
+                StartTests.Feed(form, "INPUT 1001 15");
+
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetBonierfenster && OD.OMDaten.OMList.Count == 1));
+                Assert.StartsWith("0001|+|0001|1001|", OD.OMDaten.OMList[0]);
+            }
+        }
+
+        /// <summary>Retrieval with a room number and the product info, opened from the order window.</summary>
+        [Fact]
+        public void ARoomNumberIsKeyedForRetrievalAndTheProductInfoIsShown()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa))
+            {
+                GalvoniaDevice OD = BillTests.OpenTable(form);
+                StartTests.Feed(form, "KEY 1001 25");
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetRetrZi));
+                Assert.Contains("runmacro(82)", form.axOman.Calls(1001));
+                foreach (char c in "101") StartTests.Feed(form, "KEY 1001 " + (int)c);
+                StartTests.Feed(form, "KEY 1001 17");
+                Assert.True(BillTests.Journal(kassa, form, "retr: +101  "));
+
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetBonierfenster));
+                StartTests.Feed(form, "MENU 1001 ZIFFER INFO");
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetProduktInfo));
+                Assert.Contains("printoem(\"koffeinhaltig\")", form.axOman.Calls(1001));
+                StartTests.Feed(form, "KEY 1001 23");
+                Assert.True(BillTests.Journal(kassa, form, "info: OK"));
+            }
+        }
+
+        /// <summary>What the till's operator sends to a terminal: test data, the product groups again, an abort.</summary>
+        [Fact]
+        public void TheTillSendsTestDataTheProductGroupsAndAnAbort()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa))
+            {
+                GalvoniaDevice OD = form.Devices[1001];
+                StartTests.Feed(form, "ON 1001");
+                StartTests.Feed(form, "INPUT 1001 1");
+                form.axOman.Calls(1001).Clear();
+
+                File.WriteAllText(kassa.File("WS1/KASSE.txt"), "SendingTestData\nLoadWarengruppen\nAbortGalvonia\n");
+
+                Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("abortdevice()")));
+                var calls = form.axOman.Calls(1001);
+                Assert.Contains("printoem(\"Testdaten werden gesendet 1.\")", calls);
+                Assert.True(calls.IndexOf("ListfileOpen(\"WAGR\")") > calls.IndexOf("printoem(\"Testdaten werden gesendet 3.\")"));
+                Assert.Contains("ListfileOpen(\"SPEI\")", calls);
+            }
+        }
     }
 }
