@@ -46,9 +46,12 @@ namespace KassePelrivexGalvonia
                 OD.OMDaten = new GalvoniaDaten();
                 OD.OMDaten.ListBonierung = new List<GalvoniaBonierung>();
                 OD.OMDaten.UseOrdercardReader = clsVariablen.useOrdercardReader;
-                // the terminal's own options (GalvoniaDaten's switches, e.g. IsGangFunktion=1) from its section [OM<serial>]
+                // the terminal's own options (GalvoniaDaten's settings, e.g. IsGangFunktion=1, FaxArtikel=02004) from its section [OM<serial>]
                 foreach (System.Collections.DictionaryEntry o in ini.GetSection("OM" + serial))
-                    typeof(GalvoniaDaten).GetProperty((string)o.Key).SetValue(OD.OMDaten, ini.GetBool("OM" + serial, (string)o.Key), null);
+                {
+                    System.Reflection.PropertyInfo option = typeof(GalvoniaDaten).GetProperty((string)o.Key);
+                    option.SetValue(OD.OMDaten, option.PropertyType == typeof(bool) ? ini.GetBool("OM" + serial, (string)o.Key) : Convert.ChangeType(o.Value, option.PropertyType), null);
+                }
                 Devices[serial] = OD;
                 Directory.CreateDirectory(clsVariablen.GetPathOfWS(OD.WS));
             }

@@ -59,6 +59,13 @@ namespace Tests.Kasse13
 
                 StartTests.Feed(form, "KEY 1001 26");
                 Assert.True(BillTests.Journal(kassa, form, "order: PGUP|0001"));
+
+                // the price touch on a row opens the quantity pad: the row's quantity is set
+                form.axOman.Calls(1001).Clear();
+                StartTests.Feed(form, "KEY 1001 111 PREIS");
+                Assert.Contains("runmacro(86)", form.axOman.Calls(1001));
+                StartTests.Feed(form, "INPUT 1001 4");
+                Assert.True(BillTests.Journal(kassa, form, "order: UPDATETI|+|0004|1001|0001"));
             }
         }
 
@@ -206,6 +213,41 @@ namespace Tests.Kasse13
 
                 Assert.True(BillTests.Journal(kassa, form, "order: T-TI"));
                 Assert.Contains("Poff(1)", form.axOman.Calls(1001));
+            }
+        }
+
+        /// <summary>A menu's side dishes are picked as a group and booked with it.</summary>
+        [Fact]
+        public void TheSideDishGroupOfAMenuIsPickedAndBooked()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa))
+            {
+                GalvoniaDevice OD = BillTests.OpenTable(form);
+                StartTests.Feed(form, "LIST 1001 SPEI 4 0 1");
+                Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("ListfileShow(\"DBGR\", 1, 0, 0)")));
+                Assert.Contains("SetListType(4, 12, 6, 0)", form.axOman.Calls(1001));
+
+                StartTests.Feed(form, "LIST 1001 DBGR 0 1 2");
+                StartTests.Feed(form, "LIST 1001 DBGR 1 0 1");
+
+                Assert.True(BillTests.Journal(kassa, form, "sides: OK / 00002|3001| / 00001|3002|"));
+                Assert.True(BillTests.Until(form, () => OD.OMDaten.OMList.Count == 4 && OD.OMDaten.OMList[3].Contains("|Reis|")));
+            }
+        }
+
+        /// <summary>The menu card's skip key books the terminal's fax article, whose sketch the till then asks.</summary>
+        [Fact]
+        public void TheMenuCardSkipBooksTheFaxArticle()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa, "[OM1001]\nFaxArtikel=02004\n"))
+            {
+                GalvoniaDevice OD = BillTests.OpenTable(form);
+                Menu(form, "74");
+
+                Assert.True(BillTests.Journal(kassa, form, "order: BONIERUNG|0001|+|0001|02004|"));
+                Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("runmacro(103)")));
             }
         }
     }

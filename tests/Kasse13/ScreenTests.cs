@@ -25,6 +25,11 @@ namespace Tests.Kasse13
                 Assert.True(BillTests.Journal(kassa, form, "operators: OK|2|"));
 
                 Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).FindAll(c => c == "runmacro(113)").Count == 2));
+                StartTests.Feed(form, "KEY 1001 49");
+                StartTests.Feed(form, "KEY 1001 28");
+                Assert.True(BillTests.Journal(kassa, form, "chef: OK|0001|"));
+                Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("MsgBox(3, \"Anmeldung\", \"Code falsch\")")));
+                Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).FindAll(c => c == "runmacro(113)").Count == 3));
                 StartTests.Feed(form, "KEY 1001 52");
                 StartTests.Feed(form, "KEY 1001 50");
                 StartTests.Feed(form, "KEY 1001 28");
