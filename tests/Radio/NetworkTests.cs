@@ -18,10 +18,10 @@ namespace Tests.Radio
     /// </summary>
     public class NetworkTests : IDisposable
     {
-        private const string Link = "/dev/ttyS57";
+        internal string Link = "/dev/ttyS57";
         private readonly EldaTor.EldaTor lib;
         private readonly List<string> events = new List<string>();
-        private StandIn network;
+        internal StandIn network;
 
         public NetworkTests()
         {
@@ -64,14 +64,14 @@ namespace Tests.Radio
                 events.Add("connected");
         }
 
-        private bool Seen(string line)
+        internal bool Seen(string line)
         {
             lock (events)
                 return events.Contains(line);
         }
 
         /// <summary>Starts the stand-in and connects the facade to its port.</summary>
-        private void Connect(string arguments = "")
+        internal void Connect(string arguments = "")
         {
             network = new StandIn("radio_network/radio_network.py", "--link " + Link + " " + arguments);
             lib.ComPort = Link;
@@ -79,13 +79,13 @@ namespace Tests.Radio
         }
 
         /// <summary>What the stand-in's device recorded of the host's telegrams: "number instruction data[ tag]".</summary>
-        private string[] Record(int serial)
+        internal string[] Record(int serial)
         {
             string path = network.File(serial + ".txt");
             return File.Exists(path) ? File.ReadAllLines(path) : new string[0];
         }
 
-        private void Control(string command)
+        internal void Control(string command)
         {
             File.AppendAllText(network.File("control.txt"), command + "\n");
         }
@@ -160,7 +160,7 @@ namespace Tests.Radio
             Assert.True(StandIn.WaitFor(() => sendBuffer.Value == 0, 10));
         }
 
-        private static string Hex(string text)
+        internal static string Hex(string text)
         {
             return string.Concat(text.Select(c => ((int)c).ToString("x2")));
         }

@@ -102,6 +102,8 @@ namespace EldaTor
 
                 ((IClassicDevice)(object)_welraNordevice).Commands.SendSequence(command);
                 _welraNordevice.Transmit();
+                // the router's ID code tells the licence it now holds and ends license_updating
+                requestIDCode();
             }
         }
         #endregion
@@ -534,6 +536,15 @@ namespace EldaTor
                             break;
                         case Stati.cabletesting:
                             handleLicenseUpdating(dev, typ0);
+                            break;
+                        case Stati.license_updating:
+                            if (handleLicenseUpdating(dev, typ0))
+                            {
+                                updateAndSwitchToNextState(Stati.normal, this.actionSetNormalState);
+                                if (LicenseUpdated != null)
+                                    LicenseUpdated(this, EventArgs.Empty);
+                                _eldaTor.fireDeviceUpdatedEvent(this);
+                            }
                             break;
                         default:
                             handleLicenseUpdating(dev, typ0);

@@ -647,6 +647,7 @@ namespace EldaTor
                 mdev.Commands.BeltPrinter.PaperFeed(3);
                 mdev.Commands.BeltPrinter.PrintText(" last text", System.Text.Encoding.ASCII);
                 mdev.Commands.BeltPrinter.PrintOutJob("test", "button", System.Text.Encoding.ASCII);
+                mdev.Transmit();
             }
         }
 

@@ -30,6 +30,8 @@ namespace EldaTor.States.Don
             _menu.incLine(Commands, 0);
             Commands.TouchButton("Rangecheck", 101, true);
             _menu.incLine(Commands, 2);
+            Commands.TouchButton("Bluetooth", 102, true);
+            _menu.incLine(Commands, 2);
             Commands.TouchButton("file fonts", 104, true);
             _menu.incLine(Commands, 2);
             Commands.TouchButton("quit", 103, true);
@@ -50,6 +52,12 @@ namespace EldaTor.States.Don
                     case 101:
                         {
                             IOMState state = new DonRangecheck(_eldaTorDevice);
+                            state.Execute(this);
+                        }
+                        break;
+                    case 102:
+                        {
+                            IOMState state = new DonBluetooth(_eldaTorDevice);
                             state.Execute(this);
                         }
                         break;

@@ -155,10 +155,13 @@ namespace GALVONIA.WelraNor.Devices.Classic
         /// <summary>
         /// Runs on a thread pool timer thread, not on the thread that receives telegrams.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void DoNetworkInspection(object state)
         {
 			Console.WriteLine("DoNetworkInspection " +System.DateTime.Now.ToString());
-            RequestOMBSNR();        
+            // a host command sent since the timer fired waits for its own answer, which a scan would take
+            if (_stat == RouterState.IDLE)
+                RequestOMBSNR();        
         }
 
         private void Configuration_MaintenanceModeChanged(object sender, object oldVal, object newVal)
@@ -171,6 +174,7 @@ namespace GALVONIA.WelraNor.Devices.Classic
 
         #region Overrides of OMDeviceClassic
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         protected override void Send(ITelegramType0 type0Tele)
         {
             Debug.WriteLine("Send _stat=" + _stat);
