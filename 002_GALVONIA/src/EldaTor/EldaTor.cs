@@ -378,6 +378,7 @@ namespace EldaTor
                 {
                     return;  // With every MCD start up, this would initially lead to trouble without this safety!
                 }
+                config.BaudRate = (GALVONIA_BaudRate)this._comBaudrate;
             }
 
             Logger.log(Logger.Type.ConnectionDetails, "com + baud set: " + _comPort + this._comBaudrate);
@@ -676,8 +677,8 @@ namespace EldaTor
         }
 
         /// <summary>
-        /// An exact runtime type test, so a DeviceTerminal created by onNewDevice is not found
-        /// here, even though it sits in _detectedOMBs.
+        /// Any entry of _detectedOMBs, OMT terminals (DeviceTerminal) included, so their send
+        /// buffer progress and their removal reach them too.
         /// </summary>
         public Device router4serial(int serial)
         {
@@ -686,7 +687,7 @@ namespace EldaTor
             {
                 if (dev.Serialnumber == serial)
                 {
-                    if (typeof(DeviceRouter) == dev.GetType())
+                    if (dev is DeviceRouter)
                     {
                         result = (DeviceRouter)dev;
                         break;
@@ -768,8 +769,9 @@ namespace EldaTor
         }
 
         /// <summary>
-        /// Subscribes to the send-buffer size statistic for this serial. Only one subject is held,
-        /// so a second call drops the reference to the first without unsubscribing it.
+        /// Subscribes to the send-buffer size statistic for this serial. Only the last subject is
+        /// held; each subject is unsubscribed when its own buffer drains (statSub_ValueChanged), so
+        /// the devices of one updateNetworkDevices list each follow their buffer to the end.
         /// </summary>
         public void activateStatisticsManager(Device device2)
         {
@@ -794,13 +796,11 @@ namespace EldaTor
 
         }
 
-        private void deactivateStatisticsManager()
+        private void deactivateStatisticsManager(StatSubject<int, int> subject)
         {
-            if (this._statSubject != null)
-            {
-                this._statSubject.ValueChanged -= new GALVONIA.Utils.Statistics.ValueChangedEventHandler(statSub_ValueChanged);
+            subject.ValueChanged -= new GALVONIA.Utils.Statistics.ValueChangedEventHandler(statSub_ValueChanged);
+            if (this._statSubject == subject)
                 this._statSubject = null;
-            }
         }
 
         public void uploadSolPicture2()
@@ -825,8 +825,9 @@ namespace EldaTor
             {
                 try
                 {
-                    // If setting the state throws, the device is skipped. Otherwise the state
-                    // stays FW_updating, even when the image file is missing later.
+                    // If setting the state throws, the device is skipped. A device whose image
+                    // file is missing is skipped below and set back to normal, so a router
+                    // without its image holds none of the others back.
                     dev.Status = Device.Stati.FW_updating;
                 }
                 catch (Exception ex)
@@ -864,6 +865,7 @@ namespace EldaTor
                 if (!System.IO.File.Exists(filenameAndPath))
                 {
                     Console.WriteLine("could not open file: " + filenameAndPath);
+                    dev.resetDevice();
                     continue;
                 }
 
@@ -1318,7 +1320,7 @@ namespace EldaTor
             {
                 if (this.FirmwareUpdatesCurrentlyRunning == 0)
                 {
-                    deactivateStatisticsManager();
+                    deactivateStatisticsManager(subject);
                     fireShutdwonAllowedEvent(false);
                 }
             }

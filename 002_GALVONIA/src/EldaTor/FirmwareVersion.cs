@@ -96,7 +96,7 @@ namespace EldaTor
         /// </summary>
         public static string getFontFilename(EldaTor.Codepages codepage, Device.DeviceType deviceType)
         {
-            string prefix = "term1";
+            string prefix = DeviceHandheld.getFontFilenamePrefix(deviceType).TrimEnd('.');
             Dictionary<EldaTor.Codepages, string> codepageTranslation = new Dictionary<EldaTor.Codepages, string>()
             {
                 { EldaTor.Codepages.CODEPAGE_850,prefix+".fnt"},

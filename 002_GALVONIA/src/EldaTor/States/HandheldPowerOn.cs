@@ -36,7 +36,7 @@ namespace EldaTor.States
         public static void doStatusInstruction(Device eldaTorDevice, Device.DeviceType type, IDonCommands commands, IClassicDevice device, object sender, ReceivedTelegramType0EventArgs e)
         {
             byte[] data = e.Telegram.Data.RawData;
-            if (data[0] != 0xFF || data.Length <= 10)
+            if (data[0] != 0xFF || data.Length <= 13)
                 return;
             Logger.log(Logger.Type.VersionTelegram, "version tele" + e.Telegram.ToString());
 

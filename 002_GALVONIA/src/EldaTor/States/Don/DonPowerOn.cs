@@ -77,15 +77,15 @@ namespace EldaTor.States.Don
 
         public static String getFirmwarePath()
         {
-            return EldaTor.getFirmwarePath() + "/Don/";
+            return EldaTor.getFirmwarePath() + "/DON/";
         }
 
         private bool updateFirmwareVersionsInDevice(byte[] telegramData)
         {
 
-            // Bytes 3 through 10 are read below and byte 11 onward holds the codepage, so at least
-            // 11 bytes are needed.
-            if (telegramData.Length > 10)          //Make sure we have all firmware version data
+            // Bytes 3 through 10 are read below and bytes 11 to 13 hold the codepage, so at least
+            // 14 bytes are needed.
+            if (telegramData.Length > 13)          //Make sure we have all firmware version data
             {
                 Logger.log(Logger.Type.FirmwareVersionInfo, "Trying to retrive device's firmware version");
 
