@@ -34,6 +34,12 @@ Choices where the C# files fix no value (the link layer must use the same):
   DonPowerOn's indexes; e0 is a FirmwareVersion's element 0, the file's byte 0). Key 0x20 [code]. Key
   string 0x21 [0, 0, code, 0, (char, 0)..., 0] (DonHome reads [2], DonFontViewer [4 + 2i]). A screen
   telegram that ends with ESC 5A (GetKeybordBuffer) is answered with an empty key string [0, 0, 0, 0, 0].
+- SOL (Hermes over radio, TeleProcessingImpl, RawCommandBlock): power-on 0x30 [major, minor, 0xE0], then
+  HERMES_DATA 0x08 [00 mode, blocks] with the power-on block as stubs/sol/sol.py sends it (service 0, address 0:
+  01, type 00, version major.minor.0.0, connection 0 RADIO, session, checksums 0, hardware 0). The host's
+  HERMES_DATA [mode, blocks [service, 2+n, addrLo, addrHi, n bytes]] go to <serial>-hermes.txt, one line
+  "<service> <address> <hex data>" per block; a diagnostics echo (service 0x80, 01 n payload) is answered as
+  sol.py does, in one HERMES_DATA telegram.
 - Firmware datagrams (MelbeNo FirmwareUpdate): ESC FB raw or RLE batch -> 128 bytes unswapped at the
   address; ESC FC closes the part: <serial>-<target hex>.bin, checksum checked, versions taken from the
   image, and 0.5 s later the handheld sends its status again. ESC 9A 04 <name> opens a file, ESC 9A 05 n
@@ -60,6 +66,7 @@ DLE, STX, ETX, ESC = 0x10, 0x02, 0x03, 0x1B
 SCREEN, KEYB, KEYB_STRING, POWER_ON, ACK, NAK = 0x10, 0x20, 0x21, 0x30, 0x40, 0x41
 HOST_LOGIN, ROUTER_CMD, XMT_ROUTER, OM_STATUS = 0x60, 0x70, 0x71, 0x91
 HANDHELD_TYPE = {'DON': 0x80, 'MAX': 0x40, 'LEO_2': 0x20}
+HERMES_DATA, HERMES, DIAGNOSTICS = 0x08, 0xE0, 0x80
 NETWORK = ('ROUTER', 'OMB', 'OMB_2', 'OMT')
 DEFAULT_DEVICES = ['OMB:50000', 'OMT:5000', 'DON:10001', 'MAX:10002', 'LEO_2:10003']
 SIGNATURE = b'\x55\xAA\xA5\x5A'
@@ -158,7 +165,7 @@ class Network:
         self.devices = {args.router: self.router}
         for spec in args.device or DEFAULT_DEVICES:
             kind, serial, ver = (spec.split(':') + [args.version])[:3]
-            assert kind in NETWORK + tuple(HANDHELD_TYPE), 'unknown device type ' + kind
+            assert kind in NETWORK + tuple(HANDHELD_TYPE) + ('SOL',), 'unknown device type ' + kind
             self.devices[int(serial)] = Device(kind, int(serial), version(ver), args.dir)
             self.devices[int(serial)].on = not args.off
         self.logged_in, self.login_number = False, None
@@ -224,6 +231,8 @@ class Network:
             self.network_command(dev, serial, instr, data)
         elif instr == SCREEN:
             self.screen(dev, data)
+        elif instr == HERMES_DATA and dev.kind == 'SOL':
+            self.hermes_received(dev, data)
 
     def network_command(self, dev, serial, instr, data):
         if len(data) == 131 and data[0] == 0x80 and instr in (ROUTER_CMD, SCREEN):
@@ -273,6 +282,25 @@ class Network:
         elif dev.kind in HANDHELD_TYPE:
             self.send(dev.serial, POWER_ON, [dev.major, dev.minor, HANDHELD_TYPE[dev.kind]] if on else
                       [0x80, 0, HANDHELD_TYPE[dev.kind]])
+        elif dev.kind == 'SOL' and on:
+            self.send(dev.serial, POWER_ON, [dev.major, dev.minor, HERMES])
+            block = bytes([1, 0, dev.major, dev.minor, 0, 0, 0]) + int(time.time()).to_bytes(4, 'little') + bytes(12)
+            self.send(dev.serial, HERMES_DATA, bytes([0, 0, len(block) + 2, 0, 0]) + block)
+
+    def hermes_received(self, dev, data):
+        replies, i = b'', 1
+        with open(dev.path('-hermes.txt'), 'a') as record:
+            while i + 4 <= len(data):
+                sid, end, addr = data[i], i + 2 + data[i + 1], data[i + 2] | data[i + 3] << 8
+                record.write('%d %d %s\n' % (sid, addr, data[i + 4:end].hex()))
+                j = i + 4
+                while sid == DIAGNOSTICS and j + 1 < end and data[j] == 0x01:
+                    echo = data[j:j + 2 + data[j + 1]]
+                    replies += bytes([DIAGNOSTICS, len(echo) + 2, 0, 0]) + echo
+                    j += len(echo)
+                i = end
+        if replies:
+            self.send(dev.serial, HERMES_DATA, b'\0' + replies)
 
     def status(self, dev):
         fw = dev.fw
@@ -358,7 +386,7 @@ def main():
     parser.add_argument('--router', type=int, default=60000, help='router serial (60000-60999)')
     parser.add_argument('--version', default='1.5', help='MAJOR.MINOR of every device without its own')
     parser.add_argument('--device', action='append', help='TYPE:SERIAL[:MAJOR.MINOR], TYPE one of '
-                        'OMB OMB_2 OMT DON MAX LEO_2')
+                        'OMB OMB_2 OMT DON MAX LEO_2 SOL')
     parser.add_argument('--off', action='store_true', help='children stay off until "on SERIAL"')
     parser.add_argument('--max-children', type=int, default=16)
     parser.add_argument('--dir', default='.', help='folder of the records, images and radio.log')
