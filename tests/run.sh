@@ -11,10 +11,10 @@ mkdir -p tests/out
 # stand-ins left behind by an earlier run that was killed (their parent is gone) would hold their ports
 pkill -P 1 -f "$PWD/stubs/" || true
 xvfb-run -a mono "$runner" tests/bin/Release/net48/Tests.dll -parallel none -noshadow "$@" 2>&1 | tee tests/out/run.log
-total=$(grep -oP 'Total: \K[0-9]+' tests/out/run.log | tail -1)
-failed=$(grep -oP 'Failed: \K[0-9]+' tests/out/run.log | tail -1)
-errors=$(grep -oP 'Errors: \K[0-9]+' tests/out/run.log | tail -1)
-skipped=$(grep -oP 'Skipped: \K[0-9]+' tests/out/run.log | tail -1)
+total=$(grep -aoP 'Total: \K[0-9]+' tests/out/run.log | tail -1)
+failed=$(grep -aoP 'Failed: \K[0-9]+' tests/out/run.log | tail -1)
+errors=$(grep -aoP 'Errors: \K[0-9]+' tests/out/run.log | tail -1)
+skipped=$(grep -aoP 'Skipped: \K[0-9]+' tests/out/run.log | tail -1)
 total=${total:-0}; failed=$(( ${failed:-0} + ${errors:-1} )); skipped=${skipped:-0}
 passed=$(( total - failed - skipped ))
 echo "$passed passed, $failed failed"
