@@ -44,6 +44,10 @@ Choices where the C# files fix no value (the link layer must use the same):
   address; ESC FC closes the part: <serial>-<target hex>.bin, checksum checked, versions taken from the
   image, and 0.5 s later the handheld sends its status again. ESC 9A 04 <name> opens a file, ESC 9A 05 n
   <n bytes> appends to <serial>-<name>.bin (DonFontDownload).
+- Files (FileCommandBuilder): ESC 9A 07 addr4 n <n bytes> writes at addr; 01 ext / 02 name4 ext delete all / one
+  file; reads answer with DATA 0x8F: 06 n -> [9A 06 n' bytes], 08 addr4 n -> [9A 08 addr4 n' bytes] (n' = bytes
+  there), 09 -> [9A 09 name4 sizeLE16 positionLE16], 03 -> [9A 03 count (name4 sizeLE16)...] of the opened files.
+- Cards (IsoTxpCommandBuilder, LegicCommandBuilder): see cards() and the control command card.
 
 Records in --dir: <serial>.txt, one line per host telegram: "number instruction data-hex[ tag]" (hex,
 tag noack or repeat; probes to serial 0 go to the router's file), plus "write <target> <n> bytes checksum
@@ -51,6 +55,7 @@ ok|bad" per ESC FC. Start: python3 stubs/radio_network/radio_network.py --link /
 
 Control: lines appended to --control (default control.txt in --dir, created empty), read as they come:
   on S | off S | status S | key S CODE | button S CODE [TEXT] | noack S [N] | ack S | send S INSTR HEX | quit
+  card S UID [DATA]  (hex) puts a card on the handheld's reader: LEGIC cash starts at 0, DATA is its data segment
 noack withholds the ack (and the handling) of the next N telegrams to S, or of all until "ack S".
 Devices: --device TYPE:SERIAL[:MAJOR.MINOR], repeatable; without it OMB:50000 OMT:5000 DON:10001 MAX:10002
 LEO_2:10003. They power on once the router is logged in, unless --off.
@@ -63,8 +68,8 @@ import time
 import tty
 
 DLE, STX, ETX, ESC = 0x10, 0x02, 0x03, 0x1B
-SCREEN, KEYB, KEYB_STRING, POWER_ON, ACK, NAK = 0x10, 0x20, 0x21, 0x30, 0x40, 0x41
-HOST_LOGIN, ROUTER_CMD, XMT_ROUTER, OM_STATUS = 0x60, 0x70, 0x71, 0x91
+SCREEN, KEYB, KEYB_STRING, TAG_DATA, POWER_ON, ACK, NAK = 0x10, 0x20, 0x21, 0x22, 0x30, 0x40, 0x41
+HOST_LOGIN, ROUTER_CMD, XMT_ROUTER, DATA, OM_STATUS = 0x60, 0x70, 0x71, 0x8F, 0x91
 HANDHELD_TYPE = {'DON': 0x80, 'MAX': 0x40, 'LEO_2': 0x20}
 HERMES_DATA, HERMES, DIAGNOSTICS = 0x08, 0xE0, 0x80
 NETWORK = ('ROUTER', 'OMB', 'OMB_2', 'OMT')
@@ -145,10 +150,14 @@ class Device:
         self.channel, self.demo, self.led, self.licence = 5, False, 0, b''
         self.fw = {'setup': [1, 0], 'desktop': [1, 0], 'online': [1, 0], 'font': [1, 0]}
         self.codepage, self.part, self.file, self.offset = b'STD', bytearray(), None, 0
+        self.files, self.card = set(), None
         self.record = open(self.path('.txt'), 'w', buffering=1)
 
     def path(self, suffix):
         return os.path.join(self.folder, '%d%s' % (self.serial, suffix))
+
+    def read(self, name):
+        return open(self.path(name), 'rb').read() if os.path.exists(self.path(name)) else b''
 
     def write_at(self, name, offset, data):
         mode = 'r+b' if os.path.exists(self.path(name)) else 'wb'
@@ -328,24 +337,81 @@ class Network:
             self.after(0.5, lambda: self.status(dev))
         elif data[:2] != bytes([ESC, 0xFD]):
             self.files(dev, data)
+            self.cards(dev, data)
             if data[-2:] == bytes([ESC, 0x5A]):
                 self.send(dev.serial, KEYB_STRING, bytes(5))
 
     def files(self, dev, data):
         i = data.find(bytes([ESC, 0x9A]))
-        while 0 <= i < len(data) - 3:
-            if data[i + 2] == 0x04:
+        while 0 <= i < len(data) - 2:
+            sub, name = data[i + 2], '-%s.bin' % (dev.file or 'file')
+            if sub == 0x04:
                 end = i + 3
                 while end < len(data) and 0x20 < data[end] < 0x7F:
                     end += 1
                 dev.file, dev.offset, i = data[i + 3:end].decode(), 0, end
-            elif data[i + 2] == 0x05:
-                chunk = data[i + 4:i + 4 + data[i + 3]]
-                dev.write_at('-%s.bin' % (dev.file or 'file'), dev.offset, chunk)
-                dev.offset, i = dev.offset + len(chunk), i + 4 + len(chunk)
+                dev.files.add(dev.file)
+            elif sub in (0x05, 0x07):
+                at = i + (4 if sub == 0x05 else 8)
+                address = dev.offset if sub == 0x05 else int.from_bytes(data[i + 3:i + 7], 'little')
+                chunk = data[at:at + data[at - 1]]
+                dev.write_at(name, address, chunk)
+                dev.offset, i = address + len(chunk), at + len(chunk)
+            elif sub in (0x06, 0x08):  # read: DATA [9A sub (address4) n bytes]
+                at = i + (4 if sub == 0x06 else 8)
+                address = dev.offset if sub == 0x06 else int.from_bytes(data[i + 3:i + 7], 'little')
+                chunk = dev.read(name)[address:address + data[at - 1]]
+                self.send(dev.serial, DATA, data[i + 1:at - 1] + bytes([len(chunk)]) + chunk)
+                dev.offset, i = address + len(chunk), at
+            elif sub == 0x09:  # status: DATA [9A 09 name4 sizeLE16 positionLE16]
+                self.send(dev.serial, DATA, bytes([0x9A, 9]) + (dev.file or '').encode()[:4].ljust(4) +
+                          len(dev.read(name)).to_bytes(2, 'little') + dev.offset.to_bytes(2, 'little'))
+                i += 3
+            elif sub == 0x03:  # directory: DATA [9A 03 count (name4 sizeLE16)...]
+                names = sorted(dev.files)
+                self.send(dev.serial, DATA, bytes([0x9A, 3, len(names)]) + b''.join(
+                    n.encode()[:4].ljust(4) + len(dev.read('-%s.bin' % n)).to_bytes(2, 'little') for n in names))
+                i += 3
+            elif sub in (0x01, 0x02):  # delete one file by name, or all files
+                gone = [data[i + 3:i + 7].decode()] if sub == 0x02 else list(dev.files)
+                for n in gone:
+                    dev.files.discard(n)
+                    if os.path.exists(dev.path('-%s.bin' % n)):
+                        os.remove(dev.path('-%s.bin' % n))
+                i += 8 if sub == 0x02 else 4
             else:
                 i += 2
             i = data.find(bytes([ESC, 0x9A]), i)
+
+    def cards(self, dev, data):
+        """ISO transponder (ESC B7) and LEGIC (ESC B6) reader commands, answered as TAG_DATA [B7|B6, code, ...]
+        from the card that "card S UID [DATA]" put on the reader (none: no answer; another UID searched: FF)."""
+        i = data.find(bytes([ESC]))
+        while 0 <= i < len(data) - 4:
+            kind, code = data[i + 1], data[i + 2]
+            if kind not in (0xB6, 0xB7):
+                i = data.find(bytes([ESC]), i + 1)
+                continue
+            body, card = data[i + 4:i + 4 + data[i + 3]], dev.card
+            i += 4 + data[i + 3]
+            if card is None:
+                continue
+            search = {5: 9, 4: 1, 3: 8}.get(code) if kind == 0xB6 else None
+            if search is not None and body[search] and body[search + 1:search + 1 + body[search]] != card['uid']:
+                answer = b'\xff'
+            elif code in (1, 2):
+                answer = bytes([len(card['uid'])]) + card['uid']
+            elif kind == 0xB6 and code == 5:
+                card['cash'] += int.from_bytes(body[3:6], 'big') * (1 if body[2] == 0xF1 else -1)
+                answer = card['cash'].to_bytes(3, 'big')
+            elif kind == 0xB6 and code == 4:
+                answer = card['cash'].to_bytes(3, 'big')
+            elif kind == 0xB6 and code == 3:
+                address = int.from_bytes(body[5:7], 'big')
+                answer = card['data'][address:address + body[7]]
+            else:
+                continue
+            self.send(dev.serial, TAG_DATA, bytes([kind, code]) + answer)
 
     def command(self, line):
         self.log.write('command %s\n' % line)
@@ -366,6 +432,8 @@ class Network:
         elif words[0] == 'button':
             text = ' '.join(words[3:]).encode('latin-1')
             self.send(dev.serial, KEYB_STRING, bytes([0, 0, int(words[2]), 0]) + bytes(b for c in text for b in (c, 0)) + b'\0')
+        elif words[0] == 'card':
+            dev.card = {'uid': bytes.fromhex(words[2]), 'cash': 0, 'data': bytes.fromhex(''.join(words[3:]))}
         elif words[0] == 'noack':
             dev.noack = int(words[2]) if len(words) > 2 else -1
         elif words[0] == 'ack':

@@ -6,7 +6,7 @@ namespace GALVONIA.WelraNor.OMCmdSequences.Classic.List
 	/// Wraps the classic entry bytes in the extended command format.
 	/// </summary>
 	class ListEntryExImpl
-		: ListEntryImpl
+		: ListEntryImpl, IListEntry
 	{
 		byte[] _cachedBaseData;
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace GALVONIA.WelraNor.OMCmdSequences.Classic.List
 {
-    internal class ListFileOpenExCommandImpl : ListFileOpenCommandImpl
+    internal class ListFileOpenExCommandImpl : ListFileOpenCommandImpl, IListFileOpenCommand
     {
         public ListFileOpenExCommandImpl(bool bDynamic, string fileName)
             : base(bDynamic, fileName)
@@ -11,7 +11,8 @@ namespace GALVONIA.WelraNor.OMCmdSequences.Classic.List
         }
         /// <summary>
         /// Hidden with new, not overridden, so callers holding a ListFileOpenCommandImpl reference
-        /// get the base codes.
+        /// get the base codes; the interface is implemented again so that its callers (the list
+        /// and its command list) get these.
         /// </summary>
         public new byte[] RawData
         {

@@ -8,7 +8,7 @@ namespace GALVONIA.WelraNor.OMCmdSequences.Classic.List
 	/// Wraps the classic list type bytes in the extended command format.
 	/// </summary>
 	class SetListTypeExCommandImpl
-		: SetListTypeCommandImpl
+		: SetListTypeCommandImpl, ISetListTypeCommand
 	{
 		#region Member-Decl
 		byte[] _cachedBaseData;

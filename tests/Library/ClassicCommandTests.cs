@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Text;
+using EldaTor;
+using GALVONIA.WelraNor.Devices.Classic;
+using GALVONIA.WelraNor.OMCmdSequences.Classic;
+using GALVONIA.WelraNor.OMCmdSequences.Classic.List;
+using GALVONIA.WelraNor.Utils;
+using Xunit;
+
+namespace Tests.Library
+{
+    /// <summary>
+    /// The classic command sets of handhelds that the device repository created from the radio-network
+    /// stand-in's power-on, through their Commands, as DordaDex's EldaTor facade joins them.
+    /// </summary>
+    public class ClassicCommandTests : IDisposable
+    {
+        private const string Link = "/dev/ttyS56";
+        private readonly EldaTor.EldaTor lib;
+        private readonly List<ITelegramType0> answers = new List<ITelegramType0>();
+        private StandIn network;
+
+        public ClassicCommandTests()
+        {
+            EldaTor.EldaTor._appSettings = ConfigurationManager.AppSettings.AllKeys.ToDictionary(k => k, k => ConfigurationManager.AppSettings[k]);
+            EldaTor.EldaTor.setLogfilePath(Path.Combine(Path.GetTempPath(), "library-logs"));
+            lib = LibManager.getEldaTorInstance();
+            lib.setBaudRate(115200);
+        }
+
+        public void Dispose()
+        {
+            lib.disconnectFromOmanNetwork();
+            if (network != null)
+                network.Dispose();
+            File.Delete(Link);
+        }
+
+        /// <summary>Starts the stand-in with one handheld, waits for its home screen and returns its device.</summary>
+        private IClassicDevice Handheld(string device, int serial)
+        {
+            network = new StandIn("radio_network/radio_network.py", "--link " + Link + " --device " + device);
+            lib.ComPort = Link;
+            Assert.True(StandIn.WaitFor(() => Record(serial).Length > 0, 20), "no home screen");
+            IClassicDevice handheld = (IClassicDevice)lib.device4serial(serial).IDevice;
+            handheld.ReceivedTelegram += (s, e) =>
+            {
+                ITelegramType0 t = (ITelegramType0)e.Telegram;
+                if (t.Instruction == Type0_Instruction.DATA_INSTR || t.Instruction == Type0_Instruction.TAG_DATA_INSTR)
+                    lock (answers) answers.Add(t);
+            };
+            return handheld;
+        }
+
+        private string[] Record(int serial)
+        {
+            string path = network.File(serial + ".txt");
+            return File.Exists(path) ? File.ReadAllLines(path) : new string[0];
+        }
+
+        /// <summary>Sends what is queued and returns the data of the screen telegram the stand-in recorded for it.</summary>
+        private string Sent(IClassicDevice handheld, int serial)
+        {
+            int before = Record(serial).Length;
+            Assert.True(handheld.Transmit());
+            Assert.True(StandIn.WaitFor(() => Record(serial).Length > before, 10));
+            return Record(serial)[before].Split(' ')[2];
+        }
+
+        private byte[] Answer(int count)
+        {
+            Assert.True(StandIn.WaitFor(() => { lock (answers) return answers.Count >= count; }, 10), "no answer");
+            lock (answers)
+                return answers[count - 1].TelegramData;
+        }
+
+        private static string Hex(params byte[] data)
+        {
+            return BitConverter.ToString(data).Replace("-", "").ToLowerInvariant();
+        }
+
+        [Fact]
+        public void FileCommandsWriteReadListAndDeleteTheHandheldsFiles()
+        {
+            DonDevice don = (DonDevice)Handheld("DON:10001:3.1", 10001);
+            byte[] text = Encoding.ASCII.GetBytes("hello world");
+            don.Commands.File.Open("DATA", FileExtension.DYNAMIC_USER, true);
+            don.Commands.File.Write(text, 0, 5);
+            don.Commands.File.WriteAbsolute(5, text, 5, 6);
+            don.Commands.File.Status();
+            Assert.Equal("1b9a0444415441ff01" + "1b9a0505" + Hex(text.Take(5).ToArray()) + "1b9a070500000006" + Hex(text.Skip(5).ToArray()) + "1b9a09", Sent(don, 10001));
+            Assert.Equal(Hex(0x9A, 9) + Hex(Encoding.ASCII.GetBytes("DATA")) + "0b000b00", Hex(Answer(1)));
+
+            don.Commands.File.ReadAbsolute(6, 5);
+            don.Commands.File.Read(3);
+            don.Commands.File.Dir();
+            Assert.Equal("1b9a080600000005" + "1b9a0603" + "1b9a03", Sent(don, 10001));
+            Assert.Equal("9a0806000000" + "05" + Hex(Encoding.ASCII.GetBytes("world")), Hex(Answer(2)));
+            Assert.Equal("9a06" + "00", Hex(Answer(3)));
+            Assert.Equal("9a0301" + Hex(Encoding.ASCII.GetBytes("DATA")) + "0b00", Hex(Answer(4)));
+
+            don.Commands.File.ExecuteSequenceBlock(new ushort[] { 0x0102 });
+            don.Commands.File.ExecuteSequenceBlock("DATA", 0xFF, new byte[] { 7 });
+            don.Commands.File.Delete("DATA", FileExtension.DYNAMIC_USER);
+            don.Commands.File.Dir();
+            Assert.Equal("1b b9 21 0201 1b b9 81 44415441 ff 07 1b9a02 44415441 ff 1b9a03".Replace(" ", ""), Sent(don, 10001));
+            Assert.Equal("9a0300", Hex(Answer(5)));
+        }
+
+        [Fact]
+        public void ListsDrawingKeyLinksAndMacrosAreSentAsTheBuildersDefine()
+        {
+            MaxDevice don = (MaxDevice)Handheld("MAX:10002:3.1", 10002);
+            IOMList list = don.Commands.List.CreateList(true, "MENU", "Drinks", Encoding.ASCII);
+            don.Commands.List.ShowList(list, true);
+            // extended list format (MAX 2.2 or newer): open BC, list type A1, header entry; terminator; show list
+            string sent = Sent(don, 10002);
+            Assert.StartsWith("1bbc" + Hex(Encoding.ASCII.GetBytes("MENU")) + "1ba1", sent);
+            Assert.EndsWith(Hex(Encoding.ASCII.GetBytes("Drinks")) + "0d" + "1b86" + "1b87" + Hex(Encoding.ASCII.GetBytes("MENU")) + "01", sent);
+
+            don.Commands.Drawing.DrawRoundedRectangle(10, 20, 300, 40, 5);
+            don.Commands.Drawing.DrawEllipse(1, 2, 3, 4, GALVONIA.WelraNor.OMCmdSequences.Classic.Drawing.ShapeFrameColor.WHITE, GALVONIA.WelraNor.OMCmdSequences.Classic.Drawing.ShapeFillColor.BLACK);
+            don.Commands.Drawing.DrawLine(true, new Point(1, 2), new Point(3, 4));
+            don.Commands.Drawing.PixelSet(300, 5);
+            don.Commands.Drawing.PixelReset(7, 8);
+            don.Commands.Drawing.PolygonRelative(false, new[] { new Point(-1, 2) });
+            Assert.Equal(("1b9c0100 0a00 1400 0500 2c01 2800 0001 1b9c0102 0100 0200 0000 0300 0400 0100"
+                + " 1b58 01 01020304 ff 1b6d 2c01 0500 1b4d 0708 1b59 00 ff02 ff").Replace(" ", ""), Sent(don, 10002));
+
+            don.Commands.KeyLink(0x31, true, 5);
+            don.Commands.AutoExecMacro(5);
+            don.Commands.RunMacro(5);
+            Assert.Equal("1b8f310305" + "1bb40005" + "1b6c05", Sent(don, 10002));
+            don.Commands.MacroNumber(5);
+            don.Commands.ClearScreen();
+            Assert.True(don.Transmit(Type0_Instruction.MACRO_DEFINE));
+            Assert.True(StandIn.WaitFor(() => Record(10002).Any(l => l.EndsWith(" 2c 05021b43")), 10));
+        }
+
+        [Fact]
+        public void CardCommandsReadTheUidAndTheLegicCashAndDataOfTheCardOnTheReader()
+        {
+            MaxDevice max = (MaxDevice)Handheld("MAX:10002", 10002);
+            CommandBuilder commands = (CommandBuilder)max.Commands;
+            File.AppendAllText(network.File("control.txt"), "card 10002 04a1b2c3 00112233445566\n");
+            Assert.True(StandIn.WaitFor(() => File.ReadAllText(network.File("radio.log")).Contains("command card"), 5));
+            commands.IsoTxp.ReadUIDs(30);
+            commands.Legic.ReadUIDs(10, true, false);
+            Assert.Equal("1bb701019e" + "1bb602014a", Sent(max, 10002));
+            Assert.Equal("b701" + "04" + "04a1b2c3", Hex(Answer(1)));
+            Assert.Equal("b602" + "04" + "04a1b2c3", Hex(Answer(2)));
+
+            commands.Legic.RevaluateCash("04 a1 b2 c3", 1, 0x000200);
+            commands.Legic.DevaluateCash("04 a1 b2 c3", 1, 0x000050);
+            commands.Legic.ReadCash(1);
+            commands.Legic.ReadData(2, 3, 1, 0);
+            string sent = Sent(max, 10002);
+            Assert.StartsWith("1bb605" + "12" + "0007f1000200000200" + "04" + "04a1b2c3", sent);
+            Assert.Equal("b605" + "000200", Hex(Answer(3)));
+            Assert.Equal("b605" + "0001b0", Hex(Answer(4)));
+            Assert.Equal("b604" + "0001b0", Hex(Answer(5)));
+            Assert.Equal("b603" + "223344", Hex(Answer(6)));
+        }
+    }
+}

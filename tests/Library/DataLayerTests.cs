@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Text;
+using GALVONIA.Net.Sockets;
+using GALVONIA.Security.Cryptography;
+using GALVONIA.WelraNor.DataLayer;
+using GALVONIA.WelraNor.ProtocolLayer;
+using GALVONIA.WelraNor.Utils;
+using Xunit;
+
+namespace Tests.Library
+{
+    /// <summary>
+    /// The remote data server and client (DataLayer) on 127.0.0.1, reached through DataFactory, TCPFactory
+    /// and CryptographyFactory; the server's function layer opens the radio-network stand-in.
+    /// </summary>
+    public class DataLayerTests : IDisposable
+    {
+        private const string Link = "/dev/ttyS56";
+        private readonly List<IDisposable> ends = new List<IDisposable>();
+        private StandIn network;
+
+        public void Dispose()
+        {
+            // servers first (a client that drops first can deadlock TCPServer.Dispose against the server
+            // channel's error event); every server must stop: its listening thread would keep the run alive
+            foreach (IDisposable end in ends)
+                try { end.Dispose(); } catch (Exception) { }
+            if (network != null)
+                network.Dispose();
+            File.Delete(Link);
+        }
+
+        /// <summary>The servers listen from their own thread: a client that comes before is refused for good.</summary>
+        private static bool Listening(int port)
+        {
+            return StandIn.WaitFor(() => IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(e => e.Port == port), 5);
+        }
+
+        [Fact]
+        public void ARemoteClientConnectsTheServersRadioNetworkAndExchangesTelegrams()
+        {
+            network = new StandIn("radio_network/radio_network.py", "--link " + Link + " --device DON:10001");
+            GALVONIACommServer commServer = new GALVONIACommServer();
+            ends.Add(commServer);
+            IServerConfig serverConfig = DataFactory.CreateServerConfig();
+            serverConfig.ListenPort = 25210;
+            commServer.StartCommServer(serverConfig);
+            Assert.True(Listening(25210));
+            OMConfig config = new OMConfig();
+            config.EnableEthernet = false;
+            IDataServer server = DataFactory.CreateDataServer(commServer, config);
+            ends.Add(server);
+
+            IDataClient client = DataFactory.CreateDataClient(IPAddress.Loopback, 25210);
+            Assert.NotNull(client);
+            ends.Add(client);
+            bool connected = false;
+            List<ITelegramType0> received = new List<ITelegramType0>();
+            client.Connected += (s, e) => connected = true;
+            client.ReceivedTelegram += (s, e) => { lock (received) received.Add((ITelegramType0)e.Telegram); };
+            client.ConnectOMNetwork(Link, GALVONIA_BaudRate.Bd_115200);
+            Assert.True(StandIn.WaitFor(() => connected, 20), "no CONNECT_RESPONSE");
+
+            // the DON's power-on reaches the remote client as a telegram
+            Assert.True(StandIn.WaitFor(() => { lock (received) return received.Any(t => t.SerialNumber == 10001 && t.Instruction == Type0_Instruction.GALVONIA_POWER_ON_INSTR); }, 20));
+            ITelegramType0 powerOn;
+            lock (received)
+                powerOn = received.First(t => t.SerialNumber == 10001);
+            Assert.Equal(new byte[] { 1, 5, 0x80 }, powerOn.TelegramData);
+
+            // a screen telegram from the client reaches the DON
+            ITelegramType0 screen = ProtocolFactory.CreateTelegramType0(10001, Type0_Instruction.ASCII_SCREEN_INSTR);
+            ICommandList data = ProtocolFactory.CreateCommandList();
+            data.Add(ProtocolFactory.CreateCommand(new byte[] { 0x1B, 0x43, 0x41, 0x42 }));
+            screen.Data = data;
+            client.Send(screen);
+            Assert.True(StandIn.WaitFor(() => File.ReadAllLines(network.File("10001.txt")).Any(l => l.EndsWith(" 10 1b434142")), 10));
+        }
+
+        [Fact]
+        public void TripleDesAndAesChannelsCarryDataEncryptedBothWays()
+        {
+            TripleDESKey tdesKey = TripleDESKey.CreateKey();
+            AESKey aesKey = AESKey.CreateKey();
+            ICryptoModuleFactory modules = CryptographyFactory.CreateCryptoModuleFactory();
+            foreach (bool aes in new[] { false, true })
+            {
+                ITCPServer tcpServer = TCPFactory.CreateTCPServer();
+                ends.Add(tcpServer);
+                List<byte> wire = new List<byte>();
+                ICommChannel serverSide = null;
+                tcpServer.ConnectionEstablished += (s, e) =>
+                {
+                    e.CommChannel.ReceivedData += (o, d) => { lock (wire) wire.AddRange(d.Data); };
+                    serverSide = aes ? (ICommChannel)CryptographyFactory.CreateTransparentCryptoCommChannel(e.CommChannel, modules.CreateAESCryptoModule(aesKey))
+                        : CryptographyFactory.CreateCryptoCommChannel(true, e.CommChannel, new ICryptoSettings[] { CryptographyFactory.CreateTripleDESSettings(tdesKey) });
+                };
+                tcpServer.Listen(25213 + (aes ? 1 : 0), new[] { IPAddress.Loopback });
+                Assert.True(Listening(25213 + (aes ? 1 : 0)), "listening");
+                ITCPClient tcpClient = TCPFactory.CreateTCPClient(IPAddress.Loopback, 25213 + (aes ? 1 : 0));
+                ends.Add(tcpClient);
+                ICommChannel clientSide = null;
+                tcpClient.ConnectionEstablished += (s, e) => clientSide = aes
+                    ? (ICommChannel)CryptographyFactory.CreateTransparentCryptoCommChannel(tcpClient, modules.CreateAESCryptoModule(aesKey))
+                    : CryptographyFactory.CreateCryptoCommChannel(false, tcpClient, new ICryptoSettings[] { CryptographyFactory.CreateTripleDESSettings(tdesKey) });
+                tcpClient.Connect();
+                Assert.True(StandIn.WaitFor(() => serverSide != null && clientSide != null, 10), "connected: " + (serverSide != null) + " " + (clientSide != null));
+
+                string atServer = "", atClient = "";
+                serverSide.ReceivedData += (s, e) => { lock (wire) atServer += Encoding.ASCII.GetString(e.Data); };
+                clientSide.ReceivedData += (s, e) => { lock (wire) atClient += Encoding.ASCII.GetString(e.Data); };
+                string telegram = "<telegram teleType=\"0\">0F27001030</telegram>";
+                clientSide.SendData(Encoding.ASCII.GetBytes(telegram.PadRight(48)));
+                Assert.True(StandIn.WaitFor(() => { lock (wire) return atServer.Contains(telegram); }, 10), "server got: " + atServer);
+                serverSide.SendData(Encoding.ASCII.GetBytes("answer".PadRight(16)));
+                Assert.True(StandIn.WaitFor(() => { lock (wire) return atClient.Contains("answer"); }, 10), "client got: " + atClient);
+                lock (wire)
+                    Assert.DoesNotContain("teleType", Encoding.ASCII.GetString(wire.ToArray()));
+            }
+        }
+    }
+}
