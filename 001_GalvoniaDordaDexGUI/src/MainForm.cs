@@ -129,6 +129,7 @@ namespace Galvonia.DordaDex.GUI
             if (router != null)
             {
                 router.IDCodeAvailableEvent += (s, e) => OnUi(ShowDevices);
+                router.LicenseUpdated += (s, e) => OnUi(() => { stateLabel.Text = "Licence updated on " + router.Serialnumber; ShowDevices(); });
                 router.MaxNumberOfChildDevicesChanged += (s, e) => OnUi(() => stateLabel.Text = router.Serialnumber + " allows " + e.Args + " devices");
             }
         }
@@ -179,12 +180,17 @@ namespace Galvonia.DordaDex.GUI
         }
 
         /// <summary>
-        /// Sends the SOL image named by updateable_SOL_image under its own file name; the device
-        /// restarts after the upload.
+        /// Sends the SOL image named by updateable_SOL_image under its own file name when it is newer
+        /// than the device's (or in force mode); the device restarts after the upload.
         /// </summary>
         private void UpdateSolFirmware()
         {
             Device dev = Handheld();
+            if (!HermesFWUploader.HermesFWVersion.hasNewerVersion(dev))
+            {
+                stateLabel.Text = dev.Serialnumber + " has " + dev.Version + ": no newer image (force mode sends it anyway)";
+                return;
+            }
             dev.fwUpdater = new HermesFWUploader(dev, Path.GetFileName(lib.getHermesArchiveFileName()));
             dev.fwUpdater.rebootDeviceAfterUpload = true;
             dev.fwUpdater.start();
