@@ -8,7 +8,9 @@ using System.Text;
 using EldaTor;
 using GALVONIA.WelraNor.Devices.Classic;
 using GALVONIA.WelraNor.OMCmdSequences.Classic;
+using GALVONIA.WelraNor.OMCmdSequences.Classic.Files;
 using GALVONIA.WelraNor.OMCmdSequences.Classic.List;
+using GALVONIA.WelraNor.ProtocolLayer;
 using GALVONIA.WelraNor.Utils;
 using Xunit;
 
@@ -106,22 +108,28 @@ namespace Tests.Library
 
             don.Commands.File.ExecuteSequenceBlock(new ushort[] { 0x0102 });
             don.Commands.File.ExecuteSequenceBlock("DATA", 0xFF, new byte[] { 7 });
+            ICommandList block = ProtocolFactory.CreateCommandList();
+            block.Add(ProtocolFactory.CreateCommand(new byte[] { 0x1B, 0x43 }));
+            don.Commands.File.SaveSequenceBlock(3, true, new[] { (ISequenceBlock)block });
             don.Commands.File.Delete("DATA", FileExtension.DYNAMIC_USER);
             don.Commands.File.Dir();
-            Assert.Equal("1b b9 21 0201 1b b9 81 44415441 ff 07 1b9a02 44415441 ff 1b9a03".Replace(" ", ""), Sent(don, 10001));
+            Assert.Equal("1b b9 21 0201 1b b9 81 44415441 ff 07 1b b8 03 01 02 1b43 1b9a02 44415441 ff 1b9a03".Replace(" ", ""), Sent(don, 10001));
             Assert.Equal("9a0300", Hex(Answer(5)));
         }
 
         [Fact]
         public void ListsDrawingKeyLinksAndMacrosAreSentAsTheBuildersDefine()
         {
-            MaxDevice don = (MaxDevice)Handheld("MAX:10002:3.1", 10002);
+            DonDevice don = (DonDevice)Handheld("DON:10001:3.1", 10001);
             IOMList list = don.Commands.List.CreateList(true, "MENU", "Drinks", Encoding.ASCII);
             don.Commands.List.ShowList(list, true);
-            // extended list format (MAX 2.2 or newer): open BC, list type A1, header entry; terminator; show list
-            string sent = Sent(don, 10002);
+            list.AddTextEntry("Beer");
+            list.AddMacroLinkEntry("Wine", 5);
+            // extended list format (DON 2.2 or newer): open BC, list type A1, header entry; entries; terminator; show list
+            string sent = Sent(don, 10001);
             Assert.StartsWith("1bbc" + Hex(Encoding.ASCII.GetBytes("MENU")) + "1ba1", sent);
-            Assert.EndsWith(Hex(Encoding.ASCII.GetBytes("Drinks")) + "0d" + "1b86" + "1b87" + Hex(Encoding.ASCII.GetBytes("MENU")) + "01", sent);
+            Assert.EndsWith(Hex(Encoding.ASCII.GetBytes("Drinks")) + "0d" + Hex(Encoding.ASCII.GetBytes("Beer")) + "0d"
+                + Hex(Encoding.ASCII.GetBytes("Wine")) + "0302050d" + "1b86" + "1b87" + Hex(Encoding.ASCII.GetBytes("MENU")) + "01", sent);
 
             don.Commands.Drawing.DrawRoundedRectangle(10, 20, 300, 40, 5);
             don.Commands.Drawing.DrawEllipse(1, 2, 3, 4, GALVONIA.WelraNor.OMCmdSequences.Classic.Drawing.ShapeFrameColor.WHITE, GALVONIA.WelraNor.OMCmdSequences.Classic.Drawing.ShapeFillColor.BLACK);
@@ -130,16 +138,16 @@ namespace Tests.Library
             don.Commands.Drawing.PixelReset(7, 8);
             don.Commands.Drawing.PolygonRelative(false, new[] { new Point(-1, 2) });
             Assert.Equal(("1b9c0100 0a00 1400 0500 2c01 2800 0001 1b9c0102 0100 0200 0000 0300 0400 0100"
-                + " 1b58 01 01020304 ff 1b6d 2c01 0500 1b4d 0708 1b59 00 ff02 ff").Replace(" ", ""), Sent(don, 10002));
+                + " 1b58 01 01020304 ff 1b6d 2c01 0500 1b4d 0708 1b59 00 ff02 ff").Replace(" ", ""), Sent(don, 10001));
 
             don.Commands.KeyLink(0x31, true, 5);
             don.Commands.AutoExecMacro(5);
             don.Commands.RunMacro(5);
-            Assert.Equal("1b8f310305" + "1bb40005" + "1b6c05", Sent(don, 10002));
+            Assert.Equal("1b8f310305" + "1bb40005" + "1b6c05", Sent(don, 10001));
             don.Commands.MacroNumber(5);
             don.Commands.ClearScreen();
             Assert.True(don.Transmit(Type0_Instruction.MACRO_DEFINE));
-            Assert.True(StandIn.WaitFor(() => Record(10002).Any(l => l.EndsWith(" 2c 05021b43")), 10));
+            Assert.True(StandIn.WaitFor(() => Record(10001).Any(l => l.EndsWith(" 2c 05021b43")), 10));
         }
 
         [Fact]

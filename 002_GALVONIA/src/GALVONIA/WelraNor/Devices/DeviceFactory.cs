@@ -59,7 +59,8 @@ namespace GALVONIA.WelraNor.Devices
                     dev = new DonDevice(
                         serialnumber,
                         output,
-                        input);
+                        input,
+                        powerOnTele);
 
                     break;
                 case GALVONIADeviceType.LEO_2:

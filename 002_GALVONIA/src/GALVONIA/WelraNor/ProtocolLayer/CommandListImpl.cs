@@ -14,9 +14,10 @@ namespace GALVONIA.WelraNor.ProtocolLayer
 {
     /// <summary>
     /// List that holds only ICommand items. Its RawData is all the commands' bytes joined in list
-    /// order, so the order of the list is the order in which they are sent.
+    /// order, so the order of the list is the order in which they are sent. It is also the block
+    /// of commands that SaveSequenceBlock saves in a terminal's sequence file.
     /// </summary>
-    class CommandListImpl : CollectionBase, ICommandList
+    class CommandListImpl : CollectionBase, ICommandList, OMCmdSequences.Classic.Files.ISequenceBlock
     {
         #region...fields
         private NLog.Logger _logger = NLog.LogManager.GetLogger(typeof(CommandListImpl).ToString());

@@ -6,13 +6,13 @@ using GALVONIA.WelraNor.Utils;
 namespace GALVONIA.WelraNor.Devices.Classic
 {
     /// <summary>
-    /// DON terminal; it has no power-on telegram at construction, so no version is set until one is
-    /// received.
+    /// DON terminal; its version comes from the power-on telegram it was created from, so the list
+    /// commands pick their format by it.
     /// </summary>
     internal class DonDevice : ClassicDeviceImpl, IDon
     {
-        public DonDevice(int serialNumber, IOMCommOut output, IOMCommIn input)
-            : base(GALVONIADeviceType.DON, serialNumber, output, input, null)
+        public DonDevice(int serialNumber, IOMCommOut output, IOMCommIn input, ITelegramType0 powerOnTele)
+            : base(GALVONIADeviceType.DON, serialNumber, output, input, powerOnTele)
         {
         }
 

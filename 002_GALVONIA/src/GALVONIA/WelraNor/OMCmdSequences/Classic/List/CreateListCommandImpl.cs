@@ -276,16 +276,18 @@ namespace GALVONIA.WelraNor.OMCmdSequences.Classic.List
 
 		public IOMList CreateList(string fileName, string headerText, Encoding textEncoding)
 		{
-			IOMList cmd = new CreateListCommandImpl(_listCmdFactory, false, fileName, headerText, textEncoding);
-			CommandCreated( cmd );
-			return cmd;
+			return CreateList(false, fileName, headerText, textEncoding);
 		}
 
 
+		/// <summary>
+		/// The list is queued as one command, not by its items (as Add would), so the entries added
+		/// after this call are sent with it.
+		/// </summary>
 		public IOMList CreateList(bool dynamic, string fileName, string headerText, Encoding textEncoding)
 		{
-			IOMList cmd = new CreateListCommandImpl(_listCmdFactory, dynamic, fileName, headerText, textEncoding);
-			CommandCreated( cmd );
+			CreateListCommandImpl cmd = new CreateListCommandImpl(_listCmdFactory, dynamic, fileName, headerText, textEncoding);
+			_baseCmdBuilder.CommandList.Insert( _baseCmdBuilder.CommandList.Count, cmd );
 			return cmd;
 		}
 
