@@ -45,16 +45,11 @@ namespace Tests.Library
         public void ARemoteClientConnectsTheServersRadioNetworkAndExchangesTelegrams()
         {
             network = new StandIn("radio_network/radio_network.py", "--link " + Link + " --device DON:10001");
-            GALVONIACommServer commServer = new GALVONIACommServer();
-            ends.Add(commServer);
             IServerConfig serverConfig = DataFactory.CreateServerConfig();
             serverConfig.ListenPort = 25210;
-            commServer.StartCommServer(serverConfig);
-            Assert.True(Listening(25210));
-            OMConfig config = new OMConfig();
-            config.EnableEthernet = false;
-            IDataServer server = DataFactory.CreateDataServer(commServer, config);
+            IDataServer server = DataFactory.CreateDataServer(serverConfig);
             ends.Add(server);
+            Assert.True(Listening(25210));
 
             IDataClient client = DataFactory.CreateDataClient(IPAddress.Loopback, 25210);
             Assert.NotNull(client);

@@ -26,6 +26,8 @@ namespace GALVONIA.WelraNor.DataLayer
 		internal DataServerImpl(IServerConfig serverConf)
 		{
 			_serverConfig = serverConf;
+			// default radio settings; a client's connect request names the port and baud rate
+			_omConfig = new OMConfig();
 
 			ICommServerIP commServer = new GALVONIACommServer();
 			_commServer = commServer;
