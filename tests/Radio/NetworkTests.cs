@@ -164,5 +164,15 @@ namespace Tests.Radio
         {
             return string.Concat(text.Select(c => ((int)c).ToString("x2")));
         }
+
+        /// <summary>The lines of a file that the program may be appending to: read as a log viewer does,
+        /// sharing write access (File.ReadAllLines would make the program's own append fail).</summary>
+        internal static string[] Lines(string path)
+        {
+            if (!File.Exists(path))
+                return new string[0];
+            using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return reader.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+        }
     }
 }

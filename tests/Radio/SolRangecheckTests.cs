@@ -42,7 +42,7 @@ namespace Tests.Radio
         public void ASolOverRadioGetsTheRangeCheckWhoseRoundTripsShowAsProgressAndLogUntilItsEndButton()
         {
             string rangelog = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "rangelog.txt");
-            Func<int> entries = () => File.Exists(rangelog) ? File.ReadAllLines(rangelog).Count(l => l.StartsWith(Sol + ", ")) : 0;
+            Func<int> entries = () => NetworkTests.Lines(rangelog).Count(l => l.StartsWith(Sol + ", "));
             int before = entries();
             net.Connect("--device SOL:" + Sol + ":1.5");
             Assert.True(StandIn.WaitFor(() => net.Seen("appeared HERMES " + Sol), 20));
@@ -58,7 +58,7 @@ namespace Tests.Radio
             net.Control("send " + Sol + " 08 00 02 03 " + (end & 0xFF).ToString("x2") + (end >> 8).ToString("x2") + " 01");
             Assert.True(StandIn.WaitFor(() => sol.Status == Device.Stati.normal, 10));
             Assert.True(StandIn.WaitFor(() => Blocks().Any(l => l.StartsWith("2 ") && l.Contains(NetworkTests.Hex("Welcome to DordaDex"))), 10));
-            string[] log = File.ReadAllLines(rangelog);
+            string[] log = NetworkTests.Lines(rangelog);
             Assert.StartsWith("RangeLog stopped for snr " + Sol, log.Last(l => l.StartsWith("RangeLog")));
         }
     }

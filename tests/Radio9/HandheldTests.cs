@@ -66,7 +66,7 @@ namespace Tests.Radio9
         public void TheRangeCheckFromTheDonMenuShowsTheRateAsProgressAndLogsEachRoundTrip()
         {
             string rangelog = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "rangelog.txt");
-            Func<int> entries = () => File.Exists(rangelog) ? File.ReadAllLines(rangelog).Count(l => l.StartsWith(Don + ", ")) : 0;
+            Func<int> entries = () => NetworkTests.Lines(rangelog).Count(l => l.StartsWith(Don + ", "));
             int before = entries();
             ConnectDon();
 
@@ -80,7 +80,7 @@ namespace Tests.Radio9
             net.Control("key " + Don + " 1");
             Assert.True(StandIn.WaitFor(() => don.Status == Device.Stati.normal, 10));
             Assert.True(StandIn.WaitFor(() => net.Record(Don).Last().Contains(NetworkTests.Hex("Don Menu")), 10));
-            string[] log = File.ReadAllLines(rangelog);
+            string[] log = NetworkTests.Lines(rangelog);
             Assert.StartsWith("RangeLog started for snr " + Don, log.Last(l => l.StartsWith("RangeLog started")));
             Assert.StartsWith("RangeLog stopped for snr " + Don, log.Last());
         }
