@@ -6,7 +6,6 @@ namespace GALVONIA.WelraNor.FunctionLayer.OMStateMachine
     using GALVONIA.WelraNor.Devices;
     using GALVONIA.WelraNor.Devices.Classic;
     using GALVONIA.WelraNor.FunctionLayer.OMStateMachine;
-    using GALVONIA.State.GenericStateMachine;
     using GALVONIA.WelraNor.Utils;
     using GALVONIA.State.GenericStateMachine;
 
