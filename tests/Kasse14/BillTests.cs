@@ -62,11 +62,9 @@ namespace Tests.Kasse14
             using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
             using (frmOM form = StartTests.Start(kassa))
             {
-                GalvoniaDevice OD = OpenTable(form);
-                StartTests.Feed(form, "MENU 1001 ZIFFER BAR");
-                Assert.True(Until(form, () => OD.GetState() == OD.GetRechnungsDruck));
-                StartTests.Feed(form, "INPUT 1001 2");
-                Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("TouchButton(3, 6, 64, 0, \"\", \"Zimmer\")")));
+                StartTests.Feed(form, "ON 1001");
+                StartTests.Feed(form, "INPUT 1001 1");
+                OpenBill(form, 12);
                 StartTests.Feed(form, "KEY 1001 6");
                 Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("ListfileShow(\"ZIMM\", 1, 0, 0)")));
                 StartTests.Feed(form, "LIST 1001 ZIMM 0 0");

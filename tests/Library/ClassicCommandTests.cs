@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -12,6 +11,7 @@ using GALVONIA.WelraNor.OMCmdSequences.Classic.Files;
 using GALVONIA.WelraNor.OMCmdSequences.Classic.List;
 using GALVONIA.WelraNor.ProtocolLayer;
 using GALVONIA.WelraNor.Utils;
+using Tests.Radio;
 using Xunit;
 
 namespace Tests.Library
@@ -22,33 +22,20 @@ namespace Tests.Library
     /// </summary>
     public class ClassicCommandTests : IDisposable
     {
-        private const string Link = "/dev/ttyS56";
-        private readonly EldaTor.EldaTor lib;
+        private readonly NetworkTests net = new NetworkTests { Link = "/dev/ttyS56" };
+        private readonly EldaTor.EldaTor lib = LibManager.getEldaTorInstance();
         private readonly List<ITelegramType0> answers = new List<ITelegramType0>();
-        private StandIn network;
-
-        public ClassicCommandTests()
-        {
-            EldaTor.EldaTor._appSettings = ConfigurationManager.AppSettings.AllKeys.ToDictionary(k => k, k => ConfigurationManager.AppSettings[k]);
-            EldaTor.EldaTor.setLogfilePath(Path.Combine(Path.GetTempPath(), "library-logs"));
-            lib = LibManager.getEldaTorInstance();
-            lib.setBaudRate(115200);
-        }
 
         public void Dispose()
         {
-            lib.disconnectFromOmanNetwork();
-            if (network != null)
-                network.Dispose();
-            File.Delete(Link);
+            net.Dispose();
         }
 
         /// <summary>Starts the stand-in with one handheld, waits for its home screen and returns its device.</summary>
         private IClassicDevice Handheld(string device, int serial)
         {
-            network = new StandIn("radio_network/radio_network.py", "--link " + Link + " --device " + device);
-            lib.ComPort = Link;
-            Assert.True(StandIn.WaitFor(() => Record(serial).Length > 0, 20), "no home screen");
+            net.Connect("--device " + device);
+            Assert.True(StandIn.WaitFor(() => net.Record(serial).Length > 0, 20), "no home screen");
             IClassicDevice handheld = (IClassicDevice)lib.device4serial(serial).IDevice;
             handheld.ReceivedTelegram += (s, e) =>
             {
@@ -59,19 +46,13 @@ namespace Tests.Library
             return handheld;
         }
 
-        private string[] Record(int serial)
-        {
-            string path = network.File(serial + ".txt");
-            return File.Exists(path) ? File.ReadAllLines(path) : new string[0];
-        }
-
         /// <summary>Sends what is queued and returns the data of the screen telegram the stand-in recorded for it.</summary>
         private string Sent(IClassicDevice handheld, int serial)
         {
-            int before = Record(serial).Length;
+            int before = net.Record(serial).Length;
             Assert.True(handheld.Transmit());
-            Assert.True(StandIn.WaitFor(() => Record(serial).Length > before, 10));
-            return Record(serial)[before].Split(' ')[2];
+            Assert.True(StandIn.WaitFor(() => net.Record(serial).Length > before, 10));
+            return net.Record(serial)[before].Split(' ')[2];
         }
 
         private byte[] Answer(int count)
@@ -147,7 +128,7 @@ namespace Tests.Library
             don.Commands.MacroNumber(5);
             don.Commands.ClearScreen();
             Assert.True(don.Transmit(Type0_Instruction.MACRO_DEFINE));
-            Assert.True(StandIn.WaitFor(() => Record(10001).Any(l => l.EndsWith(" 2c 05021b43")), 10));
+            Assert.True(StandIn.WaitFor(() => net.Record(10001).Any(l => l.EndsWith(" 2c 05021b43")), 10));
         }
 
         [Fact]
@@ -155,8 +136,8 @@ namespace Tests.Library
         {
             MaxDevice max = (MaxDevice)Handheld("MAX:10002", 10002);
             CommandBuilder commands = (CommandBuilder)max.Commands;
-            File.AppendAllText(network.File("control.txt"), "card 10002 04a1b2c3 00112233445566\n");
-            Assert.True(StandIn.WaitFor(() => File.ReadAllText(network.File("radio.log")).Contains("command card"), 5));
+            net.Control("card 10002 04a1b2c3 00112233445566");
+            Assert.True(StandIn.WaitFor(() => File.ReadAllText(net.network.File("radio.log")).Contains("command card"), 5));
             commands.IsoTxp.ReadUIDs(30);
             commands.Legic.ReadUIDs(10, true, false);
             Assert.Equal("1bb701019e" + "1bb602014a", Sent(max, 10002));
