@@ -88,27 +88,6 @@ namespace Tests.Kasse14
             }
         }
 
-        [Fact]
-        public void TheGuestListIsLoadedAndThePickedGuestAnswered()
-        {
-            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
-            using (frmOM form = StartTests.Start(kassa))
-            {
-                GalvoniaDevice OD = OpenTable(form);
-                StartTests.Feed(form, "MENU 1001 ZIFFER BAR");
-                Assert.True(Until(form, () => OD.GetState() == OD.GetRechnungsDruck));
-                StartTests.Feed(form, "INPUT 1001 2");
-                Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("TouchButton(3, 5, 64, 0, \"\", \"Gast\")")));
-
-                StartTests.Feed(form, "KEY 1001 5");
-                Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("ListfileShow(\"GAXY\", 1, 0, 0)")));
-                Assert.Contains("printoem(\"Berg Bruno\\x0D\")", form.axOman.Calls(1001));
-
-                StartTests.Feed(form, "LIST 1001 GAXY 1 0");
-                Assert.True(Journal(kassa, form, "guest: 4712|02"));
-            }
-        }
-
         /// <summary>Table <paramref name="table"/> with two Cola, its bill for two guests: the payment buttons are shown.</summary>
         internal static GalvoniaDevice OpenBill(frmOM form, int table)
         {
@@ -221,6 +200,7 @@ namespace Tests.Kasse14
                 OpenBill(form, 13);
                 StartTests.Feed(form, "KEY 1001 5");
                 Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("ListfileShow(\"GAXY\", 1, 0, 0)")));
+                Assert.Contains("printoem(\"Berg Bruno\\x0D\")", form.axOman.Calls(1001));
                 StartTests.Feed(form, "LIST 1001 GAXY 1 0");
                 Assert.True(Journal(kassa, form, "guest: 4712|02"));
             }
