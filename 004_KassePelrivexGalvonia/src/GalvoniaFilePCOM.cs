@@ -29,7 +29,7 @@ namespace KassePelrivexGalvonia
         public static List<string> List = new List<string>();
 
         /// <summary>How long ReadGalvoniaArtikelFile waits for the till to take the answers.</summary>
-        public static int WaitForKasseMs = 5000;
+        private const int WaitForKasseMs = 5000;
 
         public static void WriteGalvoniaFile(string data, string ws)
         {
