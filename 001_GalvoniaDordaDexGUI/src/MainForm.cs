@@ -17,6 +17,7 @@ namespace Galvonia.DordaDex.GUI
     {
         internal readonly EldaTor.EldaTor lib;
         private readonly List<Device> appeared = new List<Device>();
+        private readonly HashSet<Device> gone = new HashSet<Device>();
         private bool updateRunning;
 
         internal readonly ComboBox portBox = new ComboBox { Width = 110 };
@@ -61,7 +62,7 @@ namespace Galvonia.DordaDex.GUI
                 deviceList.Columns.Add(column, 95);
 
             FlowLayoutPanel connection = Row(Label("Port"), portBox, Label("Baud"), baudBox,
-                Button("Connect", () => Connect(portBox.Text)), Button("Disconnect", () => lib.disconnectFromOmanNetwork()),
+                Button("Connect", () => Connect(portBox.Text)), Button("Disconnect", () => { lib.disconnectFromOmanNetwork(); stateLabel.Text = "Disconnected"; }),
                 Label("Codepage"), codepageBox, forceBox, designerBox);
             FlowLayoutPanel files = Row(Label("BLY menu card"), blyBox, Button("...", () => { ClassicFWUpdater.BLYFileName = Pick(); blyBox.Text = ClassicFWUpdater.BLYFileName; }),
                 Label("Printer image A"), imageABox, Button("...", () => imageABox.Text = EldaTor.EldaTor.printerImageA = Pick() ?? EldaTor.EldaTor.printerImageA),
@@ -93,7 +94,7 @@ namespace Galvonia.DordaDex.GUI
             lib.ConnectingToGalvoniaNetworkEvent += (s, e) => OnUi(() => stateLabel.Text = "Connecting to " + lib.ComPort);
             lib.ConnectedToGalvoniaNetworkEvent += (s, e) => OnUi(() => stateLabel.Text = "Connected to the Galvonia network on " + lib.ComPort);
             lib.DeviceAppearedEvent += (s, e) => OnUi(() => { Appeared(e.device); ShowDevices(); });
-            lib.DeviceDisappearedEvent += (s, e) => OnUi(() => { appeared.Remove(e.device); ShowDevices(); });
+            lib.DeviceDisappearedEvent += (s, e) => OnUi(() => { appeared.Remove(e.device); gone.Add(e.device); ShowDevices(); });
             lib.StateChangedEvent += (s, e) => OnUi(ShowDevices);
             lib.ProgressChangedEvent += (s, e) => OnUi(ShowDevices);
             lib.StateAdditionalInfoChangedEvent += (s, e) => OnUi(ShowDevices);
@@ -125,6 +126,7 @@ namespace Galvonia.DordaDex.GUI
         private void Appeared(Device dev)
         {
             appeared.Add(dev);
+            gone.Remove(dev);
             DeviceRouter router = dev as DeviceRouter;
             if (router != null)
             {
@@ -135,14 +137,14 @@ namespace Galvonia.DordaDex.GUI
         }
 
         /// <summary>
-        /// Lists the devices that appeared and the handhelds the facade holds.
+        /// Lists the devices that appeared and the handhelds the facade holds, less those that disappeared.
         /// </summary>
         internal void ShowDevices()
         {
             List<Device> selected = Selected<Device>();
             deviceList.BeginUpdate();
             deviceList.Items.Clear();
-            foreach (Device dev in appeared.Union(lib.getDevices()))
+            foreach (Device dev in appeared.Union(lib.getDevices()).Except(gone))
             {
                 DeviceRouter router = dev as DeviceRouter;
                 ListViewItem item = new ListViewItem(new[] { "" + dev.Serialnumber, "" + dev.Devicetype, "" + dev.Status, "" + dev.Progress,

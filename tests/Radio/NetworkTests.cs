@@ -4,9 +4,11 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using GALVONIA.Utils.Statistics;
 using GALVONIA.WelraNor.ProtocolLayer;
 using EldaTor;
+using Galvonia.DordaDex.GUI;
 using Xunit;
 
 namespace Tests.Radio
@@ -106,15 +108,20 @@ namespace Tests.Radio
         [Fact]
         public void TheNetworkDevicesAndHandheldsAppearAndAHandheldThatPowersOffDisappears()
         {
-            Connect("--device OMB:50000 --device OMT:5000 --device DON:10001:3.12 --device MAX:10002:4.2 --device LEO_2:10003:5.1");
-            string[] expected = { "appeared OMB_SLAVE 50000", "appeared OMT 5000", "appeared DON 10001", "appeared MAX 10002", "appeared LEO_2 10003" };
-            Assert.True(StandIn.WaitFor(() => expected.All(Seen), 20), string.Join(", ", events));
-            Assert.Equal(new[] { "3.12", "4.2", "5.1" }, new[] { 10001, 10002, 10003 }.Select(s => lib.device4serial(s).Version));
-            Assert.All(new[] { 10001, 10002, 10003 }, s => Assert.Equal(Device.Stati.normal, lib.device4serial(s).Status));
+            using (MainForm form = new MainForm(lib, new ServicePackageVersion()))
+            {
+                Connect("--device OMB:50000 --device OMT:5000 --device DON:10001:3.12 --device MAX:10002:4.2 --device LEO_2:10003:5.1");
+                string[] expected = { "appeared OMB_SLAVE 50000", "appeared OMT 5000", "appeared DON 10001", "appeared MAX 10002", "appeared LEO_2 10003" };
+                Assert.True(StandIn.WaitFor(() => expected.All(Seen), 20), string.Join(", ", events));
+                Assert.Equal(new[] { "3.12", "4.2", "5.1" }, new[] { 10001, 10002, 10003 }.Select(s => lib.device4serial(s).Version));
+                Assert.All(new[] { 10001, 10002, 10003 }, s => Assert.Equal(Device.Stati.normal, lib.device4serial(s).Status));
 
-            Control("off 10001");
-            Assert.True(StandIn.WaitFor(() => Seen("disappeared DON 10001"), 10));
-            Assert.False(Seen("disappeared MAX 10002"));
+                Control("off 10001");
+                Assert.True(StandIn.WaitFor(() => Seen("disappeared DON 10001"), 10));
+                Assert.False(Seen("disappeared MAX 10002"));
+                // DordaDex's list drops it, though the facade still holds it
+                Assert.True(StandIn.WaitFor(() => !Listed(form).Contains("10001") && Listed(form).Contains("10002"), 5), string.Join(", ", Listed(form)));
+            }
         }
 
         [Fact]
@@ -158,6 +165,13 @@ namespace Tests.Radio
 
             Control("ack 60000");
             Assert.True(StandIn.WaitFor(() => sendBuffer.Value == 0, 10));
+        }
+
+        /// <summary>The serials in DordaDex's list; the list is rebuilt on the stand-in's thread, so a read may meet it half done.</summary>
+        private static string[] Listed(MainForm form)
+        {
+            try { return form.deviceList.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray(); }
+            catch (SystemException) { return new string[0]; }
         }
 
         internal static string Hex(string text)
