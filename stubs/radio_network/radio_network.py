@@ -55,6 +55,7 @@ ok|bad" per ESC FC. Start: python3 stubs/radio_network/radio_network.py --link /
 
 Control: lines appended to --control (default control.txt in --dir, created empty), read as they come:
   on S | off S | status S | key S CODE | button S CODE [TEXT] | noack S [N] | ack S | send S INSTR HEX | quit
+  resend S  sends S's last telegram again with its number (as when the host's ack was lost)
   card S UID [DATA]  (hex) puts a card on the handheld's reader: LEGIC cash starts at 0, DATA is its data segment
 noack withholds the ack (and the handling) of the next N telegrams to S, or of all until "ack S".
 Devices: --device TYPE:SERIAL[:MAJOR.MINOR], repeatable; without it OMB:50000 OMT:5000 DON:10001 MAX:10002
@@ -168,7 +169,7 @@ class Device:
 
 class Network:
     def __init__(self, args, master):
-        self.master, self.args, self.buf, self.later, self.numbers = master, args, b'', [], {}
+        self.master, self.args, self.buf, self.later, self.numbers, self.sent = master, args, b'', [], {}, {}
         self.log = open(os.path.join(args.dir, 'radio.log'), 'w', buffering=1)
         self.router = Device('ROUTER', args.router, version(args.version), args.dir)
         self.devices = {args.router: self.router}
@@ -183,7 +184,8 @@ class Network:
         key = 'router' if instr in (HOST_LOGIN, XMT_ROUTER) else serial
         number = self.numbers.get(key, 0) % 255 + 1
         self.numbers[key] = number
-        self.write(frame(serial, number, instr, data))
+        self.sent[serial] = frame(serial, number, instr, data)
+        self.write(self.sent[serial])
         return number
 
     def write(self, raw):
@@ -438,6 +440,8 @@ class Network:
             dev.noack = int(words[2]) if len(words) > 2 else -1
         elif words[0] == 'ack':
             dev.noack = 0
+        elif words[0] == 'resend' and dev.serial in self.sent:
+            self.write(self.sent[dev.serial])
         elif words[0] == 'send':
             self.send(dev.serial, int(words[2], 16), bytes.fromhex(''.join(words[3:])))
         return False

@@ -167,6 +167,20 @@ namespace Tests.Radio
             Assert.True(StandIn.WaitFor(() => sendBuffer.Value == 0, 10));
         }
 
+        [Fact]
+        public void ATelegramTheDeviceSendsAgainWithItsNumberIsHandledOnce()
+        {
+            Connect("--device MAX:10002");
+            Assert.True(StandIn.WaitFor(() => Seen("appeared MAX 10002") && Record(10002).Length == 1, 20));
+            Control("resend 10002");
+            Control("off 10002");
+            Assert.True(StandIn.WaitFor(() => Seen("disappeared MAX 10002"), 10));
+            Thread.Sleep(1000);
+            lock (events)
+                Assert.Single(events, "appeared MAX 10002");
+            Assert.Single(Record(10002));
+        }
+
         /// <summary>The serials in DordaDex's list; the list is rebuilt on the stand-in's thread, so a read may meet it half done.</summary>
         private static string[] Listed(MainForm form)
         {
