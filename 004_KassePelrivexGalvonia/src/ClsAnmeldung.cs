@@ -7,7 +7,7 @@ namespace KassePelrivexGalvonia
     /// Staff login state: the screen is drawn by device macro 54, and the result arrives through
     /// NumpadClosed.
     /// </summary>
-    internal class clsAnmeldung : IGalvoniaState
+    public class clsAnmeldung : IGalvoniaState
     {
         GalvoniaDevice _OD;
         public clsAnmeldung(GalvoniaDevice OD)

@@ -7,7 +7,7 @@ namespace KassePelrivexGalvonia
     /// Screen state for invoice correction: lists the entries of OMList and reports the waiter's
     /// pick back to the register.
     /// </summary>
-    internal class clsRekorr : KassePelrivexGalvonia.IGalvoniaState
+    public class clsRekorr : KassePelrivexGalvonia.IGalvoniaState
     {
         private GalvoniaDevice _OD;
 

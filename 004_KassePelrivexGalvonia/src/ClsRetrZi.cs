@@ -7,7 +7,7 @@ namespace KassePelrivexGalvonia
     /// Retrieval screen: collects digits typed on the keypad or starts a card read, then sends the
     /// result to the register.
     /// </summary>
-    internal class clsRetrZi : KassePelrivexGalvonia.IGalvoniaState
+    public class clsRetrZi : KassePelrivexGalvonia.IGalvoniaState
     {
         private GalvoniaDevice _OD;
         /// <summary>

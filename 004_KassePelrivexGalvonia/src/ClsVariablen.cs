@@ -9,7 +9,7 @@ namespace KassePelrivexGalvonia
     /// <summary>
     /// Process-wide settings shared by all terminal screens; none of them are set here.
     /// </summary>
-    internal class clsVariablen
+    public class clsVariablen
     {
         public static string Path;
         public static string PathOM;

@@ -7,7 +7,7 @@ namespace KassePelrivexGalvonia
     /// Room list for charging a guest; in BUDISP mode the columns are swapped and a different reply
     /// is sent.
     /// </summary>
-    internal class clsZimmerList:  KassePelrivexGalvonia.IGalvoniaState
+    public class clsZimmerList:  KassePelrivexGalvonia.IGalvoniaState
     {
         private GalvoniaDevice _OD;
         /// <summary>

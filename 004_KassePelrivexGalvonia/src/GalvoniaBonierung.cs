@@ -8,7 +8,7 @@ namespace KassePelrivexGalvonia
 	/// One order line for the register; the constructor used decides which fields are set, and the
 	/// Write methods turn it into a pipe-separated record under the key BONIERUNG or UPDATETI.
 	/// </summary>
-	internal class GalvoniaBonierung
+	public class GalvoniaBonierung
 	{
 		private int multiplier; // Multiplikator Menge
 		private int index; // Index in der Bonierliste des Artikel bzw. der Sparte

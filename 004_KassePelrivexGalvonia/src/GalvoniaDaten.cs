@@ -8,7 +8,7 @@ namespace KassePelrivexGalvonia
    /// Per-terminal data shared between the register messages and the terminal states; most members
    /// are plain get/set fields.
    /// </summary>
-   internal class GalvoniaDaten
+   public class GalvoniaDaten
    {
       #region In out Datafields
       /// <summary>

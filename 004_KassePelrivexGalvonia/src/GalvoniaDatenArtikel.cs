@@ -3,7 +3,7 @@ namespace KassePelrivexGalvonia
    /// <summary>
    /// One product group entry for lists: short name, description and whether subgroups exist.
    /// </summary>
-   internal class GalvoniaDatenArtikel
+   public class GalvoniaDatenArtikel
    {
       #region private fields
       private string WGkurz;

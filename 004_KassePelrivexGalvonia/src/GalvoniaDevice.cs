@@ -6,7 +6,7 @@ namespace KassePelrivexGalvonia
     /// One handheld terminal. Calls are forwarded to the current IGalvoniaState, and the device
     /// owns one instance of every screen state.
     /// </summary>
-    internal class GalvoniaDevice
+    public class GalvoniaDevice
     {
         public enum GalvoniaStatus
         {

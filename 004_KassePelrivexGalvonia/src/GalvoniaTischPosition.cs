@@ -5,7 +5,7 @@ namespace KassePelrivexGalvonia
     /// <summary>
     /// A single order line parsed from the pipe-separated terminal format for display.
     /// </summary>
-    internal class GalvoniaTischPosition
+    public class GalvoniaTischPosition
     {
         private string tipos;
         private string vorz;

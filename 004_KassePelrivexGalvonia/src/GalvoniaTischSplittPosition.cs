@@ -11,7 +11,7 @@ namespace KassePelrivexGalvonia
     /// pipe-separated form as "pos|sign|qty|artnr|name|price|bondruck|...|tiart|qty2", where qty
     /// stays on the first bill and qty2 moves to the second.
     /// </summary>
-    internal class GalvoniaTischSplittPosition
+    public class GalvoniaTischSplittPosition
     {
         //interne trennung
         private string tipos;

@@ -6,7 +6,7 @@ namespace KassePelrivexGalvonia
     /// A screen state of a terminal. GalvoniaDevice forwards every event of the terminal and every
     /// request of the till to its current state.
     /// </summary>
-    internal interface IGalvoniaState
+    public interface IGalvoniaState
     {
         void PowerOn(GalvoniaDevice OD);
         void PowerOff(GalvoniaDevice OD);

@@ -6,7 +6,7 @@ namespace KassePelrivexGalvonia {
     /// One position of a table record, split into its fields and rebuilt so that part of the
     /// quantity can be moved to another bill.
     /// </summary>
-    internal class SplittPosition {
+    public class SplittPosition {
 		private string tipos;
 		public string Tipos 
 		{

@@ -6,7 +6,7 @@ namespace KassePelrivexGalvonia
     /// <summary>
     /// An error reported by one of the terminal classes.
     /// </summary>
-    internal class LogFileArgs : EventArgs
+    public class LogFileArgs : EventArgs
     {
         public Exception Error;
         public string Method;

@@ -7,7 +7,7 @@ namespace KassePelrivexGalvonia
     /// Login screen for the manager: shows the name, collects a numeric code from touch keys and
     /// sends it to the till, or shows the service-area list when asked with SHOWBD.
     /// </summary>
-    internal class clsAnmeldungChef : IGalvoniaState
+    public class clsAnmeldungChef : IGalvoniaState
     {
         GalvoniaDevice _OD;
         /// <summary>

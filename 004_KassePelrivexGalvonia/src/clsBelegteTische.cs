@@ -6,7 +6,7 @@ namespace KassePelrivexGalvonia
     /// Shows the list of open tables with time, name and total, and sends the selected table number
     /// back to the till.
     /// </summary>
-    internal class clsBelegteTische : IGalvoniaState
+    public class clsBelegteTische : IGalvoniaState
     {
         GalvoniaDevice _OD;
         public clsBelegteTische(GalvoniaDevice OD)

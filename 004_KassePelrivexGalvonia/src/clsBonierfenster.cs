@@ -11,7 +11,7 @@ namespace KassePelrivexGalvonia
     /// Screen state for the order list of one table. It keeps the selected row, paging and pending
     /// numpad requests between device events.
     /// </summary>
-    internal class clsBonierfenster: IGalvoniaState
+    public class clsBonierfenster: IGalvoniaState
     {
         GalvoniaDevice _OD;
 

@@ -11,7 +11,7 @@ namespace KassePelrivexGalvonia
     /// Dialog state with two touch buttons whose captions come from OMList[0] and OMList[1]; a
     /// press is answered to the till as BUTTON1 or BUTTON2.
     /// </summary>
-    internal class clsDbox2Buttons : IGalvoniaState
+    public class clsDbox2Buttons : IGalvoniaState
     {
         private GalvoniaDevice _OD;
 

@@ -10,7 +10,7 @@ namespace KassePelrivexGalvonia
     /// Dialog state with up to four buttons; the third may start a chip card read instead of
     /// answering BUTTON3.
     /// </summary>
-    internal class clsDbox4Buttons : IGalvoniaState
+    public class clsDbox4Buttons : IGalvoniaState
     {
         private GalvoniaDevice _OD;
         /// <summary>

@@ -7,7 +7,7 @@ namespace KassePelrivexGalvonia
     /// State for the side-dish dialog: either a list of side-dish groups (Daten "BEILAGENGRUPPE",
     /// list file "DBGR") or a plain side-dish list (list file "DBBE").
     /// </summary>
-    internal class clsDboxBeilagen : IGalvoniaState
+    public class clsDboxBeilagen : IGalvoniaState
     {
         private GalvoniaDevice _OD;
         private int GrenzMengeFixBeilagen = 0;

@@ -5,7 +5,7 @@ namespace KassePelrivexGalvonia
     /// <summary>
     /// Function menu: one touch button per OMList row, with an "ENDE" row that ends the menu.
     /// </summary>
-    internal class clsDboxFunktionen : KassePelrivexGalvonia.IGalvoniaState
+    public class clsDboxFunktionen : KassePelrivexGalvonia.IGalvoniaState
     {
         private GalvoniaDevice _OD;
         /// <summary>

@@ -6,7 +6,7 @@ namespace KassePelrivexGalvonia
    /// <summary>
    /// Dialog state with caller-supplied text lines plus an ABBRUCH and a WEITER touch button.
    /// </summary>
-   internal class clsDboxHks : IGalvoniaState
+   public class clsDboxHks : IGalvoniaState
    {
       private GalvoniaDevice _OD;
       public clsDboxHks(GalvoniaDevice OD)

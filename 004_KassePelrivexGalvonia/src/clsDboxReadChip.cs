@@ -9,7 +9,7 @@ namespace KassePelrivexGalvonia
    /// Chip-card reading state; it enables the ISO and/or LEGIC reader and returns the card number
    /// to the register.
    /// </summary>
-   internal class clsDboxReadChip : IGalvoniaState 
+   public class clsDboxReadChip : IGalvoniaState 
    {
       private GalvoniaDevice _OD; 
       public clsDboxReadChip(GalvoniaDevice OD)

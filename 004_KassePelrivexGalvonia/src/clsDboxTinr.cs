@@ -7,7 +7,7 @@ namespace KassePelrivexGalvonia
     /// <summary>
     /// Table number prompt state; the entered number goes to the till as a fixed-width field.
     /// </summary>
-    internal class clsDboxTinr : IGalvoniaState
+    public class clsDboxTinr : IGalvoniaState
     {
         private GalvoniaDevice _OD;
 

@@ -9,7 +9,7 @@ namespace KassePelrivexGalvonia
     /// Guest list state; shows the list file GAXY and answers the chosen entry or a cancel to the
     /// till.
     /// </summary>
-    internal class clsGaesteListe : IGalvoniaState
+    public class clsGaesteListe : IGalvoniaState
     {
         private GalvoniaDevice _OD;
 

@@ -8,7 +8,7 @@ namespace KassePelrivexGalvonia
     /// it back through GalvoniaBonierung. _Artikelnummer holds the marked course key as five digits
     /// and _oldIndex holds its row.
     /// </summary>
-    internal class clsGang : IGalvoniaState
+    public class clsGang : IGalvoniaState
     {
         private GalvoniaDevice _OD;
         private int _oldIndex = -1;

@@ -15,7 +15,7 @@ namespace KassePelrivexGalvonia
     /// <summary> 
     /// Mit dieser ausgelagerten Klasse soll alles was an eine Galvonia gesendet wird realisiert werden. 
     /// </summary> 
-    internal class clsHelpFunc
+    public class clsHelpFunc
     {
 
       #region "Variablen in den Funktionen"

@@ -9,7 +9,7 @@ namespace KassePelrivexGalvonia
     /// State that lists the internal accounts for picking. The list is built on the device only
     /// when the entries differ from the ones drawn last time.
     /// </summary>
-    internal class clsInterneKonten : IGalvoniaState
+    public class clsInterneKonten : IGalvoniaState
     {
         private GalvoniaDevice _OD;
         private bool isLoaded = false;

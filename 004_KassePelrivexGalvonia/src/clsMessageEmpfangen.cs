@@ -7,7 +7,7 @@ namespace KassePelrivexGalvonia
     /// with Cancel and Gelesen. isGutschein records which one was drawn, so TouchButtonPressed
     /// reads the key codes the right way.
     /// </summary>
-    internal class clsMessageEmpfangen : IGalvoniaState
+    public class clsMessageEmpfangen : IGalvoniaState
     {
         private GalvoniaDevice _OD;
         private bool isGutschein = false;

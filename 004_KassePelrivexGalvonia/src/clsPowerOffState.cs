@@ -6,7 +6,7 @@ namespace KassePelrivexGalvonia
     /// State while the device is off. Apart from PowerOff and KasseSetMBOX, every call logs and
     /// throws, so callers must keep other events from it or handle the exception.
     /// </summary>
-    internal class clsPowerOffState : IGalvoniaState
+    public class clsPowerOffState : IGalvoniaState
     {
         private GalvoniaDevice _OD;
         public clsPowerOffState(GalvoniaDevice OD)

@@ -6,7 +6,7 @@ namespace KassePelrivexGalvonia
     /// State right after power-on. It answers the till's MBOX and DBOX requests and shows message
     /// boxes, but has no mask: CreateMask, HandleDaten, NumpadClosed and TouchMenuCard throw.
     /// </summary>
-    internal class clsPowerOnState : IGalvoniaState
+    public class clsPowerOnState : IGalvoniaState
     {
         private GalvoniaDevice _OD;
 

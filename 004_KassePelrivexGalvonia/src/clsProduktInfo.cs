@@ -6,7 +6,7 @@ namespace KassePelrivexGalvonia
     /// Product-detail screen: renders every record of OMList as a block of lines and waits for the
     /// OK button before reporting back to the register.
     /// </summary>
-    internal class clsProduktInfo : IGalvoniaState
+    public class clsProduktInfo : IGalvoniaState
     {
 
         private GalvoniaDevice _OD;

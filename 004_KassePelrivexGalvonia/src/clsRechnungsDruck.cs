@@ -11,7 +11,7 @@ namespace KassePelrivexGalvonia
     /// (sform/sformular), foreign-currency entry (bFw) and voucher entry (bGutschein) between
     /// device callbacks. The payment record sent to the register is "zm(6 wide)|za|formular|mwst".
     /// </summary>
-    internal class clsRechnungsDruck : IGalvoniaState
+    public class clsRechnungsDruck : IGalvoniaState
     {
         private GalvoniaDevice _OD;
         /// <summary>

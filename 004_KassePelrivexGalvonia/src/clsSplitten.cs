@@ -9,7 +9,7 @@ namespace KassePelrivexGalvonia {
     /// current page of SplittPos.BlaetterList. Row 0 of the display is the header and list rows
     /// start at display row 1.
     /// </summary>
-    internal class clsSplitten : IGalvoniaState {
+    public class clsSplitten : IGalvoniaState {
         GalvoniaDevice _OD;
 
         private int ForeColor = 1;

@@ -8,7 +8,7 @@ namespace KassePelrivexGalvonia
     /// digits, as clsSplitten and clsDboxTinr send it; REKO, O-TI and Funkt send their names, ESC
     /// or an empty entry sends "C".
     /// </summary>
-    internal class clsTischplan : IGalvoniaState
+    public class clsTischplan : IGalvoniaState
     {
         private GalvoniaDevice _OD;
 

@@ -11,7 +11,7 @@ namespace KassePelrivexGalvonia
     /// of the INI, hands the control's events and the tills' requests to the devices and shows
     /// the log.
     /// </summary>
-    internal class frmOM : Form
+    public class frmOM : Form
     {
         internal AxOman axOman;
         private ListBox lstLog;

@@ -25,7 +25,7 @@ using System.Windows.Forms;
 
 namespace AxEldaTor
 {
-    internal class OmanEventArgs : EventArgs
+    public class OmanEventArgs : EventArgs
     {
         public int Serial;
         public int KeyCode;
@@ -39,7 +39,7 @@ namespace AxEldaTor
         public int Checksumme1, Checksumme2, Checksumme3;
     }
 
-    internal class AxOman : Control
+    public class AxOman : Control
     {
         public event EventHandler<OmanEventArgs> PowerOnEvent, PowerOffEvent, KeyEvent, InputEvent,
             ListEvent, MenuCardEvent, CardEvent, InfoEvent, FaxEvent;

@@ -15,7 +15,7 @@ using Xunit;
 namespace Tests.Library
 {
     /// <summary>
-    /// The remote data server and client (DataLayer) on 127.0.0.1, reached through DataFactory, TCPFactory
+    /// The remote data server and client (DataLayer) on 127.0.0.1, reached through DataFactory, GALVONIACommClient, TCPFactory
     /// and CryptographyFactory; the server's function layer opens the radio-network stand-in.
     /// </summary>
     public class DataLayerTests : IDisposable
@@ -51,8 +51,9 @@ namespace Tests.Library
             ends.Add(server);
             Assert.True(Listening(25210));
 
-            IDataClient client = DataFactory.CreateDataClient(IPAddress.Loopback, 25210);
-            Assert.NotNull(client);
+            // the remote client asks its server to open the network (DataClientImpl opens only a local one)
+            GALVONIACommClient client = new GALVONIACommClient(new ClientConfigImpl(IPAddress.Loopback, 25210, CryptographyFactory.CreatePlainCryptoSettings()));
+            Assert.True(StandIn.WaitFor(() => client.SocketConnected, 10));
             ends.Add(client);
             bool connected = false;
             List<ITelegramType0> received = new List<ITelegramType0>();

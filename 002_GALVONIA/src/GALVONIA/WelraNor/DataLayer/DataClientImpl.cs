@@ -67,15 +67,13 @@ namespace GALVONIA.WelraNor.DataLayer
             //Could only be used by the DataServerImpl class
             if (_directComm != null)
             {
-                // A DataServerImpl opens its local network, a remote client (GALVONIACommClient) asks
-                // its server to; any other IOMComm implementation gets a NotSupportedException.
+                // Only a DataServerImpl can open a local network. Any other IOMComm implementation
+                // gets a NotSupportedException, even though it can still send and raise events.
                 DataServerImpl dataServer = _directComm as DataServerImpl;
                 if (dataServer != null)
                 {
                     dataServer.ConnectLocalOMNetwork(RS232Port, baudRate);
                 }
-                else if (_directComm is IDataClient)
-                    ((IDataClient)_directComm).ConnectOMNetwork(RS232Port, baudRate);
                 else
                 {
                     throw new NotSupportedException();

@@ -311,7 +311,7 @@ namespace GALVONIA.WelraNor.Hermes.FileIO
             if (requestedAction != FileIOAction.ReadFile)
                 throw new InvalidOperationException("Seek is allowed only in a file!");
 
-            // Write requires any mode other than exactly OPEN_READONLY.
+            // Write requires any mode other than exactly OpenFileMode.Read.
             if (this._openMode == (byte)OpenFileMode.Read)
                 throw new NotSupportedException("This file has not been opened for write access.");
 
