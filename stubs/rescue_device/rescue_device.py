@@ -4,10 +4,12 @@
 It plays the device on the master side of a pseudo-terminal pair whose slave is linked at --link, so
 AllaVik opens the link as its serial port (Mono needs stubs/bin/libptyshim.so preloaded for that).
 It sends its boot request (instruction 0x63, data = the boot parameter) from its serial number once a
-second until the host acks it, acks the boot ack and then every firmware telegram (instruction 0x70)
-with the telegram's own number, and keeps what it received: the flash image (sector s at offset
-s*128 of --flash) and one line per command in --record (erase, sector, reboot). With --silent-after
-N it stops answering after N firmware telegrams. Frames: DLE STX, serial low/high, type, telegram
+second until the host acks it, dropping first what the host has not read of the pty (a serial line
+keeps nothing for a port not yet open), acks the boot ack and then every firmware telegram
+(instruction 0x70) with the telegram's own number, and keeps what it received: the flash image
+(sector s at offset s*128 of --flash) and one line per command in --record (erase, sector, reboot).
+With --silent-after N it stops answering after N firmware telegrams and records each one it leaves
+unanswered ("silent" and its number). Frames: DLE STX, serial low/high, type, telegram
 number, instruction, data, DLE ETX, CRC-16 (poly 0x8408, init 0) low byte first; every DLE between
 STX and the closing DLE is doubled.
 """
@@ -16,6 +18,7 @@ import os
 import pty
 import select
 import sys
+import termios
 import time
 import tty
 
@@ -83,6 +86,7 @@ def main():
     try:
         while True:
             if not booted and time.time() - last_request >= 1.0:
+                termios.tcflush(slave, termios.TCIFLUSH)
                 os.write(master, frame(args.serial, 0, BOOT_REQ, bytes.fromhex(args.boot_param)))
                 last_request = time.time()
             if select.select([master], [], [], 0.1)[0]:
@@ -101,6 +105,7 @@ def main():
                         os.write(master, frame(args.serial, telnr, ACK))
                     continue
                 if answered == args.silent_after:
+                    record.write('silent %d\n' % telnr)
                     continue
                 if len(data) == 131 and data[0] in (0x80, 0x8D):
                     sector = data[1] | data[2] << 8

@@ -45,9 +45,10 @@ namespace Tests.AllaVik
             get { return (string)form.Invoke(new Func<string>(() => form.stateLabel.Text)); }
         }
 
-        private StandIn Device(int serial, string bootParameter, string more = "")
+        private StandIn Device(int serial, string bootParameter, string more = "", int openAfterMs = 0)
         {
             StandIn device = new StandIn("rescue_device/rescue_device.py", "--link link --serial " + serial + " --boot-param " + bootParameter + " " + more);
+            Thread.Sleep(openAfterMs);
             form.Invoke(new MethodInvoker(() => form.OpenPort(device.File("link"))));
             return device;
         }
@@ -75,10 +76,11 @@ namespace Tests.AllaVik
         }
 
         [Fact]
-        public void FlashesAnOmb2TelegramByTelegramWithProgress()
+        public void FlashesAnOmb2OpenedLateTelegramByTelegramWithProgress()
         {
             byte[] file = WriteOmb2Firmware();
-            using (StandIn device = Device(52790, "02"))
+            // the port is opened as a user would, after the device has sent several boot requests
+            using (StandIn device = Device(52790, "02", "", 3500))
             {
                 Assert.True(StandIn.WaitFor(() => State.StartsWith("finished"), 30), State);
                 AssertFlashed(device, file);
