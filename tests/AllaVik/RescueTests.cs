@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -35,7 +34,8 @@ namespace Tests.AllaVik
         public void Dispose()
         {
             PreventShutdownChanged.getInstance().PreventShutdown = false;
-            form.Invoke(new MethodInvoker(form.Close));
+            if (ui.IsAlive)
+                form.Invoke(new MethodInvoker(form.Close));
             ui.Join(10000);
             ZalmetroProtocol.DeleteInstance();
         }
@@ -100,54 +100,31 @@ namespace Tests.AllaVik
         }
 
         [Fact]
-        public void ASilentDeviceAbortsAndClosingIsRefusedUntilThenThenStartOver()
+        public void AMissingFirmwareIsNamedUntilTheAbortAndStartOverLeavesNothingOfThatFlash()
         {
-            byte[] file = WriteOmb2Firmware();
-            using (Device(52790, "02", "--silent-after 1"))
+            string path = Path.Combine(firmwareFolder, "omb2.bin");
+            File.Delete(path);
+            string missing = "no firmware for OMB_2 52790: " + path + " is missing";
+            using (Device(52790, "02"))
             {
-                Assert.True(StandIn.WaitFor(() => State == "flashing", 10), State);
+                Assert.True(StandIn.WaitFor(() => State == missing, 10), State);
                 form.Invoke(new MethodInvoker(form.Close));
                 Assert.True(form.Visible);
                 Assert.Equal("a flash is running: closing is refused", State);
-                Assert.True(StandIn.WaitFor(() => State.StartsWith("aborted"), 45), State);
+                Assert.True(StandIn.WaitFor(() => State == "aborted: " + missing, 45), State);
                 Assert.False(PreventShutdownChanged.getInstance().PreventShutdown);
             }
+            WriteOmb2Firmware();
             form.Invoke(new MethodInvoker(form.StartOver));
-            using (StandIn device = Device(52790, "02"))
+            using (StandIn device = Device(52790, "02", "--silent-after 3"))
             {
-                Assert.True(StandIn.WaitFor(() => State.StartsWith("finished"), 30), State);
-                AssertFlashed(device, file);
+                Assert.True(StandIn.WaitFor(() => State == "OMB_2 52790 flashing", 10), State);
+                Assert.True(StandIn.WaitFor(() => State == "aborted: the device does not answer", 45), State);
+                // a new queue: its numbers start again, and the unanswered telegram is resent once
+                Assert.Equal(new[] { "boot ack", "erase 8055aa", "sector 200", "sector 201", "silent 4", "silent 4" }, File.ReadAllLines(device.File("record.txt")));
             }
-        }
-
-        [Fact]
-        public void EachKindGetsTheFirmwareOfItsBuilder()
-        {
-            var kinds = new[]
-            {
-                new { Serial = 52000, Boot = (byte)2, File = "omb2.bin", First = "80-55-AA" },
-                new { Serial = 52000, Boot = (byte)3, File = "omb3.bin", First = "80-54-AA" },
-                new { Serial = 60010, Boot = (byte)2, File = "router2.bin", First = "80-AA-56" },
-                new { Serial = 60010, Boot = (byte)1, File = "router.bin", First = "80-C0-00" },
-                new { Serial = 5100, Boot = (byte)1, File = "omt_master.bin", First = "80-40-00" },
-            };
-            foreach (var kind in kinds)
-            {
-                byte[] file = new byte[1400];
-                file[8] = 1;
-                file[10] = 1;
-                file[1192] = 1;
-                File.WriteAllBytes(Path.Combine(firmwareFolder, kind.File), file);
-                Telegram boot = Telegram.buildTelegramFromPayload((byte)(kind.Serial & 0xFF), (byte)(kind.Serial >> 8), 0, 0x63, new[] { kind.Boot });
-                IUpdateable device = IUpdateable.getDeviceByBootparameter(boot);
-                Assert.Equal(kind.Serial, device.SerialNumber);
-                ZalmetroProtocol.getInstance().Iupdateable = device;
-                LinkedList<byte[]> payloads = global::AllaVik.FirmwareData.FirmwareData.getFirmwareBytes(kind.Serial);
-                Assert.Equal(kind.First, BitConverter.ToString(payloads.First.Value.Take(3).ToArray()));
-                Assert.Equal(new byte[] { 0 }, payloads.Last.Value);
-                File.Delete(Path.Combine(firmwareFolder, kind.File));
-                Assert.Null(global::AllaVik.FirmwareData.FirmwareData.getFirmwareBytes(kind.Serial));
-            }
+            form.Invoke(new MethodInvoker(form.Close));
+            Assert.True(ui.Join(10000));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.IO;
 using System.IO.Ports;
 using System.Reflection;
 using System.Windows.Forms;
@@ -105,8 +106,7 @@ namespace AllaVik
                         stateLabel.Text = "OMB2 with incompatible firmware";
                         break;
                     default:
-                        IUpdateable device = ZalmetroProtocol.getInstance().Iupdateable;
-                        stateLabel.Text = device.GetType().Name + " " + device.SerialNumber + " found";
+                        stateLabel.Text = Describe(ZalmetroProtocol.getInstance().Iupdateable) + " found";
                         break;
                 }
             });
@@ -117,14 +117,23 @@ namespace AllaVik
             ZalmetroProtocol protocol = (ZalmetroProtocol)sender;
             OnWindowThread(delegate
             {
+                // a device whose firmware file is missing is sent nothing and aborted when the queue times out
+                IUpdateable device = protocol.Iupdateable;
+                string missing = device != null && device.AbsolutePath != "" && !File.Exists(device.AbsolutePath) ? "no firmware for " + Describe(device) + ": " + device.AbsolutePath + " is missing" : null;
                 if (protocol.CurrentState == ZalmetroProtocol.States.aborted)
                 {
-                    stateLabel.Text = "aborted: the device does not answer";
+                    stateLabel.Text = "aborted: " + (missing ?? "the device does not answer");
                     PreventShutdownChanged.getInstance().PreventShutdown = false;
                 }
                 else if (protocol.CurrentState == ZalmetroProtocol.States.boot_req_acked)
-                    stateLabel.Text = "flashing";
+                    stateLabel.Text = missing ?? Describe(device) + " flashing";
             });
+        }
+
+        // the device being rescued: its kind and serial number
+        private static string Describe(IUpdateable device)
+        {
+            return device.GetType().Name + " " + device.SerialNumber;
         }
 
         private void protocol_FirmwareProgressChanged(object sender, EventArgs e)

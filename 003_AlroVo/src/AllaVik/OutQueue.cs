@@ -36,15 +36,6 @@ namespace AllaVik
             _timer.Start();
         }
 
-        ~OutQueue()
-        {
-            if (_timer != null)
-                _timer.Stop();
-
-            Rs232.Close();
-            _timer = null;
-        }
-
         /// <summary>
         /// OutQueue is a singleton
         /// </summary>
@@ -57,12 +48,16 @@ namespace AllaVik
             return INSTANCE;
         }
 
+        /// <summary>
+        /// Closes the serial port and drops the singleton with its timer, so nothing of it is sent,
+        /// resent or aborted any more.
+        /// </summary>
         public static void DeleteInstance()
         {
             Rs232.Close();
+            if (INSTANCE != null)
+                INSTANCE._timer.Stop();
             INSTANCE = null;
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
         }
 
         public void flush()

@@ -34,15 +34,6 @@ namespace AllaVik
         private ZalmetroProtocol() { }
 
         /// <summary>
-        /// Tearing this singleton down also drops the OutQueue singleton, which closes the serial
-        /// port.
-        /// </summary>
-        ~ZalmetroProtocol()
-        {
-            OutQueue.DeleteInstance();
-        }
-
-        /// <summary>
         /// ZalmetroProtocol is a singleton
         /// </summary>
         public static ZalmetroProtocol getInstance()
@@ -55,15 +46,13 @@ namespace AllaVik
         }
 
         /// <summary>
-        /// free singleton ZalmetroProtocol-object
+        /// free singleton ZalmetroProtocol-object, together with the OutQueue singleton, which
+        /// closes the serial port first, so no frame arrives before a new instance is made.
         /// </summary>
         public static void DeleteInstance()
         {
-            // Dropping the reference and forcing a collection lets the finalizer run now, so the
-            // OutQueue is released before a new instance is made.
+            OutQueue.DeleteInstance();
             INSTANCE = null;
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
         }
 
         public enum ZalmetroInstructionCodes:int
