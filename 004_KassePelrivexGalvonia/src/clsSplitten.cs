@@ -198,6 +198,7 @@ namespace KassePelrivexGalvonia {
                                 // same value, which is harmless.
                                 BonierListe[zeileIndex] = postoshift;
                             }
+                            menge = 0;
 
                             if (fromMenueCard) {
 

@@ -5,7 +5,7 @@ namespace KassePelrivexGalvonia
     /// <summary>
     /// Table entry state: the keypad recorded by CreateTischplan (macros "3", "4", "i", "D") asks
     /// for the table number after "TISCH: ". The number goes to the till in hundredths as 16
-    /// digits, as clsSplitten and clsDboxTinr send it; REKO, O-TI and Funkt send their names, ESC
+    /// digits, as clsSplitten and clsDboxTinr send it; REKO, O-TI and FUNKT send their names, ESC
     /// or an empty entry sends "C".
     /// </summary>
     internal class clsTischplan : IGalvoniaState

@@ -49,8 +49,13 @@ namespace KassePelrivexGalvonia
                 // the terminal's own options (GalvoniaDaten's settings, e.g. IsGangFunktion=1, FaxArtikel=02004) from its section [OM<serial>]
                 foreach (System.Collections.DictionaryEntry o in ini.GetSection("OM" + serial))
                 {
+                    // an option is a property or a field (e.g. ShowButtonChipRetr)
                     System.Reflection.PropertyInfo option = typeof(GalvoniaDaten).GetProperty((string)o.Key);
-                    option.SetValue(OD.OMDaten, option.PropertyType == typeof(bool) ? ini.GetBool("OM" + serial, (string)o.Key) : Convert.ChangeType(o.Value, option.PropertyType), null);
+                    System.Reflection.FieldInfo field = typeof(GalvoniaDaten).GetField((string)o.Key);
+                    Type type = option != null ? option.PropertyType : field.FieldType;
+                    object value = type == typeof(bool) ? ini.GetBool("OM" + serial, (string)o.Key) : Convert.ChangeType(o.Value, type);
+                    if (option != null) option.SetValue(OD.OMDaten, value, null);
+                    else field.SetValue(OD.OMDaten, value);
                 }
                 Devices[serial] = OD;
                 Directory.CreateDirectory(clsVariablen.GetPathOfWS(OD.WS));
@@ -352,6 +357,8 @@ namespace KassePelrivexGalvonia
                 OD.OMDaten.Daten2 = f[3];
                 OD.OMDaten.MSGBoxDaten = f[4];
                 if (f[2] == "SHOW-MENGESTORNO") OD.OMDaten.IMengeStorno = int.Parse(f[3]);
+                // a signature asked for starts blank: the last guest's is not printed again
+                if (f[2] == "SIGN") OD.OMDaten.SignStream = string.Empty;
                 int mode;
                 if (int.TryParse(f[5], out mode)) OD.OMDaten.MsgBoxMode = mode;
                 System.Reflection.MethodInfo method = typeof(GalvoniaDevice).GetMethod(f[0], Type.EmptyTypes);

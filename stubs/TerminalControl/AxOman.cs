@@ -9,11 +9,15 @@
 //   INPUT s [text]          getstring/numpad closed with its text (empty = cancelled)
 //   LIST s name index code [menge]  list entry picked (code 0 pick, 98 closed, 99 cancel)
 //   MENU s daten [daten2]   menu-card touch
-//   CARD s type number      card read (LEGIC, ISO, OC)
+//   CARD s type number      card read (LEGIC, ISO, OC); while a numpad that takes a card is open
+//                           (GetNumber with flag 64, the login's "Nummer/Karte"), the card's number
+//                           closes it as its entry
 //   INFO s c1 c2 c3         info reply (sent by the terminal itself after GetInfo)
 //   FAX s file              signature / handwriting image (a bitmap file)
 // The terminal's memory is kept as three checksums over what was recorded into it: macros
-// (opendevice(s, 44) ... closedevice), list files (ListfileOpen ... ListfileClose) and the menu card.
+// (opendevice(s, 44) ... closedevice), the list files its menus reach (from a touch button recorded in a
+// macro, through the links "text\x03\x04LIST\r" of the lists; a list written again replaces its old
+// content; lists only shown once by the bridge, e.g. BLTI or BDXX, are not counted) and the menu card.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,10 +51,14 @@ namespace AxEldaTor
         static readonly Encoding Ansi = Encoding.GetEncoding(1252);
         static readonly Encoding Oem = Encoding.GetEncoding(850);
         readonly Dictionary<int, List<string>> calls = new Dictionary<int, List<string>>();
-        readonly Dictionary<int, int[]> memory = new Dictionary<int, int[]>();
+        readonly Dictionary<int, Terminal> memory = new Dictionary<int, Terminal>();
+        readonly HashSet<int> cardPad = new HashSet<int>();
+        const int NumpadTakesCard = 64;
         readonly string logFile = Environment.GetEnvironmentVariable("OMAN_LOG") ?? "oman-calls.log";
         int current, deviceId;
-        bool listOpen, listening;
+        int macro;
+        string listOpen;
+        bool listening;
 
         /// <summary>The calls logged for one terminal, oldest first.</summary>
         public List<string> Calls(int serial)
@@ -62,10 +70,37 @@ namespace AxEldaTor
             }
         }
 
-        int[] Memory(int serial)
+        /// <summary>What a terminal holds: checksums of its macros and menu card, its list files by name,
+        /// the lists its recorded touch buttons open and the macros that open a numpad taking a card.</summary>
+        class Terminal
         {
-            if (!memory.ContainsKey(serial)) memory[serial] = new int[3];
+            public int Macros, MenuCard;
+            public Dictionary<string, string> Lists = new Dictionary<string, string>();
+            public List<string> Roots = new List<string>();
+            public HashSet<int> CardMacros = new HashSet<int>();
+        }
+
+        Terminal Memory(int serial)
+        {
+            if (!memory.ContainsKey(serial)) memory[serial] = new Terminal();
             return memory[serial];
+        }
+
+        /// <summary>The checksum of the list files reached from the touch buttons recorded in macros.</summary>
+        int ListSum(Terminal m)
+        {
+            int sum = 0;
+            HashSet<string> seen = new HashSet<string>();
+            Queue<string> todo = new Queue<string>(m.Roots);
+            while (todo.Count > 0)
+            {
+                string name = todo.Dequeue(), text;
+                if (!seen.Add(name) || !m.Lists.TryGetValue(name, out text)) continue;
+                foreach (char c in name + text) sum = unchecked(sum * 31 + c);
+                foreach (System.Text.RegularExpressions.Match link in System.Text.RegularExpressions.Regex.Matches(text, "\x03\x04([^\r]*)\r"))
+                    todo.Enqueue(link.Groups[1].Value);
+            }
+            return sum;
         }
 
         void Log(string name, params object[] args)
@@ -89,27 +124,32 @@ namespace AxEldaTor
             return sb.ToString();
         }
 
-        // Adds the text sent to the terminal to the checksum of the part being recorded.
+        // Adds the text sent to the terminal to the macro being recorded (its first character is the
+        // macro's number) or to the list file being written.
         void Store(string text)
         {
-            int part = deviceId == 44 ? 0 : listOpen ? 1 : -1;
-            if (part < 0 || current == 0) return;
-            int[] m = Memory(current);
-            foreach (char c in text) m[part] = unchecked(m[part] * 31 + c);
+            if (current == 0) return;
+            Terminal m = Memory(current);
+            if (deviceId == 44)
+            {
+                if (macro == 0 && text.Length > 0) macro = text[0];
+                foreach (char c in text) m.Macros = unchecked(m.Macros * 31 + c);
+            }
+            else if (listOpen != null) m.Lists[listOpen] += text;
         }
 
         #region device
-        public void opendevice(int serial, int devId) { current = serial; deviceId = devId; Log("opendevice", devId); }
-        public void closedevice(int serial) { Log("closedevice"); current = 0; deviceId = 0; }
+        public void opendevice(int serial, int devId) { current = serial; deviceId = devId; macro = 0; Log("opendevice", devId); }
+        public void closedevice(int serial) { Log("closedevice"); current = 0; deviceId = 0; listOpen = null; }
         public int abortdevice(int serial) { current = serial; Log("abortdevice"); current = 0; return 0; }
         public void Poff(int mode) { Log("Poff", mode); }
-        public void RamdiskFormat() { Log("RamdiskFormat"); if (current != 0) memory[current] = new int[3]; }
+        public void RamdiskFormat() { Log("RamdiskFormat"); if (current != 0) memory.Remove(current); }
 
         public void GetInfo(int mode)
         {
             Log("GetInfo", mode);
-            int[] m = Memory(current);
-            string reply = string.Format("INFO {0} {1} {2} {3}", current, m[0], m[1], m[2]);
+            Terminal m = Memory(current);
+            string reply = string.Format("INFO {0} {1} {2} {3}", current, m.Macros, ListSum(m), m.MenuCard);
             if (IsHandleCreated) BeginInvoke((MethodInvoker)delegate { Feed(reply); });
         }
         #endregion
@@ -148,6 +188,7 @@ namespace AxEldaTor
         {
             Log("TouchButton", size, keyCode, flags, checkbox, listName, text);
             Store(keyCode + listName + text);
+            if (deviceId == 44 && current != 0 && listName.Length > 0) Memory(current).Roots.Add(listName);
         }
         public void TouchStart(int keyCode, int flags, int a, string list) { Log("TouchStart", keyCode, flags, a, list); Store("T" + keyCode); }
         public void TouchStop() { Log("TouchStop"); }
@@ -158,7 +199,12 @@ namespace AxEldaTor
         public void KeylinkMode(int mode) { Log("KeylinkMode", mode); }
         public void flushkeyboard() { Log("flushkeyboard"); }
         public void initkeyboard(string table) { Log("initkeyboard", table); }
-        public void runmacro(int macro) { Log("runmacro", macro); }
+        public void runmacro(int macro)
+        {
+            Log("runmacro", macro);
+            if (current != 0 && Memory(current).CardMacros.Contains(macro)) cardPad.Add(current);
+            else cardPad.Remove(current);
+        }
         public void Calculator() { Log("Calculator"); }
         #endregion
 
@@ -166,15 +212,21 @@ namespace AxEldaTor
         public void getstring(int x, int y, int len) { Log("getstring", x, y, len); }
         public void getstringmode() { Log("getstringmode"); }
         public void editstring(int x, int y, int len, string preset) { Log("editstring", x, y, len, preset); }
-        public void GetNumber(int mode, string title) { Log("GetNumber", mode, title); }
+        public void GetNumber(int mode, string title)
+        {
+            Log("GetNumber", mode, title);
+            if ((mode & NumpadTakesCard) == 0 || current == 0) return;
+            if (deviceId == 44) Memory(current).CardMacros.Add(macro);
+            else cardPad.Add(current);
+        }
         public void enablecardreader(int flags) { Log("enablecardreader", flags); }
         public void FaxEnable(int mode) { Log("FaxEnable", mode); }
         public void GetFax(int mode) { Log("GetFax", mode); }
         #endregion
 
         #region lists, menu card, printer
-        public void ListfileOpen(string name) { Log("ListfileOpen", name); listOpen = true; Store(name); }
-        public void ListfileClose() { Log("ListfileClose"); listOpen = false; }
+        public void ListfileOpen(string name) { Log("ListfileOpen", name); listOpen = name; if (current != 0) Memory(current).Lists[name] = string.Empty; }
+        public void ListfileClose() { Log("ListfileClose"); listOpen = null; }
         public void SetListType(int a, int b, int c, int d) { Log("SetListType", a, b, c, d); }
         public void SetEntryType(int a, int b, int c, int d) { Log("SetEntryType", a, b, c, d); }
         public void ListfileShow(string name, int a, int b, int c) { Log("ListfileShow", name, a, b, c); }
@@ -186,8 +238,8 @@ namespace AxEldaTor
         void MenuCard(string data)
         {
             if (current == 0) return;
-            int[] m = Memory(current);
-            foreach (char c in data) m[2] = unchecked(m[2] * 31 + c);
+            Terminal m = Memory(current);
+            foreach (char c in data) m.MenuCard = unchecked(m.MenuCard * 31 + c);
         }
         #endregion
 
@@ -233,8 +285,8 @@ namespace AxEldaTor
             switch (p[0].ToUpperInvariant())
             {
                 case "ON":
-                    int[] m = Memory(e.Serial);
-                    e.Checksumme1 = m[0]; e.Checksumme2 = m[1]; e.Checksumme3 = m[2];
+                    Terminal m = Memory(e.Serial);
+                    e.Checksumme1 = m.Macros; e.Checksumme2 = ListSum(m); e.Checksumme3 = m.MenuCard;
                     e.Macro = rest.Trim().ToUpperInvariant() == "MACRO";
                     Raise(PowerOnEvent, e); break;
                 case "OFF": Raise(PowerOffEvent, e); break;
@@ -242,13 +294,17 @@ namespace AxEldaTor
                     e.KeyCode = int.Parse(f[0]);
                     if (f.Length > 1) e.TouchType = (EldaTor.TOUCH_TYPES)Enum.Parse(typeof(EldaTor.TOUCH_TYPES), f[1], true);
                     Raise(KeyEvent, e); break;
-                case "INPUT": e.Text = rest; Raise(InputEvent, e); break;
+                case "INPUT": cardPad.Remove(e.Serial); e.Text = rest; Raise(InputEvent, e); break;
                 case "LIST":
                     e.ListName = f[0]; e.Index = int.Parse(f[1]); e.KeyCode = f.Length > 2 ? int.Parse(f[2]) : 0;
                     e.Menge = f.Length > 3 ? int.Parse(f[3]) : 1;
                     Raise(ListEvent, e); break;
                 case "MENU": e.Text = f.Length > 0 ? f[0] : ""; e.Text2 = f.Length > 1 ? f[1] : ""; Raise(MenuCardEvent, e); break;
-                case "CARD": e.Text = f[0]; e.Text2 = f.Length > 1 ? f[1] : ""; Raise(CardEvent, e); break;
+                case "CARD":
+                    e.Text = f[0]; e.Text2 = f.Length > 1 ? f[1] : "";
+                    if (cardPad.Remove(e.Serial)) { e.Text = e.Text2; Raise(InputEvent, e); }
+                    else Raise(CardEvent, e);
+                    break;
                 case "INFO":
                     e.Checksumme1 = int.Parse(f[0]); e.Checksumme2 = int.Parse(f[1]); e.Checksumme3 = int.Parse(f[2]);
                     Raise(InfoEvent, e); break;

@@ -93,5 +93,22 @@ namespace Tests.Kasse
                 Assert.Contains("runmacro(50)", form.axOman.Calls(1001));
             }
         }
+
+        /// <summary>The login mask takes a number or a card: the card's number is the mask's entry.</summary>
+        [Fact]
+        public void AStaffCardReadOnTheLoginMaskLogsIn()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = Start(kassa))
+            {
+                GalvoniaDevice OD = form.Devices[1001];
+                Feed(form, "ON 1001");
+
+                Feed(form, "CARD 1001 ISO 2");
+
+                Assert.Same(OD.GetTischplan, OD.GetState());
+                Assert.True(Tests.Kasse14.BillTests.Journal(kassa, form, "login: 2"));
+            }
+        }
     }
 }

@@ -85,6 +85,16 @@ namespace Tests.Kasse14
                 Assert.True(Journal(kassa, form, "sign: OK"));
                 Assert.True(File.Exists(kassa.File("SIGN/OM112.bmp")));
                 Assert.True(Until(form, () => form.axOman.Calls(1001).Any(c => c.StartsWith("SendSequence(\"\\x1Dv0"))));
+
+                // the next guest's room bill, confirmed without signing, prints no signature
+                OpenBill(form, 13);
+                StartTests.Feed(form, "KEY 1001 6");
+                Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("ListfileShow(\"ZIMM\", 1, 0, 0)")));
+                StartTests.Feed(form, "LIST 1001 ZIMM 1 0");
+                Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("printoem(\"Berg\")")));
+                StartTests.Feed(form, "KEY 1001 25");
+                Assert.True(Until(form, () => form.axOman.Calls(1001).Any(c => c.Contains("Bezahlt"))));
+                Assert.DoesNotContain(form.axOman.Calls(1001), c => c.StartsWith("SendSequence(\"\\x1Dv0"));
             }
         }
 

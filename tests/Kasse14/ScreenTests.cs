@@ -9,6 +9,7 @@ namespace Tests.Kasse14
     /// <summary>Split, invoice correction, messages and the kitchen slip, opened by the till stand-in.</summary>
     public class ScreenTests
     {
+        /// <summary>A quantity keyed for a row moves that many once (the next touch moves one); the split part goes to another table.</summary>
         [Fact]
         public void TheSplitTableIsMovedToAnotherTable()
         {
@@ -20,14 +21,18 @@ namespace Tests.Kasse14
                 Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetDboxSplitten));
                 Assert.Contains("runmacro(56)", form.axOman.Calls(1001));
 
+                StartTests.Feed(form, "KEY 1001 111 MIDDLE_CLICK");
+                StartTests.Feed(form, "INPUT 1001 2");
+                StartTests.Feed(form, "KEY 1001 121");
+                StartTests.Feed(form, "KEY 1001 101");
                 StartTests.Feed(form, "KEY 1001 30");
-                Assert.True(BillTests.Journal(kassa, form, "split: SPLITTUM / 0001|0002"));
+                Assert.True(BillTests.Journal(kassa, form, "split: SPLITTUM / 0001|0001"));
                 Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("runmacro(89)")));
                 StartTests.Feed(form, "INPUT 1001 15");
 
                 Assert.True(BillTests.Journal(kassa, form, "split: 0000000000001500"));
-                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetBonierfenster));
-                Assert.Empty(OD.OMDaten.OMList);
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetBonierfenster && OD.OMDaten.OMList.Count == 1));
+                Assert.StartsWith("0001|+|0001|1001|", OD.OMDaten.OMList[0]);
             }
         }
 
@@ -81,38 +86,18 @@ namespace Tests.Kasse14
             }
         }
 
-        [Fact]
-        public void OnePositionOfTheSplitTableIsMovedToAnotherTable()
-        {
-            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
-            using (frmOM form = StartTests.Start(kassa))
-            {
-                GalvoniaDevice OD = BillTests.OpenTable(form);
-                StartTests.Feed(form, "KEY 1001 29");
-                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetDboxSplitten));
-
-                StartTests.Feed(form, "KEY 1001 121");
-                StartTests.Feed(form, "KEY 1001 30");
-                Assert.True(BillTests.Journal(kassa, form, "split: SPLITTUM / 0001|0001"));
-                Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("runmacro(89)")));
-                StartTests.Feed(form, "INPUT 1001 15");
-
-                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetBonierfenster && OD.OMDaten.OMList.Count == 1));
-                Assert.StartsWith("0001|+|0001|1001|", OD.OMDaten.OMList[0]);
-            }
-        }
-
-        /// <summary>Retrieval with a room number and the product info, opened from the order window.</summary>
+        /// <summary>Retrieval with a room number (its CHIP button switched on by a terminal option that is a field) and the product info, opened from the order window.</summary>
         [Fact]
         public void ARoomNumberIsKeyedForRetrievalAndTheProductInfoIsShown()
         {
             using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
-            using (frmOM form = StartTests.Start(kassa))
+            using (frmOM form = StartTests.Start(kassa, "[OM1001]\nIsoCardReader=1\nShowButtonChipRetr=1\n"))
             {
                 GalvoniaDevice OD = BillTests.OpenTable(form);
                 StartTests.Feed(form, "KEY 1001 25");
                 Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetRetrZi));
                 Assert.Contains("runmacro(82)", form.axOman.Calls(1001));
+                Assert.Contains("TouchButton(3, 25, 64, 0, \"\", \"CHIP\")", form.axOman.Calls(1001));
                 foreach (char c in "101") StartTests.Feed(form, "KEY 1001 " + (int)c);
                 StartTests.Feed(form, "KEY 1001 17");
                 Assert.True(BillTests.Journal(kassa, form, "retr: +101  "));
