@@ -30,23 +30,30 @@ namespace Tests.Kasse14
                 Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("runmacro(89)")));
                 StartTests.Feed(form, "INPUT 1001 15");
 
-                Assert.True(BillTests.Journal(kassa, form, "split: 0000000000001500"));
+                Assert.True(BillTests.Journal(kassa, form, "splitto: 0000000000001500"));
                 Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetBonierfenster && OD.OMDaten.OMList.Count == 1));
                 Assert.StartsWith("0001|+|0001|1001|", OD.OMDaten.OMList[0]);
             }
         }
 
+        /// <summary>The invoice correction lists the bills the till closed.</summary>
         [Fact]
         public void AnInvoiceIsPickedForCorrectionFromTheTablePlan()
         {
             using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
             using (frmOM form = StartTests.Start(kassa))
             {
-                GalvoniaDevice OD = form.Devices[1001];
                 StartTests.Feed(form, "ON 1001");
                 StartTests.Feed(form, "INPUT 1001 1");
+                BillTests.OpenBill(form, 12);
+                StartTests.Feed(form, "KEY 1001 10");
+                Assert.True(BillTests.Journal(kassa, form, "bill: BAR   |BA|1|0"));
+                BillTests.OpenBill(form, 13);
+                StartTests.Feed(form, "KEY 1001 10");
+                Assert.True(BillTests.Until(form, () => form.Devices[1001].GetState() == form.Devices[1001].GetTischplan));
                 StartTests.Feed(form, "KEY 1001 21");
                 Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("ListfileShow(\"REKO\", 1, 0, 0)")));
+                Assert.Contains(form.axOman.Calls(1001), c => c.Contains("T13 BAR4,00"));
 
                 StartTests.Feed(form, "LIST 1001 REKO 1 0");
 
@@ -101,11 +108,16 @@ namespace Tests.Kasse14
                 foreach (char c in "101") StartTests.Feed(form, "KEY 1001 " + (int)c);
                 StartTests.Feed(form, "KEY 1001 17");
                 Assert.True(BillTests.Journal(kassa, form, "retr: +101  "));
+                // the room's guests, by name
+                Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("ListfileShow(\"ZIMM\", 1, 0, 0)")));
+                StartTests.Feed(form, "LIST 1001 ZIMM 0 0");
+                Assert.True(BillTests.Journal(kassa, form, "budisp:  Adler|A1"));
 
                 Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetBonierfenster));
                 StartTests.Feed(form, "MENU 1001 ZIFFER INFO");
                 Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetProduktInfo));
-                Assert.Contains("printoem(\"koffeinhaltig\")", form.axOman.Calls(1001));
+                Assert.Contains("printoem(\"2,00\")", form.axOman.Calls(1001));
+                Assert.Contains("printoem(\"Getraenke\")", form.axOman.Calls(1001));
                 StartTests.Feed(form, "KEY 1001 23");
                 Assert.True(BillTests.Journal(kassa, form, "info: OK"));
             }
