@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using KassePelrivexGalvonia;
 using Tests.Kasse;
 using Tests.Kasse14;
@@ -146,6 +147,36 @@ namespace Tests.Kasse13
             }
         }
 
+        /// <summary>Nine rows come a page of eight at a time and page both ways; a row sent to the kitchen is not counted down, counting up books anew.</summary>
+        [Fact]
+        public void NineRowsArePagedAndAPrintedRowIsNotCountedDown()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa))
+            {
+                GalvoniaDevice OD = BillTests.OpenTable(form);
+                for (int n = 2; n <= 9; n++)
+                {
+                    StartTests.Feed(form, "LIST 1001 GETR 1 0 1");
+                    Assert.True(BillTests.Until(form, () => OD.OMDaten.OMList.Last().StartsWith(string.Format("{0:D4}|", n))));
+                }
+                Assert.Equal(8, OD.OMDaten.OMList.Count);
+                StartTests.Feed(form, "KEY 1001 26");
+                Assert.True(BillTests.Journal(kassa, form, "order: PGUP|0002"));
+                Assert.True(BillTests.Until(form, () => OD.OMDaten.OMList[0].StartsWith("0001|")));
+                StartTests.Feed(form, "KEY 1001 27");
+                Assert.True(BillTests.Journal(kassa, form, "order: PGDN|0008"));
+                Assert.True(BillTests.Until(form, () => OD.OMDaten.OMList[0].StartsWith("0002|")));
+
+                StartTests.Feed(form, "KEY 1001 30");
+                Assert.True(BillTests.Until(form, () => OD.OMDaten.OMList.Count == 8 && OD.OMDaten.OMList[0].Split('|')[6] == "J"));
+                StartTests.Feed(form, "KEY 1001 101 MENGE_KORREKTUR");
+                StartTests.Feed(form, "KEY 1001 101");
+                Assert.True(BillTests.Journal(kassa, form, "order: BONIERUNG|0002|+|0001|1002|"));
+                Assert.DoesNotContain("UPDATETI", File.ReadAllText(kassa.File("WS1/journal.txt")));
+            }
+        }
+
         /// <summary>Zoom shows the POS's message box, the box requests are answered, power off ends the terminal's screen.</summary>
         [Fact]
         public void MessageBoxesAndBoxRequestsAreAnsweredAndPowerOffEndsTheScreen()
@@ -167,6 +198,14 @@ namespace Tests.Kasse13
 
                 Assert.Same(OD.GetPowerOffState, OD.GetState());
                 Assert.Contains("POWER OFF", log);
+
+                // switched on again, the terminal logs in anew
+                StartTests.Feed(form, "ON 1001");
+                StartTests.Feed(form, "INPUT 1001 1");
+                Assert.Same(OD.GetTischplan, OD.GetState());
+                StartTests.Feed(form, "INPUT 1001 13");
+                Assert.True(BillTests.Journal(kassa, form, "table: 0000000000001300"));
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetBonierfenster && OD.OMDaten.OMList.Count == 0));
             }
         }
 

@@ -161,6 +161,35 @@ namespace Tests.Kasse14
                 foreach (char c in "AB1") StartTests.Feed(form, "KEY 1001 " + (int)c);
                 StartTests.Feed(form, "KEY 1001 17");
                 Assert.True(Journal(kassa, form, "voucher: OK|AB1|"));
+                // the voucher's info is confirmed
+                Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("printoem(\"Gutschein AB1\")")));
+                StartTests.Feed(form, "KEY 1001 23");
+                Assert.True(Journal(kassa, form, "voucherinfo: OK"));
+            }
+        }
+
+        /// <summary>A cancelled guest list goes back to the payment, a cancelled payment back to the order window: the bill stays open.</summary>
+        [Fact]
+        public void ACancelledPaymentLeavesTheBillOpen()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa))
+            {
+                StartTests.Feed(form, "ON 1001");
+                StartTests.Feed(form, "INPUT 1001 1");
+                GalvoniaDevice OD = OpenBill(form, 12);
+                StartTests.Feed(form, "KEY 1001 5");
+                Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("ListfileShow(\"GAXY\", 1, 0, 0)")));
+                form.axOman.Calls(1001).Clear();
+                StartTests.Feed(form, "LIST 1001 GAXY 0 99");
+                Assert.True(Journal(kassa, form, "guest: CANCELGA"));
+                Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("TouchButton(3, 9, 64, 0, \"\", \"Chip\")")));
+
+                StartTests.Feed(form, "KEY 1001 31");
+
+                Assert.True(Journal(kassa, form, "bill: C"));
+                Assert.True(Until(form, () => OD.GetState() == OD.GetBonierfenster && OD.OMDaten.OMList.Count == 1));
+                Assert.False(File.Exists(kassa.File("OM/OM1.rec")));
             }
         }
 

@@ -36,6 +36,76 @@ namespace Tests.Kasse14
             }
         }
 
+        /// <summary>
+        /// A cancelled table number goes back to the split; the split part gets a receipt of its own
+        /// (the rest stays on the table), and the rest goes to the table of an order card.
+        /// </summary>
+        [Fact]
+        public void TheSplitPartGetsAReceiptAndTheRestGoesToTheTableOfAnOrderCard()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa, "[OM1001]\nUseOrdercardReader=1\n"))
+            {
+                GalvoniaDevice OD = BillTests.OpenTable(form);
+                StartTests.Feed(form, "KEY 1001 29");
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetDboxSplitten));
+                StartTests.Feed(form, "KEY 1001 30");
+                Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("enablecardreader(7)")));
+                form.axOman.Calls(1001).Clear();
+                StartTests.Feed(form, "INPUT 1001");
+                Assert.True(BillTests.Journal(kassa, form, "splitto: C"));
+                Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("runmacro(56)")));
+
+                StartTests.Feed(form, "KEY 1001 121");
+                StartTests.Feed(form, "MENU 1001 73");
+                Assert.True(BillTests.Journal(kassa, form, "split: SPLITTRE / 0001|0001"));
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetRechnungsDruck));
+                StartTests.Feed(form, "INPUT 1001 1");
+                Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("TouchButton(3, 9, 64, 0, \"\", \"Chip\")")));
+                StartTests.Feed(form, "KEY 1001 10");
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetBonierfenster && OD.OMDaten.OMList.Count == 1));
+                Assert.StartsWith("0001|+|0001|1001|", OD.OMDaten.OMList[0]);
+                Assert.Contains("  1 Cola                   2.00", File.ReadAllText(kassa.File("OM/OM1.rec")));
+
+                StartTests.Feed(form, "KEY 1001 29");
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetDboxSplitten));
+                StartTests.Feed(form, "KEY 1001 30");
+                Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("enablecardreader(7)")));
+                StartTests.Feed(form, "CARD 1001 OC 1A");
+                Assert.True(BillTests.Journal(kassa, form, "splitto: T-OC|26"));
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetBonierfenster && OD.OMDaten.OMList.Count == 0));
+            }
+        }
+
+        /// <summary>A colleague's table opens its split for takeover: the positions taken over go to the table keyed.</summary>
+        [Fact]
+        public void PositionsOfAColleaguesTableAreTakenOver()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa))
+            {
+                GalvoniaDevice OD = BillTests.OpenTable(form);
+                StartTests.Feed(form, "KEY 1001 28");
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetTischplan));
+                StartTests.Feed(form, "KEY 1001 24");
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetAnmeldung));
+                StartTests.Feed(form, "INPUT 1001 2");
+                StartTests.Feed(form, "INPUT 1001 12");
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetDboxSplitten));
+                Assert.Contains("runmacro(77)", form.axOman.Calls(1001));
+
+                StartTests.Feed(form, "KEY 1001 121");
+                StartTests.Feed(form, "KEY 1001 30");
+                Assert.True(BillTests.Journal(kassa, form, "split: UEBERNEHMEN / 0001|0001"));
+                Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("runmacro(89)")));
+                StartTests.Feed(form, "INPUT 1001 14");
+
+                Assert.True(BillTests.Journal(kassa, form, "splitto: 0000000000001400"));
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetBonierfenster && OD.OMDaten.OMList.Count == 1));
+                Assert.StartsWith("0001|+|0001|1001|", OD.OMDaten.OMList[0]);
+            }
+        }
+
         /// <summary>The invoice correction lists the bills the till closed.</summary>
         [Fact]
         public void AnInvoiceIsPickedForCorrectionFromTheTablePlan()
