@@ -206,6 +206,12 @@ namespace Tests.Kasse14
                 StartTests.Feed(form, "KEY 1001 9");
                 Assert.Contains("printoem(\"Chip wird gelesen\")", form.axOman.Calls(1001));
                 Assert.Contains("TouchButton(3, 9, 64, 0, \"\", \"Abbruch\")", form.axOman.Calls(1001));
+                // an empty read goes back to the payment
+                form.axOman.Calls(1001).Clear();
+                StartTests.Feed(form, "CARD 1001 LEGIC");
+                Assert.True(Journal(kassa, form, "bill: CCHIP"));
+                Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("TouchButton(3, 9, 64, 0, \"\", \"Chip\")")));
+                StartTests.Feed(form, "KEY 1001 9");
                 StartTests.Feed(form, "CARD 1001 LEGIC 0815");
                 Assert.True(Journal(kassa, form, "bill: CHIP  |CP|1|0|815       "));
 

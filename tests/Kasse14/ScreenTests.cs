@@ -77,7 +77,7 @@ namespace Tests.Kasse14
             }
         }
 
-        /// <summary>A colleague's table opens its split for takeover: the positions taken over go to the table keyed.</summary>
+        /// <summary>A colleague's table opens its split for takeover: continued, nothing moves; the positions taken over go to the table keyed.</summary>
         [Fact]
         public void PositionsOfAColleaguesTableAreTakenOver()
         {
@@ -93,6 +93,12 @@ namespace Tests.Kasse14
                 StartTests.Feed(form, "INPUT 1001 12");
                 Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetDboxSplitten));
                 Assert.Contains("runmacro(77)", form.axOman.Calls(1001));
+                // continued without a takeover: back to table entry, the colleague's table stays his
+                StartTests.Feed(form, "KEY 1001 28");
+                Assert.True(BillTests.Journal(kassa, form, "split: C"));
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetTischplan));
+                StartTests.Feed(form, "INPUT 1001 12");
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetDboxSplitten));
 
                 StartTests.Feed(form, "KEY 1001 121");
                 StartTests.Feed(form, "KEY 1001 30");
