@@ -173,7 +173,7 @@ class Kassa:
             self.part = None
             self.screen = 'order'
             self.show(self.top)
-        elif self.screen == 'guests' or (self.screen in ('guest', 'account', 'room', 'fw', 'voucher', 'sign', 'bill') and first in ('C', 'CANCELGA', 'CCHIP')):
+        elif self.screen == 'guests' and first.startswith('OK') or (self.screen in ('guest', 'account', 'room', 'fw', 'voucher', 'sign', 'bill') and first in ('C', 'CANCELGA', 'CCHIP')):
             self.screen = 'bill'
             self.request('CreateMask', 'RechnungsDruck', lines=self.PAYMENTS)
         elif self.screen == 'bill' and first.count('|') in (3, 4):
