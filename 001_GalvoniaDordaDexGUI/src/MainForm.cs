@@ -23,7 +23,7 @@ namespace Galvonia.DordaDex.GUI
         internal readonly ComboBox portBox = new ComboBox { Width = 110 };
         internal readonly ComboBox baudBox = new ComboBox { Width = 80, DropDownStyle = ComboBoxStyle.DropDownList };
         internal readonly ComboBox codepageBox = new ComboBox { Width = 130, DropDownStyle = ComboBoxStyle.DropDownList };
-        internal readonly ComboBox channelBox = new ComboBox { Width = 60, DropDownStyle = ComboBoxStyle.DropDownList };
+        internal readonly ComboBox channelBox = new ComboBox { Width = 90, DropDownStyle = ComboBoxStyle.DropDownList, FormattingEnabled = true };
         internal readonly CheckBox forceBox = new CheckBox { Text = "Force firmware update", AutoSize = true };
         internal readonly CheckBox designerBox = new CheckBox { Text = "Menu-card designer", AutoSize = true };
         internal readonly TextBox blyBox = new TextBox { Width = 180, ReadOnly = true };
@@ -58,7 +58,8 @@ namespace Galvonia.DordaDex.GUI
             designerBox.Checked = lib.MenuCardDesignerMode;
             designerBox.CheckedChanged += (s, e) => lib.MenuCardDesignerMode = designerBox.Checked;
             channelBox.Items.AddRange(lib.getAvailableChannels().ToArray());
-            foreach (string column in new[] { "Serial", "Type", "Status", "Progress", "Version", "Newer version", "Connection", "Channel", "ID code", "Info" })
+            channelBox.Format += (s, e) => e.Value = e.ListItem + (((Channel)e.ListItem).ChannelAllowedWithinEuropeanUnion ? " (EU)" : " (not EU)");
+            foreach (string column in new[] { "Serial", "Type", "Status", "Progress", "Version", "Newer version", "Connection", "Channel", "ID code", "Demo", "Info" })
                 deviceList.Columns.Add(column, 95);
 
             FlowLayoutPanel connection = Row(Label("Port"), portBox, Label("Baud"), baudBox,
@@ -66,14 +67,15 @@ namespace Galvonia.DordaDex.GUI
                 Label("Codepage"), codepageBox, forceBox, designerBox);
             FlowLayoutPanel files = Row(Label("BLY menu card"), blyBox, Button("...", () => { ClassicFWUpdater.BLYFileName = Pick(); blyBox.Text = ClassicFWUpdater.BLYFileName; }),
                 Label("Printer image A"), imageABox, Button("...", () => imageABox.Text = EldaTor.EldaTor.printerImageA = Pick() ?? EldaTor.EldaTor.printerImageA),
-                Label("B"), imageBBox, Button("...", () => imageBBox.Text = EldaTor.EldaTor.printerImageB = Pick() ?? EldaTor.EldaTor.printerImageB));
+                Label("B"), imageBBox, Button("...", () => imageBBox.Text = EldaTor.EldaTor.printerImageB = Pick() ?? EldaTor.EldaTor.printerImageB),
+                Button("Belt printer test", () => lib.beltPrinterTest()));
             FlowLayoutPanel network = Row(Label("Network devices:"),
                 Button("Update firmware", () => lib.updateNetworkDevices(Selected<Device>())),
                 channelBox, Button("Set RF channel", () => lib.tryToSetRFChannelNumber(Router(), ((Channel)channelBox.SelectedItem).ChannelNumber)),
                 licenceBox, Button("Download licence key", DownloadLicence),
                 Button("Request ID code", () => Router().requestIDCode()),
                 Button("Demo on", () => Router().setDemoMode(true)), Button("Demo off", () => Router().setDemoMode(false)),
-                ledBox, Button("Set LED", () => Router().setLED((byte)ledBox.Value)),
+                ledBox, Button("Set LED", () => Router().setLED(byte.Parse(ledBox.Text))),
                 Button("Cable test", () => lib.cableTest()));
             FlowLayoutPanel sol = Row(Label("SOL:"), Label("log folders"), logDirsBox,
                 Button("Download log", () => { StringCollection dirs = new StringCollection(); dirs.AddRange(logDirsBox.Text.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)); Handheld().logFileDownload(dirs); }),
@@ -95,7 +97,8 @@ namespace Galvonia.DordaDex.GUI
             lib.ConnectedToGalvoniaNetworkEvent += (s, e) => OnUi(() => stateLabel.Text = "Connected to the Galvonia network on " + lib.ComPort);
             lib.DeviceAppearedEvent += (s, e) => OnUi(() => { Appeared(e.device); ShowDevices(); });
             lib.DeviceDisappearedEvent += (s, e) => OnUi(() => { appeared.Remove(e.device); gone.Add(e.device); ShowDevices(); });
-            lib.StateChangedEvent += (s, e) => OnUi(ShowDevices);
+            // a device that reports a state is there, e.g. a DON updating as it powers on after a power-off
+            lib.StateChangedEvent += (s, e) => OnUi(() => { gone.Remove(e.device); ShowDevices(); });
             lib.ProgressChangedEvent += (s, e) => OnUi(ShowDevices);
             lib.StateAdditionalInfoChangedEvent += (s, e) => OnUi(ShowDevices);
             lib.BLYUploadedEvent += (s, e) => OnUi(() => stateLabel.Text = "Menu card uploaded to " + e.device.Serialnumber);
@@ -149,7 +152,8 @@ namespace Galvonia.DordaDex.GUI
                 DeviceRouter router = dev as DeviceRouter;
                 ListViewItem item = new ListViewItem(new[] { "" + dev.Serialnumber, "" + dev.Devicetype, "" + dev.Status, "" + dev.Progress,
                     "" + dev.Version, "" + dev.NewerFirmwareVersion, "" + dev.ConnectionType,
-                    router == null ? "" : "" + router.Channel, router == null ? "" : router.InternalId, "" + dev.StatusAdditionalInfo });
+                    router == null ? "" : "" + router.Channel, router == null ? "" : router.InternalId,
+                    router == null || router.InternalId == "" ? "" : router.isDemoMode() ? "on, time " + router.DemoTime : "off", "" + dev.StatusAdditionalInfo });
                 item.Tag = dev;
                 item.Selected = selected.Contains(dev);
                 deviceList.Items.Add(item);

@@ -23,17 +23,25 @@ Choices where the C# files fix no value (the link layer must use the same):
   link); every other telegram counts per serial. A host telegram with the number and data of the last one
   kept for that serial is a repeat: acked again, recorded with " repeat", not handled twice (the host's
   base-station queries to serial 0 are never repeats, and they reset the last-kept memory of every serial).
-- Router commands (0x70, data[0]): 81 scan -> XMT_ROUTER 0x71 [serials LE16: router, then each OMB, OMB_2,
-  OMT powered on]; 82 -> [minor, major]; 83 -> [channel]; 84 ID code -> 23 bytes [serial LE16, 0, 0,
+- Router commands (0x70, an OMT's as ASCII_SCREEN 0x10; data[0]): 81 scan -> XMT_ROUTER 0x71 [serials
+  LE16: router, then each OMB, OMB_2, OMT powered on]; 82 -> [minor, major]; 83 -> [channel]; 84 ID code -> 23 bytes [serial LE16, 0, 0,
   internal id 12 ASCII digits, 0, 0, 0, demo time 100, 0x20 | max children, channel, demo flag] (an old
   OMB answers only the first 2); 01 ch sets the channel, 0E licence key, 0F demo (data[1] 0 = on), 11 LED:
-  ack only. 80 lo hi + 128 bytes (and OMT's ASCII_SCREEN blocks) -> flash block at block*128.
+  ack only. 80 lo hi + 128 bytes (and OMT's ASCII_SCREEN blocks) -> flash block at block*128; the
+  one-byte reboot block [00] after them restarts the device 0.5 s later: the router logs in again
+  (HOST_LOGIN), an OMT sends its power-on again; each keeps the version it was started with (the
+  images carry none the stand-in could read).
 - Handhelds: power-on 0x30 [major, minor, type] (type DON 0x80, MAX 0x40, LEO_2 0x20); power-off 0x30
-  [0x80, 0, type] (DonPowerOn's power-off event); OMT power-on 0x30 [major, minor, 0, 0, 0] (5 bytes).
+  [0x80, 0, type] (DonPowerOn's power-off event); OMT power-on 0x30 [major, minor, 0, 0, 0] (5 bytes),
+  its login: a scan lists an OMT only after it. Powering on, a handheld first sends its status and takes
+  the firmware the host pushes; its power-on telegram follows 0.2 s after the host's closing ESC FD, or
+  0.5 s after the status if the host has sent it nothing (a handheld the host does not know yet).
   Status 0x91 [FF, 0, 0, setup e1 e0, desktop e1 e0, online e1 e0, font e0 e1, codepage 3 ASCII] (14 bytes,
   DonPowerOn's indexes; e0 is a FirmwareVersion's element 0, the file's byte 0). Key 0x20 [code]. Key
-  string 0x21 [0, 0, code, 0, (char, 0)..., 0] (DonHome reads [2], DonFontViewer [4 + 2i]). A screen
-  telegram that ends with ESC 5A (GetKeybordBuffer) is answered with an empty key string [0, 0, 0, 0, 0].
+  string 0x21 [0, 0, code, 0, (char, 0)..., 0] (DonHome reads [2], DonFontViewer [4 + 2i]); a touched
+  button is sent as such a string, but as key 0x20 [code] after a screen that set transparent key mode
+  (ESC 52, until ESC 53 or ESC 55). A screen telegram that ends with ESC 5A (GetKeybordBuffer) is answered
+  with an empty key string [0, 0, 0, 0, 0].
 - SOL (Hermes over radio, TeleProcessingImpl, RawCommandBlock): power-on 0x30 [major, minor, 0xE0], then
   HERMES_DATA 0x08 [00 mode, blocks] with the power-on block as stubs/sol/sol.py sends it (service 0, address 0:
   01, type 00, version major.minor.0.0, connection 0 RADIO, session, checksums 0, hardware 0). The host's
@@ -148,6 +156,7 @@ class Device:
         self.kind, self.serial, self.folder = kind, serial, folder
         self.major, self.minor = version
         self.on, self.last, self.noack = False, None, 0
+        self.logged, self.booting, self.heard, self.transparent = False, False, 0, False
         self.channel, self.demo, self.led, self.licence = 5, False, 0, b''
         self.fw = {'setup': [1, 0], 'desktop': [1, 0], 'online': [1, 0], 'font': [1, 0]}
         self.codepage, self.part, self.file, self.offset = b'STD', bytearray(), None, 0
@@ -236,7 +245,7 @@ class Network:
         if serial and dev.last == (number, data):
             dev.record.write(line + ' repeat\n')
             return
-        dev.last = (number, data)
+        dev.last, dev.heard = (number, data), time.time()
         dev.record.write(line + '\n')
         if dev.kind in NETWORK:
             self.network_command(dev, serial, instr, data)
@@ -248,15 +257,18 @@ class Network:
     def network_command(self, dev, serial, instr, data):
         if len(data) == 131 and data[0] == 0x80 and instr in (ROUTER_CMD, SCREEN):
             dev.write_at('-flash.bin', (data[1] | data[2] << 8) * 128, data[3:])
-        if instr != ROUTER_CMD or not data:
+        if data == b'\0' and instr in (ROUTER_CMD, SCREEN) and os.path.exists(dev.path('-flash.bin')):
+            self.after(0.5, lambda: self.restart(dev))
+        if instr not in (ROUTER_CMD, SCREEN) or not data:  # an OMT takes its commands as screen telegrams
             return
         sub = data[0]
         if sub == 0x81:
             if serial == 0:  # the host searches anew: a new link, numbers start again
                 self.logged_in = False
                 for d in self.devices.values():
-                    d.last = None
-            on = [d.serial for d in self.devices.values() if d.kind in NETWORK[1:] and d.on]
+                    d.last, d.logged = None, False
+            # an OMT is listed once it has logged in with its power-on
+            on = [d.serial for d in self.devices.values() if d.kind in NETWORK[1:] and d.on and (d.kind != 'OMT' or d.logged)]
             self.send(self.router.serial, XMT_ROUTER, b''.join(s.to_bytes(2, 'little') for s in [self.router.serial] + on))
         elif sub == 0x82:
             self.send(dev.serial, XMT_ROUTER, [dev.minor, dev.major])
@@ -277,6 +289,15 @@ class Network:
         elif sub == 0x11 and len(data) > 1:
             dev.led = data[1]
 
+    def restart(self, dev):
+        """A network device restarts from its new flash and logs in again: the router with its host
+        login, an OMT with its power-on; it answers with the version it was started with."""
+        if dev is self.router:
+            self.logged_in = False
+            self.login()
+        elif dev.kind == 'OMT':
+            self.power(dev, True)
+
     def login(self):
         if not self.logged_in:
             self.login_number = self.send(self.router.serial, HOST_LOGIN)
@@ -290,13 +311,26 @@ class Network:
         if dev.kind == 'OMT':
             if on:
                 self.send(dev.serial, POWER_ON, [dev.major, dev.minor, 0, 0, 0])
+                dev.logged = True
+        elif dev.kind in HANDHELD_TYPE and on:
+            # powering on, a handheld reports its versions first and takes what the host pushes
+            dev.booting = time.time()
+            self.status(dev)
+            self.after(0.5, lambda: self.boot(dev))
         elif dev.kind in HANDHELD_TYPE:
-            self.send(dev.serial, POWER_ON, [dev.major, dev.minor, HANDHELD_TYPE[dev.kind]] if on else
-                      [0x80, 0, HANDHELD_TYPE[dev.kind]])
+            dev.booting = False
+            self.send(dev.serial, POWER_ON, [0x80, 0, HANDHELD_TYPE[dev.kind]])
         elif dev.kind == 'SOL' and on:
             self.send(dev.serial, POWER_ON, [dev.major, dev.minor, HERMES])
             block = bytes([1, 0, dev.major, dev.minor, 0, 0, 0]) + int(time.time()).to_bytes(4, 'little') + bytes(12)
             self.send(dev.serial, HERMES_DATA, bytes([0, 0, len(block) + 2, 0, 0]) + block)
+
+    def boot(self, dev, now=False):
+        """Ends a handheld's power-on with its power-on telegram when the host has closed its firmware
+        update (ESC FD), or 0.5 s after the status if the host has sent it nothing since."""
+        if dev.booting and (now or dev.heard < dev.booting):
+            dev.booting = False
+            self.send(dev.serial, POWER_ON, [dev.major, dev.minor, HANDHELD_TYPE[dev.kind]])
 
     def hermes_received(self, dev, data):
         replies, i = b'', 1
@@ -337,7 +371,13 @@ class Network:
             if target == 0x14000 and len(image) >= 5:
                 dev.fw['font'], dev.codepage = [image[-1], image[-2]], image[-5:-2]
             self.after(0.5, lambda: self.status(dev))
-        elif data[:2] != bytes([ESC, 0xFD]):
+        elif data[:2] == bytes([ESC, 0xFD]):
+            self.after(0.2, lambda: self.boot(dev, True))
+        else:
+            # keys: sent one by one in transparent key mode (ESC 52), else as a string (ESC 53, ESC 55)
+            mode = max((data.rfind(bytes([ESC, c])), c) for c in (0x52, 0x53, 0x55))
+            if mode[0] >= 0:
+                dev.transparent = mode[1] == 0x52
             self.files(dev, data)
             self.cards(dev, data)
             if data[-2:] == bytes([ESC, 0x5A]):
@@ -430,6 +470,8 @@ class Network:
         elif words[0] == 'status':
             self.status(dev)
         elif words[0] == 'key':
+            self.send(dev.serial, KEYB, [int(words[2])])
+        elif words[0] == 'button' and dev.transparent:
             self.send(dev.serial, KEYB, [int(words[2])])
         elif words[0] == 'button':
             text = ' '.join(words[3:]).encode('latin-1')

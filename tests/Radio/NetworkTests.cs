@@ -110,9 +110,11 @@ namespace Tests.Radio
         {
             using (MainForm form = new MainForm(lib, new ServicePackageVersion()))
             {
-                Connect("--device OMB:50000 --device OMT:5000 --device DON:10001:3.12 --device MAX:10002:4.2 --device LEO_2:10003:5.1");
+                Connect("--device OMB:50000 --device OMT:5000:6.3 --device DON:10001:3.12 --device MAX:10002:4.2 --device LEO_2:10003:5.1");
                 string[] expected = { "appeared OMB_SLAVE 50000", "appeared OMT 5000", "appeared DON 10001", "appeared MAX 10002", "appeared LEO_2 10003" };
                 Assert.True(StandIn.WaitFor(() => expected.All(Seen), 20), string.Join(", ", events));
+                // the OMT logs in before the router's scan lists it, so its version request reaches it
+                Assert.True(StandIn.WaitFor(() => Row(form, 5000).Contains("6.03"), 10), string.Join(" ", Row(form, 5000)));
                 Assert.Equal(new[] { "3.12", "4.2", "5.1" }, new[] { 10001, 10002, 10003 }.Select(s => lib.device4serial(s).Version));
                 Assert.All(new[] { 10001, 10002, 10003 }, s => Assert.Equal(Device.Stati.normal, lib.device4serial(s).Status));
 
@@ -186,6 +188,49 @@ namespace Tests.Radio
         {
             try { return form.deviceList.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray(); }
             catch (SystemException) { return new string[0]; }
+        }
+
+        /// <summary>Opens DordaDex's window on a thread of its own, as its start does, and waits until it is shown.</summary>
+        internal static MainForm Open(EldaTor.EldaTor lib)
+        {
+            MainForm form = null;
+            Thread ui = new Thread(() => Application.Run(form = new MainForm(lib, new ServicePackageVersion())));
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            Assert.True(StandIn.WaitFor(() => form != null && form.IsHandleCreated, 20));
+            return form;
+        }
+
+        /// <summary>Runs an action on the window's thread when it is shown (else on this one).</summary>
+        internal static T OnUi<T>(MainForm form, Func<T> action)
+        {
+            return form.InvokeRequired ? (T)form.Invoke(action) : action();
+        }
+
+        /// <summary>The cells of a device's row in DordaDex's list (empty when it is not listed).</summary>
+        internal static string[] Row(MainForm form, int serial)
+        {
+            try { return OnUi(form, () => form.deviceList.Items.Cast<ListViewItem>().Where(i => i.Text == "" + serial).SelectMany(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(c => c.Text)).ToArray()); }
+            catch (SystemException) { return new string[0]; }
+        }
+
+        /// <summary>Selects the device's row in DordaDex's list.</summary>
+        internal static void Select(MainForm form, int serial)
+        {
+            OnUi(form, () => form.deviceList.Items.Cast<ListViewItem>().Single(i => i.Text == "" + serial).Selected = true);
+        }
+
+        /// <summary>Clicks the window's button with the given text.</summary>
+        internal static void Click(MainForm form, string text)
+        {
+            Button button = Buttons(form).Single(b => b.Text == text);
+            OnUi(form, () => typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(button, new object[] { EventArgs.Empty }));
+        }
+
+        private static IEnumerable<Button> Buttons(Control root)
+        {
+            return root.Controls.Cast<Control>().SelectMany(c => c is Button ? new[] { (Button)c } : Buttons(c));
         }
 
         internal static string Hex(string text)

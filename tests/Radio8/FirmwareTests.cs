@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using EldaTor;
+using Galvonia.DordaDex.GUI;
 using Tests.Radio;
 using Xunit;
 
@@ -128,15 +129,25 @@ namespace Tests.Radio8
             }
             byte[] font = MakeFont("LEO_2/bb_oman.852");
             lib.readAvailableFWVersions();
-            net.Connect("--device DON:10001 --device MAX:10002 --device LEO_2:10003");
-            Assert.True(StandIn.WaitFor(() => new[] { "DON 10001", "MAX 10002", "LEO_2 10003" }.All(d => net.Seen("appeared " + d)), 20));
-            // a DON takes its status in its power-on state: after a power-off event
-            net.Control("off 10001");
-            Assert.True(StandIn.WaitFor(() => net.Seen("disappeared DON 10001"), 10));
+            using (MainForm form = new MainForm(lib, new ServicePackageVersion()))
+            {
+                // DordaDex's list while the DON updates (its handler runs before this one)
+                lib.StateChangedEvent += (s, e) => { if (e.device.Serialnumber == 10001 && e.device.Status == Device.Stati.desktop_updating) Add("listed " + NetworkTests.Row(form, 10001).Contains("desktop_updating")); };
+                net.Connect("--device DON:10001 --device MAX:10002 --device LEO_2:10003");
+                Assert.True(StandIn.WaitFor(() => new[] { "DON 10001", "MAX 10002", "LEO_2 10003" }.All(d => net.Seen("appeared " + d)), 20));
+                // a DON takes its status in its power-on state: powering on again, it sends its status before its power-on
+                net.Control("off 10001");
+                Assert.True(StandIn.WaitFor(() => net.Seen("disappeared DON 10001"), 10));
 
-            foreach (int serial in new[] { 10001, 10002, 10003 })
-                net.Control("status " + serial);
-            Assert.True(StandIn.WaitFor(() => new[] { 10001, 10002, 10003 }.All(s => Normal(s) && net.Record(s).Any(l => l.EndsWith(" 10 1bfd"))), 30), string.Join(", ", Events()));
+                net.Control("on 10001");
+                foreach (int serial in new[] { 10002, 10003 })
+                    net.Control("status " + serial);
+                Assert.True(StandIn.WaitFor(() => new[] { 10001, 10002, 10003 }.All(s => Normal(s) && net.Record(s).Any(l => l.EndsWith(" 10 1bfd"))), 30), string.Join(", ", Events()));
+                Assert.Contains("listed True", Events());
+                Assert.DoesNotContain("listed False", Events());
+                // then its home screen, listed again
+                Assert.True(StandIn.WaitFor(() => net.Record(10001).Last().Contains(NetworkTests.Hex("Don Menu")) && NetworkTests.Row(form, 10001).Contains("normal"), 10));
+            }
 
             foreach (var part in new[] { new { Serial = 10001, Type = "DON" }, new { Serial = 10002, Type = "MAX" }, new { Serial = 10003, Type = "LEO_2" } })
             {

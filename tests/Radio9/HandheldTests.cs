@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using EldaTor;
+using Galvonia.DordaDex.GUI;
 using Tests.Radio;
 using Xunit;
 
@@ -76,8 +77,8 @@ namespace Tests.Radio9
             Assert.Equal(Device.Stati.rangechecking, don.Status);
             Assert.True(don.Progress < 0, "progress " + don.Progress);
 
-            // a key ends it at the next round trip and the home screen comes back
-            net.Control("key " + Don + " 1");
+            // its own end button (a key in transparent key mode) ends it at the next round trip and the home screen comes back
+            net.Control("button " + Don + " 100");
             Assert.True(StandIn.WaitFor(() => don.Status == Device.Stati.normal, 10));
             Assert.True(StandIn.WaitFor(() => net.Record(Don).Last().Contains(NetworkTests.Hex("Don Menu")), 10));
             string[] log = NetworkTests.Lines(rangelog);
@@ -163,21 +164,24 @@ namespace Tests.Radio9
         {
             EldaTor.EldaTor.printerImageA = Bitmap("a.bmp", 0xA1, 0xA2);
             EldaTor.EldaTor.printerImageB = Bitmap("b.bmp", 0xB1);
-            net.Connect("--device MAX:10092 --device LEO_2:10093");
-            // define image line: ESC AF 06 35 height line image 70 01 height 00, 46 pixel bytes
-            string a1 = "1baf0635020101700102" + "00" + string.Concat(Enumerable.Repeat("a1", 46));
-            string a2 = "1baf0635020201700102" + "00" + string.Concat(Enumerable.Repeat("a2", 46));
-            string b1 = "1baf0635010102700101" + "00" + string.Concat(Enumerable.Repeat("b1", 46));
-            foreach (int serial in new[] { 10092, 10093 })
-                Assert.True(StandIn.WaitFor(() => new[] { a1, a2, b1 }.All(Screens(serial).Contains), 20), serial + ": " + Screens(serial));
+            using (MainForm form = new MainForm(lib, new ServicePackageVersion()))
+            {
+                net.Connect("--device MAX:10092 --device LEO_2:10093");
+                // define image line: ESC AF 06 35 height line image 70 01 height 00, 46 pixel bytes
+                string a1 = "1baf0635020101700102" + "00" + string.Concat(Enumerable.Repeat("a1", 46));
+                string a2 = "1baf0635020201700102" + "00" + string.Concat(Enumerable.Repeat("a2", 46));
+                string b1 = "1baf0635010102700101" + "00" + string.Concat(Enumerable.Repeat("b1", 46));
+                foreach (int serial in new[] { 10092, 10093 })
+                    Assert.True(StandIn.WaitFor(() => new[] { a1, a2, b1 }.All(Screens(serial).Contains), 20), serial + ": " + Screens(serial));
 
-            int before = net.Record(10092).Length;
-            lib.beltPrinterTest();
-            Assert.True(StandIn.WaitFor(() => net.Record(10092).Length > before, 10));
-            string job = net.Record(10092)[before];
-            Assert.StartsWith("10 1bae00020000", job.Substring(job.IndexOf(' ') + 1));
-            Assert.Contains(NetworkTests.Hex("Hello World\r"), job);
-            Assert.Contains(NetworkTests.Hex(" last text"), job);
+                int before = net.Record(10092).Length;
+                NetworkTests.Click(form, "Belt printer test");
+                Assert.True(StandIn.WaitFor(() => net.Record(10092).Length > before, 10));
+                string job = net.Record(10092)[before];
+                Assert.StartsWith("10 1bae00020000", job.Substring(job.IndexOf(' ') + 1));
+                Assert.Contains(NetworkTests.Hex("Hello World\r"), job);
+                Assert.Contains(NetworkTests.Hex(" last text"), job);
+            }
         }
     }
 }

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 using EldaTor;
+using Galvonia.DordaDex.GUI;
 using Tests.Radio;
 using Xunit;
 
@@ -112,6 +114,31 @@ namespace Tests.Radio9
             Assert.True(Received(" 70 0e0201040306050807"));
             lock (states)
                 Assert.Equal(new[] { "id code", "60000 license_updating", "id code", "60000 normal", "licence", "updated 60000" }, states.Skip(states.IndexOf("id code")));
+        }
+
+        [Fact]
+        public void TheWindowShowsTheDemoModeAndTheEuChannelsAndSetsTheLedItShows()
+        {
+            MainForm form = NetworkTests.Open(lib);
+            try
+            {
+                Assert.Equal(new[] { "41 (not EU)", "42 (EU)" }, NetworkTests.OnUi(form, () => form.channelBox.Items.Cast<Channel>().Where(c => c.ChannelNumber == 41 || c.ChannelNumber == 42).Select(c => form.channelBox.GetItemText(c)).ToArray()));
+                ConnectRouter();
+                Assert.True(StandIn.WaitFor(() => NetworkTests.Row(form, 60000).Length > 0, 10));
+                NetworkTests.Select(form, 60000);
+
+                // typed into the box, not confirmed with Enter
+                NetworkTests.OnUi(form, () => form.ledBox.Text = "3");
+                NetworkTests.Click(form, "Set LED");
+                NetworkTests.Click(form, "Demo on");
+                NetworkTests.Click(form, "Request ID code");
+                Assert.True(StandIn.WaitFor(() => NetworkTests.Row(form, 60000).Contains("on, time 94"), 10), string.Join(" ", NetworkTests.Row(form, 60000)) + ": " + NetworkTests.OnUi(form, () => form.stateLabel.Text));
+                Assert.True(Received(" 70 110300"), string.Join("\n", net.Record(60000)));
+            }
+            finally
+            {
+                form.Invoke(new MethodInvoker(form.Close));
+            }
         }
 
         [Fact]

@@ -373,6 +373,9 @@ namespace EldaTor
 
         private bool handleVersionNumberUpdating(IDevice dev, ITelegramType0 typ0)
         {
+            // the reply to the version request, not e.g. an OMT's power-on
+            if (typ0.Instruction != Type0_Instruction.XMT_ROUTER_INSTR)
+                return false;
             Version = System.Convert.ToString(typ0.TelegramData[1]) + "." + string.Format("{0:00}", typ0.TelegramData[0]);
             return true;
         }

@@ -14,7 +14,7 @@ namespace EldaTor
         public DeviceTerminal(EldaTor eldaTor, int serialnumber)
             : base(eldaTor, DeviceType.OMT, serialnumber)
         {
-            _status = Stati.normal;
+            _status = Stati.versionnumber_updating;
         }
         
 
