@@ -1,5 +1,12 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
 using EldaTor;
+using Galvonia.DordaDex.GUI;
 using Xunit;
 
 namespace Tests.Sol
@@ -27,6 +34,71 @@ namespace Tests.Sol
 
             Assert.StartsWith("ok", Control("off"));
             Assert.True(StandIn.WaitFor(() => { lock (disappeared) return disappeared.Contains(device); }, 10));
+        }
+    }
+
+    /// <summary>
+    /// Two SOLs that power on at the same moment at a DordaDex that has just started: each round in an application
+    /// domain of its own, so the driver's registries are as empty as at start, with both stand-ins kept off until
+    /// DordaDex listens, then switched on together. A clash there shows in about three rounds of four: five rounds.
+    /// </summary>
+    public class TwoSolsTests
+    {
+        [Fact]
+        public void BothAppearWithTheirHomeScreensAndVersions()
+        {
+            for (int round = 0; round < 5; round++)
+            {
+                AppDomain fresh = AppDomain.CreateDomain("DordaDex", null, AppDomain.CurrentDomain.SetupInformation);
+                try
+                {
+                    string[] listed = ((Start)fresh.CreateInstanceAndUnwrap(typeof(Start).Assembly.FullName, typeof(Start).FullName)).Run();
+                    Assert.Equal(new[] { "7007 HERMES 1.2.0.7 IP Welcome", "7008 HERMES 1.2.0.8 IP Welcome" }, listed);
+                }
+                finally
+                {
+                    AppDomain.Unload(fresh);
+                }
+            }
+        }
+
+        private class Start : MarshalByRefObject
+        {
+            /// <summary>DordaDex's list once both powered on: serial, type, version, connection, and whether the SOL got SolHome's welcome.</summary>
+            public string[] Run()
+            {
+                EldaTor.EldaTor lib = Program.Setup();
+                int[] controls = { 25107, 25108 };
+                StandIn[] sols = controls.Select(c => new StandIn("sol/sol.py", "--serial " + (c - 18100) + " --control " + c + " --version 1.2.0." + (c - 25100)
+                    + " --host-port " + EldaTor.EldaTor._appSettings["HermesListenPort"] + " --folder files --record record.txt")).ToArray();
+                Func<int, bool> welcomed = i => Sol.Record(sols[i]).Any(l => l.StartsWith("2 ") && l.Contains(Sol.Hex("Welcome to DordaDex")));
+                try
+                {
+                    Assert.All(controls, c => Assert.StartsWith("ok", Sol.Control(c, "off")));
+                    // the stand-ins' hello loop ends within 1.5 s
+                    Thread.Sleep(2000);
+                    using (MainForm form = new MainForm(lib, new ServicePackageVersion()))
+                    {
+                        form.Connect(EldaTor.EldaTor.NULLCOMPORT);
+                        TcpClient[] channels = controls.Select(c => new TcpClient("127.0.0.1", c)).ToArray();
+                        foreach (TcpClient channel in channels)
+                            channel.GetStream().Write(Encoding.ASCII.GetBytes("on\n"), 0, 3);
+                        StandIn.WaitFor(() => lib.getDevices().Count(d => d.Version != null) == 2 && welcomed(0) && welcomed(1), 20);
+                        foreach (TcpClient channel in channels)
+                            channel.Close();
+                        form.ShowDevices();
+                        string[] listed = form.deviceList.Items.Cast<ListViewItem>().Select(i => string.Join(" ", i.SubItems[0].Text, i.SubItems[1].Text,
+                            i.SubItems[4].Text, i.SubItems[6].Text, welcomed(int.Parse(i.Text) - 7007) ? "Welcome" : "-")).OrderBy(l => l).ToArray();
+                        lib.disconnectFromOmanNetwork();
+                        return listed;
+                    }
+                }
+                finally
+                {
+                    foreach (StandIn sol in sols)
+                        sol.Dispose();
+                }
+            }
         }
     }
 }

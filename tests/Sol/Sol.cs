@@ -62,6 +62,11 @@ namespace Tests.Sol
         /// <summary>One line to the stand-in's control channel; returns its answer.</summary>
         internal string Control(string line)
         {
+            return Control(control, line);
+        }
+
+        internal static string Control(int control, string line)
+        {
             using (TcpClient client = new TcpClient("127.0.0.1", control))
             using (StreamReader reader = new StreamReader(client.GetStream()))
             {
@@ -73,6 +78,11 @@ namespace Tests.Sol
 
         /// <summary>The blocks the stand-in received: "service address hexdata" lines.</summary>
         internal string[] Record()
+        {
+            return Record(sol);
+        }
+
+        internal static string[] Record(StandIn sol)
         {
             using (FileStream f = new FileStream(sol.File("record.txt"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 return new StreamReader(f).ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);

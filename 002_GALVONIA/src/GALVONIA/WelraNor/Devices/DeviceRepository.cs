@@ -62,13 +62,16 @@ namespace GALVONIA.WelraNor.Devices {
             }
         }
 
+        // each SOL's connection raises this on its own thread
         private void _hermesCommunication_Received( object sender, CommandBlocksReceivedEventArgs e ) {
-            IDevice existingDevice = this[e.SourceId];
-            if( existingDevice == null ) {
-                IDevice device = new Hermes.SolDevice( e.SourceId, this.HermesComm );
-                ( (Hermes.HermesDevice) device ).CommandsInterface =  CommandSequenceBuilder.CreateCommandBuilder( device );
-                AddNewDevice( device );
-                ( (Hermes.HermesDevice) device).OnReceived( e.CommandBlocks );
+            lock( _devices ) {
+                IDevice existingDevice = this[e.SourceId];
+                if( existingDevice == null ) {
+                    IDevice device = new Hermes.SolDevice( e.SourceId, this.HermesComm );
+                    ( (Hermes.HermesDevice) device ).CommandsInterface =  CommandSequenceBuilder.CreateCommandBuilder( device );
+                    AddNewDevice( device );
+                    ( (Hermes.HermesDevice) device).OnReceived( e.CommandBlocks );
+                }
             }
         }
 

@@ -59,8 +59,8 @@ namespace GALVONIA.WelraNor.Hermes
         /// </summary>
         private static Logger _logger = LogManager.GetLogger("GALVONIA.WelraNor.Hermes.Frontend");
         /// <summary>
-        /// Static registry that keeps at most one frontend per device; it is never pruned and not
-        /// locked, so calls from several threads need outside locking.
+        /// Static registry that keeps at most one frontend per device; it is never pruned. Each
+        /// device's event thread reaches it, so GetFrontend locks it.
         /// </summary>
         static private Dictionary<IHermesDevice, Frontend> _deviceToFrontends = new Dictionary<IHermesDevice, Frontend>();
         /// <summary>
@@ -81,12 +81,15 @@ namespace GALVONIA.WelraNor.Hermes
             Frontend fe = null;
             // Creates and registers the frontend on the first request for a device; later calls
             // return that same instance.
-            if (!_deviceToFrontends.ContainsKey(device))
+            lock (_deviceToFrontends)
             {
-                fe = new Frontend(device);
-                _deviceToFrontends.Add(device, fe);
+                if (!_deviceToFrontends.ContainsKey(device))
+                {
+                    fe = new Frontend(device);
+                    _deviceToFrontends.Add(device, fe);
+                }
+                else fe = _deviceToFrontends[device];
             }
-            else fe = _deviceToFrontends[device];
             return fe;
         }
         
