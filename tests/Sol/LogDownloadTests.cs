@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
@@ -20,7 +21,7 @@ namespace Tests.Sol
         }
 
         [Fact]
-        public void TheLogFolderArrivesAsLogfileZipAfterTheLogFilter()
+        public void TheLogFolderArrivesAsLogfileZipAfterTheLogFilterAndStaysAsItWas()
         {
             device.LogFilter(Device.LogLevel.warning, true, false, false, true, false);
             // Service CommandStation_Input (0x82 = 130), address 1: SET_LOG_FILTER, channel 1, level, source mask router|client.
@@ -38,6 +39,20 @@ namespace Tests.Sol
                 Assert.Equal(File.ReadAllText(sol.File("files/logs/messages.log")), new StreamReader(file.GetInputStream(file.GetEntry("logs/messages.log"))).ReadToEnd());
                 Assert.Contains("serial=7002", new StreamReader(file.GetInputStream(file.GetEntry("status.txt"))).ReadToEnd());
             }
+
+            // The finished download's watchdog handlers are gone: a later timeout reaches only the status request.
+            byte[] before = File.ReadAllBytes(zip);
+            List<Device.Stati> states = new List<Device.Stati>();
+            EldaTor.EldaTor.StateChanged onState = (s, e) => { lock (states) states.Add(e.device.Status); };
+            lib.StateChangedEvent += onState;
+            Assert.StartsWith("ok", Control("mute"));
+            Dictionary<string, string> status = null;
+            device.requestHermesStatus2((o, e) => status = e.Args);
+            Assert.True(StandIn.WaitFor(() => status != null, 10));
+            lib.StateChangedEvent -= onState;
+            Assert.Equal(new[] { "timeout" }, status.Keys);
+            Assert.Equal(new List<Device.Stati> { Device.Stati.requesting_status, Device.Stati.normal }, states);
+            Assert.Equal(before, File.ReadAllBytes(zip));
         }
 
         private static bool Readable(string zip)

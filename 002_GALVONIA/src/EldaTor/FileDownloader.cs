@@ -65,6 +65,7 @@ namespace EldaTor
 
         void watchdog_Elapsed(object sender, ElapsedEventArgs e)
         {
+            _device.watchdog.Elapsed -= watchdog_Elapsed;
 
             GenericEventArgs<String>.Raise(NoResponse, this,  "no response in " + _device.watchdog.Timeout + " ms");
 
@@ -85,6 +86,7 @@ namespace EldaTor
             {
                 fileDescriptor.Close();
                 fileDescriptor.ReadSucceeded -= new EventHandler<GALVONIA.WelraNor.Hermes.FileIO.File.FileIOSucceededEventArgs>(devFile_ReadSucceeded);
+                _device.watchdog.Elapsed -= watchdog_Elapsed;
                 GenericEventArgs<List<byte>>.Raise(Done, this, _fileData);
             }
             else

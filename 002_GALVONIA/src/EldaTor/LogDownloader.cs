@@ -95,7 +95,8 @@ namespace EldaTor
         {
             _info.calculatedSize = 0;
 
-            // The watchdog raises Done with "timeout" independently of the normal finish.
+            // The watchdog raises Done with "timeout" independently of the normal finish; either
+            // end removes the handler.
             _device.watchdog.Elapsed += new System.Timers.ElapsedEventHandler(watchdog_Elapsed);
             _device.watchdog.start();
 
@@ -128,6 +129,7 @@ namespace EldaTor
 
         void watchdog_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
+            _device.watchdog.Elapsed -= watchdog_Elapsed;
             GenericEventArgs<String>.Raise(this._done,this,"timeout");
         }
 
@@ -297,6 +299,7 @@ namespace EldaTor
 
                     compressDir();
 
+                    _device.watchdog.Elapsed -= watchdog_Elapsed;
                     GenericEventArgs<String>.Raise(this._done,this,"finito");
                 }
             );

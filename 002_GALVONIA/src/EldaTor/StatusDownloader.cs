@@ -37,8 +37,7 @@ namespace EldaTor
         {
             try
             {
-                // The handler is added on every start, so calling start twice on the same device
-                // makes a later expiry fire NoResponse more than once.
+                // The handler is removed when the read succeeds or the watchdog expires.
                 _device.watchdog.Elapsed += new ElapsedEventHandler(watchdog_Elapsed);
                 _device.watchdog.start();
 
@@ -62,6 +61,7 @@ namespace EldaTor
         /// <param name="e">The timer event data</param>
         void watchdog_Elapsed(object sender, ElapsedEventArgs e)
         {
+            _device.watchdog.Elapsed -= watchdog_Elapsed;
             GenericEventArgs<String>.Raise(NoResponse, this, 
                 "No response after " + _device.watchdog.Timeout + " ms");
            
@@ -74,6 +74,7 @@ namespace EldaTor
             // Stops the watchdog before anything else so a late expiry does not also report
             // NoResponse after a successful read.
             _device.watchdog.stop();
+            _device.watchdog.Elapsed -= watchdog_Elapsed;
             // Unsubscribing with a new delegate instance works because delegate removal matches on
             // target and method.
             fileDescriptor.ReadSucceeded -= new EventHandler<GALVONIA.WelraNor.Hermes.FileIO.File.FileIOSucceededEventArgs>(fileDescriptor_ReadSucceeded);
