@@ -78,7 +78,7 @@ namespace Galvonia.DordaDex.GUI
             FlowLayoutPanel sol = Row(Label("SOL:"), Label("log folders"), logDirsBox,
                 Button("Download log", () => { StringCollection dirs = new StringCollection(); dirs.AddRange(logDirsBox.Text.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)); Handheld().logFileDownload(dirs); }),
                 Button("Status", () => Handheld().requestHermesStatus2((s, e) => OnUi(() => textBox.Lines = e.Args.Select(p => p.Key + "=" + p.Value).ToArray()))),
-                Button("Read setup", () => { Device dev = Handheld(); dev.requestFHermesSetup2((s, e) => OnUi(() => ShowSetup(dev))); }),
+                Button("Read setup", () => { Device dev = Handheld(); dev.requestFHermesSetup2((s, e) => OnUi(() => { if (e == null) ShowSetup(dev); else textBox.Lines = new[] { "timeout=" + e.Args }; })); }),
                 Button("Write setup", () => Handheld().writeHermesSetup(textBox.Lines.Where(l => l.Contains("=")).ToDictionary(l => l.Split('=')[0], l => l.Split('=')[1]))),
                 Label("target"), targetBox, Button("Upload file", UploadFile),
                 Button("Update firmware", UpdateSolFirmware));

@@ -4,7 +4,10 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Forms;
 using EldaTor;
+using Galvonia.DordaDex.GUI;
 using Xunit;
 
 namespace Tests.Sol
@@ -12,7 +15,8 @@ namespace Tests.Sol
     /// <summary>
     /// DordaDex's join for the SOL jobs: the EldaTor facade set up as DordaDex's start does (settings from
     /// App.config, firmware and log folders, the LibManager instance, the catalogue), connected with port "none",
-    /// and one SOL stand-in on loopback that has powered on.
+    /// and one SOL stand-in on loopback that has powered on; with a window, DordaDex's main window runs before the
+    /// facade connects, as DordaDex starts, and lists the SOL selected.
     /// </summary>
     public abstract class Sol : IDisposable
     {
@@ -22,8 +26,10 @@ namespace Tests.Sol
         internal readonly List<Device> disappeared = new List<Device>();
         protected readonly string firmware;
         private readonly int control;
+        internal MainForm window;
+        private Thread ui;
 
-        protected Sol(int serial, int control, string arguments = "", int hostPort = 0)
+        protected Sol(int serial, int control, string arguments = "", int hostPort = 0, bool withWindow = false)
         {
             this.control = control;
             EldaTor.EldaTor._appSettings = ConfigurationManager.AppSettings.AllKeys.ToDictionary(k => k, k => ConfigurationManager.AppSettings[k]);
@@ -40,12 +46,38 @@ namespace Tests.Sol
             Device appeared = null;
             EldaTor.EldaTor.DeviceAppeared onAppeared = (s, e) => appeared = e.device;
             lib.DeviceAppearedEvent += onAppeared;
+            if (withWindow)
+                Open();
             lib.ComPort = EldaTor.EldaTor.NULLCOMPORT;
             sol = new StandIn("sol/sol.py", "--serial " + serial + " --control " + control + " --host-port "
                 + EldaTor.EldaTor._appSettings["HermesListenPort"] + " --folder files --record record.txt " + arguments);
             Assert.True(StandIn.WaitFor(() => appeared != null, 20), "the SOL did not appear");
             lib.DeviceAppearedEvent -= onAppeared;
             device = appeared;
+            if (withWindow)
+                window.Invoke(new MethodInvoker(() => { window.ShowDevices(); window.deviceList.Items.Cast<ListViewItem>().Single(i => i.Tag == device).Selected = true; }));
+        }
+
+        private void Open()
+        {
+            MainForm created = null;
+            ui = new Thread(() => { created = new MainForm(lib, new ServicePackageVersion()); Application.Run(created); });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            Assert.True(StandIn.WaitFor(() => created != null && created.IsHandleCreated, 20));
+            window = created;
+        }
+
+        /// <summary>Clicks the window's button with this text.</summary>
+        internal void Click(string button)
+        {
+            window.Invoke(new MethodInvoker(() => window.Controls.OfType<FlowLayoutPanel>().SelectMany(r => r.Controls.OfType<Button>()).Single(b => b.Text == button).PerformClick()));
+        }
+
+        /// <summary>The lines of the window's text box.</summary>
+        internal string[] Shown()
+        {
+            return (string[])window.Invoke(new Func<string[]>(() => window.textBox.Lines));
         }
 
         /// <summary>Writes the firmware folder's files before the catalogue is read.</summary>
@@ -96,6 +128,11 @@ namespace Tests.Sol
         public void Dispose()
         {
             lib.DeviceDisappearedEvent -= OnDisappeared;
+            if (window != null)
+            {
+                window.Invoke(new MethodInvoker(window.Close));
+                ui.Join(10000);
+            }
             lib.disconnectFromOmanNetwork();
             sol.Dispose();
             Directory.Delete(firmware, true);
