@@ -99,6 +99,7 @@ class Sol:
     def __init__(self, args):
         self.args, self.folder = args, os.path.abspath(args.folder)
         self.version = [int(p) for p in args.version.split('.')]
+        os.makedirs(os.path.dirname(os.path.abspath(args.record)), exist_ok=True)
         self.record = open(args.record, 'w', buffering=1)
         self.lock = threading.RLock()
         self.powered = threading.Event()
