@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using System.Windows.Forms;
 using EldaTor;
 using Galvonia.DordaDex.GUI;
 using Xunit;
@@ -40,7 +39,8 @@ namespace Tests.Sol
     /// <summary>
     /// Two SOLs that power on at the same moment at a DordaDex that has just started: each round in an application
     /// domain of its own, so the driver's registries are as empty as at start, with both stand-ins kept off until
-    /// DordaDex listens, then switched on together. A clash there shows in about three rounds of four: five rounds.
+    /// DordaDex listens, then switched on together; then a status request each, whose answers must reach the devices
+    /// the SOLs powered on as (no second row). A clash there shows in about three rounds of four: five rounds.
     /// </summary>
     public class TwoSolsTests
     {
@@ -86,9 +86,14 @@ namespace Tests.Sol
                         StandIn.WaitFor(() => lib.getDevices().Count(d => d.Version != null) == 2 && welcomed(0) && welcomed(1), 20);
                         foreach (TcpClient channel in channels)
                             channel.Close();
-                        form.ShowDevices();
-                        string[] listed = form.deviceList.Items.Cast<ListViewItem>().Select(i => string.Join(" ", i.SubItems[0].Text, i.SubItems[1].Text,
-                            i.SubItems[4].Text, i.SubItems[6].Text, welcomed(int.Parse(i.Text) - 7007) ? "Welcome" : "-")).OrderBy(l => l).ToArray();
+                        // a request each, whose answers the device repository hands to the devices it made
+                        int answered = 0;
+                        foreach (Device dev in lib.getDevices().ToArray())
+                            dev.requestHermesStatus2((o, e) => Interlocked.Increment(ref answered));
+                        StandIn.WaitFor(() => answered == 2, 10);
+                        // what the window lists (read from the facade: the window is not shown, so it rebuilds its list on the drivers' threads)
+                        string[] listed = lib.getDevices().Select(d => string.Join(" ", d.Serialnumber, d.Devicetype, d.Version, d.ConnectionType,
+                            welcomed(d.Serialnumber - 7007) ? "Welcome" : "-")).OrderBy(l => l).ToArray();
                         lib.disconnectFromOmanNetwork();
                         return listed;
                     }

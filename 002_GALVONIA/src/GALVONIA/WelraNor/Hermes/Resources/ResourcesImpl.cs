@@ -86,24 +86,21 @@ namespace GALVONIA.WelraNor.Hermes.Resources
 		}
 
 		/// <summary>
-		/// One instance per device, kept for the whole process. Entries are never removed; each
-		/// device's event thread reaches the map, so it is locked.
+		/// One instance per device, kept for the whole process. Entries are never removed, and
+		/// access is not synchronized.
 		/// </summary>
 		public static IResources GetRessources(IHermesDevice device)
 		{
-			lock (_resources)
+			if (_resources.ContainsKey(device))
+				return _resources[device];
+			else
 			{
-				if (_resources.ContainsKey(device))
-					return _resources[device];
-				else
-				{
-					ResourcesImpl newInstance = new ResourcesImpl();
-					newInstance.Device = device;
+				ResourcesImpl newInstance = new ResourcesImpl();
+				newInstance.Device = device;
 
-					_resources.Add(device, newInstance);
+				_resources.Add(device, newInstance);
 
-					return newInstance;
-				}
+				return newInstance;
 			}
 		}
 
