@@ -38,15 +38,15 @@ namespace Tests.Sol
         [Fact]
         public void ASilentSolsSetupReadShowsTheTimeoutAsStatusDoes()
         {
-            Click("Read setup");
+            Tests.Radio.NetworkTests.Click(window, "Read setup");
             Assert.True(StandIn.WaitFor(() => Shown().Contains("Hostname=sol7004"), 10));
             List<string> shown = new List<string>();
             window.Invoke(new MethodInvoker(() => window.textBox.TextChanged += (s, e) => shown.Add(window.textBox.Text)));
 
             Assert.StartsWith("ok", Control("mute"));
-            Click("Status");
+            Tests.Radio.NetworkTests.Click(window, "Status");
             Assert.True(StandIn.WaitFor(() => Shown().SequenceEqual(new[] { "timeout=No response after 3000 ms" }), 10));
-            Click("Read setup");
+            Tests.Radio.NetworkTests.Click(window, "Read setup");
             Assert.True(StandIn.WaitFor(() => Shown().SequenceEqual(new[] { "timeout=no response in 3000 ms" }), 10), string.Join("|", Shown()));
             // The finished setup read's watchdog handler is gone: neither timeout shows the first read's again.
             Thread.Sleep(500);

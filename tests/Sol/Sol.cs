@@ -4,7 +4,6 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
-using System.Threading;
 using System.Windows.Forms;
 using EldaTor;
 using Galvonia.DordaDex.GUI;
@@ -27,7 +26,6 @@ namespace Tests.Sol
         protected readonly string firmware;
         private readonly int control;
         internal MainForm window;
-        private Thread ui;
 
         protected Sol(int serial, int control, string arguments = "", int hostPort = 0, bool withWindow = false)
         {
@@ -47,7 +45,7 @@ namespace Tests.Sol
             EldaTor.EldaTor.DeviceAppeared onAppeared = (s, e) => appeared = e.device;
             lib.DeviceAppearedEvent += onAppeared;
             if (withWindow)
-                Open();
+                window = Tests.Radio.NetworkTests.Open(lib);
             lib.ComPort = EldaTor.EldaTor.NULLCOMPORT;
             sol = new StandIn("sol/sol.py", "--serial " + serial + " --control " + control + " --host-port "
                 + EldaTor.EldaTor._appSettings["HermesListenPort"] + " --folder files --record record.txt " + arguments);
@@ -56,22 +54,6 @@ namespace Tests.Sol
             device = appeared;
             if (withWindow)
                 window.Invoke(new MethodInvoker(() => { window.ShowDevices(); window.deviceList.Items.Cast<ListViewItem>().Single(i => i.Tag == device).Selected = true; }));
-        }
-
-        private void Open()
-        {
-            MainForm created = null;
-            ui = new Thread(() => { created = new MainForm(lib, new ServicePackageVersion()); Application.Run(created); });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            Assert.True(StandIn.WaitFor(() => created != null && created.IsHandleCreated, 20));
-            window = created;
-        }
-
-        /// <summary>Clicks the window's button with this text.</summary>
-        internal void Click(string button)
-        {
-            window.Invoke(new MethodInvoker(() => window.Controls.OfType<FlowLayoutPanel>().SelectMany(r => r.Controls.OfType<Button>()).Single(b => b.Text == button).PerformClick()));
         }
 
         /// <summary>The lines of the window's text box.</summary>
@@ -129,10 +111,7 @@ namespace Tests.Sol
         {
             lib.DeviceDisappearedEvent -= OnDisappeared;
             if (window != null)
-            {
                 window.Invoke(new MethodInvoker(window.Close));
-                ui.Join(10000);
-            }
             lib.disconnectFromOmanNetwork();
             sol.Dispose();
             Directory.Delete(firmware, true);
