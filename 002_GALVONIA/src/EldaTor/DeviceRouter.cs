@@ -134,18 +134,18 @@ namespace EldaTor
                 {
                     if (_internalId.Length == 12)
                     {
-                        string internalId = _internalId[0].ToString("x");
-                        internalId = internalId + _internalId[1].ToString("x");
-                        internalId = internalId + _internalId[2].ToString("x");
-                        internalId = internalId + _internalId[3].ToString("x");
-                        internalId = internalId + _internalId[4].ToString("x");
-                        internalId = internalId + _internalId[5].ToString("x");
-                        internalId = internalId + _internalId[6].ToString("x");
-                        internalId = internalId + _internalId[7].ToString("x");
-                        internalId = internalId + _internalId[8].ToString("x");
-                        internalId = internalId + _internalId[9].ToString("x");
-                        internalId = internalId + _internalId[10].ToString("x");
-                        internalId = internalId + _internalId[11].ToString("x");
+                        string internalId = _internalId[0].ToString("x2");
+                        internalId = internalId + _internalId[1].ToString("x2");
+                        internalId = internalId + _internalId[2].ToString("x2");
+                        internalId = internalId + _internalId[3].ToString("x2");
+                        internalId = internalId + _internalId[4].ToString("x2");
+                        internalId = internalId + _internalId[5].ToString("x2");
+                        internalId = internalId + _internalId[6].ToString("x2");
+                        internalId = internalId + _internalId[7].ToString("x2");
+                        internalId = internalId + _internalId[8].ToString("x2");
+                        internalId = internalId + _internalId[9].ToString("x2");
+                        internalId = internalId + _internalId[10].ToString("x2");
+                        internalId = internalId + _internalId[11].ToString("x2");
                         return internalId.ToUpper();
                     }
                 }
