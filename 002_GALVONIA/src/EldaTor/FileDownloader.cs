@@ -60,6 +60,8 @@ namespace EldaTor
             catch (Exception ex)
             {
                 Console.WriteLine("ex:"+ex);
+                _device.watchdog.Elapsed -= watchdog_Elapsed;
+                GenericEventArgs<String>.Raise(NoResponse, this, ex.Message);
             }
         }
 
