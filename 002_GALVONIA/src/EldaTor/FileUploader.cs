@@ -93,6 +93,15 @@ namespace EldaTor
             catch (Exception e)
             {
                 System.Console.WriteLine("Exception "+e.Message);
+                try
+                {
+                    ((HermesDevice)(object)_dev.IDevice).Diagnostics.EchoReplyReceived -= new EventHandler<EchoReplyReceivedEventArgs>(echoReplyReceived);
+                    _dev.Status = Device.Stati.normal;
+                }
+                catch (Exception ex)
+                {
+                    Logger.log(Logger.Type.Statechange, "Could not change state: " + ex.ToString());
+                }
             }
         }
 
