@@ -189,6 +189,10 @@ namespace EldaTor
             catch (Exception e)
             {
                 Console.WriteLine("Exception " + e.Message);
+                ((HermesDevice)_dev.IDevice).Diagnostics.EchoReplyReceived -= echoReplyReceived;
+                if (_fstream != null)
+                    _fstream.Close();
+                _dev.fwUpdater = null;
             }
         }
 
