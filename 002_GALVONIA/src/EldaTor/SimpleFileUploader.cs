@@ -13,7 +13,7 @@ namespace EldaTor
         private System.IO.Stream _fstream;
         private string _devFilePath;
         /// <summary>
-        /// Only one chunk of this size is ever read, so at most 229 bytes reach the device.
+        /// The stream is read and written to the device in chunks of this size.
         /// </summary>
         private int _chunkSize = 229;
         private Device _dev;
@@ -40,13 +40,16 @@ namespace EldaTor
                 opened2.Close();
 
                 byte[] data2 = new byte[_chunkSize];
-                // Rewinds first so the chunk always starts at byte 0 of the stream, wherever the
+                // Rewinds first so the upload always starts at byte 0 of the stream, wherever the
                 // caller left it.
                 _fstream.Seek(0, SeekOrigin.Begin);
-                int numBytesRead = _fstream.Read(data2, 0, data2.Length);
+                int numBytesRead;
                 //send a file
                 opened2 = File.Open(_fservice.Device, _devFilePath, OpenFileMode.ReadWrite);
-                opened2.Write(data2, 0, numBytesRead);
+                while ((numBytesRead = _fstream.Read(data2, 0, data2.Length)) > 0)
+                {
+                    opened2.Write(data2, 0, numBytesRead);
+                }
                 opened2.Close();
                 // The queued file operations are sent only by this call; before it nothing reaches
                 // the device.
