@@ -26,8 +26,8 @@ internal class IntegerCollection : CollectionBase, IIntegerCollection
     /// <see cref="IIntegerCollection.CopyTo(Int32[] array, Int32 index)"/>
     public void CopyTo(int[] array, int index)
     {
-        for (int c = index; c < (InnerList.Count - index); c++)
-            array[c -index] = (int)InnerList[c];
+        for (int c = 0; c < InnerList.Count; c++)
+            array[c + index] = (int)InnerList[c];
     }
 
     /// <see cref="IIntegerCollection.GetIntArray"/>
