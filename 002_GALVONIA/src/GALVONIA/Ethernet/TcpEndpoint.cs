@@ -11,6 +11,7 @@ namespace GALVONIA.Ethernet {
         private Socket _socket;
         private byte[] _header = new byte[4];
         private Byte[] _data = null;
+        private int _bytesRead = 0;
         private volatile Boolean _closed = false;
         private Object _closeLock = new Object();
         public TcpEndpoint( IPEndPoint remoteEndpoint ) {
@@ -32,17 +33,23 @@ namespace GALVONIA.Ethernet {
         }
 
         void BeginReceiveHeader() {
-            _socket.BeginReceive( _header, 0, _header.Length, SocketFlags.None, ReceivedHeader, null );
+            _socket.BeginReceive( _header, _bytesRead, _header.Length - _bytesRead, SocketFlags.None, ReceivedHeader, null );
         }
 
         void ReceivedHeader( IAsyncResult result ) {
             try {
                 int len = _socket.EndReceive( result );
-                if( len != _header.Length ) {
+                if( len == 0 ) {
                     _logger.Error( "Did not receive the Tcp command header" );
                     Close();
                     return;
                 } 
+                _bytesRead += len;
+                if( _bytesRead < _header.Length ) {
+                    BeginReceiveHeader();
+                    return;
+                }
+                _bytesRead = 0;
 
                 int dataLen = _header[2] | ( _header[3] << 8 );
                 _data = new Byte[dataLen];
@@ -58,15 +65,20 @@ namespace GALVONIA.Ethernet {
         void ReceivedData( IAsyncResult result ) {
             try {
                 int len = _socket.EndReceive( result );
-                if( len != _data.Length ) {
-                    _logger.Error( "Could not read data; expected {0}, but got {1} bytes", _data.Length, len );
+                _bytesRead += len;
+                if( len == 0 && _bytesRead != _data.Length ) {
+                    _logger.Error( "Could not read data; expected {0}, but got {1} bytes", _data.Length, _bytesRead );
                     Close();
+                } else if( _bytesRead < _data.Length ) {
+                    _socket.BeginReceive( _data, _bytesRead, _data.Length - _bytesRead, SocketFlags.None, ReceivedData, null );
+                    return;
                 } else if( Received != null ) {
-                    DataView data = new DataView( _data, 0, len );
+                    DataView data = new DataView( _data, 0, _bytesRead );
                     Command cmd = (Command) _header[0];
                     Received( this, new PacketReceivedEventArgs( cmd, data ) );
                 }
                 // request more data
+                _bytesRead = 0;
                 BeginReceiveHeader();
             } catch( SocketException ex ) {
                 _logger.ErrorException( "Exception while receiving", ex );
