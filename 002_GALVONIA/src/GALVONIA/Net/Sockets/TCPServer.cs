@@ -157,6 +157,7 @@ namespace GALVONIA.Net.Sockets
 											this.RemoveSocketEvents(oldSocket);
 											oldSocket = null;
 										}
+										_activeConnections.Remove(rIP);
 									}
 									//add a new client socket client
 									_activeConnections.Add(rIP, ipSocket);
