@@ -130,13 +130,22 @@ namespace GALVONIA.Net.Sockets
                         _remoteInfo = TCPFactory.CreateIPRemoteInfo();
                         _remoteInfo.Address = IPAddress.Any;
                         _remoteInfo.TcpPort = port;
-                        _serverSocket = new Socket (AddressFamily.InterNetwork,SocketType.Stream ,ProtocolType.Tcp);
-                        // Non-blocking mode does not change the Begin/End calls used for all I/O
-                        // here.
-                        _serverSocket.Blocking = false;
-                        _serverSocket.Bind(_endPoint);
-                        // A backlog of one; only one connection is taken from it.
-                        _serverSocket.Listen(1);
+                        Socket serverSocket = new Socket (AddressFamily.InterNetwork,SocketType.Stream ,ProtocolType.Tcp);
+                        try
+                        {
+                            // Non-blocking mode does not change the Begin/End calls used for all I/O
+                            // here.
+                            serverSocket.Blocking = false;
+                            serverSocket.Bind(_endPoint);
+                            // A backlog of one; only one connection is taken from it.
+                            serverSocket.Listen(1);
+                        }
+                        catch
+                        {
+                            serverSocket.Close();
+                            throw;
+                        }
+                        _serverSocket = serverSocket;
                     }
                 }
             }
@@ -144,11 +153,11 @@ namespace GALVONIA.Net.Sockets
             {
                 if(_controlInvoker != null)
                 {
-                    _controlInvoker.Invoke(new MethodCallInvoker(RiseConnectionErrorEvent), new object[]{this, sEx});
+                    _controlInvoker.Invoke(new MethodCallInvoker(RiseConnectionErrorEvent), new object[]{this, new ConnectionErrorEventArgs(sEx)});
                 }
                 else
                 {
-                    RiseConnectionErrorEvent(new object[]{this, sEx});
+                    RiseConnectionErrorEvent(new object[]{this, new ConnectionErrorEventArgs(sEx)});
                 }
             }
             catch(Exception)
@@ -187,11 +196,11 @@ namespace GALVONIA.Net.Sockets
             {
                 if(_controlInvoker != null)
                 {
-                    _controlInvoker.Invoke(new MethodCallInvoker(RiseConnectionErrorEvent), new object[]{this, sEx});
+                    _controlInvoker.Invoke(new MethodCallInvoker(RiseConnectionErrorEvent), new object[]{this, new ConnectionErrorEventArgs(sEx)});
                 }
                 else
                 {
-                    RiseConnectionErrorEvent(new object[]{this, sEx});
+                    RiseConnectionErrorEvent(new object[]{this, new ConnectionErrorEventArgs(sEx)});
                 }
             }
             catch(Exception ex)
@@ -227,11 +236,11 @@ namespace GALVONIA.Net.Sockets
             {
                 if(_controlInvoker != null)
                 {
-                    _controlInvoker.Invoke(new MethodCallInvoker(RiseConnectionErrorEvent), new object[]{this, sEx});
+                    _controlInvoker.Invoke(new MethodCallInvoker(RiseConnectionErrorEvent), new object[]{this, new ConnectionErrorEventArgs(sEx)});
                 }
                 else
                 {
-                    RiseConnectionErrorEvent(new object[]{this, sEx});
+                    RiseConnectionErrorEvent(new object[]{this, new ConnectionErrorEventArgs(sEx)});
                 }
             }
             catch(Exception ex)
@@ -321,15 +330,16 @@ namespace GALVONIA.Net.Sockets
             {
                 if(ar != null)
                 {
-                    // The async state is the client socket, so after this line _connectedSocket
+                    // The async state is the client socket, so once connected _connectedSocket
                     // and _clientSocket refer to the same Socket.
-                    _connectedSocket = (Socket)ar.AsyncState;
-                    if(_connectedSocket!= null)
+                    Socket socket = (Socket)ar.AsyncState;
+                    if(socket!= null)
                     {
                         // Connected is checked before EndConnect. A connect that did not succeed
                         // skips EndConnect and is reported with SocketException(10060).
-                        if(_connectedSocket.Connected)
+                        if(socket.Connected)
                         {
+                            _connectedSocket = socket;
                             _connectedSocket.EndConnect(ar);
                             try
                             {
