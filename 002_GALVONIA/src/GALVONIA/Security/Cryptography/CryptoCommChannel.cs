@@ -51,9 +51,10 @@ namespace GALVONIA.Security.Cryptography
 			}
 			catch (Exception ex)
 			{
-				// Failures are not rethrown, so the caller cannot tell the data was not sent.
+				// Failures are logged and rethrown, so the caller can tell the data was not sent.
 				Debug.WriteLine("CryptoCommChannel.SendData exeption:" + ex.Message);
 				Debug.Assert(false, ex.Message);
+				throw;
 			}
 		}
 
