@@ -547,6 +547,8 @@ namespace GALVONIA.Security.Cryptography
 
 									SendDataPlain( _cryptoModule.Encrypt( _GOData ) );
 
+									SendData( new byte[] {} );
+
 									wasStateProcessed = true;
 								}
 							}
