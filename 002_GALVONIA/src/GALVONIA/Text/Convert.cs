@@ -28,12 +28,11 @@ internal class Convert
     /// <returns></returns>
     public static string ToText(MemoryStream memStream, Encoding enc)
     {
-        // The buffer is sized to the whole stream, while Read starts at the stream's current
-        // Position.
+        // The whole stream is read from its start, whatever its current Position.
         byte[] data = new byte[memStream.Length];
+        memStream.Position = 0;
         memStream.Read(data, 0, (int) memStream.Length);
 
-        // Decodes the whole buffer, including any bytes Read did not fill.
         return enc.GetString(data, 0, data.Length);
     }
 
