@@ -85,10 +85,10 @@ namespace GALVONIA.Utils.Statistics
         {
             StringBuilder output = new StringBuilder(base.ToString());
             output.Append(": key=");
-            // Throws NullReferenceException if the key or the value is null.
-            output.Append(this.Key.ToString());
+            // A null key or value appends nothing.
+            output.Append((object)this.Key);
             output.Append("; val=");
-            output.Append(this.Value.ToString());
+            output.Append((object)this.Value);
             return output.ToString();
         }
     }
