@@ -79,6 +79,7 @@ namespace GALVONIA.WelraNor.DataLayer
 				// Unsubscribes first so a repeated connection event does not build a second
 				// channel.
 				_tcpClient.ConnectionEstablished-=new ConnectionEventHandler(tcpClient_ConnectionEstablished);
+				if (_disposed) return;
 				    
             	// Handlers are attached after the channel is created; data arriving before these
             	// lines are reached is not seen by this class.
@@ -144,6 +145,10 @@ namespace GALVONIA.WelraNor.DataLayer
                 _logger.Debug("CommChannel_ShutDown start");
 
                 _connected = false;
+                if (ShutDown != null)
+                {
+                    ShutDown(this, e);
+                }
                 _logger.Debug("CommChannel_ShutDown end");
             }
             catch(Exception exc)
@@ -159,6 +164,10 @@ namespace GALVONIA.WelraNor.DataLayer
                 _logger.Debug("CommChannel_ConnectionError start");
 
                 _connected = false;
+                if (ConnectionError != null)
+                {
+                    ConnectionError(this, e);
+                }
                 _logger.Debug("CommChannel_ConnectionError end");
             }
             catch (Exception exc)
@@ -196,6 +205,13 @@ namespace GALVONIA.WelraNor.DataLayer
                     // Cleared outside the lock; a second caller that already passed the null check
                     // finds _disposed set and skips teardown.
                     CommChannel = null;
+                }
+                else if (_tcpClient != null && !_disposed)
+                {
+                    _disposed = true;
+                    _tcpClient.ConnectionEstablished -= new ConnectionEventHandler(tcpClient_ConnectionEstablished);
+                    IDisposable tcpClient = _tcpClient as IDisposable;
+                    if (tcpClient != null) tcpClient.Dispose();
                 }
                 _logger.Debug("Dispose end");
             }
