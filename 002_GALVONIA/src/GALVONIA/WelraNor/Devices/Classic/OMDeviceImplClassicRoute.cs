@@ -200,6 +200,7 @@ namespace GALVONIA.WelraNor.Devices.Classic
                 _maintenanceBlockOutputBuffer.Enqueue(type0Tele);
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         protected override void OnReceivedTelegram(ITelegram telegram)
         {
             // While idle, telegrams are checked for login or scan answers and then passed to
@@ -262,7 +263,8 @@ namespace GALVONIA.WelraNor.Devices.Classic
                 }
                 break;
             default:
-                _maintenanceBlockInputBuffer.Enqueue(telegram);
+                if (_stat != RouterState.IDLE)
+                    _maintenanceBlockInputBuffer.Enqueue(telegram);
                 break;
             }
         }
@@ -276,9 +278,10 @@ namespace GALVONIA.WelraNor.Devices.Classic
 
         private void TransmittMaintenanceBlockedTelegrams()
         {
-            // Send may queue again if the state changed meanwhile; the loop ends once the queue is
-            // empty.
-            while (_maintenanceBlockOutputBuffer.Count > 0)
+            // Send may queue again if the state changed meanwhile; each telegram queued at the
+            // start is taken at most once, so telegrams queued again wait for the next flush.
+            int pending = _maintenanceBlockOutputBuffer.Count;
+            while (pending-- > 0 && _maintenanceBlockOutputBuffer.Count > 0)
             {
                 ITelegramType0 tele = _maintenanceBlockOutputBuffer.Dequeue();
                 Send(tele);
@@ -362,7 +365,8 @@ namespace GALVONIA.WelraNor.Devices.Classic
             REQUESTING_OMB_SNR = 2
         }
         /// <summary>
-        /// Queues are not locked; the timer thread and the receive path can both use them.
+        /// Queues are used only while holding the lock on this instance; the timer thread and the
+        /// receive path can both use them.
         /// </summary>
         private Queue<ITelegramType0> _maintenanceBlockOutputBuffer = new Queue<ITelegramType0>();
         private Queue<ITelegram> _maintenanceBlockInputBuffer = new Queue<ITelegram>();
