@@ -149,17 +149,17 @@ namespace GALVONIA.WelraNor.Devices.Hermes
         }
 
         /// <summary>
-        /// Returns the value from the power-on message, not the checksum updated by
-        /// CheckSumReceived.
+        /// Returns the value from the power-on message, or the checksum updated by
+        /// CheckSumReceived since then.
         /// </summary>
         public int ResourceChecksum
         {
-            get { return _pwOnData.ResourceChecksum; }
+            get { return _resChecksum; }
         }
 
         public int DataChecksum
         {
-            get { return _pwOnData.DataChecksum; }
+            get { return _dataChecksum; }
         }
 
         internal override HermesManager.ConnectionType ConnectionType
