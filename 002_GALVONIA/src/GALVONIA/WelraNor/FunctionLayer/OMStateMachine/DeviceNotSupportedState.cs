@@ -23,9 +23,11 @@ namespace GALVONIA.WelraNor.FunctionLayer.OMStateMachine
 		private void DeviceNotSupportedState_Load(object sender, EventArgs e)
 		{
 			_logger.Warn("DeviceNotSupportedState.DeviceNotSupportedState_Load - Not supported device detected: " + this.Device.ToString());
-			// The cast gives null when the device's commands are not Leo commands, and the next
-			// call would then fail.
+			// The cast gives null when the device's commands are not Leo commands, and the
+			// screen is then left as it is.
 			OMCmdSequences.Classic.ILeoCommands comm = this.Commands as OMCmdSequences.Classic.ILeoCommands;
+			if (comm == null)
+				return;
 			comm.ClearScreen();
 			string msg = "Your device is not supported.";
 			comm.PrintText(msg);
