@@ -83,6 +83,8 @@ namespace GALVONIA.WelraNor.Hermes.Bluetooth
             {
                 // A command never spans two packets, so a single one must fit the limit by itself.
                 System.Diagnostics.Debug.Assert(printerCommand.Count < MAX_PRINTER_COMMANDS_LENGTH);
+                if (printerCommand.Count > MAX_PRINTER_COMMANDS_LENGTH)
+                    throw new ArgumentException("Printer command exceeds " + MAX_PRINTER_COMMANDS_LENGTH + " bytes");
                 if (_closed) throw new InvalidOperationException("Job already closed");
                 // If the new command would overflow the current packet, that packet is finished
                 // first and the command starts a new one.
