@@ -65,8 +65,8 @@ namespace GALVONIA.WelraNor.Hermes.Data
 						file.Write(transferBuffer, 0, read);
 					}
 
-					// get out if partial buffer = EOF
-					if (read != transferBuffer.Length)
+					// get out only when no bytes were returned = EOF
+					if (read == 0)
 						break;
 				}
 			}
