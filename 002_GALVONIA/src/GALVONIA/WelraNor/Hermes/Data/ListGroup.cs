@@ -285,6 +285,7 @@ namespace GALVONIA.WelraNor.Hermes.Data
         private void Uncommit()
         {
             Group.Uncommit();
+            _addedRecords.Clear();
             _addedRecords.AddRange(Items);
             _removedRecords.Clear();
             _changedRecords.Clear();
@@ -310,11 +311,12 @@ namespace GALVONIA.WelraNor.Hermes.Data
 
         protected override void SetItem(int index, ListItem item)
         {
-            // Unlike InsertItem and RemoveItem, replacing an item does not raise RecordsChanged or
-            // notify the builder.
+            // Like InsertItem and RemoveItem, replacing an item raises RecordsChanged and
+            // notifies the builder.
             RemoveItemInternal(index);
             InsertItemInternal(item);
             base.SetItem(index, item);
+            OnRecordsChanged();
         }
 
         internal IList<ListItem> AddedRecords
