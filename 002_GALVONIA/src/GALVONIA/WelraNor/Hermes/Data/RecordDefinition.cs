@@ -173,6 +173,7 @@ namespace GALVONIA.WelraNor.Hermes.Data
                 throw new Exception("The directory " + pathDir + " doesn't exist.");
 
             string tmpFileName = Path.Combine(pathDir, FileName);
+            bool writing = false;
             try
             {
                 XmlDocument xmlDoc = new XmlDocument();
@@ -206,14 +207,15 @@ namespace GALVONIA.WelraNor.Hermes.Data
 
                 xmlDoc.InsertBefore(xmlDoc.CreateXmlDeclaration("1.0", "utf-8", string.Empty), root);
                 // The file is deleted and then written again. If anything fails, the message is
-                // shown, the file is deleted, and no exception reaches the caller.
+                // shown and no exception reaches the caller; a failure while writing deletes the file.
+                writing = true;
                 if (File.Exists(tmpFileName)) File.Delete(tmpFileName);
                 xmlDoc.Save(tmpFileName);
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
-                File.Delete(tmpFileName);
+                if (writing) File.Delete(tmpFileName);
             }
         }
 
