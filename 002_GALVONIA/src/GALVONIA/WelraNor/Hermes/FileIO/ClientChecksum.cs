@@ -23,9 +23,9 @@ namespace GALVONIA.WelraNor.Hermes.FileIO
         {
             if (_callback != null)
             {
-                // Prefix match: a reply for any path that starts with _path completes the pending
-                // request, e.g. "res/a" matches "res".
-                if (e.Path.StartsWith(_path))
+                // Exact match: only a reply for _path itself completes the pending request,
+                // e.g. "res/a" does not match "res".
+                if (string.Equals(e.Path, _path, StringComparison.Ordinal))
                 {
                     _callback(e.CheckSum);
                     // Cleared after the call, so a callback that calls GetChecksum again still
