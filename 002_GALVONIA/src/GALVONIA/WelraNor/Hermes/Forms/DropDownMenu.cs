@@ -106,8 +106,9 @@ namespace GALVONIA.WelraNor.Hermes.Forms
                     // byte.
                     switch ((HFCMD)data[endPos++])
                     {
-                        // The menu list is not cleared here; the command is only accepted.
+                        // The menu list is cleared here before the command is accepted.
                         case HFCMD.CLEAR_MENU:
+                            MenuItems.Clear();
                             foundCommand = true;
                             break;
                         // SET_FOCUS carries an item caption on this widget, matching
