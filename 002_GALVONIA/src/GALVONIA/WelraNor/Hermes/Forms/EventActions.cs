@@ -36,9 +36,9 @@ namespace GALVONIA.WelraNor.Hermes.Forms
 		/// <remarks>EventActions are generated for each widget.</remarks>
 		public void Clear()
 		{
-			// Clearing counts as a change only if something was removed, so an empty list stays
-			// unmodified.
-			_isModfied = _events.Count > 0;
+			// Clearing counts as a change only if something was removed; a change not yet sent
+			// stays pending.
+			_isModfied = _isModfied || _events.Count > 0;
 			_events.Clear();
 		}
 		
