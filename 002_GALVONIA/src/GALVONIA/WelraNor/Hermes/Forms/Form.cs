@@ -267,7 +267,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
       {
         // Only dynamically created forms (empty resource path) hand their address back. It is only
         // marked here and is freed at the next ReleaseMarkedIDs.
-        if(IDProvider != null && RessourcePath == string.Empty)
+        if(IDProvider != null && string.IsNullOrEmpty(RessourcePath))
           IDProvider.MarkID(ID);
 
         // make sure all changes are send to the device.
