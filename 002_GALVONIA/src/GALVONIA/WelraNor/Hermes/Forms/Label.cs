@@ -98,8 +98,6 @@ namespace GALVONIA.WelraNor.Hermes.Forms
     internal override ICommandList GetCommandsInternal(bool clear)
     {
       ICommandList cmdLst = base.GetCommandsInternal(clear);
-      ICommandList other = base.GetCommandsInternal(clear);
-      if(other!=null) cmdLst.Add(other);
       // Icon commands are emitted only while the icon monitor reports a change.
       if (_icon.IsChanged)
       {
