@@ -822,10 +822,14 @@ namespace GALVONIA.WelraNor.Hermes.Forms
                     {
                         groupId = CommandBlock.GetUShort(pack, 1);
                         recordId = CommandBlock.GetUShort(pack, 3);
-                        // No null check here, so an unknown record id fails when the item is
-                        // dereferenced.
+                        // An unknown record in a known group raises EventFromInvalidListItem.
                         item = _groups[groupId].GetById((ushort)recordId);
-                        item.OnExpanded();
+                        if (item == null)
+                        {
+                            if (EventFromInvalidListItem != null) EventFromInvalidListItem(this, new EventFromInvalidListItemEventArgs(groupId, (ushort)recordId));
+                        }
+                        else
+                            item.OnExpanded();
                     }
                     break;
 
@@ -834,7 +838,12 @@ namespace GALVONIA.WelraNor.Hermes.Forms
                         groupId = CommandBlock.GetUShort(pack, 1);
                         recordId = CommandBlock.GetUShort(pack, 3);
                         item = _groups[groupId].GetById((ushort)recordId);
-                        item.OnCollapsed();
+                        if (item == null)
+                        {
+                            if (EventFromInvalidListItem != null) EventFromInvalidListItem(this, new EventFromInvalidListItemEventArgs(groupId, (ushort)recordId));
+                        }
+                        else
+                            item.OnCollapsed();
                     }
                     break;
 
