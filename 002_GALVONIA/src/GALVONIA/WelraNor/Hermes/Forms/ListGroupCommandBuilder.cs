@@ -271,9 +271,9 @@ namespace GALVONIA.WelraNor.Hermes.Forms
                     createGroupCommands.Add(ProtocolFactory.CreateCommand(List.CreateSetRecordDefinitionCommand((ushort)_groupId, _recordDefinition.Value.ID)));
             }
 
-            // Unlike the definition, the column count is not forced for a new group; the client
-            // keeps its own value until this changes.
-            if (_numberOfColumns.IsChanged)
+            // Like the definition, the column count is forced for a new group; otherwise the
+            // client keeps its own value until this changes.
+            if (_numberOfColumns.IsChanged || forceTransmitRecordDefinitionAndColumns)
             {
                 createGroupCommands.Add(ProtocolFactory.CreateCommand(List.CreateSetNumberOfColumnsCommand((ushort)_groupId, _numberOfColumns.Value)));
                 if (context.IsTransmitting)
@@ -293,6 +293,10 @@ namespace GALVONIA.WelraNor.Hermes.Forms
 
             
             CommitRemovedRecords(recordChildren, removedAll, context);
+
+            // Added sets are handled once per commit; a later commit needs AddSet to be called
+            // again.
+            _addedSets.Clear();
 
             // Changed records release the template they were committed with before the counts are
             // read, so GetBestDefaultTemplate sees only the unchanged records. Each record is
@@ -738,10 +742,6 @@ namespace GALVONIA.WelraNor.Hermes.Forms
                     record.Committed();
                 }
             } 
-            // Added sets are handled once per commit; a later commit needs AddSet to be called
-            // again.
-            _addedSets.Clear();
-
         }
 
         internal bool IsAddedSet(RecordSet recordSet)
