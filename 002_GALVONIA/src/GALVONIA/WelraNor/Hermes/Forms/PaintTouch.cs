@@ -297,6 +297,13 @@ namespace GALVONIA.WelraNor.Hermes.Forms
 
                         case HermesFrontendCommand.PAINT_TOUCH_DRAW_TEXT_BY_ID:
                         {
+                            ushort idText = CommandBlock.GetUShort(data, ref endPos);
+                            short x = CommandBlock.GetShort(data, ref endPos);
+                            short y = CommandBlock.GetShort(data, ref endPos);
+
+                            this.AddAddCommand(CreateDrawTextByIdCommand(idText, x, y));
+                            this.AddDraw(CreateDrawTextByIdCommand(idText, x, y));
+
                             bSuccess = true;
                             break;
                         }
