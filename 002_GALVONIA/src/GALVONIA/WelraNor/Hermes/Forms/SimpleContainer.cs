@@ -125,7 +125,9 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             _commands.Add(_createWidgetCmdBuilder.Invoke(w));
             _childs.Add(w);
             w.Parent = this;
-            SimpleContainer.GetForm(w).AttachToFrontend(w);
+            Form form = SimpleContainer.GetForm(w);
+            if (form != null)
+                form.AttachToFrontend(w);
         }
 
 
@@ -227,7 +229,9 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             _childs.Remove(widget);
             _childsPerName.Remove(widget.Name);
 
-            Form f = SimpleContainer.GetForm(this);
+            Form f = this.Parent as Form;
+            if (f == null)
+                f = SimpleContainer.GetForm(this);
             if (f != null)
                 f.DetachFromFrontend(widget);
 
