@@ -196,13 +196,14 @@ namespace GALVONIA.WelraNor.Hermes.Forms
 
 
         /// <summary>
-        /// Equality compares width, text and parent, but not the index or the icon.
+        /// Equality compares index, width, text and parent, but not the icon.
         /// </summary>
         public override bool Equals(object obj)
         {
             TabPage tp = obj as TabPage;
             return
                 tp != null &&
+                tp.Index == this.Index &&
                 tp.TabWidth == this.TabWidth &&
                 string.Compare(tp.Text, this.Text, StringComparison.CurrentCulture) == 0 &&
                 (object)tp.Parent == (object)this.Parent;
@@ -212,8 +213,8 @@ namespace GALVONIA.WelraNor.Hermes.Forms
         public override int GetHashCode()
         {
             return
-                base.GetHashCode() ^
-                this.Index ^
+                this.TabWidth ^
+                (this.Text == null ? 0 : StringComparer.CurrentCulture.GetHashCode(this.Text)) ^
                 this.Parent.ID;
         }
     }
