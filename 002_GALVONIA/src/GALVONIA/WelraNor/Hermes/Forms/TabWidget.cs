@@ -381,16 +381,9 @@ namespace GALVONIA.WelraNor.Hermes.Forms
                     byte tabPageIndex = _addCommands[i].RawData[1];
                     if (cmd == HermesFrontendCommand.TABWIDGET_REMOVE_TABPAGE)
                     {
-                        // Search for a add for the same tabpage
-                        foreach (ICommand cmdTmp in commands)
-                        {
-                            if (cmdTmp.RawData[0] == (byte)cmd &&
-                                 cmdTmp.RawData[1] == tabPageIndex)
-                            {
-                                bAddCommand = true;
-                                break;
-                            }
-                        }
+                        // Every remove is kept: removes at the same index each drop a different
+                        // page, because the following pages move down after each remove.
+                        bAddCommand = false;
 
                     }
                     else if (cmd == HermesFrontendCommand.TABWIDGET_SET_TABSIZE || cmd == HermesFrontendCommand.TABWIDGET_SET_TABTEXT)
