@@ -293,10 +293,12 @@ namespace GALVONIA.WelraNor.Hermes
 		internal Widget CreateForm(FormType formType)
 		{
             if (IDProvider == null) throw new Exception("No IDProvider set.");
-            // Empty name; the ID is allocated here and then passed to the overload below, which
-            // reserves it once more.
+            // Empty name; the ID is allocated here and the form is built with it directly.
             int id = IDProvider.AllocateID();
-            return CreateForm(id, "", formType);
+            Widget w = new Form(this, id, "");
+            _formCreateCommands.Add(id, new CreateFormCommand(w));
+            w.IDProvider = IDProvider;
+            return w;
 		}
 
         internal void CreateForm(Widget f)
