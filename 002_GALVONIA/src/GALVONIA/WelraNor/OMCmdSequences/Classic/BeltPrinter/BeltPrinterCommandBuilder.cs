@@ -210,10 +210,9 @@ namespace GALVONIA.WelraNor.OMCmdSequences.Classic.BeltPrinter
     public ICommand PrintOutJob (string infoText, string buttonText, Encoding encoding)
     {
       // Two extra bytes hold the zero terminators after each text.
-      int textLength = infoText.Length + buttonText.Length + 2;
+      int textLength = encoding.GetByteCount (infoText) + encoding.GetByteCount (buttonText) + 2;
 
-      // The size is counted in characters; the copy assumes the encoding yields one byte per
-      // character.
+      // The size is counted in encoded bytes, so the copy fits for any encoding.
       byte[] buffer = new byte[textLength + 4];
       buffer[0] = 27;
       buffer[1] = 0xAF;
