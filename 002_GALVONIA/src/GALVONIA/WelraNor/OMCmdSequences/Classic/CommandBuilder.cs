@@ -82,7 +82,7 @@ namespace GALVONIA.WelraNor.OMCmdSequences.Classic
             
             // The buffer holds three header bytes, then the caption, a 0 terminator, the text and
             // a final 0 terminator.
-            byte[] messageBoxCommand = new byte[caption.Length + text.Length + 3 + 2];
+            byte[] messageBoxCommand = new byte[Encoding.Default.GetByteCount(caption) + Encoding.Default.GetByteCount(text) + 3 + 2];
             
             byte[] captionBytes = Encoding.Default.GetBytes(caption);
             byte[] textBytes = Encoding.Default.GetBytes(text);
@@ -113,7 +113,7 @@ namespace GALVONIA.WelraNor.OMCmdSequences.Classic
             _logger.Debug("CommandBuilder.TouchButton start");
             _logger.Info("TouchButton: text:{0} keyCode:{1} isEnterKey:{2}", text, keyCode, isEnterKey);
             
-            byte[] touchButton = new byte[5 + text.Length + 1];
+            byte[] touchButton = new byte[5 + Encoding.Default.GetByteCount(text) + 1];
             byte[] textBytes = Encoding.Default.GetBytes(text);
             
             touchButton[0] = ESC;
