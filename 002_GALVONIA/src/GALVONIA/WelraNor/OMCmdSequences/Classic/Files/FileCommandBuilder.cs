@@ -198,8 +198,8 @@ namespace GALVONIA.WelraNor.OMCmdSequences.Classic.Files
         /// <see cref="IFileCommands.ExecuteSequenceBlock(byte[])"/>
         public ICommand ExecuteSequenceBlock(byte[] seqAddresses)
         {
-            if (seqAddresses.Length > 32)
-                throw new ArgumentOutOfRangeException("The maximum address count for ExecuteSequenceBlock is 32.");
+            if (seqAddresses.Length > 31)
+                throw new ArgumentOutOfRangeException("The maximum byte address count for ExecuteSequenceBlock is 31.");
 
             byte[] data = new byte[3 + seqAddresses.Length];
             data[0] = 27;
@@ -240,8 +240,8 @@ namespace GALVONIA.WelraNor.OMCmdSequences.Classic.Files
         /// <see cref="IFileCommands.ExecuteSequenceBlock(string,byte,byte[])"/>
         public ICommand ExecuteSequenceBlock(string fileName, byte ext, byte[] seqAddresses)
         {
-            if (seqAddresses.Length > 32)
-                throw new ArgumentOutOfRangeException("The maximum address count for ExecuteSequenceBlock is 32.");
+            if (seqAddresses.Length > 31)
+                throw new ArgumentOutOfRangeException("The maximum byte address count for ExecuteSequenceBlock is 31.");
             if (!(fileName.Length == 4))
                 throw new ArgumentOutOfRangeException("Filenames MUST always be 4 digits long!");
 
