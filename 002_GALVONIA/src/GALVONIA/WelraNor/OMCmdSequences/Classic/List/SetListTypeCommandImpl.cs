@@ -99,10 +99,10 @@ namespace GALVONIA.WelraNor.OMCmdSequences.Classic.List
 				if ( value.Length != 10 )
 					throw new ArgumentOutOfRangeException("SetListType commands have exactly 7 bytes!");
 
-				// The setter reads bytes 2 and 3 as flags then type, which is the reverse of the
-				// order the getter writes.
-				_flags.AsValue = value[2] << 8;
-				_type = (OMList)value[3];
+				// The setter reads bytes 2 and 3 as type then flags, the same order the getter
+				// writes.
+				_type = (OMList)value[2];
+				_flags.AsValue = value[3] << 8;
 
 				_minParam = value[4];
 				_minParam += value[5] << 8;
