@@ -141,7 +141,7 @@ namespace GALVONIA.WelraNor.ProtocolLayer
         public void Add(IEnumerable<ICommand> commands)
         {
             foreach (ICommand command in commands)
-                InnerList.Add(command);
+                Add(command);
         }
 
         /// <summary>
@@ -310,7 +310,11 @@ namespace GALVONIA.WelraNor.ProtocolLayer
 										{
 											// create ICommand obj from type fullname
 											ISerialization isCmd = (ISerialization) System.Activator.CreateInstance(typeToDeserialize);
-											isCmd.InitFromXmlNode(curNode);
+											if (!isCmd.InitFromXmlNode(curNode))
+											{
+												_logger.Warn("CommandListImpl.InitFromXmlNode could not initialize command of type: " + typeFullName);
+												return false;
+											}
 											// Commands are appended to the existing items, so
 											// loading does not clear the list first.
 											Add((ICommand) isCmd);
