@@ -28,8 +28,7 @@ namespace GALVONIA.WelraNor.ProtocolLayer
         public void Open(Stream logFileStream)
         {
             _logStream = logFileStream;
-            if (_logStream != null)
-                _logFileEnabled = true;
+            _logFileEnabled = _logStream != null;
             // File header 
             Write(System.Text.Encoding.ASCII.GetBytes("DATA LOGGING OPENED ............\r\n"));
         }
@@ -68,10 +67,15 @@ namespace GALVONIA.WelraNor.ProtocolLayer
             {
                 // Both the method lock and the stream lock are held, so Close cannot close the
                 // stream in the middle of a write.
-                lock (_logStream)
+                Stream stream = _logStream;
+                if (stream == null)
+                    return;
+                lock (stream)
                 {
-                    _logStream.Write(data, 0, data.Length);
-                    _logStream.Flush();
+                    if (_logStream != stream)
+                        return;
+                    stream.Write(data, 0, data.Length);
+                    stream.Flush();
                 }
             }
         }
@@ -81,10 +85,15 @@ namespace GALVONIA.WelraNor.ProtocolLayer
         {
             if (_logFileEnabled)
             {
-                lock (_logStream)
+                Stream stream = _logStream;
+                if (stream == null)
+                    return;
+                lock (stream)
                 {
-                    _logStream.WriteByte(data);
-                    _logStream.Flush();
+                    if (_logStream != stream)
+                        return;
+                    stream.WriteByte(data);
+                    stream.Flush();
                 }
             }
         }
