@@ -87,6 +87,12 @@ namespace GALVONIA.WelraNor.ProtocolLayer
                     {
                         byte[] bInput = _port.Input;
                         _receivedBuffer.Add(bInput);
+                        int frameStart = _receivedBuffer.IndexOf((byte)0x10, 0);
+                        if (frameStart != -1 && frameStart + 7 < _receivedBuffer.Count &&
+                            _receivedBuffer[frameStart + 6] == 0x22 && _receivedBuffer[frameStart + 7] == 0xFD)
+                        {
+                            _lansavanDataReceived = true;
+                        }
 
                         if (_loggerBin.IsInfoEnabled && bInput.Length > 0)
                         {
@@ -98,7 +104,7 @@ namespace GALVONIA.WelraNor.ProtocolLayer
                                 sb.Append(b.ToString("X"));
                                 sb.Append(' ');
                             }
-                            // Bytes 6 and 7 of this chunk being 0x22 0xFD marks card data. From
+                            // Bytes 6 and 7 of this chunk, or of the buffered frame, being 0x22 0xFD marks card data. From
                             // then on every chunk logs only the placeholder, until a complete
                             // frame is cut out and the flag is cleared. Chunks shorter than 8
                             // bytes cannot carry the marker and follow the flag alone.
@@ -185,12 +191,12 @@ namespace GALVONIA.WelraNor.ProtocolLayer
                                         // including any junk before the start.
                                         byte[] dataToProcess = new byte[offset + 4 - searchIndex];
                                         _receivedBuffer.CopyTo(searchIndex, dataToProcess, 0, offset + 4 - searchIndex);
-                                        ProcessReceivedTelegram(dataToProcess);
                                         _receivedBuffer.RemoveRange(0, offset + 4);
                                         searchIndex = 0;
                                         // A finished frame ends the card data, so chunk logging
                                         // shows raw bytes again.
                                         _lansavanDataReceived  = false;
+                                        ProcessReceivedTelegram(dataToProcess);
                                         break;
                                     }
                                     else
@@ -399,7 +405,7 @@ namespace GALVONIA.WelraNor.ProtocolLayer
         public bool Open()
         {
             OpenPort();
-            return _port.IsOpen;
+            return _port != null && _port.IsOpen;
         }
 
         public void Close()
@@ -412,7 +418,7 @@ namespace GALVONIA.WelraNor.ProtocolLayer
         {
             get
             {
-                return _port.IsOpen;
+                return _port != null && _port.IsOpen;
             }
         }
 
