@@ -31,6 +31,7 @@ namespace GALVONIA.WelraNor.ProtocolLayer
         private byte[] _ackData = new byte[] { 0, 0, 0, 0, 0x40 };
         private IOmanTeleLogfileWriter _logFile = null;
         private bool _ConnectedToOMNetwork = false;
+        private readonly object _receiveLock = new object();
         // Mono never raises DataReceived: a poll hands waiting bytes to the same handler.
         private Timer _poll;
         # endregion
@@ -90,13 +91,15 @@ namespace GALVONIA.WelraNor.ProtocolLayer
         }
 
         /// <summary>
-        /// SerialPort raises this on a pool thread. Only the read is held under the port lock;
-        /// framing runs outside it.
+        /// SerialPort raises this on a pool thread. Read and framing run under a receive lock, so
+        /// chunks are handled one at a time and in order; only the read is held under the port lock.
         /// </summary>
         void _port_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
             if (_port != null)
             {
+                lock (_receiveLock)
+                {
                 byte[] bInput;
                 lock (_port)
                 {
@@ -106,6 +109,7 @@ namespace GALVONIA.WelraNor.ProtocolLayer
                     _port.Read(bInput,0,bInput.Length );
                 }
                 ProcessReceivedData(bInput);
+                }
             } // of if
         }
 
@@ -205,7 +209,14 @@ namespace GALVONIA.WelraNor.ProtocolLayer
                                 // copied and 24 bytes are removed from the front.
                                 byte[] dataToProcess = new byte[offset + 4 - searchIndex];
                                 _receivedBuffer.CopyTo(searchIndex, dataToProcess, 0, offset + 4 - searchIndex);
-                                ProcessReceivedTelegram(dataToProcess);
+                                try
+                                {
+                                    ProcessReceivedTelegram(dataToProcess);
+                                }
+                                catch (Exception ex)
+                                {
+                                    _logger.Error("ProcessReceivedTelegram ex=" + ex.ToString());
+                                }
                                 _receivedBuffer.RemoveRange(0, offset + 4);
                                 searchIndex = 0;
                                 // A finished frame ends the card data for chunk logging.
@@ -483,7 +494,7 @@ namespace GALVONIA.WelraNor.ProtocolLayer
         public bool Open()
         {
             OpenPort();
-            return _port.IsOpen;
+            return _port != null && _port.IsOpen;
         }
 
         public void Close()
@@ -496,7 +507,7 @@ namespace GALVONIA.WelraNor.ProtocolLayer
         {
             get
             {
-                return _port.IsOpen;
+                return _port != null && _port.IsOpen;
             }
         }
 
