@@ -550,10 +550,11 @@ namespace GALVONIA.WelraNor.ProtocolLayer {
                         }
                     }
                 }
-                // The timer is re-armed only when the pass succeeds. If any device throws, the
-                // catch does not re-arm it and the periodic status work stops for good.
+                // The timer is re-armed after the pass. If any device throws, the catch re-arms
+                // it so the periodic status work goes on.
                 EnableTimer();
             } catch (Exception e) {
+                EnableTimer();
                 _logger.Warn("ProtocolHandler.TimerRun: ex= " + e.ToString() + "; \nStackTrace = " + e.StackTrace);
                 if (e.InnerException != null) {
                     _logger.Warn("\t\t\t\t\t InnerEx= " + e.InnerException.ToString() + "; \nStackTrace = " + e.InnerException.StackTrace);
