@@ -78,6 +78,7 @@ namespace GALVONIA.WelraNor.ProtocolLayer
 
 				// The worker is started before Init so telegrams queued during Init get delivered.
 				_intTeleTransmitter = new Thread(new ThreadStart(InTeleTransmitter_Worker));
+				_intTeleTransmitter.IsBackground = true;
 				_intTeleTransmitter.Start();
 
 				_ProtocolHandler.Init();
@@ -260,7 +261,18 @@ namespace GALVONIA.WelraNor.ProtocolLayer
 							// Telegrams dequeued while nobody subscribes to ReceivedTelegram are
 							// dropped, including Hermes ones.
 							if (ReceivedTelegram != null && tele != null) // guardian
-							    OnReceivedTelegram(tele.Telegram);
+							{
+								try
+								{
+									OnReceivedTelegram(tele.Telegram);
+								}
+								catch (Exception subEx)
+								{
+									_logger.Fatal("TeleProcessingImpl.InTeleTransmitter_Worker - EXCEPTION: ex=" + subEx.ToString());
+									if (ErrorProvider != null)
+										ErrorProvider(this, new ErrorProviderEventArgs(subEx));
+								}
+							}
 						}
 						while ((tele != null) && !_quitInTeleTransmitter);
 					}
@@ -268,7 +280,7 @@ namespace GALVONIA.WelraNor.ProtocolLayer
 			}
 			catch (Exception ex)
 			{
-				// Any exception from a subscriber ends the worker for good; later telegrams are
+				// An exception reaching here ends the worker for good; later telegrams are
 				// queued but never delivered.
 				_logger.Fatal("TeleProcessingImpl.InTeleTransmitter_Worker - EXCEPTION: ex=" + ex.ToString());
 				if (ErrorProvider != null)
