@@ -113,11 +113,11 @@ namespace GALVONIA.WelraNor.Utils.Hermes
         {
             List<RawCommandBlock> blocks = new List<RawCommandBlock>();
             int i = start;
-            // size is compared with the absolute index i, so it acts as an end index; the telegram
-            // overload passes RawDataLength - start, which stops start bytes short of the end.
-            while (i < size)
+            // size counts the bytes from start, so the loop ends at the absolute index start + size;
+            // the telegram overload passes RawDataLength - start, which reaches the end of the data.
+            while (i < start + size)
             {
-                if (size - i < 4)
+                if (start + size - i < 4)
                 {
                     throw new System.InvalidOperationException("Data too small for command block");
                 }
