@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Timers;
 using AlroVo;
 
@@ -99,6 +100,7 @@ namespace AllaVik
 
 
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void notifyAck(Telegram telegram)
         {
             // Set so the timer thread skips its tick while an ack is being handled. This is not a
@@ -191,6 +193,7 @@ namespace AllaVik
         /// <summary>
         /// the timer-event is responsible for resending telegrams if neccessary and sending the next telegram if neccessary
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void onTimerElapsed(Object source, ElapsedEventArgs e)
         {
             if (nowReactingToAck)
