@@ -104,6 +104,7 @@ namespace AlroVo.LegacyFileFormats
           // Example: start sector 192 gives file offset 192 * 128 = 24576.
           long src = _startsector * 128;
           _fs.Seek(src, SeekOrigin.Begin);
+          _targetsector = _startsector;
           byte instrcode = (byte)0x80;
           if (useOMTROuterInstr) instrcode = (byte)0x8D;
           for (int sectorcount = 0; sectorcount < _sectorlength; sectorcount++)
