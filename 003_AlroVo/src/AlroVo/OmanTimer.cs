@@ -272,8 +272,9 @@ namespace AlroVo
                     if ((DateTime.Now - info.ElapseTime).TotalMilliseconds > -20)
                     {
                         // StopWatching removes the entry from the list, so the following entry
-                        // moves into index i and is not checked in this pass.
+                        // moves into index i; step back so it is checked in this pass.
                         StopWatching(info.TimerUser);
+                        i--;
                         users.Add(info.TimerUser);
                         callbackArgs.Add(info.CallbackArg);
                     }
