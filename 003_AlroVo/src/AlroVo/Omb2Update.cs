@@ -78,9 +78,22 @@ namespace AlroVo
         fs.Seek(src,SeekOrigin.Begin);
         for (int i = 0; i < sectorLength; i++)
         {
-          // data is reused across iterations, so a short read at end of file keeps the previous
-          // sector's tail bytes in this block; each block is copied out below.
-          fs.Read(data, 3, 0x80);
+          // data is reused across iterations, so a short last sector is filled up with zeros
+          // rather than keeping the previous sector's tail bytes; each block is copied out below.
+          int got = 0;
+          int n;
+          while (got < 0x80 && (n = fs.Read(data, 3 + got, 0x80 - got)) > 0)
+          {
+            got += n;
+          }
+          if (got == 0)
+          {
+            fs.Close();
+            string s = "Firmware-file is shorter than the sector count in its header: " + absoluteFirmwareFilename;
+            ZalmetroLog.WriteLine(s);
+            throw new System.IO.InvalidDataException(s);
+          }
+          Array.Clear(data, 3 + got, 0x80 - got);
           data[0] = (byte)0x80;
           data[2] = (byte)(hexsector >> 8);
           data[1] = (byte)(hexsector & 0xFF);
