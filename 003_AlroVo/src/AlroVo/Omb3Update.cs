@@ -62,7 +62,23 @@ namespace AlroVo
       fs.Seek(src, SeekOrigin.Begin);
       for (int i = 0; i < sectorLength; i++)
       {
-        fs.Read(data, 3, 0x80);
+        int read = 0;
+        while (read < 0x80)
+        {
+          int n = fs.Read(data, 3 + read, 0x80 - read);
+          if (n == 0)
+            break;
+          read += n;
+        }
+        if (read == 0)
+        {
+          fs.Close();
+          string s = "Sector " + i + " of " + sectorLength + " lies beyond the end of firmware-file: " + absoluteFirmwareFilename;
+          ZalmetroLog.WriteLine(s);
+          throw new System.IO.InvalidDataException(s);
+        }
+        // a short last sector is filled up with zeros, not with the previous sector's tail
+        Array.Clear(data, 3 + read, 0x80 - read);
         data[0] = (byte)0x80;
         data[2] = (byte)(hexsector >> 8);
         data[1] = (byte)(hexsector & 0xFF);
