@@ -175,12 +175,12 @@ namespace KassePelrivexGalvonia
                 retr = string.Empty;
                 OD.OMDaten.Daten2 = string.Empty;
             }
-            if (OD.OMDaten.LegicCardReader)
+            else if (OD.OMDaten.LegicCardReader)
             {
-                // Legic data must be a decimal integer; parsing drops leading zeros, e.g. "000123"
-                // is sent as "CHIP  |123". Non-numeric data throws.
-                int retr2 = Int32.Parse(OD.OMDaten.Daten2);
-                retr = "CHIP  |" + retr2.ToString();
+                // Legic data is expected as a decimal integer; parsing drops leading zeros, e.g. "000123"
+                // is sent as "CHIP  |123". Data that does not parse is passed through as received.
+                int retr2;
+                retr = "CHIP  |" + (Int32.TryParse(OD.OMDaten.Daten2, out retr2) ? retr2.ToString() : OD.OMDaten.Daten2);
                 GalvoniaFilePCOM.WriteGalvoniaFile(retr, OD.WS);
                 retr = string.Empty;
                 OD.OMDaten.Daten2 = string.Empty;
