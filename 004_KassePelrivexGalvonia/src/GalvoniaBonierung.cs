@@ -486,7 +486,7 @@ namespace KassePelrivexGalvonia
 						//PRÜFUNG FALLS LETZTEN INDEX HAUPTARTIKEL GEBONIERT WURDE KANN ES NICHT STIMMEN.
 						// DESHALB ARTIKEL ANHAND DER POSITIONSNUMMER IN INDEX SUCHEN.
 						#region PosArtikelindex
-						if (OD.OMDaten.TiposHauptBeilageIndex > OD.GetBonierfenster.BonierListe.Count)
+						if (OD.OMDaten.TiposHauptBeilageIndex >= OD.GetBonierfenster.BonierListe.Count)
 						{
 							if (OD.OMDaten.usePositionOfList)
 							{
