@@ -174,6 +174,7 @@ namespace KassePelrivexGalvonia
             {
                 // A getter with a side effect: any sign other than "-" is cleared.
                 if (vorz != "-") vorz = string.Empty;
+                if (String.IsNullOrEmpty(tibetrag)) return string.Empty;
                 return String.Format("{0:F}", double.Parse(tibetrag)/100); 
             }
         }
