@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -169,6 +170,9 @@ namespace KassePelrivexGalvonia
                     vorz = arr[1].Trim();
                     menge = arr[2].Trim();
                     menge_i = int.Parse(arr[2].Trim());
+                    suvorz = arr[7].Trim();
+                    subetrag = arr[8].Trim();
+                    tiposhaupt = arr[9].Trim();
                     tiarnr = arr[3].Trim();
                     tiarbez = arr[4].Trim();
                     tipreis = arr[5].Trim();
@@ -184,6 +188,7 @@ namespace KassePelrivexGalvonia
                         }
                         menge2 = arr[12].Trim();
                         tiart = arr[11].Trim();
+                        timb = arr[10].Trim();
                     }
                     else
                     {
@@ -255,7 +260,8 @@ namespace KassePelrivexGalvonia
                                         kv.Value.IMenge = 0;
                                         kv.Value.Menge = String.Format("{0:D4}", kv.Value.IMenge);
                                         kv.Value.Menge2 = String.Format("{0:D4}", kv.Value.IMenge2);
-                                        modiList[cnt] = kv.Value.GetNewStringTisch();
+                                        int beilIdx = modiList.FindIndex(l => l.Split('|')[0].Trim() == kv.Key);
+                                        if (beilIdx >= 0) modiList[beilIdx] = kv.Value.GetNewStringTisch();
                                         kv.Value.ZIndex = zeileCnt;
                                         cnt++;
                                     }
@@ -365,6 +371,9 @@ namespace KassePelrivexGalvonia
                 {                    
                     cnt++;
                     tipos = arr[0].Trim();
+                    suvorz = arr[7].Trim();
+                    subetrag = arr[8].Trim();
+                    tiposhaupt = arr[9].Trim();
                     vorz = arr[1].Trim();
                     menge = arr[2].Trim();
                     tiarnr = arr[3].Trim();
@@ -476,6 +485,7 @@ namespace KassePelrivexGalvonia
                     vorz = arr[1].Trim();
                     menge = arr[2].Trim();
                     var menge1 = int.Parse(arr[2].Trim());
+                    tiposhaupt = arr[9].Trim();
                     tiarnr = arr[3].Trim();
                     tiarbez = arr[4].Trim();
                     tipreis = arr[5].Trim();
@@ -555,7 +565,8 @@ namespace KassePelrivexGalvonia
                                             kv.Value.Menge = String.Format("{0:D4}", kv.Value.IMenge);
                                             kv.Value.Menge2 = String.Format("{0:D4}", kv.Value.IMenge2);
                                             kv.Value.isBeilageSplittbar = false;
-                                            modiList[cnt] = kv.Value.GetNewStringTisch();
+                                            int beilIdx = modiList.FindIndex(l => l.Split('|')[0].Trim() == kv.Key);
+                                            if (beilIdx >= 0) modiList[beilIdx] = kv.Value.GetNewStringTisch();
                                             kv.Value.ZIndex = zeileCnt;
                                             cnt++;
                                         }
@@ -802,23 +813,24 @@ namespace KassePelrivexGalvonia
         {
             get
             {
-                // The whole-number part is cut at the last comma, so the output depends on the
-                // decimal separator of the current culture.
+                // The whole-number part is cut at the last decimal separator of the current
+                // culture.
                 string menge_ = String.Format("{0:F}", double.Parse(menge));
+                string sep = NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
                 
                 if (clsVariablen.schweiz)
                 {                    
                     if (vorz == "-")
-                        menge_ = vorz + menge_.Substring(0, menge_.LastIndexOf(','));
+                        menge_ = vorz + menge_.Substring(0, menge_.LastIndexOf(sep, StringComparison.Ordinal));
                     else
-                        menge_ = menge_.Substring(0, menge_.LastIndexOf(','));
+                        menge_ = menge_.Substring(0, menge_.LastIndexOf(sep, StringComparison.Ordinal));
                 }
                 else
                 {
                     if (vorz == "-")
-                        menge_ = vorz + menge_.Substring(0, menge_.LastIndexOf(','));
+                        menge_ = vorz + menge_.Substring(0, menge_.LastIndexOf(sep, StringComparison.Ordinal));
                     else
-                        menge_ = menge_.Substring(0, menge_.LastIndexOf(','));
+                        menge_ = menge_.Substring(0, menge_.LastIndexOf(sep, StringComparison.Ordinal));
                 }
                 
                 return menge_;
