@@ -2935,11 +2935,10 @@ namespace KassePelrivexGalvonia
 					OD.FrmOM.axOman.closedevice(OD.Serial);	
 				}
 			}
-			catch (IOException)
+			catch (IOException e)
 			{
-			     // Any IOException restarts the whole send from the beginning. The call repeats
-			     // for as long as the error repeats.
-			     PrintBillToOMGuertel(OD);	
+			     // An IOException stops the send and is logged.
+			     WriteLog.OnLogFileEvent(new object(), new LogFileArgs(e, "PrintBillToGuertel", e.Message, "clsHelpFunc"));
 			}
 			catch (Exception e)
 			{
