@@ -30,8 +30,8 @@ namespace KassePelrivexGalvonia
 
         /// <summary>
         /// Each record is '|'-separated with at least nine fields: number, name, price in
-        /// hundredths, then six text lines. Fewer fields or a non-numeric number or price throws,
-        /// and the catch below drops the error silently.
+        /// hundredths, then six text lines. A record with fewer fields or a non-numeric number or
+        /// price is skipped, so the OK button is still drawn.
         /// </summary>
         public void CreateMask(GalvoniaDevice OD)
         {
@@ -75,6 +75,12 @@ namespace KassePelrivexGalvonia
                 foreach (string Daten in OD.OMDaten.OMList)
                 {
                     string[] strListe = Daten.Split('|');
+                    int nrPruef;
+                    double preisPruef;
+                    if (strListe.Length < 9 || !int.TryParse(strListe[0].Trim(), out nrPruef) || !double.TryParse(strListe[2], out preisPruef))
+                    {
+                        continue;
+                    }
 
                     yZeile = yZeile + 3;
                     // Attribute sum here is 1+0+0+1 = 2 and offset sum 0+0+0+128 = 128, so only
