@@ -452,7 +452,7 @@ namespace KassePelrivexGalvonia {
                         // The table number is sent in hundredths as 16 digits. For example, 12.5
                         // becomes 1250 and is sent as "0000000000001250". Decimals past two places
                         // are rounded first.
-                        int tisch = (int)(Math.Round(double.Parse(OD.OMDaten.Daten), 2) * 100);
+                        int tisch = (int)Math.Round(Math.Round(double.Parse(OD.OMDaten.Daten), 2) * 100);
                         GalvoniaFilePCOM.WriteGalvoniaFile(String.Format("{0:D16}", tisch), OD.WS);
                     }
                     else GalvoniaFilePCOM.WriteGalvoniaFile("C", OD.WS);
@@ -572,11 +572,11 @@ namespace KassePelrivexGalvonia {
                     OD.FrmOM.axOman.printoem(TP.FMenge.PadLeft(6));
                     OD.FrmOM.axOman.Locate(6, z);
                     OD.FrmOM.axOman.printoem("* " + TP.FArbez);
-                    OD.FrmOM.axOman.Locate(23, z);
+                    OD.FrmOM.axOman.Locate(24, z);
                     // The right-hand quantity column is blanked before writing, so a shorter or
                     // zero value does not leave old digits. A zero quantity is left blank.
                     OD.FrmOM.axOman.repeatsequence(10, " ");
-                    OD.FrmOM.axOman.Locate(23, z);
+                    OD.FrmOM.axOman.Locate(24, z);
                     if (int.Parse(TP.FMenge2) != 0)
                         OD.FrmOM.axOman.printoem(TP.FMenge2);
                     OD.FrmOM.axOman.selectfont(0);
@@ -731,7 +731,7 @@ namespace KassePelrivexGalvonia {
                 string data = BonierListe[zeileIndex];
                 GalvoniaTischPosition TP = new GalvoniaTischPosition(data, false);
                 OD.FrmOM.axOman.Locate(0, z);
-                OD.FrmOM.axOman.repeatsequence(10, " ");
+                OD.FrmOM.axOman.repeatsequence(6, " ");
                 OD.FrmOM.axOman.Locate(0, z);
                 // Blank or zero quantities leave the cleared field empty.
                 if (!string.IsNullOrEmpty(TP.FMenge.Trim())) {
