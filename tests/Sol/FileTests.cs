@@ -51,5 +51,15 @@ namespace Tests.Sol
             Assert.True(StandIn.WaitFor(() => reason != null, 10));
             Assert.Equal("no response in 3000 ms", reason);
         }
+
+        [Fact]
+        public void ASimpleUploadWritesTheWholeFile()
+        {
+            byte[] data = Enumerable.Range(0, 600).Select(i => (byte)(i * 3)).ToArray();
+            new SimpleFileUploader(lib, device, new MemoryStream(data), "res/images/big.bin").start();
+            Assert.True(StandIn.WaitFor(() => File.Exists(sol.File("files/res/images/big.bin"))
+                && File.ReadAllBytes(sol.File("files/res/images/big.bin")).Length >= data.Length, 10));
+            Assert.Equal(data, File.ReadAllBytes(sol.File("files/res/images/big.bin")));
+        }
     }
 }
