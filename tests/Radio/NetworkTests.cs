@@ -170,6 +170,22 @@ namespace Tests.Radio
         }
 
         [Fact]
+        public void ADisconnectWhileANetworkInspectionIsUnansweredEndsThoughACommandWaitsBehindIt()
+        {
+            Connect("--device OMB:50000 --off");
+            Assert.True(StandIn.WaitFor(() => lib.router4serial(60000) != null, 20));
+            Control("noack 60000");
+            Assert.True(StandIn.WaitFor(() => File.ReadAllText(network.File("radio.log")).Contains("command noack 60000"), 5));
+            // the next inspection stays unanswered, so the LED command waits behind it
+            Assert.True(StandIn.WaitFor(() => Record(60000).Any(l => l.EndsWith(" 70 81 noack")), 10));
+            ((DeviceRouter)lib.router4serial(60000)).setLED(3);
+
+            Thread disconnect = new Thread(lib.disconnectFromOmanNetwork) { IsBackground = true };
+            disconnect.Start();
+            Assert.True(disconnect.Join(10000), "the disconnect hangs");
+        }
+
+        [Fact]
         public void ATelegramTheDeviceSendsAgainWithItsNumberIsHandledOnce()
         {
             Connect("--device MAX:10002");
