@@ -39,5 +39,29 @@ namespace Tests.Hermes
             Assert.Contains("129 0 060700", Record());
             OnSol(job.Close);
         }
+
+        [Fact]
+        public void ATextTooLongForOnePacketIsRefusedAndTheRestOfTheJobPrints()
+        {
+            IBeltPrinter printer = null;
+            OnSol(() => hermes.Bluetooth.GetBTServices(() => printer = (IBeltPrinter)hermes.Bluetooth.BTServices[0]));
+            Assert.True(StandIn.WaitFor(() => printer != null, 10));
+
+            List<BeltPrinterJobResultCode> results = new List<BeltPrinterJobResultCode>();
+            // 228 characters: opcode, length byte and text fill the 230 bytes of one packet exactly
+            string longest = new string('x', 228);
+            OnSol(() =>
+            {
+                IBeltPrinterJob job = printer.CreateBeltPrinterJob();
+                job.Completed += (s, e) => { lock (results) results.Add(e.ErrorCode); };
+                Assert.Throws<System.ArgumentException>(() => job.Commands.PrintText(new string('y', 240)));
+                job.Commands.PrintText(longest);
+                job.Commands.PrintText("Table 4");
+                job.Commands.PrintOutJob();
+            });
+            Assert.True(StandIn.WaitFor(() => { lock (results) return results.Count == 1; }, 10));
+            Assert.Equal(BeltPrinterJobResultCode.OKAY, results[0]);
+            Assert.Equal(longest + "Table 4\f\n", System.IO.File.ReadAllText(sol.File("printout.txt")));
+        }
     }
 }
