@@ -1,5 +1,8 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using GALVONIA.WelraNor.Hermes;
+using GALVONIA.WelraNor.Hermes.Commands;
 using GALVONIA.WelraNor.Hermes.Data;
 using GALVONIA.WelraNor.Hermes.Forms;
 using Xunit;
@@ -113,6 +116,81 @@ namespace Tests.Hermes
             System.Drawing.Bitmap image = fax.GetFaxBitmap();
             Assert.Equal(new[] { true, false, true, false, false, true, false, true },
                 Enumerable.Range(0, 8).Select(x => image.GetPixel(x, 0).ToArgb() == System.Drawing.Color.Black.ToArgb()));
+        }
+
+        [Fact]
+        public void AnExpandOrCollapseOfARecordJustRemovedIsReportedAsInvalid()
+        {
+            RecordDefinition order = new RecordDefinition(1, "Order", "", new List<CellDefinition> { new CellDefinition(CellType.Rawtext) },
+                new List<RecordTemplate> { new RecordTemplate(RecordTemplate.DefaultName, 20, null,
+                    new List<CellTemplate> { new CellTemplate(100, UnitType.PERCENT, ListWidgetType.Button, "List", false) }) });
+            List list = null;
+            ListItem coffee = null;
+            List<string> invalid = new List<string>();
+            OnSol(() =>
+            {
+                Form form = new Form(hermes);
+                list = new List(form);
+                list.Group.Definition = order;
+                coffee = new ListItem(order);
+                coffee.Cells[0].Value = "Coffee";
+                list.Group.Add(coffee);
+                list.EventFromInvalidListItem += (s, e) => { lock (invalid) invalid.Add(e.GroupId + " " + e.ItemId); };
+                form.Show();
+            });
+            Assert.True(StandIn.WaitFor(() => Record().Any(l => l.StartsWith("2 ") && l.Contains(Hex("Coffee"))), 10));
+            int id = coffee.Id;
+            OnSol(() => list.Group.Remove(coffee));
+            string item = "0000" + (id & 0xFF).ToString("x2") + (id >> 8).ToString("x2");
+            Assert.StartsWith("ok", Event("expanded", list, item));
+            Assert.StartsWith("ok", Event("collapsed", list, item));
+            Assert.True(StandIn.WaitFor(() => { lock (invalid) return invalid.Count >= 2; }, 10), string.Join(", ", invalid));
+            Assert.Equal(new[] { "0 " + id, "0 " + id }, invalid.ToArray());
+        }
+
+        [Fact]
+        public void DestroyingTheSecondOfTwoLikePagesKeepsTheFirst()
+        {
+            TabWidget tabs = null;
+            TabPage drinks = null;
+            OnSol(() =>
+            {
+                Form form = new Form(hermes);
+                tabs = new TabWidget(form);
+                drinks = tabs.Pages.Add("Drinks");
+                TabPage more = tabs.Pages.Add("Drinks");
+                form.Show();
+                more.Destroy();
+            });
+            Assert.Same(drinks, tabs.Pages.Single());
+            Assert.Equal(0, drinks.Index);
+        }
+
+        [Fact]
+        public void AStoredPaintWithTextByIdLoadsTheStepsAfterIt()
+        {
+            string path = Path.Combine(firmware, "Sketch");
+            string errors = null;
+            Form loaded = null;
+            OnSol(() =>
+            {
+                // the stored form as a designer writes it, its paint widget drawing a text by id and then a line
+                Frontend designer = new Frontend(new GALVONIA.WelraNor.Hermes.Resources.ResourcesImpl.TempResources());
+                Form design = (Form)designer.CreateForm(1, "Sketch", FormType.Form);
+                PaintTouch paint = new PaintTouch(design) { Name = "paint" };
+                List<byte> steps = new List<byte>(PaintTouch.CreateDrawTextByIdCommand(1, 5, 6));
+                steps.AddRange(PaintTouch.CreateDrawLineCommand(0, 0, 10, 10));
+                using (FileStream file = File.Create(path))
+                {
+                    designer.SaveForm(file, design);
+                    byte[] block = HermesCommandBuilder.CreateCMDBlock(HermesService.FRONTEND, paint.ID, steps).RawData;
+                    file.Write(block, 0, block.Length);
+                }
+                loaded = Frontend.LoadFormResource(path, new GALVONIA.WelraNor.Hermes.Resources.ResourcesImpl.TempResources(), ref errors);
+            });
+            Assert.Equal(string.Empty, errors);
+            Assert.Equal(new[] { (int)HermesFrontendCommand.PAINT_TOUCH_DRAW_TEXT_BY_ID, (int)HermesFrontendCommand.PAINT_TOUCH_DRAW_LINE },
+                loaded.ChildWidgets.OfType<PaintTouch>().Single().DrawCommands.Select(c => c.CommandId));
         }
     }
 }
