@@ -192,5 +192,37 @@ namespace Tests.Hermes
             Assert.Equal(new[] { (int)HermesFrontendCommand.PAINT_TOUCH_DRAW_TEXT_BY_ID, (int)HermesFrontendCommand.PAINT_TOUCH_DRAW_LINE },
                 loaded.ChildWidgets.OfType<PaintTouch>().Single().DrawCommands.Select(c => c.CommandId));
         }
+
+        [Fact]
+        public void ARecordOfASetLoadedWhileTheListIsClearedIsRemovedToo()
+        {
+            RecordDefinition order = new RecordDefinition(1, "Order", "", new List<CellDefinition> { new CellDefinition(CellType.Rawtext) },
+                new List<RecordTemplate> { new RecordTemplate(RecordTemplate.DefaultName, 20, null,
+                    new List<CellTemplate> { new CellTemplate(100, UnitType.PERCENT, ListWidgetType.Button, "List", false) }) });
+            List list = null;
+            OnSol(() =>
+            {
+                Form form = new Form(hermes);
+                list = new List(form);
+                list.Group.Definition = order;
+                ListItem coffee = new ListItem(order);
+                coffee.Cells[0].Value = "Coffee";
+                list.Group.Add(coffee);
+                form.Show();
+            });
+            Assert.True(StandIn.WaitFor(() => Record().Any(l => l.StartsWith("2 ") && l.Contains(Hex("Coffee"))), 10));
+            int before = Record().Length;
+            OnSol(() =>
+            {
+                RecordSet drinks = new RecordSet(5, order, "Drinks") { new GALVONIA.WelraNor.Hermes.Data.Record(order), new GALVONIA.WelraNor.Hermes.Data.Record(order) };
+                list.Group.Append(drinks);
+                // the old order and the first drink of the set go
+                list.Group.RemoveAt(0);
+                list.Group.RemoveAt(0);
+            });
+            Assert.True(StandIn.WaitFor(() => Record().Length > before, 10));
+            // clear the root records, load set 5, remove the drink's root record
+            Assert.Matches("^2 " + list.ID + " a7ac0500a6[0-9a-f]{4}$", Record().Skip(before).Single(l => l.StartsWith("2 " + list.ID + " ")));
+        }
     }
 }
