@@ -278,8 +278,8 @@ namespace GALVONIA.WelraNor.OMCmdSequences.Classic.BeltPrinter
     /// </summary>
     public ICommand PrintText (string text, Encoding encoding)
     {
-      // Sized by character count; the encoded bytes must not outnumber the characters.
-      byte[] buffer = new byte[text.Length + 4];
+      // Sized by the encoded byte count, so the copy fits for any encoding.
+      byte[] buffer = new byte[encoding.GetByteCount (text) + 4];
 
       /*
        * L0     L1              L2                 L3         L4..L...............Ln
@@ -289,7 +289,7 @@ namespace GALVONIA.WelraNor.OMCmdSequences.Classic.BeltPrinter
       buffer[1] = 0xAF;
       buffer[2] = 0x03;
       // Length byte is written before the size check, which keeps it below 255.
-      buffer[3] = (byte) text.Length;
+      buffer[3] = (byte) (buffer.Length - 4);
       
       byte[] tmp;
       tmp = encoding.GetBytes (text);
