@@ -176,8 +176,8 @@ namespace GALVONIA.WelraNor.OMCmdSequences.Classic.Files
         /// <see cref="IFileCommands.ExecuteSequenceBlock(ushort[])"/>
         public ICommand ExecuteSequenceBlock(ushort[] seqAddresses)
         {
-            if (seqAddresses.Length > 32)
-                throw new ArgumentOutOfRangeException("The maximum address count for ExecuteSequenceBlock is 32.");
+            if (seqAddresses.Length > 31)
+                throw new ArgumentOutOfRangeException("The maximum address count for ExecuteSequenceBlock is 31.");
 
             byte[] data = new byte[3 + seqAddresses.Length * 2];
             data[0] = 27;
@@ -216,8 +216,8 @@ namespace GALVONIA.WelraNor.OMCmdSequences.Classic.Files
         /// <see cref="IFileCommands.ExecuteSequenceBlock(string,byte,ushort[])"/>
         public ICommand ExecuteSequenceBlock(string fileName, byte ext, ushort[] seqAddresses)
         {
-            if (seqAddresses.Length > 32)
-                throw new ArgumentOutOfRangeException("The maximum address count for ExecuteSequenceBlock is 32.");
+            if (seqAddresses.Length > 31)
+                throw new ArgumentOutOfRangeException("The maximum address count for ExecuteSequenceBlock is 31.");
             // The name is checked because exactly four ASCII bytes are copied into the command.
             if (!(fileName.Length == 4))
                 throw new ArgumentOutOfRangeException("Filenames MUST always be 4 digits long!");
