@@ -122,6 +122,12 @@ namespace GALVONIA.WelraNor.ProtocolLayer
             try
             {
                 _receivedBuffer.Add(bInput);
+                int frameStart = _receivedBuffer.IndexOf((byte)0x10, 0);
+                if (frameStart != -1 && frameStart + 7 < _receivedBuffer.Count &&
+                    _receivedBuffer[frameStart + 6] == 0x22 && _receivedBuffer[frameStart + 7] == 0xFD)
+                {
+                    _lansavanDataReceived = true;
+                }
 
                 if (_loggerBin.IsInfoEnabled && bInput.Length > 0)
                 {
@@ -133,7 +139,7 @@ namespace GALVONIA.WelraNor.ProtocolLayer
                         sb.Append(b.ToString("X"));
                         sb.Append(' ');
                     }
-                    // Bytes 6 and 7 of this chunk being 0x22 0xFD marks card data. Later chunks
+                    // Bytes 6 and 7 of this chunk, or of the buffered frame, being 0x22 0xFD marks card data. Later chunks
                     // log only the placeholder until a frame is cut out and the flag is cleared.
                     // Chunks under 8 bytes follow the flag alone.
                     if (bInput.Length >= 8)
