@@ -132,6 +132,38 @@ namespace Tests.Library
         }
 
         [Fact]
+        public void BeltPrinterTextsInAMultiByteEncodingAreSentWhole()
+        {
+            MaxDevice max = (MaxDevice)Handheld("MAX:10002", 10002);
+            byte[] text = Encoding.UTF8.GetBytes("Grüße");
+            max.Commands.BeltPrinter.PrintOutJob("Grüße", "OK", Encoding.UTF8);
+            max.Commands.BeltPrinter.PrintText("Grüße", Encoding.UTF8);
+            Assert.Equal("1baf020b" + Hex(text) + "00" + "4f4b00" + "1baf0307" + Hex(text), Sent(max, 10002));
+        }
+
+        [Fact]
+        public void AnswersStillArriveAfterASubscriberThrewOnce()
+        {
+            DonDevice don = (DonDevice)Handheld("DON:10001:3.1", 10001);
+            bool thrown = false;
+            don.ReceivedTelegram += (s, e) =>
+            {
+                if (!thrown)
+                {
+                    thrown = true;
+                    throw new InvalidOperationException("subscriber fails once");
+                }
+            };
+            don.Commands.File.Open("DATA", FileExtension.DYNAMIC_USER, true);
+            don.Commands.File.Status();
+            Sent(don, 10001);
+            Answer(1);
+            don.Commands.File.Dir();
+            Sent(don, 10001);
+            Assert.Equal("9a0301" + Hex(Encoding.ASCII.GetBytes("DATA")) + "0000", Hex(Answer(2)));
+        }
+
+        [Fact]
         public void CardCommandsReadTheUidAndTheLegicCashAndDataOfTheCardOnTheReader()
         {
             MaxDevice max = (MaxDevice)Handheld("MAX:10002", 10002);
