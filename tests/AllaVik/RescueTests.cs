@@ -54,9 +54,9 @@ namespace Tests.AllaVik
         }
 
         /// <summary>An OMB2 image: header with start sector 1, 3 sectors, target sector 200; data holding DLEs.</summary>
-        private static byte[] WriteOmb2Firmware()
+        private static byte[] WriteOmb2Firmware(int length = 4 * 128)
         {
-            byte[] file = new byte[4 * 128];
+            byte[] file = new byte[length];
             for (int i = 16; i < file.Length; i++)
                 file[i] = (byte)(i * 7 % 251);
             file[8] = 1;
@@ -86,6 +86,17 @@ namespace Tests.AllaVik
                 AssertFlashed(device, file);
                 Assert.Equal(100, (int)form.Invoke(new Func<int>(() => form.progressBar.Value)));
                 Assert.False(PreventShutdownChanged.getInstance().PreventShutdown);
+            }
+        }
+
+        [Fact]
+        public void FlashesAnOmb2WhoseLastSectorIsShortFilledUpWithZeros()
+        {
+            byte[] file = WriteOmb2Firmware(3 * 128 + 60);
+            using (StandIn device = Device(52790, "02"))
+            {
+                Assert.True(StandIn.WaitFor(() => State.StartsWith("finished"), 30), State);
+                AssertFlashed(device, file.Concat(new byte[68]).ToArray());
             }
         }
 
