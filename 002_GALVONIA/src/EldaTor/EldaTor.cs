@@ -958,6 +958,12 @@ namespace EldaTor
                     int startBin = (header[9] << 8) | header[8];
                     int endBin = (header[11] << 8) | header[10];
                     int startRecUpdate = (header[13] << 8) | header[12];
+                    if (new FileInfo(filenameAndPath).Length <= (startBin + endBin - 1) * 128L)
+                    {
+                        Console.WriteLine("firmware-file is shorter than the sector count in its header: " + filenameAndPath);
+                        dev.resetDevice();
+                        continue;
+                    }
                     byte[] data = { 255 };
                     byte[] cmdStx = { 128, 85, 170 };
                     byte[] data2 = new byte[1];
@@ -984,7 +990,9 @@ namespace EldaTor
 
                     for (int i = 0; i < endBin; i++)
                     {
-                        f2.Read(toSend, 3, 128);
+                        // a short last block is filled up with zeros, not with the previous block's tail
+                        int got = f2.Read(toSend, 3, 128);
+                        Array.Clear(toSend, 3 + got, 128 - got);
                         toSend[0] = 128;
                         toSend[2] = (byte)(block >> 8);
                         toSend[1] = (byte)(block & 255);
