@@ -85,7 +85,7 @@ namespace KassePelrivexGalvonia
                 if (OD.OMDaten.Daten != string.Empty)
                 {
                     string daten = OD.OMDaten.Daten.Replace(',', '.');
-                    long tisch = (long)(Math.Round(double.Parse(daten, System.Globalization.CultureInfo.InvariantCulture), 2) * 100);
+                    long tisch = (long)Math.Round(Math.Round(double.Parse(daten, System.Globalization.CultureInfo.InvariantCulture), 2) * 100);
                     OD.OMDaten.Tischnummer = tisch;
                     GalvoniaFilePCOM.WriteGalvoniaFile(string.Format("{0:D16}", tisch), OD.WS);
                 }
