@@ -621,7 +621,7 @@ namespace KassePelrivexGalvonia
                     }
                     // Rounded to 2 places, then scaled to hundredths and sent as 16 digits: "3.5"
                     // gives 350. Nothing catches a parse failure.
-                    amount = (int)(System.Math.Round((double.Parse(OD.OMDaten.Daten)), 2) * 100);
+                    amount = (int)System.Math.Round(System.Math.Round((double.Parse(OD.OMDaten.Daten)), 2) * 100);
                     
                     GalvoniaFilePCOM.WriteGalvoniaFile("OK", string.Format("{0:D16}|", amount), OD.WS);
                 }
