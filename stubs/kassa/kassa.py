@@ -47,7 +47,7 @@ class Kassa:
         self.table = None
         self.tables = {}      # table number (hundredths) -> list of [arnr, text, qty, price, printed 'J' or '']
         self.owner = {}       # table number -> staff who opened it
-        self.bills = []       # the bills closed: invoice|amount|text|amount (the invoice-correction list)
+        self.bills = []       # the bills closed: invoice|table number in hundredths|text|amount (the invoice-correction list)
         self.top = 0          # first row of the order window's page
         self.part = None      # the split receipt's part: [(position, quantity)], billed instead of the table
         self.takeover = False
@@ -401,7 +401,7 @@ class Kassa:
         rows = ['Tisch %d' % (self.table // 100)] + ['%3d %-18s %8.2f' % (p[2], p[1], p[2] * p[3] / 100.0) for p in billed]
         rows += ['Summe %24.2f' % (total / 100.0), 'Bezahlt: ' + payment] + (['Sign.bmp'] if signed else [])
         self.write(os.path.join(os.path.dirname(self.dir), 'OM', 'OM%s.rec' % self.ws), rows)
-        self.bills.append('%06d|%d|T%d %s|%d' % (len(self.bills) + 1, total, self.table // 100, self.payment.split('|')[0].strip(), total))
+        self.bills.append('%06d|%d|T%d %s|%d' % (len(self.bills) + 1, self.table, self.table // 100, self.payment.split('|')[0].strip(), total))
         for p, q in self.part or [(p, p[2]) for p in self.tables.get(self.table, [])]:
             p[2] -= q
         self.tables[self.table] = [p for p in self.tables.get(self.table, []) if p[2] != 0]
