@@ -133,9 +133,10 @@ namespace KassePelrivexGalvonia
          {
             if (!string.IsNullOrEmpty(OD.OMDaten.Daten2))
             {
-               // A LEGIC number must fit into Int32; parsing drops leading zeros before padding.
-               int sn = Int32.Parse(OD.OMDaten.Daten2);
-               string Chip_Snr = string.Format("{0:D}", sn);
+               // Parsing a LEGIC number drops leading zeros before padding; data that does not
+               // parse is passed through as received.
+               int sn;
+               string Chip_Snr = Int32.TryParse(OD.OMDaten.Daten2, out sn) ? string.Format("{0:D}", sn) : OD.OMDaten.Daten2;
                // Numbers are padded on the right to at least 10 characters; longer ones pass
                // unchanged.
                GalvoniaFilePCOM.WriteGalvoniaFile(Chip_Snr.PadRight(10), OD.WS);
