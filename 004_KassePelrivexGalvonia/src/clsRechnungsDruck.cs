@@ -858,9 +858,10 @@ namespace KassePelrivexGalvonia
             {
                 if (!string.IsNullOrEmpty(OD.OMDaten.Daten2))
                 {
-                    int i = int.Parse(OD.OMDaten.Daten2);
-                    // Card number padded to 10 characters.
-                    string s = chipZahlungssatz + "|" + string.Format("{0:D}", i).PadRight(10);
+                    int i;
+                    // Card number padded to 10 characters; data that does not parse is passed
+                    // through as received.
+                    string s = chipZahlungssatz + "|" + (int.TryParse(OD.OMDaten.Daten2, out i) ? string.Format("{0:D}", i) : OD.OMDaten.Daten2).PadRight(10);
                     GalvoniaFilePCOM.WriteGalvoniaFile(s, OD.WS);
                 }
                 else
