@@ -111,21 +111,22 @@ namespace KassePelrivexGalvonia
                 else
                 {
                     var menge_ = String.Format("{0:F}", double.Parse(menge));
-                    // The separator cut here depends on clsVariablen.schweiz: "." in that case,
-                    // "," otherwise.
+                    // The whole-number part is cut at the last decimal separator of the current
+                    // culture.
+                    string sep = System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
                     if (clsVariablen.schweiz)
                     {
                         if (vorz == "-")
-                            menge_ = vorz + menge_.Substring(0, menge_.LastIndexOf('.'));
+                            menge_ = vorz + menge_.Substring(0, menge_.LastIndexOf(sep, StringComparison.Ordinal));
                         else
-                            menge_ = menge_.Substring(0, menge_.LastIndexOf('.'));
+                            menge_ = menge_.Substring(0, menge_.LastIndexOf(sep, StringComparison.Ordinal));
                     }
                     else
                     {
                         if (vorz == "-")
-                            menge_ = vorz + menge_.Substring(0, menge_.LastIndexOf(','));
+                            menge_ = vorz + menge_.Substring(0, menge_.LastIndexOf(sep, StringComparison.Ordinal));
                         else
-                            menge_ = menge_.Substring(0, menge_.LastIndexOf(','));
+                            menge_ = menge_.Substring(0, menge_.LastIndexOf(sep, StringComparison.Ordinal));
                     }
 
                     return menge_;
@@ -137,19 +138,20 @@ namespace KassePelrivexGalvonia
             get
             {
                 string menge_ = String.Format("{0:F}", double.Parse(menge2));
+                string sep = System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
                 if (clsVariablen.schweiz)
                 {
                     if (vorz == "-")
-                        menge_ = vorz + menge_.Substring(0, menge_.LastIndexOf('.'));
+                        menge_ = vorz + menge_.Substring(0, menge_.LastIndexOf(sep, StringComparison.Ordinal));
                     else
-                        menge_ = menge_.Substring(0, menge_.LastIndexOf('.'));
+                        menge_ = menge_.Substring(0, menge_.LastIndexOf(sep, StringComparison.Ordinal));
                 }
                 else
                 {
                     if (vorz == "-")
-                        menge_ = vorz + menge_.Substring(0, menge_.LastIndexOf(','));
+                        menge_ = vorz + menge_.Substring(0, menge_.LastIndexOf(sep, StringComparison.Ordinal));
                     else
-                        menge_ = menge_.Substring(0, menge_.LastIndexOf(','));
+                        menge_ = menge_.Substring(0, menge_.LastIndexOf(sep, StringComparison.Ordinal));
                 }
                 return menge_;
             }
