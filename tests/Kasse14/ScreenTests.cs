@@ -199,6 +199,49 @@ namespace Tests.Kasse14
             }
         }
 
+        /// <summary>A table number with hundredths, keyed at table entry and as the split's target, reaches the till as keyed.</summary>
+        [Fact]
+        public void ATableNumberWithHundredthsIsSentAsKeyed()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa))
+            {
+                GalvoniaDevice OD = form.Devices[1001];
+                StartTests.Feed(form, "ON 1001");
+                StartTests.Feed(form, "INPUT 1001 1");
+                StartTests.Feed(form, "INPUT 1001 1,15");
+                Assert.True(BillTests.Journal(kassa, form, "table: 0000000000000115"));
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetBonierfenster));
+                StartTests.Feed(form, "LIST 1001 GETR 0 0 2");
+                Assert.True(BillTests.Until(form, () => OD.OMDaten.OMList.Count == 1));
+                StartTests.Feed(form, "KEY 1001 29");
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetDboxSplitten));
+                StartTests.Feed(form, "KEY 1001 121");
+                StartTests.Feed(form, "KEY 1001 30");
+                Assert.True(BillTests.Journal(kassa, form, "split: SPLITTUM / 0001|0001"));
+                Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("runmacro(89)")));
+                StartTests.Feed(form, "INPUT 1001 4,10");
+
+                Assert.True(BillTests.Journal(kassa, form, "splitto: 0000000000000410"));
+            }
+        }
+
+        /// <summary>A Legic card whose number is past the range of an int, read at the retrieval, reaches the till.</summary>
+        [Fact]
+        public void ALegicCardReadAtTheRetrievalReachesTheTill()
+        {
+            using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
+            using (frmOM form = StartTests.Start(kassa, "[OM1001]\nLegicCardReader=1\n"))
+            {
+                GalvoniaDevice OD = BillTests.OpenTable(form);
+                StartTests.Feed(form, "KEY 1001 25");
+                Assert.True(BillTests.Until(form, () => OD.GetState() == OD.GetRetrZi));
+                StartTests.Feed(form, "CARD 1001 LEGIC 3000000000");
+
+                Assert.True(BillTests.Journal(kassa, form, "retr: CHIP  |3000000000"));
+            }
+        }
+
         /// <summary>What the till's operator sends to a terminal: test data, the product groups again, an abort.</summary>
         [Fact]
         public void TheTillSendsTestDataTheProductGroupsAndAnAbort()
