@@ -355,7 +355,7 @@ namespace KassePelrivexGalvonia
 				string[] arrSplit;
 				int zindex = 0;
 				//NEUNDFÜNFZIG ermittlung ob PosNr Hauptartikel ist
-				if (OD.OMDaten.TiposHauptBeilageIndex >= 0)
+				if (OD.OMDaten.TiposHauptBeilageIndex >= 0 && OD.OMDaten.TiposHauptBeilageIndex < OD.GetBonierfenster.BonierListe.Count)
 				{
 					arrSplit = OD.GetBonierfenster.BonierListe[OD.OMDaten.TiposHauptBeilageIndex].Split('|');
 
