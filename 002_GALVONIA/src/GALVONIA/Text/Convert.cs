@@ -47,6 +47,7 @@ internal class Convert
         StringBuilder s = new StringBuilder((int) memStream.Length*3);
         // Set after the first byte, so a space goes before every byte except the first.
         bool first = false;
+        memStream.Position = 0;
 
         while (true)
         {
