@@ -131,6 +131,7 @@ namespace GALVONIA.WelraNor.DataLayer
         protected override void CommChannel_ShutDown(object sender, ShutDownEventArgs e)
         {
             _logger.Debug("CommChannel_ShutDown: The CommChannels has shut down.");
+            base.CommChannel_ShutDown(sender, e);
         }
 
         protected override void CommChannel_ReceivedData(object sender, ReceivedDataEventArgs e)
