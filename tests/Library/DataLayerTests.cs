@@ -4,7 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
+using GALVONIA.Ethernet;
 using GALVONIA.Net.Sockets;
 using GALVONIA.Security.Cryptography;
 using GALVONIA.WelraNor.DataLayer;
@@ -117,6 +120,93 @@ namespace Tests.Library
                 Assert.True(StandIn.WaitFor(() => { lock (wire) return atClient.Contains("answer"); }, 10), "client got: " + atClient);
                 lock (wire)
                     Assert.DoesNotContain("teleType", Encoding.ASCII.GetString(wire.ToArray()));
+            }
+        }
+
+        [Fact]
+        public void TripleDesServerDataSentDuringTheHandshakeReachesTheClient()
+        {
+            TripleDESKey key = TripleDESKey.CreateKey();
+            ITCPServer tcpServer = TCPFactory.CreateTCPServer();
+            ends.Add(tcpServer);
+            // the server (master) sends before the handshake is through: the data waits in its output buffer
+            tcpServer.ConnectionEstablished += (s, e) => CryptographyFactory.CreateCryptoCommChannel(true, e.CommChannel,
+                new ICryptoSettings[] { CryptographyFactory.CreateTripleDESSettings(key) }).SendData(Encoding.ASCII.GetBytes("early"));
+            tcpServer.Listen(25215, new[] { IPAddress.Loopback });
+            Assert.True(Listening(25215), "listening");
+            ITCPClient tcpClient = TCPFactory.CreateTCPClient(IPAddress.Loopback, 25215);
+            ends.Add(tcpClient);
+            string atClient = "";
+            tcpClient.ConnectionEstablished += (s, e) => CryptographyFactory.CreateCryptoCommChannel(false, tcpClient,
+                new ICryptoSettings[] { CryptographyFactory.CreateTripleDESSettings(key) }).ReceivedData += (o, d) => { lock (ends) atClient += Encoding.ASCII.GetString(d.Data); };
+            tcpClient.Connect();
+            Assert.True(StandIn.WaitFor(() => { lock (ends) return atClient.Contains("early"); }, 10), "client got: " + atClient);
+        }
+
+        [Fact]
+        public void AesChannelCarriesAMessageLongerThanOneRead()
+        {
+            AESKey key = AESKey.CreateKey();
+            ICryptoModuleFactory modules = CryptographyFactory.CreateCryptoModuleFactory();
+            ITCPServer tcpServer = TCPFactory.CreateTCPServer();
+            ends.Add(tcpServer);
+            string atServer = "";
+            List<ICommChannel> channels = new List<ICommChannel>();
+            tcpServer.ConnectionEstablished += (s, e) =>
+            {
+                ICommChannel serverSide = CryptographyFactory.CreateTransparentCryptoCommChannel(e.CommChannel, modules.CreateAESCryptoModule(key));
+                serverSide.ReceivedData += (o, d) => { lock (channels) atServer += Encoding.ASCII.GetString(d.Data); };
+                lock (channels) channels.Add(serverSide);
+            };
+            tcpServer.Listen(25216, new[] { IPAddress.Loopback });
+            Assert.True(Listening(25216), "listening");
+            ITCPClient tcpClient = TCPFactory.CreateTCPClient(IPAddress.Loopback, 25216);
+            ends.Add(tcpClient);
+            ICommChannel clientSide = null;
+            tcpClient.ConnectionEstablished += (s, e) => clientSide = CryptographyFactory.CreateTransparentCryptoCommChannel(tcpClient, modules.CreateAESCryptoModule(key));
+            tcpClient.Connect();
+            Assert.True(StandIn.WaitFor(() => { lock (channels) return clientSide != null && channels.Count == 1; }, 10), "connected");
+
+            // 2048 bytes come to the server in reads of at most 1024 bytes, each decrypted by itself
+            string text = string.Concat(Enumerable.Range(0, 128).Select(i => i.ToString("D15") + ";"));
+            clientSide.SendData(Encoding.ASCII.GetBytes(text));
+            Assert.True(StandIn.WaitFor(() => { lock (channels) return atServer.Length >= text.Length; }, 10), "server got " + atServer.Length + " bytes");
+            lock (channels)
+                Assert.Equal(text, atServer);
+        }
+
+        [Fact]
+        public void TcpEndpointReadsAHeaderAndPayloadThatArriveInPieces()
+        {
+            TcpListener sol = new TcpListener(IPAddress.Loopback, 0);
+            sol.Start();
+            try
+            {
+                // as Client does after a SOL's GO: connect to the SOL's TCP port
+                TcpEndpoint endpoint = new TcpEndpoint((IPEndPoint)sol.LocalEndpoint);
+                List<byte[]> received = new List<byte[]>();
+                endpoint.Received += (s, e) => { lock (received) received.Add(e.Data.ToArray()); };
+                bool disconnected = false;
+                endpoint.Disconnected += (s, e) => disconnected = true;
+                using (Socket conn = sol.AcceptSocket())
+                {
+                    conn.NoDelay = true;
+                    // header { HERMES_DATA, 0, length 6 } and payload, each in two TCP segments
+                    foreach (byte[] piece in new[] { new byte[] { 1, 0 }, new byte[] { 6, 0 }, new byte[] { 10, 11, 12 }, new byte[] { 13, 14, 15 } })
+                    {
+                        conn.Send(piece);
+                        Thread.Sleep(200);
+                    }
+                    Assert.True(StandIn.WaitFor(() => { lock (received) return received.Count == 1; }, 5), "disconnected: " + disconnected);
+                    lock (received)
+                        Assert.Equal(new byte[] { 10, 11, 12, 13, 14, 15 }, received[0]);
+                    Assert.False(disconnected);
+                }
+                endpoint.Close();
+            }
+            finally
+            {
+                sol.Stop();
             }
         }
     }
