@@ -163,7 +163,7 @@ class Kassa:
         return self.tables.get(self.table, [])
 
     def answer_bill(self, first, lines):
-        """Bill, payment and the screens the order window leaves to (issue 14); a cancel goes back
+        """Bill, payment and the screens the order window leaves to; a cancel goes back
         to the screen before, the bill stays open. True when the answer was taken here."""
         total = sum(p[2] * p[3] for p in self.billed())
         if self.screen == 'order' and first in ('BAR', 'SA-RG'):
@@ -269,7 +269,7 @@ class Kassa:
         return True
 
     # Menu card touches, operators, the function menu and the dialog each function opens, and the
-    # articles whose booking the till completes with a question to the terminal (issue 13).
+    # articles whose booking the till completes with a question to the terminal.
     MENUCARD = ['11|1001', '12|2001']
     OPERATORS = ['1|Anna', '2|Bernd']
     FUNCTIONS = ['BONST|Bon storno', 'ZEIT|Zeit buchen', 'PDRUCK|Drucker', 'AR|Abrechnung', 'BUSBON|Bus-Bon', 'ENDE|Ende']

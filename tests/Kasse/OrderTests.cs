@@ -12,7 +12,7 @@ namespace Tests.Kasse
             using (StandIn kassa = new StandIn("kassa/kassa.py", ". 1"))
             using (frmOM form = StartTests.Start(kassa))
             {
-                GalvoniaDevice OD = Tests.Kasse14.BillTests.OpenTable(form);
+                GalvoniaDevice OD = BillTests.OpenTable(form);
 
                 Assert.Empty(OD.OMDaten.ListBonierung);
                 Assert.StartsWith("0001|+|0002|1001|Cola|", OD.OMDaten.OMList[0]);

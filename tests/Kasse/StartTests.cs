@@ -107,7 +107,7 @@ namespace Tests.Kasse
                 Feed(form, "CARD 1001 ISO 2");
 
                 Assert.Same(OD.GetTischplan, OD.GetState());
-                Assert.True(Tests.Kasse14.BillTests.Journal(kassa, form, "login: 2"));
+                Assert.True(BillTests.Journal(kassa, form, "login: 2"));
             }
         }
     }

@@ -2,10 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using KassePelrivexGalvonia;
-using Tests.Kasse;
 using Xunit;
 
-namespace Tests.Kasse14
+namespace Tests.Kasse
 {
     /// <summary>
     /// Bill, split, guests and the other screens the till opens from the order window, with the

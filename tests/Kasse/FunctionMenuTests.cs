@@ -1,12 +1,10 @@
 using KassePelrivexGalvonia;
-using Tests.Kasse;
-using Tests.Kasse14;
 using Xunit;
 
-namespace Tests.Kasse13
+namespace Tests.Kasse
 {
     /// <summary>Chef login, open tables, the function menu and the dialogs it opens, with the till stand-in answering.</summary>
-    public class ScreenTests
+    public class FunctionMenuTests
     {
         [Fact]
         public void TheChefPicksAnOperatorAndLogsInWithHisCode()

@@ -4,10 +4,9 @@ using System.IO;
 using System.Linq;
 using EldaTor;
 using Galvonia.DordaDex.GUI;
-using Tests.Radio;
 using Xunit;
 
-namespace Tests.Radio8
+namespace Tests.Radio
 {
     /// <summary>
     /// Firmware through the EldaTor facade against the radio-network stand-in: handheld images,

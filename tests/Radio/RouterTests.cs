@@ -4,10 +4,9 @@ using System.Linq;
 using System.Windows.Forms;
 using EldaTor;
 using Galvonia.DordaDex.GUI;
-using Tests.Radio;
 using Xunit;
 
-namespace Tests.Radio9
+namespace Tests.Radio
 {
     /// <summary>
     /// Router tools through the EldaTor facade against the radio-network stand-in: RF channel,

@@ -1,13 +1,12 @@
 using System.IO;
 using System.Linq;
 using KassePelrivexGalvonia;
-using Tests.Kasse;
 using Xunit;
 
-namespace Tests.Kasse14
+namespace Tests.Kasse
 {
     /// <summary>Split, invoice correction, messages and the kitchen slip, opened by the till stand-in.</summary>
-    public class ScreenTests
+    public class TillScreenTests
     {
         /// <summary>A quantity keyed for a row moves that many once (the next touch moves one); the split part goes to another table.</summary>
         [Fact]

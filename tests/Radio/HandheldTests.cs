@@ -4,10 +4,9 @@ using System.IO;
 using System.Linq;
 using EldaTor;
 using Galvonia.DordaDex.GUI;
-using Tests.Radio;
 using Xunit;
 
-namespace Tests.Radio9
+namespace Tests.Radio
 {
     /// <summary>
     /// Handheld tools against the radio-network stand-in: a DON's own menu (range check, file fonts,

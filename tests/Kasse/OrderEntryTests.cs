@@ -2,14 +2,12 @@ using System;
 using System.IO;
 using System.Linq;
 using KassePelrivexGalvonia;
-using Tests.Kasse;
-using Tests.Kasse14;
 using Xunit;
 
-namespace Tests.Kasse13
+namespace Tests.Kasse
 {
     /// <summary>Order entry's functions on table 12 (two Cola), with the till stand-in answering.</summary>
-    public class OrderTests
+    public class OrderEntryTests
     {
         static void Menu(frmOM form, params string[] keys)
         {
@@ -222,11 +220,11 @@ namespace Tests.Kasse13
                 Assert.True(BillTests.Journal(kassa, form, "ask: C"));
 
                 StartTests.Feed(form, "KEY 1001 28");
-                ScreenTests.Function(form, 2, () => OD.GetState() == OD.GetDboxTischnummer);
+                FunctionMenuTests.Function(form, 2, () => OD.GetState() == OD.GetDboxTischnummer);
                 StartTests.Feed(form, "INPUT 1001");
                 Assert.True(BillTests.Journal(kassa, form, "dialog: C"));
 
-                ScreenTests.Function(form, 6, () => OD.GetState() == OD.GetDboxReadChip);
+                FunctionMenuTests.Function(form, 6, () => OD.GetState() == OD.GetDboxReadChip);
                 StartTests.Feed(form, "CARD 1001 LEGIC");
                 Assert.True(BillTests.Journal(kassa, form, "dialog: CCHIP"));
 
