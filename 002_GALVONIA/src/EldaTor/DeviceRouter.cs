@@ -100,7 +100,7 @@ namespace EldaTor
                     return;
                 }   
 
-                ((IClassicDevice)(object)_welraNordevice).Commands.SendSequence(command);
+                ((IClassicDevice)_welraNordevice).Commands.SendSequence(command);
                 _welraNordevice.Transmit();
                 // the router's ID code tells the licence it now holds and ends license_updating
                 requestIDCode();
@@ -225,7 +225,7 @@ namespace EldaTor
         public void setWelraNorRouterDevice(IDevice device)
         {
             _welraNordevice = device;
-            ((IClassicDevice)(object)device).ReceivedTelegram
+            ((IClassicDevice)device).ReceivedTelegram
                  += onReceivedTelegram;
 
         }
@@ -243,7 +243,7 @@ namespace EldaTor
                 routerData[0] = 0x01;
                 routerData[1] = (byte) targetChannelNumber;
                 
-                ((IClassicDevice)(object)_welraNordevice).Commands.SendSequence(routerData);
+                ((IClassicDevice)_welraNordevice).Commands.SendSequence(routerData);
                 _welraNordevice.Transmit();
 
                 initRFChannelCacheUpdate();
@@ -317,7 +317,7 @@ namespace EldaTor
             if (_welraNordevice != null)
             {
                 byte[] sequence = { 0x84 };
-                ((IClassicDevice)(object)_welraNordevice).Commands.SendSequence(sequence);
+                ((IClassicDevice)_welraNordevice).Commands.SendSequence(sequence);
                 _welraNordevice.Transmit();
             }
         }
@@ -330,7 +330,7 @@ namespace EldaTor
 
             if (_welraNordevice != null)
             {
-                ((IClassicDevice)(object)_welraNordevice).Commands.SendSequence(sequence);
+                ((IClassicDevice)_welraNordevice).Commands.SendSequence(sequence);
                 _welraNordevice.Transmit();
             }
         }
@@ -345,7 +345,7 @@ namespace EldaTor
             
             if(_welraNordevice is IClassicDevice)
             {
-                IClassicDevice dev = (IClassicDevice)(object)_welraNordevice;
+                IClassicDevice dev = (IClassicDevice)_welraNordevice;
                 if (dev.Commands != null)
                 {
                     dev.Commands.SendSequence(sequence);
@@ -366,7 +366,7 @@ namespace EldaTor
 
             if (_welraNordevice != null)
             {
-                ((IClassicDevice)(object)_welraNordevice).Commands.SendSequence(sequence);
+                ((IClassicDevice)_welraNordevice).Commands.SendSequence(sequence);
                 _welraNordevice.Transmit();
             }
         }
@@ -580,7 +580,7 @@ namespace EldaTor
 
             if (_welraNordevice is IClassicDevice)
             {
-                ((IClassicDevice)(object)_welraNordevice).Commands.SendSequence(sequence);
+                ((IClassicDevice)_welraNordevice).Commands.SendSequence(sequence);
                 _welraNordevice.Transmit();
             }
             else
@@ -603,7 +603,7 @@ namespace EldaTor
             
             if (_welraNordevice is IClassicDevice)
             {
-                ((IClassicDevice)(object)_welraNordevice).Commands.SendSequence(sequence);
+                ((IClassicDevice)_welraNordevice).Commands.SendSequence(sequence);
                 _welraNordevice.Transmit();
             }
             else

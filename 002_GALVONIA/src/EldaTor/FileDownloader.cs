@@ -46,7 +46,7 @@ namespace EldaTor
         {
             try
             {
-                GALVONIA.WelraNor.Hermes.FileIO.FileIOService fservice = ((HermesDevice)(object)_device.IDevice).FileIO as GALVONIA.WelraNor.Hermes.FileIO.FileIOService;
+                GALVONIA.WelraNor.Hermes.FileIO.FileIOService fservice = ((HermesDevice)_device.IDevice).FileIO as GALVONIA.WelraNor.Hermes.FileIO.FileIOService;
                 GALVONIA.WelraNor.Hermes.FileIO.File dev_file = fservice.OpenFile(_arg, 0x01);
                 fileDescriptor = dev_file;
                 Logger.log(Logger.Type.FileIO, "opened file: " + _arg + " mit filedesriptor " + fileDescriptor);
@@ -77,7 +77,7 @@ namespace EldaTor
         {
             _device.watchdog.stop();
 
-            GALVONIA.WelraNor.Hermes.FileIO.File.ReadSucceededEventArgs readeventargs = (GALVONIA.WelraNor.Hermes.FileIO.File.ReadSucceededEventArgs)(object)e;
+            GALVONIA.WelraNor.Hermes.FileIO.File.ReadSucceededEventArgs readeventargs = (GALVONIA.WelraNor.Hermes.FileIO.File.ReadSucceededEventArgs)e;
 
             for (int i = 0; i < readeventargs.Data.Count; i++)
             {

@@ -65,13 +65,13 @@ namespace EldaTor
                     return;
                 }
                 //set eventhandler for echo responses
-                ((HermesDevice)(object)_dev.IDevice).Diagnostics.EchoReplyReceived += new
+                ((HermesDevice)_dev.IDevice).Diagnostics.EchoReplyReceived += new
                     System.EventHandler<GALVONIA.WelraNor.Hermes.Diagnostics.EchoReplyReceivedEventArgs>
                     (echoReplyReceived);
 
 
                 //start uploading of file - open file 
-                _fservice = ((HermesDevice)(object)_dev.IDevice).FileIO as GALVONIA.WelraNor.Hermes.FileIO.FileIOService;
+                _fservice = ((HermesDevice)_dev.IDevice).FileIO as GALVONIA.WelraNor.Hermes.FileIO.FileIOService;
 
 
                 // neues Filedescriptor anfordern
@@ -81,7 +81,7 @@ namespace EldaTor
 
 
                 // send a first echo-ping
-                IDiagnostics diagService = ((HermesDevice)(object)_dev.IDevice).Diagnostics;
+                IDiagnostics diagService = ((HermesDevice)_dev.IDevice).Diagnostics;
                 byte[] test = new byte[2];
                 diagService.Ping(test);
 
@@ -95,7 +95,7 @@ namespace EldaTor
                 System.Console.WriteLine("Exception "+e.Message);
                 try
                 {
-                    ((HermesDevice)(object)_dev.IDevice).Diagnostics.EchoReplyReceived -= new EventHandler<EchoReplyReceivedEventArgs>(echoReplyReceived);
+                    ((HermesDevice)_dev.IDevice).Diagnostics.EchoReplyReceived -= new EventHandler<EchoReplyReceivedEventArgs>(echoReplyReceived);
                     _dev.Status = Device.Stati.normal;
                 }
                 catch (Exception ex)
@@ -121,7 +121,7 @@ namespace EldaTor
             if (bytesRead < buf.Length)
             {
                 // call with special value
-                IDiagnostics diagService = ((HermesDevice)(object)_dev.IDevice).Diagnostics;
+                IDiagnostics diagService = ((HermesDevice)_dev.IDevice).Diagnostics;
                 byte[] data = new byte[2];
                 data[1] = 0xFF;
                 diagService.Ping(data);
@@ -131,7 +131,7 @@ namespace EldaTor
                 int percent = (int)(100 * _currpos / _fullSize);
                 if (percent % 1 == 0)
                 {
-                    IDiagnostics diagService = ((HermesDevice)(object)_dev.IDevice).Diagnostics;
+                    IDiagnostics diagService = ((HermesDevice)_dev.IDevice).Diagnostics;
                     byte[] data = new byte[2];
                     data[0] = (byte)percent;
                     data[1] = 0xAA; // status: do another next chunk
@@ -169,7 +169,7 @@ namespace EldaTor
 
                             if (rebootDeviceAfterUpload)
                             {
-                                IMaintenance _hermes = ServiceFactory.CreateMaintenance((GALVONIA.WelraNor.Devices.Hermes.HermesDevice)(object)_dev.IDevice);
+                                IMaintenance _hermes = ServiceFactory.CreateMaintenance((HermesDevice)_dev.IDevice);
                                 _hermes.RestartSol();
                             }
 

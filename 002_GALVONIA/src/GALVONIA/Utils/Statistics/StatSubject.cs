@@ -86,9 +86,9 @@ namespace GALVONIA.Utils.Statistics
             StringBuilder output = new StringBuilder(base.ToString());
             output.Append(": key=");
             // A null key or value appends nothing.
-            output.Append((object)this.Key);
+            output.Append(this.Key);
             output.Append("; val=");
-            output.Append((object)this.Value);
+            output.Append(this.Value);
             return output.ToString();
         }
     }
