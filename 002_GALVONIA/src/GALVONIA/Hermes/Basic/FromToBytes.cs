@@ -21,8 +21,7 @@ namespace GALVONIA.Hermes.Basic
         {
             // Little-endian: the low byte comes first. E.g. {0x34, 0x12} gives 0x1234. Values of
             // 0x8000 and above wrap to negative numbers.
-            Int16 res = (Int16)(command[ind++] + (command[ind++] << 8));
-            return res;
+            return (Int16)(command[ind++] + (command[ind++] << 8));
         }
 
         public static string BytesToString(byte[] command, ref int ind)

@@ -26,8 +26,7 @@ namespace GALVONIA.WelraNor.ProtocolLayer
 
         protected override ITelegramType0 CreateTelegramForSplit(int serialNumber, Type0_Instruction instruction)
         {
-            ITelegramType0 res = ProtocolFactory.CreateHermesTelegram(serialNumber);
-            return res;
+            return ProtocolFactory.CreateHermesTelegram(serialNumber);
         }
 
         // in contrast to other telegram types, the telegram data of Hermes telegrams
