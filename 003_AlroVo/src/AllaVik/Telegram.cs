@@ -58,26 +58,26 @@ namespace AllaVik
         {
             List<byte> one = new List<byte>();
 
-            one.Add(16);
-            one.Add(2);
-            one.Add(_snrl); if (_snrl == 16) { one.Add(16); }
-            one.Add(_snrh); if (_snrh == 16) { one.Add(16); }
+            one.Add((byte)Delimiter.DLE);
+            one.Add((byte)Delimiter.STX);
+            one.Add(_snrl); if (_snrl == (byte)Delimiter.DLE) { one.Add((byte)Delimiter.DLE); }
+            one.Add(_snrh); if (_snrh == (byte)Delimiter.DLE) { one.Add((byte)Delimiter.DLE); }
 
-            one.Add(_type); if (_type == 16) { one.Add(16); }
-            one.Add(_telNumber); if (_telNumber == 16) { one.Add(16); }
-            one.Add(_instructionCode); if (_instructionCode == 16) { one.Add(16); }
+            one.Add(_type); if (_type == (byte)Delimiter.DLE) { one.Add((byte)Delimiter.DLE); }
+            one.Add(_telNumber); if (_telNumber == (byte)Delimiter.DLE) { one.Add((byte)Delimiter.DLE); }
+            one.Add(_instructionCode); if (_instructionCode == (byte)Delimiter.DLE) { one.Add((byte)Delimiter.DLE); }
 
             //copy TeleData
             for (int i = 0; i < _data.Length; i++)
             {
                 one.Add(_data[i]);
-                if (_data[i] == 16)
+                if (_data[i] == (byte)Delimiter.DLE)
                 {
-                    one.Add(16);
+                    one.Add((byte)Delimiter.DLE);
                 }
             }
-            one.Add(16);
-            one.Add(3);
+            one.Add((byte)Delimiter.DLE);
+            one.Add((byte)Delimiter.ETX);
 
             byte[] two = new byte[one.Count];
             int i2 = 0;
@@ -279,12 +279,12 @@ namespace AllaVik
           {
             ret = rawdata.Dequeue();
             
-            if (ret == 16)
+            if (ret == (byte)Delimiter.DLE)
             {
               if (rawdata.Count > 0)
               {
                 byte zw = rawdata.Dequeue();
-                if (zw == 16)
+                if (zw == (byte)Delimiter.DLE)
                 {
                   return true;
                 }
@@ -313,11 +313,11 @@ namespace AllaVik
 
             byte zw;
             // An empty input passes both delimiter checks and fails at the instruction byte.
-            if (rawd.Count > 0 && rawd.Dequeue() != 16) //DLE
+            if (rawd.Count > 0 && rawd.Dequeue() != (byte)Delimiter.DLE)
             {
                 return null;
             }
-            if (rawd.Count > 0 && rawd.Dequeue() != 2) //STX
+            if (rawd.Count > 0 && rawd.Dequeue() != (byte)Delimiter.STX)
             {
                 return null;
             }
