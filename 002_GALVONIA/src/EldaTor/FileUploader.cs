@@ -86,8 +86,8 @@ namespace EldaTor
                 diagService.Ping(test);
 
 
-                Device devfromomblib = LibManager.getEldaTorInstance().device4serial(_fservice.Device.SerialNumber);
-                devfromomblib.threadSaveTransmit(_dev.IDevice);
+                Device eldaTorDevice = LibManager.getEldaTorInstance().device4serial(_fservice.Device.SerialNumber);
+                eldaTorDevice.threadSaveTransmit(_dev.IDevice);
 
             }
             catch (Exception e)

@@ -15,7 +15,7 @@ namespace EldaTor.States.Don
         private bool _abort;
         private int _cnt;
         private FontUploader _fup;
-        private EldaTor _olib = LibManager.getEldaTorInstance();
+        private EldaTor _eldaTor = LibManager.getEldaTorInstance();
         private byte[] _buf = new byte[128] ;
 
         public DonFontDownload(Device dev)
@@ -42,7 +42,7 @@ namespace EldaTor.States.Don
 
         private void openFontFile()
         {
-            _fup = _olib.uploadFont(this.Device.SerialNumber);
+            _fup = _eldaTor.uploadFont(this.Device.SerialNumber);
         }
 
 

@@ -13,7 +13,7 @@ namespace EldaTor.States.Don
    /// </summary>
    class DonFontViewer : DonSCState
     {
-        private EldaTor _olib = LibManager.getEldaTorInstance();
+        private EldaTor _eldaTor = LibManager.getEldaTorInstance();
         private byte[] _buf = new byte[128];
         private int _page = 0;
         private int _pages = 89;

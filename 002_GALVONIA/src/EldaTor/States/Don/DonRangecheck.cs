@@ -16,7 +16,7 @@ namespace EldaTor.States.Don
     {
         private int _cnt;
         private Boolean _abort;
-        private EldaTor _olib = LibManager.getEldaTorInstance();
+        private EldaTor _eldaTor = LibManager.getEldaTorInstance();
 
 
         public DonRangecheck(Device dev)
