@@ -77,29 +77,27 @@ namespace Tests.Sol
                     Assert.All(controls, c => Assert.StartsWith("ok", Sol.Control(c, "off")));
                     // the stand-ins' hello loop ends within 1.5 s
                     Thread.Sleep(2000);
-                    using (MainForm form = new MainForm(lib, new ServicePackageVersion()))
-                    {
-                        form.Connect(EldaTor.EldaTor.NULLCOMPORT);
-                        TcpClient[] channels = controls.Select(c => new TcpClient("127.0.0.1", c)).ToArray();
-                        foreach (TcpClient channel in channels)
-                            channel.GetStream().Write(Encoding.ASCII.GetBytes("on\n"), 0, 3);
-                        StandIn.WaitFor(() => lib.getDevices().Count(d => d.Version != null) == 2 && welcomed(0) && welcomed(1), 20);
-                        foreach (TcpClient channel in channels)
-                            channel.Close();
-                        // a request each, whose answers the device repository hands to the devices it made
-                        int answered = 0;
-                        foreach (Device dev in lib.getDevices().ToArray())
-                            dev.requestHermesStatus2((o, e) => Interlocked.Increment(ref answered));
-                        StandIn.WaitFor(() => answered == 2, 10);
-                        // what the window lists (read from the facade: the window is not shown, so it rebuilds its list on the drivers' threads)
-                        string[] listed = lib.getDevices().Select(d => string.Join(" ", d.Serialnumber, d.Devicetype, d.Version, d.ConnectionType,
-                            welcomed(d.Serialnumber - 7007) ? "Welcome" : "-")).OrderBy(l => l).ToArray();
-                        lib.disconnectFromOmanNetwork();
-                        return listed;
-                    }
+                    // left to the domain's unload, not disposed: the unshown window updates its list on the drivers' threads, which a Dispose would race
+                    MainForm form = new MainForm(lib, new ServicePackageVersion());
+                    form.Connect(EldaTor.EldaTor.NULLCOMPORT);
+                    TcpClient[] channels = controls.Select(c => new TcpClient("127.0.0.1", c)).ToArray();
+                    foreach (TcpClient channel in channels)
+                        channel.GetStream().Write(Encoding.ASCII.GetBytes("on\n"), 0, 3);
+                    StandIn.WaitFor(() => lib.getDevices().Count(d => d.Version != null) == 2 && welcomed(0) && welcomed(1), 20);
+                    foreach (TcpClient channel in channels)
+                        channel.Close();
+                    // a request each, whose answers the device repository hands to the devices it made
+                    int answered = 0;
+                    foreach (Device dev in lib.getDevices().ToArray())
+                        dev.requestHermesStatus2((o, e) => Interlocked.Increment(ref answered));
+                    StandIn.WaitFor(() => answered == 2, 10);
+                    // what the window lists (read from the facade: the window is not shown, so it rebuilds its list on the drivers' threads)
+                    return lib.getDevices().Select(d => string.Join(" ", d.Serialnumber, d.Devicetype, d.Version, d.ConnectionType,
+                        welcomed(d.Serialnumber - 7007) ? "Welcome" : "-")).OrderBy(l => l).ToArray();
                 }
                 finally
                 {
+                    lib.disconnectFromOmanNetwork();
                     foreach (StandIn sol in sols)
                         sol.Dispose();
                 }
