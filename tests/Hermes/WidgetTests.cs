@@ -28,9 +28,7 @@ namespace Tests.Hermes
         [Fact]
         public void WidgetsAreCreatedOnTheSolAndItsEventsReachThem()
         {
-            RecordDefinition order = new RecordDefinition(1, "Order", "", new List<CellDefinition> { new CellDefinition(CellType.Rawtext) },
-                new List<RecordTemplate> { new RecordTemplate(RecordTemplate.DefaultName, 20, null,
-                    new List<CellTemplate> { new CellTemplate(100, UnitType.PERCENT, ListWidgetType.Button, "List", false) }) });
+            RecordDefinition order = Order();
             Form form = null;
             PopupForm popup = null;
             List list = null;
@@ -118,27 +116,39 @@ namespace Tests.Hermes
                 Enumerable.Range(0, 8).Select(x => image.GetPixel(x, 0).ToArgb() == System.Drawing.Color.Black.ToArgb()));
         }
 
-        [Fact]
-        public void AnExpandOrCollapseOfARecordJustRemovedIsReportedAsInvalid()
+        /// <summary>The order definition of the list tests: one text cell, shown as a button.</summary>
+        private static RecordDefinition Order()
         {
-            RecordDefinition order = new RecordDefinition(1, "Order", "", new List<CellDefinition> { new CellDefinition(CellType.Rawtext) },
+            return new RecordDefinition(1, "Order", "", new List<CellDefinition> { new CellDefinition(CellType.Rawtext) },
                 new List<RecordTemplate> { new RecordTemplate(RecordTemplate.DefaultName, 20, null,
                     new List<CellTemplate> { new CellTemplate(100, UnitType.PERCENT, ListWidgetType.Button, "List", false) }) });
+        }
+
+        /// <summary>A list of orders with one record, Coffee, shown on the SOL.</summary>
+        private List ShowCoffee()
+        {
             List list = null;
-            ListItem coffee = null;
-            List<string> invalid = new List<string>();
             OnSol(() =>
             {
                 Form form = new Form(hermes);
                 list = new List(form);
-                list.Group.Definition = order;
-                coffee = new ListItem(order);
+                list.Group.Definition = Order();
+                ListItem coffee = new ListItem(list.Group.Definition);
                 coffee.Cells[0].Value = "Coffee";
                 list.Group.Add(coffee);
-                list.EventFromInvalidListItem += (s, e) => { lock (invalid) invalid.Add(e.GroupId + " " + e.ItemId); };
                 form.Show();
             });
             Assert.True(StandIn.WaitFor(() => Record().Any(l => l.StartsWith("2 ") && l.Contains(Hex("Coffee"))), 10));
+            return list;
+        }
+
+        [Fact]
+        public void AnExpandOrCollapseOfARecordJustRemovedIsReportedAsInvalid()
+        {
+            List list = ShowCoffee();
+            ListItem coffee = list.Group[0];
+            List<string> invalid = new List<string>();
+            list.EventFromInvalidListItem += (s, e) => { lock (invalid) invalid.Add(e.GroupId + " " + e.ItemId); };
             int id = coffee.Id;
             OnSol(() => list.Group.Remove(coffee));
             string item = "0000" + (id & 0xFF).ToString("x2") + (id >> 8).ToString("x2");
@@ -196,21 +206,8 @@ namespace Tests.Hermes
         [Fact]
         public void ARecordOfASetLoadedWhileTheListIsClearedIsRemovedToo()
         {
-            RecordDefinition order = new RecordDefinition(1, "Order", "", new List<CellDefinition> { new CellDefinition(CellType.Rawtext) },
-                new List<RecordTemplate> { new RecordTemplate(RecordTemplate.DefaultName, 20, null,
-                    new List<CellTemplate> { new CellTemplate(100, UnitType.PERCENT, ListWidgetType.Button, "List", false) }) });
-            List list = null;
-            OnSol(() =>
-            {
-                Form form = new Form(hermes);
-                list = new List(form);
-                list.Group.Definition = order;
-                ListItem coffee = new ListItem(order);
-                coffee.Cells[0].Value = "Coffee";
-                list.Group.Add(coffee);
-                form.Show();
-            });
-            Assert.True(StandIn.WaitFor(() => Record().Any(l => l.StartsWith("2 ") && l.Contains(Hex("Coffee"))), 10));
+            List list = ShowCoffee();
+            RecordDefinition order = list.Group.Definition;
             int before = Record().Length;
             OnSol(() =>
             {
