@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Builds the solution and the stand-ins, then runs the xunit tests under Mono and Xvfb.
-# The last line printed is "N passed, N failed"; the exit code is non-zero when a test fails.
+# The failed tests are listed again at the end; the last line printed is "N passed, N failed"; the exit code is non-zero when a test fails.
 set -uo pipefail
 cd "$(dirname "$0")/.."
 export LD_PRELOAD="$PWD/stubs/bin/libptyshim.so" MONO_IOMAP=all LANG=en_US.ISO-8859-1 LC_ALL=en_US.ISO-8859-1
@@ -17,5 +17,6 @@ errors=$(grep -aoP 'Errors: \K[0-9]+' tests/out/run.log | tail -1)
 skipped=$(grep -aoP 'Skipped: \K[0-9]+' tests/out/run.log | tail -1)
 total=${total:-0}; failed=$(( ${failed:-0} + ${errors:-1} )); skipped=${skipped:-0}
 passed=$(( total - failed - skipped ))
+grep -a -A12 '\[FAIL\]' tests/out/run.log
 echo "$passed passed, $failed failed"
 [ "$failed" -eq 0 ] && [ "$total" -gt 0 ]

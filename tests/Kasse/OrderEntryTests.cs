@@ -45,7 +45,7 @@ namespace Tests.Kasse
             {
                 GalvoniaDevice OD = BillTests.OpenTable(form);
                 StartTests.Feed(form, "KEY 1001 101");
-                Assert.True(BillTests.Until(form, () => OD.OMDaten.OMList[0].StartsWith("0001|+|0003|")));
+                Assert.True(BillTests.Until(form, () => OD.OMDaten.OMList.Count > 0 && OD.OMDaten.OMList[0].StartsWith("0001|+|0003|")));
                 Menu(form, "ZIFFER -");
                 Assert.True(BillTests.Journal(kassa, form, "order: UPDATETI|+|0002|1001|0001|0001"));
 
@@ -54,7 +54,7 @@ namespace Tests.Kasse
                 Assert.True(BillTests.Until(form, () => form.axOman.Calls(1001).Contains("runmacro(86)")));
                 StartTests.Feed(form, "INPUT 1001 1");
                 Assert.True(BillTests.Journal(kassa, form, "ask: OK|0001|"));
-                Assert.True(BillTests.Until(form, () => OD.OMDaten.OMList[0].StartsWith("0001|+|0001|")));
+                Assert.True(BillTests.Until(form, () => OD.OMDaten.OMList.Count > 0 && OD.OMDaten.OMList[0].StartsWith("0001|+|0001|")));
 
                 StartTests.Feed(form, "KEY 1001 26");
                 Assert.True(BillTests.Journal(kassa, form, "order: PGUP|0001"));
@@ -156,15 +156,15 @@ namespace Tests.Kasse
                 for (int n = 2; n <= 9; n++)
                 {
                     StartTests.Feed(form, "LIST 1001 GETR 1 0 1");
-                    Assert.True(BillTests.Until(form, () => OD.OMDaten.OMList.Last().StartsWith(string.Format("{0:D4}|", n))));
+                    Assert.True(BillTests.Until(form, () => OD.OMDaten.OMList.Count > 0 && OD.OMDaten.OMList.Last().StartsWith(string.Format("{0:D4}|", n))));
                 }
                 Assert.Equal(8, OD.OMDaten.OMList.Count);
                 StartTests.Feed(form, "KEY 1001 26");
                 Assert.True(BillTests.Journal(kassa, form, "order: PGUP|0002"));
-                Assert.True(BillTests.Until(form, () => OD.OMDaten.OMList[0].StartsWith("0001|")));
+                Assert.True(BillTests.Until(form, () => OD.OMDaten.OMList.Count > 0 && OD.OMDaten.OMList[0].StartsWith("0001|")));
                 StartTests.Feed(form, "KEY 1001 27");
                 Assert.True(BillTests.Journal(kassa, form, "order: PGDN|0008"));
-                Assert.True(BillTests.Until(form, () => OD.OMDaten.OMList[0].StartsWith("0002|")));
+                Assert.True(BillTests.Until(form, () => OD.OMDaten.OMList.Count > 0 && OD.OMDaten.OMList[0].StartsWith("0002|")));
 
                 StartTests.Feed(form, "KEY 1001 30");
                 Assert.True(BillTests.Until(form, () => OD.OMDaten.OMList.Count == 8 && OD.OMDaten.OMList[0].Split('|')[6] == "J"));
