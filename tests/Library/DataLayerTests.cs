@@ -188,6 +188,7 @@ namespace Tests.Library
                 endpoint.Received += (s, e) => { lock (received) received.Add(e.Data.ToArray()); };
                 bool disconnected = false;
                 endpoint.Disconnected += (s, e) => disconnected = true;
+                endpoint.Connect();
                 using (Socket conn = sol.AcceptSocket())
                 {
                     conn.NoDelay = true;

@@ -86,6 +86,7 @@ namespace GALVONIA.Ethernet {
             // register the name with the udp endpoint so that packets from this client can be rooted to
             // the appropriate client object. This way we avoid sending the name in every packet header
             _endpoint.RegisterName( Name, this );
+            _tcpEndpoint.Connect();
         }
 
         void _tcpEndpoint_Disconnected( object sender, EventArgs e ) {

@@ -14,9 +14,15 @@ namespace GALVONIA.Ethernet {
         private int _bytesRead = 0;
         private volatile Boolean _closed = false;
         private Object _closeLock = new Object();
+        private readonly IPEndPoint _remoteEndpoint;
         public TcpEndpoint( IPEndPoint remoteEndpoint ) {
             _socket = new Socket( AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp );
-            _socket.BeginConnect( remoteEndpoint, Connected, null );
+            _remoteEndpoint = remoteEndpoint;
+        }
+
+        /// <summary>Connects once Received and Disconnected are hooked: a SOL sends its power-on data as soon as it is connected.</summary>
+        internal void Connect() {
+            _socket.BeginConnect( _remoteEndpoint, Connected, null );
         }
 
         void Connected( IAsyncResult result ) {
