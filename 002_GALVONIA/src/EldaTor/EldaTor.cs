@@ -662,6 +662,8 @@ namespace EldaTor
         public Device device4serial(int serial)
         {
             DeviceHandheld result = null;
+            // each SOL's power-on is looked up on its own thread while another SOL may be added
+            lock (this._devicelist)
             foreach (Device dev in this._devicelist)
             {
                 if(dev.Serialnumber == serial)
@@ -1193,7 +1195,8 @@ namespace EldaTor
                     // entry without a driver device.
                     DeviceHandheld handheld = new DeviceHandheld(this, type, e.Device.SerialNumber, 0);
 
-                    this._devicelist.Add(handheld);
+                    lock (this._devicelist)
+                        this._devicelist.Add(handheld);
                     handheld.IDevice = e.Device;
                 }
                 else
