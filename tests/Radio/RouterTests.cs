@@ -109,7 +109,7 @@ namespace Tests.Radio
             router.LicenseKey = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 };
             router.downloadLicenceKey();
             Assert.Equal(Device.Stati.license_updating, router.Status);
-            Assert.True(StandIn.WaitFor(() => router.Status == Device.Stati.normal, 10));
+            Assert.True(StandIn.WaitFor(() => router.Status == Device.Stati.normal && Seen("updated 60000"), 10));
             Assert.True(Received(" 70 0e0201040306050807"));
             lock (states)
                 Assert.Equal(new[] { "id code", "60000 license_updating", "id code", "60000 normal", "licence", "updated 60000" }, states.Skip(states.IndexOf("id code")));

@@ -224,7 +224,9 @@ namespace GALVONIA.Ethernet
 			catch (SocketException)
 			{
 				EndPoint clientEndPoint = new IPEndPoint(IPAddress.Any, 0);
-				_socket.BeginReceiveFrom(_receiveBuffer, 0, _receiveBuffer.Length, SocketFlags.None, ref clientEndPoint, new AsyncCallback(ReceivedPacket), null);
+				// a receive pending at Close can end in a SocketException too: a closed socket takes no new receive
+				try { _socket.BeginReceiveFrom(_receiveBuffer, 0, _receiveBuffer.Length, SocketFlags.None, ref clientEndPoint, new AsyncCallback(ReceivedPacket), null); }
+				catch (ObjectDisposedException) { }
 			}
 			catch (ObjectDisposedException)
 			{
