@@ -238,9 +238,6 @@ namespace Tests.Radio
             Assert.True(StandIn.WaitFor(() => devices.All(d => d.Status == Device.Stati.normal), 60), string.Join(", ", Events()));
             lib.updateNetworkDevices(devices.Take(1).ToList());
             Assert.True(StandIn.WaitFor(() => devices[0].Status == Device.Stati.normal, 60), string.Join(", ", Events()));
-            // a device is shown normal once its send buffer drains, which on a busy machine can be between two blocks
-            StandIn.WaitFor(() => Flash(60000, 192).Length == 448 * 128 && Flash(50000, 192).Length == 448 * 128
-                && Flash(50001, 64).Length == 32 * 128 && Flash(5000, 64).Length == 576 * 128, 30);
 
             Assert.Equal(router.Skip(192 * 128), Flash(60000, 192));
             Assert.Equal(omb.Skip(192 * 128), Flash(50000, 192));
@@ -262,7 +259,7 @@ namespace Tests.Radio
             Device[] devices = ConnectNetwork("--device OMB_2:50001", "ROUTER 60000", "OMB_2 50001");
 
             lib.updateNetworkDevices(devices.ToList());
-            Assert.True(StandIn.WaitFor(() => devices.All(d => d.Status == Device.Stati.normal) && Flash(50001, 64).Length == 32 * 128, 20), string.Join(", ", Events()));
+            Assert.True(StandIn.WaitFor(() => devices.All(d => d.Status == Device.Stati.normal) && Flash(50001, 64).Length > 0, 20), string.Join(", ", Events()));
             Assert.Equal(omb2.Skip(64 * 128).Take(32 * 128), Flash(50001, 64));
             Assert.Empty(Flash(60000, 0));
         }

@@ -900,7 +900,6 @@ namespace EldaTor
                     int startBin = 64;
                     int endBin = 576;
                     byte[] data2 = new byte[1];
-                    activateStatisticsManager(dev);
                     dev.maxProgressValue = endBin;
 
                     int block = startBin;
@@ -934,6 +933,8 @@ namespace EldaTor
                         ((IClassicDevice)drouter.WelraNordevice).Commands.SendSequence(toSend);
                         ((IClassicDevice)drouter.WelraNordevice).Transmit();
                     }
+                    // followed from the last block on: the buffer can drain between two blocks while they are queued
+                    activateStatisticsManager(dev);
                     ((IClassicDevice)drouter.WelraNordevice).Commands.SendSequence(data2);
                     ((IClassicDevice)drouter.WelraNordevice).Transmit();
                     f2.Close();
@@ -969,7 +970,6 @@ namespace EldaTor
                     byte[] data = { 255 };
                     byte[] cmdStx = { 128, 85, 170 };
                     byte[] data2 = new byte[1];
-                    activateStatisticsManager(dev);
                     // The extra 3 covers the leading 255 byte and the three-byte start sequence
                     // sent before the blocks.
                     dev.maxProgressValue = endBin + 3;
@@ -1006,6 +1006,8 @@ namespace EldaTor
                         ((IClassicDevice)drouter.WelraNordevice).Transmit();
 
                     }
+                    // followed from the last block on: the buffer can drain between two blocks while they are queued
+                    activateStatisticsManager(dev);
                     ((IClassicDevice)drouter.WelraNordevice).Commands.SendSequence(data2);
                     ((IClassicDevice)drouter.WelraNordevice).Transmit();
                     f2.Close();

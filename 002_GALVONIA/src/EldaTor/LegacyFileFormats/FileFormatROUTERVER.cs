@@ -46,7 +46,6 @@ namespace EldaTor.LegacyFileFormats
                 return;
 
             IClassicDevice router = (IClassicDevice)((DeviceRouter)dev).WelraNordevice;
-            dev.getEldator().activateStatisticsManager(dev);
             dev.maxProgressValue = SectorLength + 1;
 
             using (FileStream fs = File.OpenRead(_absoluteFirmwareFilename))
@@ -65,6 +64,8 @@ namespace EldaTor.LegacyFileFormats
                     router.Transmit();
                 }
             }
+            // followed from the last block on: the buffer can drain between two blocks while they are queued
+            dev.getEldator().activateStatisticsManager(dev);
             // The reboot block is a single zero byte.
             router.Commands.SendSequence(new byte[1]);
             router.Transmit();
