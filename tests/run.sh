@@ -10,7 +10,7 @@ runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.conso
 mkdir -p tests/out
 # stand-ins left behind by an earlier run that was killed (their parent is gone) would hold their ports
 pkill -P 1 -f "$PWD/stubs/" || true
-# the tests start once the X server's socket is there (a busy machine once ran them before it, and no window could open)
+# the tests start once the X server's socket is there (in one run on a busy machine no window could open; its cause is not known, see tests/out/xvfb.log)
 xvfb-run -a -e tests/out/xvfb.log sh -c 'for i in $(seq 100); do [ -e /tmp/.X11-unix/X${DISPLAY#:} ] && break; sleep 0.1; done; exec mono "$@"' mono "$runner" tests/bin/Release/net48/Tests.dll -parallel none -noshadow "$@" 2>&1 | tee tests/out/run.log
 total=$(grep -aoP 'Total: \K[0-9]+' tests/out/run.log | tail -1)
 failed=$(grep -aoP 'Failed: \K[0-9]+' tests/out/run.log | tail -1)
