@@ -9,9 +9,10 @@ keeps nothing for a port not yet open), acks the boot ack and then every firmwar
 (instruction 0x70) with the telegram's own number, and keeps what it received: the flash image
 (sector s at offset s*128 of --flash) and one line per command in --record (erase, sector, reboot).
 With --silent-after N it stops answering after N firmware telegrams and records each one it leaves
-unanswered ("silent" and its number). Frames: DLE STX, serial low/high, type, telegram
-number, instruction, data, DLE ETX, CRC-16 (poly 0x8408, init 0) low byte first; every DLE between
-STX and the closing DLE is doubled.
+unanswered ("silent" and its number); with --reboot-after N it falls back into its boot loader once,
+after N. In its boot loader it records each telegram other than the boot ack that it ignores ("ignored"
+and its number). Frames: DLE STX, serial low/high, type, telegram number, instruction, data, DLE ETX,
+CRC-16 (poly 0x8408, init 0) low byte first; every DLE between STX and the closing DLE is doubled.
 """
 import argparse
 import os
@@ -69,6 +70,7 @@ def main():
     parser.add_argument('--serial', type=int, required=True)
     parser.add_argument('--boot-param', default='02', help='data of the boot request, hex')
     parser.add_argument('--silent-after', type=int, default=-1)
+    parser.add_argument('--reboot-after', type=int, default=-1)
     parser.add_argument('--flash', default='flash.bin')
     parser.add_argument('--record', default='record.txt')
     args = parser.parse_args()
@@ -103,6 +105,8 @@ def main():
                     if booted:
                         record.write('boot ack\n')
                         os.write(master, frame(args.serial, telnr, ACK))
+                    else:
+                        record.write('ignored %d\n' % telnr)
                     continue
                 if answered == args.silent_after:
                     record.write('silent %d\n' % telnr)
@@ -119,6 +123,8 @@ def main():
                     record.write('reboot %s\n' % data.hex())
                 answered += 1
                 os.write(master, frame(args.serial, telnr, ACK))
+                if answered == args.reboot_after:
+                    booted = False
     finally:
         os.remove(args.link)
 

@@ -101,6 +101,25 @@ namespace Tests.AllaVik
         }
 
         [Fact]
+        public void AnOmb3BackInItsBootLoaderMidFlashGetsItsAckFirstAndIsFlashedAgain()
+        {
+            // sector info at 1190: start sector 10, 3 sectors, target sector 200
+            byte[] file = new byte[13 * 128];
+            for (int i = 0; i < file.Length; i++)
+                file[i] = (byte)(i * 7 % 251);
+            new byte[] { 10, 0, 3, 0, 200, 0 }.CopyTo(file, 1190);
+            File.WriteAllBytes(Path.Combine(firmwareFolder, "omb3.bin"), file);
+            using (StandIn device = Device(52790, "03", "--reboot-after 2"))
+            {
+                Assert.True(StandIn.WaitFor(() => State.StartsWith("finished"), 30), State);
+                // the sector sent as the device fell back is ignored once, not resent in place of the boot ack
+                Assert.Equal(new[] { "boot ack", "erase 8054aa", "sector 200", "ignored 3", "boot ack", "erase 8054aa", "sector 200", "sector 201", "sector 202", "reboot 00" },
+                    File.ReadAllLines(device.File("record.txt")));
+                Assert.Equal(file.Skip(10 * 128).ToArray(), File.ReadAllBytes(device.File("flash.bin")).Skip(200 * 128).ToArray());
+            }
+        }
+
+        [Fact]
         public void ShowsAnUnknownDeviceAndAnOldOmb()
         {
             using (Device(1234, "02"))

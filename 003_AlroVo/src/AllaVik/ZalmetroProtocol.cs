@@ -288,8 +288,9 @@ namespace AllaVik
                 OutQueue.getInstance().MustAbort -= new EventHandler(outQueue_MustAbort);
                 OutQueue.getInstance().MustAbort += new EventHandler(outQueue_MustAbort);
 
-                // The ack is sent right away, then flush discards any telegrams still pending from
-                // an earlier update and resets the counters.
+                // Telegrams still pending from an earlier update are discarded first, so the ack
+                // is the one sent right away; flush then resets the counters.
+                OutQueue.getInstance().flush();
                 OutQueue.getInstance().Enqueue(ack);
                 OutQueue.getInstance().sendOneTelegram();
                 OutQueue.getInstance().flush();
