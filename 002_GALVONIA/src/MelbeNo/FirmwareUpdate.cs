@@ -70,9 +70,9 @@ namespace MelbeNo
             {
                 throw new Exception("Du überschreibst grad wichtige Sachen!");
             }
-            // Integer division, so a trailing partial block is dropped: 98,304 bytes give 24
-            // blocks, 4,000 bytes give 0.
-            int anz_4k_bloecken = numberofbytes / 4096;
+            // Rounded up, so a trailing partial block is written too: 98,304 bytes give 24
+            // blocks, 4,000 bytes give 1.
+            int anz_4k_bloecken = (numberofbytes + 4095) / 4096;
             byte[] t = new byte[8];
             t[0] = 0x1B;//ESC
             t[1] = 0xFC;
