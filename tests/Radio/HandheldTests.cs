@@ -100,7 +100,7 @@ namespace Tests.Radio
             Assert.True(StandIn.WaitFor(() => don.Status == Device.Stati.normal, 10));
             Assert.Equal(font, File.ReadAllBytes(net.network.File(Don + "-FONT.bin")));
             lock (progress)
-                Assert.Equal(new[] { 0, 33, 67, 100 }, progress.Distinct());
+                Assert.Equal(new[] { 33, 67, 100, 0 }, progress.Distinct());
             Assert.True(StandIn.WaitFor(() => net.Record(Don).Last().Contains(NetworkTests.Hex("Don Menu")), 10));
 
             Touch(104, "File Fonts");

@@ -291,16 +291,17 @@ namespace EldaTor
         public int Progress
         {
             get { return _progress; }
-            // The change event fires before the new value is stored, so handlers that read
-            // Progress during the event still see the old value. For SOL (HERMES) devices the value
-            // is also sent to the device on every set, even when it is unchanged.
+            // The new value is stored before the change event fires, so handlers that read
+            // Progress during the event see it. For SOL (HERMES) devices the value is also sent to
+            // the device on every set, even when it is unchanged.
             set
             {
-                if (_progress != value)
+                int old = _progress;
+                _progress = value;
+                if (old != value)
                 {
                     _eldaTor.fireProgressChangedEvent(this);
                 }
-                _progress = value;
                 if (_devicetype == DeviceType.HERMES)
                 {
                     _eldaTor.sendProgress2SolDevice(_idevice.SerialNumber, _progress);
