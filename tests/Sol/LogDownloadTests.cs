@@ -27,11 +27,13 @@ namespace Tests.Sol
             // Service CommandStation_Input (0x82 = 130), address 1: SET_LOG_FILTER, channel 1, level, source mask router|client.
             Assert.True(StandIn.WaitFor(() => Record().Contains("130 1 01010" + (int)Device.LogLevel.warning + "04000080"), 10));
 
-            device.logFileDownload(new StringCollection { "logs" });
+            // a requested folder the SOL does not have is left out of both passes
+            device.logFileDownload(new StringCollection { "logs", "nolog" });
             string zip = null;
             Assert.True(StandIn.WaitFor(() => (zip = Directory.GetFiles(EldaTor.EldaTor.getLogfilePath(), "logfile.zip", SearchOption.AllDirectories).FirstOrDefault()) != null
                 && Directory.GetFileSystemEntries(Path.GetDirectoryName(zip)).Length == 1 && Readable(zip), 30));
             Assert.Equal(Device.Stati.normal, device.Status);
+            Assert.False(Directory.Exists(sol.File("files/nolog")), "the missing folder was tagged");
             Assert.StartsWith("HERMES_7002_", Path.GetFileName(Path.GetDirectoryName(zip)));
             using (ZipFile file = new ZipFile(zip))
             {

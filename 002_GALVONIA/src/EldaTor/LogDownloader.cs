@@ -26,8 +26,8 @@ namespace EldaTor
         private string _currentDir;
         private Stack<string> _dirStack = new Stack<string>();
         /// <summary>
-        /// Snapshot of the requested directories so the download pass can walk them again after the
-        /// size pass.
+        /// Snapshot of the requested directories found at the root, so the download pass can walk
+        /// them again after the size pass.
         /// </summary>
         private Stack<string> _dirStackCopy;
 
@@ -101,10 +101,6 @@ namespace EldaTor
             _device.watchdog.start();
 
             _lsState = LS_STATE.lsRootDir;
-
-            // A Stack copied from a Stack reverses its order, so the second pass visits
-            // directories in reverse.
-            _dirStackCopy = new Stack<string>(_dirStack);
 
             _calcDone += LogDownloader_CalcDone;
             // With no requested directories neither pass starts and no event is raised.
@@ -184,6 +180,10 @@ namespace EldaTor
                     }
                 }
                 _dirStack = updirs;
+                // Taken after the root filter, so the download pass walks only directories that
+                // exist. A Stack copied from a Stack reverses its order, so the second pass visits
+                // directories in reverse.
+                _dirStackCopy = new Stack<string>(_dirStack);
                 _lsState = LS_STATE.lsDir;
 
                 if (_dirStack.Count > 0)
