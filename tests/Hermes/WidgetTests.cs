@@ -37,6 +37,7 @@ namespace Tests.Hermes
             Textbox textbox = null;
             CheckBox check = null;
             RadioButton radio = null;
+            ToggleButton toggle = null;
             DropDownMenu menu = null;
             Fax fax = null;
             Keyboard keyboard = null;
@@ -60,6 +61,7 @@ namespace Tests.Hermes
                 textbox.Text = "Table 4";
                 check = new CheckBox(form);
                 radio = new RadioButton(form);
+                toggle = new ToggleButton(form);
                 menu = new DropDownMenu(form);
                 menu.MenuItems.Add("Print");
                 menu.MenuItems.Add("Pay").Click += (s, e) => seen.Add("pay");
@@ -99,6 +101,8 @@ namespace Tests.Hermes
             Assert.StartsWith("ok", Event("changed", check, "01"));
             Assert.StartsWith("ok", Event("changed", radio, "01"));
             Assert.StartsWith("ok", Event("clicked", menu, "01"));
+            // no Click handler: the toggle's state still follows the SOL
+            Assert.StartsWith("ok", Event("clicked", toggle, "01"));
             Assert.StartsWith("ok", Event("fax", fax, "03 0000 0000 0800 0100 00 01 a5"));
             Assert.StartsWith("ok", Event("clicked", paint, "0500"));
             Assert.StartsWith("ok", Event("postback-complete", form));
@@ -111,6 +115,7 @@ namespace Tests.Hermes
             Assert.Equal("Tisch", textbox.Text);
             Assert.Equal(CheckBoxState.CHECKED, check.Checked);
             Assert.True(radio.Checked);
+            Assert.True(toggle.Checked);
             System.Drawing.Bitmap image = fax.GetFaxBitmap();
             Assert.Equal(new[] { true, false, true, false, false, true, false, true },
                 Enumerable.Range(0, 8).Select(x => image.GetPixel(x, 0).ToArgb() == System.Drawing.Color.Black.ToArgb()));

@@ -169,13 +169,12 @@ namespace GALVONIA.WelraNor.Hermes.Forms
 
             switch (cmd)
             {
-                // A click carries the new checked state in the second byte. The state is only
-                // updated when a Click handler is attached, so without a subscriber a device-side
-                // toggle is not mirrored into Checked.
+                // A click carries the new checked state in the second byte. The state is
+                // mirrored into Checked whether or not a Click handler is attached.
                 case 1:
+                    Checked = (commands[1] != 0);
                     if (Click != null)
                     {
-                        Checked = (commands[1] != 0);
                         Click(this, EventArgs.Empty);
                     }
                     break;
