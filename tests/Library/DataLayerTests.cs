@@ -48,10 +48,17 @@ namespace Tests.Library
         public void ARemoteClientConnectsTheServersRadioNetworkAndExchangesTelegrams()
         {
             network = new StandIn("radio_network/radio_network.py", "--link " + Link + " --device DON:10001");
+            // a client that came before the server has no channel: its request is reported as an error, not taken as sent
+            GALVONIACommClient early = new GALVONIACommClient(new ClientConfigImpl(IPAddress.Loopback, 25210, CryptographyFactory.CreatePlainCryptoSettings()));
+            int errors = 0;
+            early.ErrorProvider += (s, e) => errors++;
+            early.ConnectOMNetwork(Link, GALVONIA_BaudRate.Bd_115200);
+            Assert.Equal(1, errors);
             IServerConfig serverConfig = DataFactory.CreateServerConfig();
             serverConfig.ListenPort = 25210;
             IDataServer server = DataFactory.CreateDataServer(serverConfig);
             ends.Add(server);
+            ends.Add(early);
             Assert.True(Listening(25210));
 
             // the remote client asks its server to open the network (DataClientImpl opens only a local one)

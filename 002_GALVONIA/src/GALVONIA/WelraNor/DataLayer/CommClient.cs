@@ -230,8 +230,8 @@ namespace GALVONIA.WelraNor.DataLayer
                 // The hex dump is built only when Info logging is on, to avoid the conversion cost
                 // otherwise.
                 if (_logger.IsInfoEnabled) _logger.Info("SendData: " + GALVONIA.Text.Convert.ToAsciiHex(data));
-                // Throws NullReferenceException, logged below, if called before connection or
-                // after Dispose.
+                // Throws NullReferenceException, logged and passed on below, if called before
+                // connection or after Dispose.
                 CommChannel.SendData(data);
                 _logger.Debug("Send end");
             }
@@ -239,6 +239,7 @@ namespace GALVONIA.WelraNor.DataLayer
             {
                 string text = "An error occured in Send " + exc.ToString();
                 _logger.ErrorException(text, exc);
+                throw;
             }
         }
 
