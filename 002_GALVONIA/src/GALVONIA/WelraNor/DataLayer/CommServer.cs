@@ -21,7 +21,8 @@ namespace GALVONIA.WelraNor.DataLayer
 		
 		private ITCPServer _tcpServer = null;
 		private IServerConfig _serverConf = null;
-		private Hashtable _clientChannels = new Hashtable();
+		// Synchronized: clients connect and disconnect on socket threads while SendData runs.
+		private Hashtable _clientChannels = Hashtable.Synchronized(new Hashtable());
 		private ICommServerIP _commServer = null;
 		public IServerConfig ServerConf { get { return _serverConf; } }
 
@@ -176,9 +177,13 @@ namespace GALVONIA.WelraNor.DataLayer
 		{
 			try {
 				_logger.Debug("CommServer.SendData start", data);
-				foreach(DictionaryEntry de in _clientChannels)
+				// A copy taken under the table's lock is sent to, so a client that connects or
+				// disconnects meanwhile does not break the enumeration.
+				ArrayList clients;
+				lock (_clientChannels.SyncRoot)
+					clients = new ArrayList(_clientChannels.Values);
+				foreach(ClientInfo clInfo in clients)
 				{
-					ClientInfo clInfo = (ClientInfo) de.Value;
 					SendData(clInfo._clientCommChannel, data);
 					
 				}
