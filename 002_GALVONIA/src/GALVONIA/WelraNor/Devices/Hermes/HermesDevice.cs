@@ -494,6 +494,7 @@ namespace GALVONIA.WelraNor.Devices.Hermes
 
         public virtual void Dispose()
         {
+            _comm.Received -= _comm_Received;
             if (_data != null)
                 _data.Dispose();
 
