@@ -119,7 +119,7 @@ namespace KassePelrivexGalvonia
                 OD.FrmOM.axOman.Locate(XPos, YPos);
 
                 // Touch auf druckpos setzen
-                OD.FrmOM.axOman.TouchStart(18, column + typewriter, 0, "");
+                OD.FrmOM.axOman.TouchStart(17, column + typewriter, 0, "");
 
                 // schriftart druckpos wählen
                 OD.FrmOM.axOman.selectfont(1);
@@ -136,7 +136,7 @@ namespace KassePelrivexGalvonia
                 OD.FrmOM.axOman.Locate(XPos, YPos);
 
                 // Touch auf druckpos setzen
-                OD.FrmOM.axOman.TouchStart(17, column + typewriter, 0, "");
+                OD.FrmOM.axOman.TouchStart(18, column + typewriter, 0, "");
 
                 // schriftart druckpos wählen
                 OD.FrmOM.axOman.selectfont(1);

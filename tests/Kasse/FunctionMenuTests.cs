@@ -107,6 +107,9 @@ namespace Tests.Kasse
                 StartTests.Feed(form, "INPUT 1001 1");
 
                 Function(form, 5, () => form.axOman.Calls(1001).Contains("printoem(\"CHIP\")"));
+                // the first caption is touch 17, which answers BUTTON1
+                var calls = form.axOman.Calls(1001);
+                Assert.Equal("TouchStart(17, 72, 0, \"\")", calls[calls.IndexOf("printoem(\"Bar\")") - 2]);
                 StartTests.Feed(form, "KEY 1001 19");
                 Assert.Contains("printoem(\"Chip wird gelesen\")", form.axOman.Calls(1001));
                 StartTests.Feed(form, "CARD 1001 ISO 4711");
