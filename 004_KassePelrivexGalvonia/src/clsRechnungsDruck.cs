@@ -266,9 +266,9 @@ namespace KassePelrivexGalvonia
         }
 
         /// <summary>
-        /// Daten2 is "sign|amount in hundredths". Returns the rounded amount as text and prefills
-        /// the edit field, for example "-|1999" shows as -19.99. On a parse failure it logs and
-        /// returns "0".
+        /// Daten2 is "sign|amount in hundredths". Prefills the edit field with the rounded amount
+        /// and its sign and returns that text, for example "-|1999" shows as -19.99. On a parse
+        /// failure it logs and returns "0".
         /// </summary>
         private string CreateFremdwaehrung(GalvoniaDevice OD)
         {
@@ -311,7 +311,7 @@ namespace KassePelrivexGalvonia
 
                 _OD.FrmOM.axOman.editstring(255, 255, 15, sAmount);
 
-                return fCurrAmount.ToString();
+                return sAmount;
             }
             catch (Exception ex)
             {
@@ -381,7 +381,7 @@ namespace KassePelrivexGalvonia
                         sign = "-";
                     }
 
-                    oTax += sign + "|" + string.Format("{0:D7}", totalAmount);
+                    oTax += sign + "|" + string.Format("{0:D7}", System.Math.Abs(totalAmount));
                     GalvoniaFilePCOM.WriteGalvoniaFile(oTax, OD.WS);
                     betrag = string.Empty;
                 }
@@ -754,7 +754,7 @@ namespace KassePelrivexGalvonia
                     {                                           
                         sform = false;
                     }
-                    else
+                    else if (OD.OMDaten.Daten2 != "MWST")
                     {
                         sformular = OD.OMDaten.ListIndex + 1;
                         sform = true;

@@ -79,8 +79,8 @@ class Kassa:
         rows, total = [], 0
         for i, (arnr, text, qty, price, printed) in enumerate(self.tables.get(self.table, []), 1):
             total += qty * price
-            rows.append('%04d|+|%04d|%s|%s|%07d|%s|+|%010d|%04d|%010d|0'
-                        % (i, qty, arnr, text, price, printed, total, i, qty * price))
+            rows.append('%04d|%s|%04d|%s|%s|%07d|%s|%s|%010d|%04d|%010d|0'
+                        % (i, '-+'[qty >= 0], abs(qty), arnr, text, price, printed, '-+'[total >= 0], abs(total), i, abs(qty * price)))
         return rows
 
     def show(self, top=None):
@@ -189,7 +189,7 @@ class Kassa:
             elif kind == 'ZI':
                 self.request('CreateMask', 'ZimmerList', lines=self.ROOMS)
             elif kind == 'FW':
-                self.request('CreateMask', 'RechnungsDruck', 'FW', '+|%d' % total)
+                self.request('CreateMask', 'RechnungsDruck', 'FW', '%s|%d' % ('-' if total < 0 else '+', abs(total)))
             elif kind == 'GS':
                 self.request('HandleDaten', 'RechnungsDruck', 'SHOW-GUTSCHEIN')
             else:

@@ -49,6 +49,8 @@ namespace Tests.Kasse
                 Assert.True(Journal(kassa, form, "guests: OK|+|00003|"));
                 Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("TouchButton(3, 2, 64, 0, \"\", \"***Bar***\")")));
 
+                // a VAT picked from its list leaves the payment's own form
+                StartTests.Feed(form, "LIST 1001 MWST 1 0");
                 StartTests.Feed(form, "KEY 1001 2");
                 Assert.True(Journal(kassa, form, "bill: BAR   |BA|1|0"));
                 Assert.True(Until(form, () => form.axOman.Calls(1001).Any(c => c.StartsWith("SendSequence(") && c.Contains("Cola"))));
@@ -134,6 +136,22 @@ namespace Tests.Kasse
                 foreach (char c in "4,5") StartTests.Feed(form, "KEY 1001 " + (int)c);
                 StartTests.Feed(form, "KEY 1001 17");
                 Assert.True(Journal(kassa, form, "fw: +|0000450"));
+
+                // a bill that only returns a water is negative: its amount keeps its sign when confirmed as shown
+                GalvoniaDevice OD = form.Devices[1001];
+                Assert.True(Until(form, () => OD.GetState() == OD.GetTischplan));
+                StartTests.Feed(form, "INPUT 1001 14");
+                Assert.True(Until(form, () => OD.GetState() == OD.GetBonierfenster));
+                foreach (string key in new[] { "1", "-", "*", "1", "0", "0", "2", "OK" }) StartTests.Feed(form, "MENU 1001 ZIFFER " + key);
+                Assert.True(Until(form, () => OD.OMDaten.OMList.Count == 1 && OD.OMDaten.OMList[0].Contains("|-|0001|")));
+                StartTests.Feed(form, "MENU 1001 ZIFFER BAR");
+                Assert.True(Until(form, () => OD.GetState() == OD.GetRechnungsDruck));
+                StartTests.Feed(form, "INPUT 1001 2");
+                Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("TouchButton(3, 9, 64, 0, \"\", \"Chip\")")));
+                StartTests.Feed(form, "KEY 1001 4");
+                Assert.True(Until(form, () => form.axOman.Calls(1001).Contains("editstring(255, 255, 15, \"-3\")")));
+                StartTests.Feed(form, "KEY 1001 17");
+                Assert.True(Journal(kassa, form, "fw: -|0000300"));
             }
         }
 
