@@ -921,7 +921,9 @@ namespace KassePelrivexGalvonia
                         OD.OMDaten.IsGangVisible = GetPosArtikelVisibleGang(OD.OMDaten);
                         OD.OMDaten.IsProduktInfo = true;
 
-                        if (BonierListe.Count > 0)
+                        // Without a selected row (after a storno, or a touch below the list) the
+                        // course screen opens with the course it had.
+                        if (BonierListe.Count > 0 && zeileIndex >= 0 && zeileIndex <= BonierListe.Count - 1)
                         {
                             String[] s = BonierListe[zeileIndex].Split('|');
                             OD.OMDaten.TiposGang = s[0];

@@ -133,6 +133,8 @@ namespace Tests.Kasse
             using (frmOM form = StartTests.Start(kassa, "[OM1001]\nIsGangFunktion=1\n"))
             {
                 GalvoniaDevice OD = BillTests.OpenTable(form);
+                // a touch below the one row selects none: the course screen opens all the same
+                StartTests.Feed(form, "KEY 1001 105");
                 Menu(form, "ZIFFER GANG");
                 Assert.Same(OD.GetGang, OD.GetState());
                 Assert.Contains("printoem(\"Hauptgang\")", form.axOman.Calls(1001));
