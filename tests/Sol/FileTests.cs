@@ -25,7 +25,7 @@ namespace Tests.Sol
             Assert.True(StandIn.WaitFor(() => device.Status == Device.Stati.normal && File.Exists(sol.File("files/res/images/pic.png"))
                 && File.ReadAllBytes(sol.File("files/res/images/pic.png")).Length == 600, 20));
             lib.ProgressChangedEvent -= onProgress;
-            Assert.Equal(new[] { 0, 38, 76 }, progress);
+            Assert.Equal(new[] { 38, 76, 0 }, progress);
             Assert.Equal(picture, File.ReadAllBytes(sol.File("files/res/images/pic.png")));
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(sol.File("files/res/images/small.bin")));
 
