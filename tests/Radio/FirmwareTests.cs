@@ -237,6 +237,9 @@ namespace Tests.Radio
             Assert.All(devices.Skip(1), d => Assert.Equal(Device.Stati.FW_updating, d.Status));
             Assert.True(StandIn.WaitFor(() => devices.All(d => d.Status == Device.Stati.normal), 60), string.Join(", ", Events()));
             lib.updateNetworkDevices(devices.Take(1).ToList());
+            // the routers of earlier connections are finalized meanwhile: their empty buffers do not end this update
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             Assert.True(StandIn.WaitFor(() => devices[0].Status == Device.Stati.normal, 60), string.Join(", ", Events()));
 
             Assert.Equal(router.Skip(192 * 128), Flash(60000, 192));

@@ -168,6 +168,10 @@ namespace GALVONIA.WelraNor.ProtocolLayer.Device
             lock (_sendBuffer.SyncRoot)
                 _sendBuffer.Clear();
             PublishSendBufferSize();
+            // A router's finalizer would dispose it again and publish its empty buffer once more,
+            // at a time the GC chooses: a later device with the same serial could be shown updated
+            // in the middle of its update.
+            GC.SuppressFinalize(this);
         }
     }
 
