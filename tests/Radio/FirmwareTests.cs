@@ -128,7 +128,8 @@ namespace Tests.Radio
             }
             byte[] font = MakeFont("LEO_2/bb_oman.852");
             lib.readAvailableFWVersions();
-            using (MainForm form = new MainForm(lib, new ServicePackageVersion()))
+            // left to the domain's unload, not disposed: the unshown window updates its list on the drivers' threads, which a Dispose would race
+            MainForm form = new MainForm(lib, new ServicePackageVersion());
             {
                 // DordaDex's list while the DON updates (its handler runs before this one)
                 lib.StateChangedEvent += (s, e) => { if (e.device.Serialnumber == 10001 && e.device.Status == Device.Stati.desktop_updating) Add("listed " + NetworkTests.Row(form, 10001).Contains("desktop_updating")); };
