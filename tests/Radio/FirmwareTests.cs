@@ -131,8 +131,8 @@ namespace Tests.Radio
             // left to the domain's unload, not disposed: the unshown window updates its list on the drivers' threads, which a Dispose would race
             MainForm form = new MainForm(lib, new ServicePackageVersion());
             {
-                // DordaDex's list while the DON updates (its handler runs before this one)
-                lib.StateChangedEvent += (s, e) => { if (e.device.Serialnumber == 10001 && e.device.Status == Device.Stati.desktop_updating) Add("listed " + NetworkTests.Row(form, 10001).Contains("desktop_updating")); };
+                // DordaDex's list while the DON updates (its handler runs before this one; another device's event may be rebuilding the list meanwhile)
+                lib.StateChangedEvent += (s, e) => { if (e.device.Serialnumber == 10001 && e.device.Status == Device.Stati.desktop_updating) Add("listed " + StandIn.WaitFor(() => NetworkTests.Row(form, 10001).Contains("desktop_updating"), 2)); };
                 net.Connect("--device DON:10001 --device MAX:10002 --device LEO_2:10003");
                 Assert.True(StandIn.WaitFor(() => new[] { "DON 10001", "MAX 10002", "LEO_2 10003" }.All(d => net.Seen("appeared " + d)), 20));
                 // a DON takes its status in its power-on state: powering on again, it sends its status before its power-on
