@@ -49,8 +49,9 @@ Choices where the C# files fix no value (the link layer must use the same):
   "<service> <address> <hex data>" per block; a diagnostics echo (service 0x80, 01 n payload) is answered as
   sol.py does, in one HERMES_DATA telegram.
 - Firmware datagrams (MelbeNo FirmwareUpdate): ESC FB raw or RLE batch -> 128 bytes unswapped at the
-  address; ESC FC closes the part: its first <blocks> * 4096 bytes go to <serial>-<target hex>.bin, checksum
-  checked, versions taken from the image, and 0.5 s later the handheld sends its status again. ESC 9A 04 <name> opens a file, ESC 9A 05 n
+  address; ESC FC closes the part: its first <blocks> * 4096 bytes go to <serial>-<target hex>.bin,
+  checksum checked, versions taken from the image, and 0.5 s later the handheld sends its status again.
+  ESC 9A 04 <name> opens a file, ESC 9A 05 n
   <n bytes> appends to <serial>-<name>.bin (DonFontDownload).
 - Files (FileCommandBuilder): ESC 9A 07 addr4 n <n bytes> writes at addr; 01 ext / 02 name4 ext delete all / one
   file; reads answer with DATA 0x8F: 06 n -> [9A 06 n' bytes], 08 addr4 n -> [9A 08 addr4 n' bytes] (n' = bytes
